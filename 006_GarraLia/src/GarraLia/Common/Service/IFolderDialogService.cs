@@ -1,0 +1,17 @@
+using System;
+using System.Windows;
+
+
+namespace GarraLia.Common.Service
+{
+  public  interface IFolderDialogService
+    {
+        /// <summary>
+        /// path is passed by ref so it carries the start folder in and the chosen folder out.
+        /// ownerHendel is optional, and null means the picker gets no owner window.
+        /// </summary>
+        bool? Show( ref string path, string title, string caption, Environment.SpecialFolder rootFolder, bool showNewFolderButton, bool showEditBox,
+            Window ownerHendel=null);
+    }
+    
+}

@@ -1,0 +1,13 @@
+namespace GarraLia.DataAccess.DiskAnalyzer
+{
+    /// <summary>
+    /// Internal by default: visible only inside this assembly; holds no state.
+    /// </summary>
+    class FileFilterAnalyser
+    {
+        public FileFilterAnalyser()
+        {
+
+        }
+    }
+}

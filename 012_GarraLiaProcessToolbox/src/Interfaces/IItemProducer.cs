@@ -1,0 +1,8 @@
+namespace GarraLia.ProcessToolbox.Interfaces
+{
+    public interface IItemProducer : IProcessItem
+    {
+        void Start();
+        void Cancel();
+    }
+}

@@ -1,0 +1,7 @@
+namespace GarraLia.ProcessToolbox.Interfaces
+{
+    public interface IProcessTask
+    {
+        void Start();
+    }
+}

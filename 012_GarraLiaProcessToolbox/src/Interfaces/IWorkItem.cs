@@ -1,0 +1,8 @@
+namespace GarraLia.ProcessToolbox.Interfaces
+{
+    public interface IWorkItem
+    {
+        void Process(IItemWorker worker);
+        void Abort(IItemWorker worker);
+    }
+}

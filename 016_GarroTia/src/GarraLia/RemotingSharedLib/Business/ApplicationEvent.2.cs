@@ -1,0 +1,73 @@
+using System.Runtime.Serialization;
+using GarraLia.RemotingSharedLib.Utils;
+
+namespace GarraLia.RemotingSharedLib.Business
+{
+    /// <summary>
+    /// EnumMember fixes the serialized text of each value, so renaming a member does not change the
+    /// wire form as long as the attribute stays.
+    /// </summary>
+    public enum ApplicationEventSeverity
+    {
+        [EnumMember(Value = "Information")]
+        Information,
+        [EnumMember(Value = "Success")]
+        Success,
+        [EnumMember(Value = "Warning")]
+        Warning,
+        [EnumMember(Value = "Error")]
+        Error,
+        [EnumMember(Value = "NotDone")]
+        NotDone,
+        [EnumMember(Value = "CancelledAutomatically")]
+        CancelledAutomatically,
+        [EnumMember(Value = "CancelledByUser")]
+        CancelledByUser,
+        [EnumMember(Value = "ErrorWithoutSnapshot")]
+        ErrorWithoutSnapshot,
+        [EnumMember(Value = "MaintenanceMode")]
+        MaintenanceMode
+    }
+    /// <summary>
+    /// The members up to DeleteSnapshot have no EnumMember and serialize by their member name or
+    /// position. Renaming or reordering them changes what is stored.
+    /// </summary>
+    public enum ApplicationEventType
+    {
+        Creation,
+        Backup,
+        Restore,
+        Deletion,
+        Update,
+        NetworkConnection,
+        ReportUpload,
+        ReportDownload,
+        Install,
+        ImportConfiguration,
+        Renamed,
+        Modified,
+        Synchro,
+        DeleteSnapshot,
+        /// <summary>
+        /// The console actions carry explicit serialized names, so these names must stay stable.
+        /// </summary>
+        [EnumMember(Value = "ConsoleActionCreateSaveset")]
+        ConsoleActionCreateSaveset,
+        [EnumMember(Value = "ConsoleActionRunBackup")]
+        ConsoleActionRunBackup,
+        [EnumMember(Value = "ConsoleActionEnableRestrictedAccess")]
+        ConsoleActionEnableRestrictedAccess,
+        [EnumMember(Value = "ConsoleActionDisableRestrictedAccess")]
+        ConsoleActionDisableRestrictedAccess,
+        [EnumMember(Value = "ConsoleActionConfig")]
+        ConsoleActionConfig,
+        [EnumMember(Value = "ConsoleActionSynchroConnect")]
+        ConsoleActionSynchroConnect,
+        [EnumMember(Value = "ConsoleActionSynchroDisconnect")]
+        ConsoleActionSynchroDisconnect,
+        [EnumMember(Value = "ConsoleActionSynchroFailure")]
+        ConsoleActionSynchroFailure,
+        [EnumMember(Value = "ConsoleActionChangeWorkSpace")]
+        ConsoleActionChangeWorkSpace
+    }
+}

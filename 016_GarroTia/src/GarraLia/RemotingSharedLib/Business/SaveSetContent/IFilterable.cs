@@ -1,0 +1,71 @@
+namespace GarraLia.RemotingSharedLib.Business.SaveSetContent
+{
+    using GarraLia.RemotingSharedLib.Business.Communication;
+
+    using System;
+
+    /// <summary>
+    /// Returns true when the item matches a filter.
+    /// </summary>
+    public delegate bool FilterMatcher(IFilterable item);
+
+    /// <summary>
+    /// The kind of item a filter applies to.
+    /// </summary>
+    public enum FilterTargetType
+    {
+        File,
+        Directory,
+        Any,
+    }
+
+    /// <summary>
+    /// The item property a filter tests.
+    /// </summary>
+    public enum FilterCriteria
+    {
+        Type,
+        FileName,
+        Size,
+        ModificationDate,
+        State,
+    }
+
+    public enum FilterOperator
+    {
+        Equal,
+        NotEqual
+    }
+
+    public enum FilterType
+    {
+        Include,
+        Exclude,
+    }
+
+    /// <summary>
+    /// Properties a filter reads from a file or directory; directories have no Size, which only
+    /// IFilterableFile adds.
+    /// </summary>
+    public interface IFilterable
+    {
+        bool IsFilterable { get; }
+
+        string FileName { get; }
+
+        DateTime ModificationDate { get; }
+
+        bool IsSystem { get; }
+
+        bool IsPathTooLong { get; }
+
+        bool IsAccessDenied { get; }
+
+        bool IsHidden { get; }
+    }
+
+    public interface IFilterableFile : IFilterable
+    {
+        long Size { get; }
+    }
+}

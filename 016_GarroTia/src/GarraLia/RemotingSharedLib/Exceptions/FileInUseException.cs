@@ -1,0 +1,20 @@
+using System;
+
+namespace GarraLia.RemotingSharedLib.Exceptions
+{
+    [Serializable]
+    public class FileInUseException : Exception
+    {
+        /// <summary>
+        /// Copies the message from cause and keeps cause as InnerException.
+        /// </summary>
+        public FileInUseException(Exception cause)
+            : base(cause.Message, cause)
+        {
+        }
+
+        public FileInUseException(string message) : base(message)
+        {
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace GarroTia.RemotingSharedLib.Business
+{
+    /// <summary>
+    /// Explicit value kept for existing counters.
+    /// </summary>
+    public enum LegacyCounters
+    {
+        VersionId = 1
+    }
+}

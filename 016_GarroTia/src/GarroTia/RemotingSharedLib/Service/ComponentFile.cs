@@ -1,0 +1,16 @@
+using System.IO;
+using GarroTia.Localization;
+using System;
+
+namespace GarroTia.RemotingSharedLib.Service
+{
+    /// <summary>
+    /// Component path. HasJoker flags whether Path holds a wildcard pattern.
+    /// </summary>
+    [Serializable]
+    public class ComponentFile
+    {
+        public string Path { get; set; }
+        public bool HasJoker { get; set; }
+    }
+}

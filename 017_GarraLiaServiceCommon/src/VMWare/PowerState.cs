@@ -1,0 +1,15 @@
+namespace GarraLia.ServiceCommon.VMWare
+{
+    /// <summary>
+    /// VM power state
+    /// </summary>
+    public enum PowerState
+    {
+        /// <summary>
+        /// Off is the zero default; Suspended counts as neither on nor off.
+        /// </summary>
+        Off,
+        On,
+        Suspended,
+    }
+}

@@ -1,0 +1,11 @@
+namespace RalneFen.ViewModel.Models.ConfigurationModel
+{
+    /// <summary>
+    /// When backup reports are sent.
+    /// </summary>
+    public enum SendReportOptions
+    {
+        AfterEachBackup,
+        OnlyWhenErrorInBackup
+    }
+}

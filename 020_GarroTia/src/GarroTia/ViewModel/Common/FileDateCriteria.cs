@@ -1,0 +1,12 @@
+namespace GarroTia.ViewModel.Common
+{
+    /// <summary>
+    /// Which file date a date filter is applied to.
+    /// </summary>
+    public enum FileDateCriteria
+    {
+        Modified,
+        Created,
+        Deleted,
+    }
+}

@@ -1,0 +1,11 @@
+namespace GarroTia.ViewModel.Common.PlanningModel
+{
+    /// <summary>
+    /// Unit for a planning frequency.
+    /// </summary>
+    public enum FrequencyMode
+    {
+        Hour,
+        Minute
+    }
+}

@@ -1,0 +1,13 @@
+using System.Windows;
+
+namespace ShowConfig
+{
+    /// <summary>
+    /// App.xaml の相互作用ロジック
+    /// </summary>
+    public partial class App : Application
+    {
+
+    }
+
+}
