@@ -1,7 +1,7 @@
 using System;
 
 
-namespace GarroTia.Utils
+namespace GarraLia.Utils
 {
     /// <summary>
     /// Runs the given action each time Dispose is called; a null action makes Dispose do nothing.

@@ -1,6 +1,5 @@
-using Unity.Extension;
-using Unity.Strategy;
 using Unity.Builder;
+using Unity.Extension;
 
 namespace GarraLia.Logger
 {
@@ -12,7 +11,7 @@ namespace GarraLia.Logger
     {
         protected override void Initialize()
         {
-            this.Context.Strategies.AddNew<LogCreationStrategy<T, U>>(UnityBuildStage.PreCreation);
+            this.Context.Strategies.Add(new LogCreationStrategy<T, U>(), UnityBuildStage.PreCreation);
         }
     }
 }

@@ -1,6 +1,5 @@
 using Unity.Builder;
-using Unity.Builder.Strategy;
-using Unity.Policy;
+using Unity.Strategies;
 using System;
 using System.Linq;
 using System.Diagnostics;
@@ -9,36 +8,22 @@ namespace GarraLia.Logger
 {
     public class LogCreationStrategy<T, U> : BuilderStrategy where U : ILogFactory, new()
     {
-        public bool IsPolicySet { get; private set; }
-
         /// <summary>
-        /// Runs before creation. The policy is added only when none is present for this key, so a
-        /// nested resolve of T leaves the outer one in place.
+        /// Runs before creation. A build of T is answered here with a logger from U and marked
+        /// complete, so Unity does not try to construct T itself; every resolve works out its own
+        /// requesting type.
         /// </summary>
-        public override void PreBuildUp(IBuilderContext context)
+        public override void PreBuildUp(ref BuilderContext context)
         {
-            Type buildType = context.BuildKey.Type;
+            Type buildType = context.Type;
 
-            if ((typeof(T).Equals(buildType)) && (context.Policies.Get<LogBuildPlanPolicy>(context.BuildKey) == null))
+            if (typeof(T).Equals(buildType))
             {
-                Type logType = GetLogType(context);
+                Type logType = GetLogType(ref context);
                 ILogFactory logFactory = new U();
 
-                IBuildPlanPolicy policy = new LogBuildPlanPolicy(logType, logFactory);
-
-                // Installs the logger plan for this one build only. PostBuildUp clears it again,
-                // so the next resolve works out its own requesting type.
-                context.Policies.Set(policy, context.BuildKey);
-                IsPolicySet = true;
-            }
-        }
-
-        public override void PostBuildUp(IBuilderContext context)
-        {
-            if (IsPolicySet)
-            {
-                context.Policies.Clear<LogBuildPlanPolicy>(context.BuildKey);
-                IsPolicySet = false;
+                context.Existing = logFactory.GetLogger(logType);
+                context.BuildComplete = true;
             }
         }
 
@@ -47,12 +32,12 @@ namespace GarraLia.Logger
         /// pick up build keys so we can see what type of object is requesting 
         /// the log.
         /// </summary>
-        private static Type GetLogType(IBuilderContext context)
+        private static Type GetLogType(ref BuilderContext context)
         {
             // If no requester is found, the logger is named after T itself.
             Type logType = typeof(T);
 
-            IBuildTrackingPolicy policy = BuildTracking.GetPolicy(context);
+            IBuildTrackingPolicy policy = BuildTracking.GetPolicy(ref context);
 
             // Found anything?
             if ((policy != null) && (policy.BuildKeys.Count >= 2))
@@ -64,11 +49,15 @@ namespace GarraLia.Logger
             {
                 StackTrace t = new StackTrace();
 
-                // Frames below 3 are this strategy's own calls. Unity and System frames are
-                // skipped, and if every frame is skipped the last declaring type examined is kept.
+                // Frames below 3 are this strategy's own calls. Unity and System frames, and
+                // frames of generated code with no declaring type, are skipped; if every frame is
+                // skipped the last declaring type examined is kept.
                 for (int i = 3; i < t.FrameCount; i++)
                 {
-                    logType = t.GetFrame(i).GetMethod().DeclaringType;
+                    Type frameType = t.GetFrame(i).GetMethod()?.DeclaringType;
+                    if (frameType == null)
+                        continue;
+                    logType = frameType;
 
                     if ((!logType.FullName.StartsWith(typeof(Unity.IUnityContainer).Namespace)) && 
                         (!logType.FullName.StartsWith("System")))

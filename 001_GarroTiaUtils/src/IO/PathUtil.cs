@@ -1,6 +1,6 @@
 using System.IO;
 
-namespace GarroTia.Utils.IO
+namespace GarraLia.Utils.IO
 {
   public static class PathUtil
   {

@@ -3,7 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 
-namespace GarroTia.Utils.Threading
+namespace GarraLia.Utils.Threading
 {
   public static class AssemblyHelper
   {

@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using Microsoft.Win32.SafeHandles;
 
-namespace GarroTia.Utils.Threading
+namespace GarraLia.Utils.Threading
 {
   public class ProcessWaitHandle : WaitHandle
   {

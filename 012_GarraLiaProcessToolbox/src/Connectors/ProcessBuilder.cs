@@ -7,7 +7,6 @@ using NLog;
 using GarraLia.ServiceCommon.SystemIO;
 using GarraLia.ProcessToolbox.Interfaces;
 using Unity;
-using Unity.Attributes;
 using Unity.Lifetime;
 
 namespace GarraLia.ProcessToolbox.Connectors

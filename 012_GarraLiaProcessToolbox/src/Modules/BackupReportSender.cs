@@ -1,4 +1,4 @@
-using Unity.Attributes;
+using Unity;
 using GarraLia.ServiceCommon.Reports;
 using GarraLia.ServiceCommon.ToolBox;
 

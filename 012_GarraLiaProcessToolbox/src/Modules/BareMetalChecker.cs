@@ -4,7 +4,6 @@ using System.Linq;
 using System.Security.Principal;
 using System.IO;
 using Unity;
-using Unity.Attributes;
 using GarraLia.RemotingSharedLib;
 using GarraLia.RemotingSharedLib.Business.IOSystem;
 using GarraLia.RemotingSharedLib.Business.SaveSetContent;

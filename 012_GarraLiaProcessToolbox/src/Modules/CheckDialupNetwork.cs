@@ -1,6 +1,6 @@
-using GarroTia.RemotingSharedLib.Business;
-using GarroTia.RemotingSharedLib.Business.Preferences;
-using Microsoft.Practices.Unity;
+using GarraLia.RemotingSharedLib.Business;
+using GarraLia.RemotingSharedLib.Business.Preferences;
+using Unity;
 using GarraLia.ProcessToolbox.Interfaces;
 using GarraLia.ServiceCommon;
 using GarraLia.ServiceCommon.Environment;

@@ -1,4 +1,4 @@
-using Unity.Attributes;
+using Unity;
 using GarraLia.ProcessToolbox.Interfaces;
 using GarraLia.RemotingSharedLib;
 using GarraLia.RemotingSharedLib.Business.Exceptions;

@@ -1,5 +1,5 @@
 using System;
-using Unity.Attributes;
+using Unity;
 using GarraLia.ProcessToolbox.Interfaces;
 using GarraLia.RemotingSharedLib;
 using GarraLia.RemotingSharedLib.Business.Exceptions;

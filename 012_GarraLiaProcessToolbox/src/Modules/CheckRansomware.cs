@@ -1,6 +1,6 @@
 using System.IO;
 using System.Linq;
-using Unity.Attributes;
+using Unity;
 using GarraLia.ProcessToolbox.Interfaces;
 using GarraLia.RemotingSharedLib.Business.Exceptions;
 using GarraLia.ServiceCommon.Business.Preferences;

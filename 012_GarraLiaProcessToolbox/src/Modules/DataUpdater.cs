@@ -9,7 +9,7 @@ using GarraLia.ServiceCommon.DTO;
 using GarraLia.ServiceCommon.Reports;
 using GarraLia.ServiceCommon.Repositories;
 using GarraLia.ServiceCommon.Services;
-using Unity.Attributes;
+using Unity;
 
 namespace GarraLia.ProcessToolbox.Modules
 {

@@ -11,7 +11,6 @@ using GarraLia.ServiceCommon.Business.Preferences;
 using GarraLia.Utils.Extensions.Collections;
 using GarraLia.Utils.Extensions.Core;
 using Unity;
-using Unity.Attributes;
 using Unity.Resolution;
 
 namespace GarraLia.ProcessToolbox.Modules

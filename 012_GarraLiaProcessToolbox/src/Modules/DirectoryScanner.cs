@@ -23,7 +23,6 @@ using GarraLia.ServiceCommon.SystemIO;
 using GarraLia.ServiceCommon.VDS;
 using GarraLia.Utils.Extensions.Core;
 using Unity;
-using Unity.Attributes;
 
 namespace GarraLia.ProcessToolbox.Modules
 {

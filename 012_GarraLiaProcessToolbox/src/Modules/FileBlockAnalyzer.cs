@@ -6,7 +6,6 @@ using System.IO.Compression;
 using System.Linq;
 using System.Security.Cryptography;
 using Unity;
-using Unity.Attributes;
 using NLog;
 using NLog.Fluent;
 using GarraLia.ProcessToolbox.Interfaces;
@@ -32,7 +31,7 @@ using IServiceConfig = GarraLia.ServiceCommon.Business.IServiceConfig;
 
 namespace GarraLia.ProcessToolbox.Modules
 {
-    public class FileBlockAnalyzer : IItemWorker
+    public class FileBlockAnalyzer : IItemWorker, IItemSink<IWorkItem>
     {
 
         #region properties

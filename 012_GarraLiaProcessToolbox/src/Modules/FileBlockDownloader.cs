@@ -19,7 +19,6 @@ using GarraLia.ServiceCommon.SystemIO;
 using GarraLia.ServiceCommon.VMWare;
 using GarraLia.Utils.Extensions.Core;
 using Unity;
-using Unity.Attributes;
 using Unity.Resolution;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
@@ -33,7 +32,7 @@ namespace GarraLia.ProcessToolbox.Modules
     /// updater sink. _pendingFiles and the sequences fetched for them are matched by position, and
     /// the download code relies on that.
     /// </summary>
-    public class FileBlockDownloader : IItemWorker
+    public class FileBlockDownloader : IItemWorker, IItemSink<IWorkItem>
     {
         private readonly IItemSink<IWorkItem> _dataUpdaterSink;
         private readonly List<IRestoreItem> _pendingFiles;

@@ -13,7 +13,7 @@ using GarraLia.ServiceCommon.Repositories;
 using GarraLia.ServiceCommon.Services;
 using GarraLia.ServiceCommon.SystemIO;
 using GarraLia.Utils.Extensions.Core;
-using Unity.Attributes;
+using Unity;
 
 namespace GarraLia.ProcessToolbox.Modules {
     /// <summary>

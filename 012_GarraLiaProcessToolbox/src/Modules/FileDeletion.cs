@@ -12,7 +12,7 @@ using GarraLia.ServiceCommon.DTO;
 using GarraLia.ServiceCommon.Repositories;
 using GarraLia.ServiceCommon.Services;
 using GarraLia.ServiceCommon.SystemIO;
-using Unity.Attributes;
+using Unity;
 
 namespace GarraLia.ProcessToolbox.Modules {
     /// <summary>

@@ -15,7 +15,6 @@ using GarraLia.ServiceCommon.Repositories;
 using GarraLia.ServiceCommon.Services;
 using GarraLia.ServiceCommon.SystemIO;
 using Unity;
-using Unity.Attributes;
 
 namespace GarraLia.ProcessToolbox.Modules {
     /// <summary>

@@ -16,7 +16,6 @@ using GarraLia.ServiceCommon.Repositories;
 using GarraLia.ServiceCommon.Services;
 using GarraLia.ServiceCommon.SystemIO;
 using Unity;
-using Unity.Attributes;
 
 namespace GarraLia.ProcessToolbox.Modules
 {

@@ -3,7 +3,7 @@ using System.Threading;
 using GarraLia.RemotingSharedLib;
 using GarraLia.RemotingSharedLib.Exceptions;
 using GarraLia.RemotingSharedLib.Service;
-using Unity.Attributes;
+using Unity;
 
 namespace GarraLia.ProcessToolbox.Modules
 {

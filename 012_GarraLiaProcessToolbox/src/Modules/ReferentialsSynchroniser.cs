@@ -13,7 +13,7 @@ using GarraLia.ServiceCommon.Services;
 using GarraLia.ServiceCommon.SystemIO;
 using GarraLia.Utils.Extensions.Collections;
 using GarraLia.Utils.Extensions.Core;
-using ResolveInfo = Unity.Attributes.DependencyAttribute;
+using ResolveInfo = Unity.DependencyAttribute;
 
 #endregion
 

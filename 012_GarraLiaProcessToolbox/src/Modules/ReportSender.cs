@@ -12,7 +12,7 @@ using GarraLia.ServiceCommon.Reports;
 using GarraLia.ServiceCommon.Services;
 using GarraLia.ServiceCommon.SystemIO;
 using GarraLia.RemotingSharedLib.Business;
-using ResolveInfo = Unity.Attributes.DependencyAttribute;
+using ResolveInfo = Unity.DependencyAttribute;
 
 #endregion
 

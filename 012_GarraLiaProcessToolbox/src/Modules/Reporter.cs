@@ -1,8 +1,8 @@
 using System.Collections.Generic;
-using GarroTia.RemotingSharedLib.Business;
-using GarroTia.RemotingSharedLib.Business.Communication;
-using GarroTia.RemotingSharedLib.Business.SaveSetContent;
-using Microsoft.Practices.Unity;
+using GarraLia.RemotingSharedLib.Business;
+using GarraLia.RemotingSharedLib.Business.Communication;
+using GarraLia.RemotingSharedLib.Business.SaveSetContent;
+using Unity;
 using GarraLia.ProcessToolbox.Interfaces;
 using GarraLia.ProcessToolbox.WorkItems;
 using GarraLia.ServiceCommon.Repositories;

@@ -15,7 +15,7 @@ using GarraLia.ServiceCommon.SystemIO;
 using GarraLia.ServiceCommon.VDS;
 using GarraLia.Utils.Extensions.Collections;
 using GarraLia.Utils.Extensions.Core;
-using Unity.Attributes;
+using Unity;
 using NLog;
 using GarraLia.RemotingSharedLib;
 using GarraLia.RemotingSharedLib.Business.Preferences;

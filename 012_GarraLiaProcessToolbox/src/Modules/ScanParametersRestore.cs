@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using GarroTia.RemotingSharedLib.Business.SaveSetContent;
+using GarraLia.RemotingSharedLib.Business.SaveSetContent;
 
 namespace GarraLia.ProcessToolbox.Modules
 {

@@ -2,7 +2,7 @@ using GarraLia.ProcessToolbox.Interfaces;
 using GarraLia.ServiceCommon.Business.Preferences;
 using GarraLia.ServiceCommon.Protocols;
 using GarraLia.Utils.Extensions.Core;
-using Unity.Attributes;
+using Unity;
 using NLog;
 
 namespace GarraLia.ProcessToolbox.Modules

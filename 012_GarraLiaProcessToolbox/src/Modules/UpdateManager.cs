@@ -15,7 +15,7 @@ using GarraLia.ServiceCommon.Information;
 using GarraLia.ServiceCommon.Protocols;
 using GarraLia.ServiceCommon.Services;
 using GarraLia.Utils.Threading;
-using Unity.Attributes;
+using Unity;
 
 namespace GarraLia.ProcessToolbox.Modules
 {

@@ -15,7 +15,6 @@ using GarraLia.ServiceCommon.SystemIO;
 using GarraLia.ProcessToolbox.Interfaces;
 using GarraLia.Utils.Extensions.Core;
 using Unity;
-using Unity.Attributes;
 
 namespace GarraLia.ProcessToolbox.Modules
 {

@@ -1,4 +1,4 @@
-using GarroTia.RemotingSharedLib.Business;
+using GarraLia.RemotingSharedLib.Business;
 using GarraLia.ServiceCommon.SystemIO;
 
 namespace GarraLia.ProcessToolbox.WorkItems

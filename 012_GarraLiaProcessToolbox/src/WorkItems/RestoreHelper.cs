@@ -12,7 +12,7 @@ using System.Collections.Generic;
 using System.Linq;
 using GarraLia.ProcessToolbox.Modules;
 using GarraLia.ServiceCommon.Helpers;
-using Unity.Attributes;
+using Unity;
 using NLog;
 using OperatingSystem = GarraLia.ServiceCommon.Information.OperatingSystem;
 

@@ -8,7 +8,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
-using Unity.Attributes;
+using Unity;
 
 namespace GarraLia.ProcessToolbox.WorkItems
 {

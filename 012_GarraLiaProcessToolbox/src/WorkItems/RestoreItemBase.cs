@@ -9,7 +9,7 @@ using System.IO;
 using System.Security.Cryptography;
 using GarraLia.ProcessToolbox.Interfaces;
 using NLog;
-using Unity.Attributes;
+using Unity;
 
 namespace GarraLia.ProcessToolbox.WorkItems
 {

@@ -9,7 +9,7 @@ using System.IO;
 using System.Linq;
 using System.Security.AccessControl;
 using System.Security.Cryptography;
-using Unity.Attributes;
+using Unity;
 
 namespace GarraLia.ProcessToolbox.WorkItems
 {

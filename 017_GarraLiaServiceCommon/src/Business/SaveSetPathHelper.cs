@@ -1,7 +1,7 @@
 using GarraLia.ServiceCommon.SystemIO;
 using System.Globalization;
 using System.IO;
-using Unity.Attributes;
+using Unity;
 
 namespace GarraLia.ServiceCommon.Business
 {

@@ -1,5 +1,5 @@
-using GarroTia.RemotingSharedLib;
-using GarroTia.RemotingSharedLib.Business;
+using GarraLia.RemotingSharedLib;
+using GarraLia.RemotingSharedLib.Business;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using System;

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using GarroTia.RemotingSharedLib.Business.SaveSetContent;
+using GarraLia.RemotingSharedLib.Business.SaveSetContent;
 using System;
 using System.ComponentModel;
 using System.Data;

@@ -2,7 +2,7 @@ using System.IO;
 using System.Xml;
 using System.Xml.Linq;
 
-namespace GarroTia.Utils.Extensions.Xml
+namespace GarraLia.Utils.Extensions.Xml
 {
   public static class XmlExtensions
   {

@@ -1,5 +1,4 @@
 using System;
-using System.Data.SQLite;
 using System.Linq;
 using Dapper;
 using GarraLia.DataAccess.FileSystem;

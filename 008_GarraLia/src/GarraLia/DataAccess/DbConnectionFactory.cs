@@ -1,6 +1,6 @@
 using System.Collections.Concurrent;
 using System.Data;
-using System.Data.SQLite;
+using Mono.Data.Sqlite;
 using System.IO;
 using System.Reflection;
 using System.Threading;
@@ -38,7 +38,7 @@ namespace GarraLia.DataAccess
             // on for 60 seconds.
             if (!_threadConnection.IsValueCreated)
             {
-                var connection = new SQLiteConnection($"Data Source={_filename};" +
+                var connection = new SqliteConnection($"Data Source={_filename};" +
                                                       "Cache Size=10240 ; " +
                                                       "BusyTimeout=60000;");
                 _threadConnection.Value = connection;
@@ -93,7 +93,7 @@ namespace GarraLia.DataAccess
         {
             // CreateFile overwrites any existing file with an empty one. If the named resource is
             // not found, the database is left empty with no schema.
-            SQLiteConnection.CreateFile(_filename);
+            SqliteConnection.CreateFile(_filename);
             var ressource = $"GarraLia.DataAccess.Schema.SQLite.{schemaName}";
             using (var s = Assembly.GetExecutingAssembly().GetManifestResourceStream(ressource))
             {

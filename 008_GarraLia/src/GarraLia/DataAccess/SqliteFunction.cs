@@ -1,5 +1,5 @@
 using System.IO;
-using System.Data.SQLite;
+using Mono.Data.Sqlite;
 using GarraLia.RemotingSharedLib.Business.SaveSetContent;
 
 namespace GarraLia.DataAccess
@@ -8,28 +8,28 @@ namespace GarraLia.DataAccess
     /// Exposes a one-argument scalar SQL function. The argument is turned into a string, so a NULL
     /// column value throws a NullReferenceException before SqlFunctions is reached.
     /// </summary>
-    [SQLiteFunction(Name = "IsWarningState", Arguments = 1, FuncType = FunctionType.Scalar)]
-    public class SQLiteIsWarningState : SQLiteFunction
+    [SqliteFunction(Name = "IsWarningState", Arguments = 1, FuncType = FunctionType.Scalar)]
+    public class SQLiteIsWarningState : SqliteFunction
     {
         public override object Invoke(object[] args) =>
             SqlFunctions.IsWarningState(args[0].ToString());
     }
-    [SQLiteFunction(Name = "IsErrorState", Arguments = 1, FuncType = FunctionType.Scalar)]
-    public class SQLiteIsErrorState : SQLiteFunction
+    [SqliteFunction(Name = "IsErrorState", Arguments = 1, FuncType = FunctionType.Scalar)]
+    public class SQLiteIsErrorState : SqliteFunction
     {
         public override object Invoke(object[] args) =>
             SqlFunctions.IsErrorState(args[0].ToString());
     }
 
-    [SQLiteFunction(Name = "IsRemovedState", Arguments = 1, FuncType = FunctionType.Scalar)]
-    public class SQLiteIsRemovedState : SQLiteFunction
+    [SqliteFunction(Name = "IsRemovedState", Arguments = 1, FuncType = FunctionType.Scalar)]
+    public class SQLiteIsRemovedState : SqliteFunction
     {
         public override object Invoke(object[] args) =>
             SqlFunctions.IsRemovedState(args[0].ToString());
     }
 
-    [SQLiteFunction(Name = "GetFileExtension", Arguments = 1, FuncType = FunctionType.Scalar)]
-    public class SQLiteGetFileExtension : SQLiteFunction
+    [SqliteFunction(Name = "GetFileExtension", Arguments = 1, FuncType = FunctionType.Scalar)]
+    public class SQLiteGetFileExtension : SqliteFunction
     {
         public override object Invoke(object[] args) =>
             SqlFunctions.GetFileExtension(args[0].ToString());

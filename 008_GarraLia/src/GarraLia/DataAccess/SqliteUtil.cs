@@ -1,5 +1,5 @@
 using System.Data;
-using System.Data.SQLite;
+using Mono.Data.Sqlite;
 using System.Linq;
 using Dapper;
 
@@ -15,10 +15,10 @@ namespace GarraLia.DataAccess {
         /// </summary>
         static SQLiteUtil()
         {
-            SQLiteFunction.RegisterFunction(typeof(SQLiteIsWarningState));
-            SQLiteFunction.RegisterFunction(typeof(SQLiteIsErrorState));
-            SQLiteFunction.RegisterFunction(typeof(SQLiteIsRemovedState));
-            SQLiteFunction.RegisterFunction(typeof(SQLiteGetFileExtension));
+            SqliteFunction.RegisterFunction(typeof(SQLiteIsWarningState));
+            SqliteFunction.RegisterFunction(typeof(SQLiteIsErrorState));
+            SqliteFunction.RegisterFunction(typeof(SQLiteIsRemovedState));
+            SqliteFunction.RegisterFunction(typeof(SQLiteGetFileExtension));
         }
 
         /// <summary>
@@ -29,7 +29,7 @@ namespace GarraLia.DataAccess {
         {
             // The connection is disposed when the using block ends, whether or not VacuumDatabase
             // closed it.
-            using (var connection = new SQLiteConnection($"Data Source={dbFileName}"))
+            using (var connection = new SqliteConnection($"Data Source={dbFileName}"))
             {
                 VacuumDatabase(connection);
             }
@@ -39,7 +39,7 @@ namespace GarraLia.DataAccess {
         /// Vacuum database, create a new file with all pending transaction
         /// </summary>
         /// <param name="connection">Database connection</param>
-        public static void VacuumDatabase(IDbConnection connection)
+        public static void VacuumDatabase(this IDbConnection connection)
         {
             // A connection that arrives closed is opened only for the VACUUM and then closed
             // again. An already open connection is left open.
@@ -59,7 +59,7 @@ namespace GarraLia.DataAccess {
         /// Check table integrity.
         /// </summary>
         /// <param name="connection">Database connection</param>
-        public static bool CheckIntegrity(IDbConnection connection)
+        public static bool CheckIntegrity(this IDbConnection connection)
         {
             var s = "";
             if (connection.State != ConnectionState.Open)
@@ -82,7 +82,7 @@ namespace GarraLia.DataAccess {
         /// </summary>
         /// <param name="connection">Database connection</param>
         /// <returns>Database version</returns>
-        public static long GetUserVersion(IDbConnection connection)
+        public static long GetUserVersion(this IDbConnection connection)
         {
             // user_version is 0 on a new database, which makes it a starting point for schema
             // versioning.

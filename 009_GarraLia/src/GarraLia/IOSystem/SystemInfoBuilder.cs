@@ -9,11 +9,9 @@ using System.Runtime.InteropServices;
 using GarraLia.ServiceCommon.DTO;
 using GarraLia.ServiceCommon.Information;
 using GarraLia.ServiceCommon.SystemIO;
-using FileAttributes=GarraLia.ServiceCommon.SystemIO.FileAttributes;
 using GarraLia.ServiceCommon;
-using Unity.Attributes;
+using Unity;
 using Win32DriveInfo = System.IO.DriveInfo;
-using DriveType = GarraLia.ServiceCommon.SystemIO.DriveType;
 using OperatingSystem = GarraLia.ServiceCommon.Information.OperatingSystem;
 using Microsoft.Win32;
 

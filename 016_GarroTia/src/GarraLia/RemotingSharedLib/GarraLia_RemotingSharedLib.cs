@@ -1,11 +1,9 @@
 using GarraLia.RemotingSharedLib.Business.Communication;
 using GarraLia.RemotingSharedLib.Remoting;
-using GarraLia.RemotingSharedLib.Remoting.Task;
 using GarraLia.RemotingSharedLib.Utils;
 using System;
 using System.Linq;
 using System.Runtime;
-using GarraLia.Localization.Properties;
 using GarraLia.RemotingSharedLib.Business.Preferences;
 using GarraLia.RemotingSharedLib.Business;
 using GarraLia.RemotingSharedLib.Business.UserContent;
@@ -71,7 +69,26 @@ namespace GarraLia.RemotingSharedLib
         /// <summary>
         /// Indicates that the Offline Backup Saveset Status has been modified and its modification is read only by the client
         /// </summary>
-        UpdateSaveSetStatus
+        UpdateSaveSetStatus,
+        ERROR = 10,
+        EndOfSuspend = 11,
+        Error = ERROR,
+        Fatal = 12,
+        MoveToGarraLiaService = 13,
+        RestrictedPolicyChanged = 14,
+        SaveSetObsolete = 15,
+        SaveSetSuspended = 16,
+        ServiceError = 17,
+        ShutdownComputerRequest = 18,
+        UnauthorizedRestricted = 19,
+        Updated = 20,
+        WARNING = 21,
+        Warning = WARNING,
+        IsOnBattery = DontStartTaskWhileOnBattery,
+        LaptopOnBattery = DontStartTaskWhileOnBattery,
+        Maintenance = MaintenanceMode,
+        SaveSetStatusUpdated = UpdateSaveSetStatus,
+        ShutdownComputer = ShutdownComputerRequest,
     }
     /// <summary>
     /// Handle how the message box must appear to the user
@@ -91,7 +108,10 @@ namespace GarraLia.RemotingSharedLib
     public enum ProgressState
     {
         Running,
-        End
+        End,
+        ENDED = End,
+        LastEventToTriggered = End,
+        NoEvent = 2,
     }
     /// <summary>
     /// Handle how to react when the window is closing
@@ -102,7 +122,12 @@ namespace GarraLia.RemotingSharedLib
         Close,
         Hide,
         Minimize,
-        Show
+        Show,
+        HideOnly = 4,
+        Kill = 5,
+        Normal = 6,
+        Shutdown = 7,
+        CancelShutdown = 8,
     }
     /// <summary>
     /// Handle how to display the progression

@@ -2,7 +2,6 @@ using System.IO;
 using Unity;
 using GarraLia.ServiceCommon.Repositories;
 using GarraLia.ServiceCommon.Services;
-using Unity.Attributes;
 using GarraLia.RemotingSharedLib.Unity;
 using GarraLia.ServiceCommon.DTO;
 using GarraLia.ServiceCommon.SystemIO;

@@ -9,7 +9,6 @@ using GarraLia.ServiceCommon;
 using GarraLia.ServiceCommon.Business;
 using GarraLia.ServiceCommon.Business.Preferences;
 using Unity;
-using Unity.Attributes;
 
 namespace GarraLia.Communication.Interceptors
 {

@@ -6,7 +6,7 @@ using GarraLia.RemotingSharedLib.Business.Exceptions;
 using GarraLia.RemotingSharedLib.Exceptions;
 using GarraLia.ServiceCommon.Services;
 using GarraLia.Localization;
-using Unity.Attributes;
+using Unity;
 
 namespace GarraLia.Communication.Interceptors
 {

@@ -7,9 +7,7 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using GarraLia.Utils.Extensions.Core;
-using GarraLia.Utils.Extensions.Linq;
 using Unity;
-using Unity.Attributes;
 
 using IPreferencesManager = GarraLia.ServiceCommon.Business.Preferences.IPreferencesManager;
 

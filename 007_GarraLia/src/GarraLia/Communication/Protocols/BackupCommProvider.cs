@@ -5,7 +5,6 @@ using NLog;
 using GarraLia.RemotingSharedLib;
 using GarraLia.RemotingSharedLib.Business;
 using GarraLia.RemotingSharedLib.Business.Communication;
-using GarraLia.RemotingSharedLib.Business.Errors;
 using GarraLia.ServiceCommon.Business;
 using GarraLia.ServiceCommon.DTO;
 using GarraLia.ServiceCommon.Information;
@@ -13,7 +12,6 @@ using GarraLia.ServiceCommon.Protocols;
 using GarraLia.ServiceCommon.Reports;
 using GarraLia.ServiceCommon.Services;
 using GarraLia.Utils;
-using GarraLia.Utils.Stream;
 using Unity;
 
 namespace GarraLia.Communication.Protocols

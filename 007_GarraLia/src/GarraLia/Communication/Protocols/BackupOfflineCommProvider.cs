@@ -12,6 +12,7 @@ using GarraLia.RemotingSharedLib.Business;
 using GarraLia.Utils.Extensions.Collections;
 using GarraLia.Utils.Extensions.Core;
 using GarraLia.ServiceCommon;
+using GarraLia.ServiceCommon.Business;
 using GarraLia.ServiceCommon.DTO;
 using GarraLia.ServiceCommon.Protocols;
 using GarraLia.ServiceCommon.Reports;

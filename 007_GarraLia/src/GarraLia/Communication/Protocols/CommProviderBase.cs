@@ -14,7 +14,6 @@ using GarraLia.RemotingSharedLib.Business.Communication;
 using GarraLia.ServiceCommon.Business;
 using GarraLia.ServiceCommon.Business.Preferences;
 using GarraLia.ServiceCommon.Protocols;
-using GarraLia.ServiceCommon.Protocols.Parameters;
 using GarraLia.ServiceCommon.Reports;
 using GarraLia.ServiceCommon.Services;
 using GarraLia.ServiceCommon.SystemIO;

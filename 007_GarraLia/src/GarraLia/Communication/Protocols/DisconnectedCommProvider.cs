@@ -8,7 +8,6 @@ using GarraLia.RemotingSharedLib.Business.SaveSetContent;
 using GarraLia.RemotingSharedLib.Service;
 using GarraLia.ServiceCommon;
 using GarraLia.ServiceCommon.Business;
-using GarraLia.ServiceCommon.Communication;
 using GarraLia.ServiceCommon.DTO;
 using GarraLia.ServiceCommon.Exceptions;
 using GarraLia.ServiceCommon.Protocols;

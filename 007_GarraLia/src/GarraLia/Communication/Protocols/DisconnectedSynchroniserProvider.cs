@@ -390,7 +390,7 @@ namespace GarraLia.Communication.Protocols
                                         dbStream.Position = 0;
                                         compressedSnapshot = Filesystem.CreateZipStream(dbStream, newSnapshotVersion, Filesystem.Path.TempFolder, Filesystem.File.GetLastWriteTimeUtc(dbPathTemp));
                                 }
-                                dtoStream = GetStreamReaderFromJson(endReportStat);
+                                dtoStream = CommProviderBase.GetStreamReaderFromJson(endReportStat);
                         }
 
                         return newSnapshotVersion;

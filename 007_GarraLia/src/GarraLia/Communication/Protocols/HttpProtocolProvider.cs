@@ -31,7 +31,6 @@ using GarraLia.ServiceCommon.Utils;
 using GarraLia.Utils;
 using GarraLia.Utils.Extensions.Core;
 using Unity;
-using Unity.Attributes;
 
 namespace GarraLia.Communication.Protocols
 {
@@ -1466,7 +1465,7 @@ namespace GarraLia.Communication.Protocols
                     BeginTime = r.StartDateUtc.Ticks,
                     EndTime = r.FinishDateUtc?.Ticks ?? r.StartDateUtc.Ticks,
                     UUID = r.ReportId,
-                    BackupMethod = r.Method,
+                    BackupMethod = (BackupMethod)r.Method,
                     AppVersion = r.Version ?? "",
                     SaveSetId = savesetId,
                     Result = r.ReportResultType,

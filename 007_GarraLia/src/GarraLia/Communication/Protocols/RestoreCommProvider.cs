@@ -18,7 +18,7 @@ namespace GarraLia.Communication.Protocols
 	public class RestoreCommProvider : CommProviderBase, IRestoreCommProvider
 	{
 		public RestoreCommProvider(string restoreName, IHttpProtocolProvider protocolProvider, long savesetId, IUnityContainer container)
-            : base(restoreName, savesetId, protocolProvider, container) {
+            : base(restoreName, savesetId, protocolProvider, container, false) {
 				_logger = LogManager.GetCurrentClassLogger();
 		}
 

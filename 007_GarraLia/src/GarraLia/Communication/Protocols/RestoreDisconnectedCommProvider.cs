@@ -3,7 +3,6 @@ using GarraLia.Communication.BackupLocal;
 using GarraLia.RemotingSharedLib;
 using GarraLia.RemotingSharedLib.Business;
 using GarraLia.RemotingSharedLib.Business.Communication;
-using GarraLia.RemotingSharedLib.SaveSetContent;
 using GarraLia.ServiceCommon.DTO;
 using GarraLia.ServiceCommon.Protocols;
 using GarraLia.ServiceCommon.Repositories;
@@ -22,7 +21,7 @@ namespace GarraLia.Communication.Protocols
     public class RestoreDisconnectedCommProvider : DisconnectedCommProvider, IRestoreCommProvider
     {
         public RestoreDisconnectedCommProvider(SaveSetElement savesetElement, IUnityContainer container, string path)
-            : base(savesetElement, container, path) {
+            : base(savesetElement, container, path, false, false) {
             _logger = LogManager.GetCurrentClassLogger();
             _blockRepoPath = Filesystem.Path.Combine(Filesystem.Path.TempFolder, "content");
             _blockContentFinder = new ContentFinder(Filesystem, BlockPath, CipherVersion);

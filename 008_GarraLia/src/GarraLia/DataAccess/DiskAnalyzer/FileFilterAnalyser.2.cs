@@ -1,9 +1,6 @@
 using System;
 using System.Dynamic;
 using GarraLia.RemotingSharedLib.Business.SaveSetContent;
-using GarraLia.ServiceCommon.StorageManager.DiskScan;
-using GarraLia.Utils;
-using NLog;
 
 namespace GarraLia.DataAccess.DiskAnalyzer
 {

@@ -6,10 +6,9 @@ using System.Linq;
 namespace GarraLia.DataAccess.DiskAnalyzer
 {
     using RemotingSharedLib.Business.SaveSetContent;
-    using RemotingSharedLib.Data;
     using Utils.Extensions.Core;
 
-    internal class FileFilterAnalyser
+    internal partial class FileFilterAnalyser
     {
         /// <summary>
         /// Installs on dfilter a predicate matching filter.Operator exactly (case-sensitive

@@ -2,7 +2,7 @@ using System;
 using System.Dynamic;
 namespace GarraLia.DataAccess.DiskAnalyzer
 {
-    class FileFilterAnalyser
+    partial class FileFilterAnalyser
     {
         private dynamic OrFilters<T>(dynamic lhs, dynamic rhs)
         {

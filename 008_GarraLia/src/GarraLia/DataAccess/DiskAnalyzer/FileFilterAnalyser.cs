@@ -3,7 +3,7 @@ namespace GarraLia.DataAccess.DiskAnalyzer
     /// <summary>
     /// Internal by default: visible only inside this assembly; holds no state.
     /// </summary>
-    class FileFilterAnalyser
+    partial class FileFilterAnalyser
     {
         public FileFilterAnalyser()
         {

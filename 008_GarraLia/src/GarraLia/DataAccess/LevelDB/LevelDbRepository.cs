@@ -8,6 +8,9 @@ namespace GarraLia.DataAccess.LevelDB
     {
         static LevelDbRepository()
         {
+            // Off Windows there is no kernel32: the LevelDB binding loads the system libleveldb
+            // itself (Mono dllmap), so nothing is preloaded.
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT) return;
             // Picks the native library folder by pointer size: 8 bytes means a 64-bit process, so
             // the x64 copy is loaded.
             var dll = Path.Combine((IntPtr.Size == 8) ? "x64" : "x86", "leveldb.dll");

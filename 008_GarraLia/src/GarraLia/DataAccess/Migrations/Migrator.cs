@@ -1,9 +1,9 @@
+using System;
 using System.Reflection;
-using FluentMigrator;
 using FluentMigrator.Runner;
-using FluentMigrator.Runner.Announcers;
 using FluentMigrator.Runner.Initialization;
 using FluentMigrator.Runner.Processors;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace GarraLia.DataAccess.Migrations
 {
@@ -24,28 +24,23 @@ namespace GarraLia.DataAccess.Migrations
 
         public bool Migrate()
         {
-            // Timeout 0 places no command timeout on migration statements.
-            var options = new MigrationOptions { PreviewOnly = false, Timeout = 0 };
-
-            var factory = new MigrationProcessorFactoryProvider().GetFactory("sqlite");
-
             var assembly = Assembly.GetExecutingAssembly();
 
-            // The writer discards all output, so ShowSql produces no visible log.
-            var announcer = new TextWriterAnnouncer(s=>{})
+            // No logger is added, so the runner's output (SQL included) is discarded. The SQLite
+            // processor finds the ADO.NET provider itself (Mono.Data.Sqlite under Mono).
+            using (var services = new ServiceCollection()
+                       .AddFluentMigratorCore()
+                       .ConfigureRunner(rb => rb
+                           .AddSQLite()
+                           .WithGlobalConnectionString(_connectionString)
+                           .ScanIn(assembly).For.Migrations())
+                       .Configure<TypeFilterOptions>(o => o.Namespace = _nameSpace)
+                       // Timeout 0 places no command timeout on migration statements.
+                       .Configure<ProcessorOptions>(o => { o.PreviewOnly = false; o.Timeout = TimeSpan.Zero; })
+                       .BuildServiceProvider(false))
+            using (var scope = services.CreateScope())
             {
-                ShowElapsedTime = false,
-                ShowSql = true
-            };
-
-            var context = new RunnerContext(announcer)
-            {
-                Namespace = _nameSpace
-            };
-
-            using (var processor = factory.Create(_connectionString, announcer, options))
-            {
-                var runner = new MigrationRunner(assembly, context, processor);
+                var runner = (MigrationRunner)scope.ServiceProvider.GetRequiredService<IMigrationRunner>();
                 var runMigration=false;
                 // One unapplied migration is enough: MigrateUp then applies every pending one and
                 // the loop stops.
@@ -62,12 +57,6 @@ namespace GarraLia.DataAccess.Migrations
                 // True only when at least one migration ran.
                 return runMigration;
             }
-        }
-        private class MigrationOptions : IMigrationProcessorOptions
-        {
-            public bool PreviewOnly { get; set; }
-            public int Timeout { get; set; }
-            public string ProviderSwitches { get; set; }
         }
     }
 }

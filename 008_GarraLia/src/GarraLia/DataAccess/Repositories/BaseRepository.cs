@@ -1,6 +1,6 @@
 using System.Data;
 using GarraLia.ServiceCommon.Repositories;
-using Unity.Attributes;
+using Unity;
 using GarraLia.ServiceCommon.SystemIO;
 using GarraLia.ServiceCommon;
 

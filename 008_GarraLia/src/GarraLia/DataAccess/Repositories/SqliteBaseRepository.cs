@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Data.SQLite;
+using Mono.Data.Sqlite;
 using System.Threading;
 using NLog;
 using GarraLia.DataAccess.Migrations;
@@ -80,7 +80,7 @@ namespace GarraLia.DataAccess.Repositories
                     if (!_readOnly)
                         MigrateDatabase();
 
-                    session = new SQLiteConnection(string.Format(_readOnly?ReadOnlyString:ReadWriteString, _databasePath));
+                    session = new SqliteConnection(string.Format(_readOnly?ReadOnlyString:ReadWriteString, _databasePath));
                     session.Open();
                     _sessionHolder.Value = session;
                     _openSessions.Add(session);

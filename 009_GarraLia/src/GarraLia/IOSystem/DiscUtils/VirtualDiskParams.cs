@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Unity;
-using Unity.Attributes;
 using NLog;
 using GarraLia.RemotingSharedLib.Business.SaveSetContent;
 using GarraLia.ServiceCommon.Protocols;

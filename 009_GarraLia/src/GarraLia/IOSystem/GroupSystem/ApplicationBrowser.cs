@@ -14,7 +14,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using Unity.Attributes;
+using Unity;
 
 namespace GarraLia.IOSystem.GroupSystem
 {
@@ -118,6 +118,15 @@ namespace GarraLia.IOSystem.GroupSystem
             }
 
             return items;
+        }
+
+        /// <summary>
+        /// Application groups carry their files in each GroupItem's Selection, so there is no file
+        /// listing of their own.
+        /// </summary>
+        public List<FileItem> GetGroupFileItems(int timeout)
+        {
+            return new List<FileItem>();
         }
 
         /// <summary>

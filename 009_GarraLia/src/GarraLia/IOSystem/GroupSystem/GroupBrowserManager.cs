@@ -8,7 +8,6 @@ using GarraLia.RemotingSharedLib.Service;
 using GarraLia.ServiceCommon.SystemIO;
 using GarraLia.Utils.Extensions.Core;
 using Unity;
-using Unity.Interception.Utilities;
 
 
 namespace GarraLia.IOSystem.GroupSystem

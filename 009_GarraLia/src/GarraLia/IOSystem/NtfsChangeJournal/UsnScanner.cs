@@ -4,8 +4,7 @@ using System.IO;
 using System.Linq;
 using GarraLia.ServiceCommon.SystemIO;
 using GarraLia.Utils.Extensions.Core;
-using Unity.Attributes;
-using Unity.Interception.Utilities;
+using Unity;
 using static GarraLia.IOSystem.NtfsChangeJournal.Win32Api;
 
 namespace GarraLia.IOSystem.NtfsChangeJournal {

@@ -6,7 +6,6 @@ using System.Threading;
 using Microsoft.Win32;
 using NLog;
 using Unity;
-using Unity.Attributes;
 using GarraLia.ServiceCommon;
 
 namespace GarraLia.IOSystem.Services

@@ -9,7 +9,6 @@ namespace GarraLia.IOSystem.ShadowCopy
 
     using GarraLia.RemotingSharedLib;
     using GarraLia.RemotingSharedLib.Business.IOSystem;
-    using GarraLia.RemotingSharedLib.Models;
     using GarraLia.RemotingSharedLib.Service;
     using GarraLia.ServiceCommon.SystemIO;
     using GarraLia.Utils.Threading;

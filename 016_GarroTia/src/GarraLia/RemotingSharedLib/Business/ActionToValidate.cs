@@ -7,6 +7,10 @@ namespace GarraLia.RemotingSharedLib.Business
     public enum ActionToValidate
     {
         BackupAfterConnectionLost,
-        AcceptWarningOfflineBackup
+        AcceptWarningOfflineBackup,
+        Backup = 2,
+        BackupOfflineFinishedWithWarning = 3,
+        BeginBackup = 4,
+        ExecuteOfflineBackup = 5,
     }
 }

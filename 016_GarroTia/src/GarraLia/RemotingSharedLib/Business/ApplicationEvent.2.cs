@@ -26,7 +26,17 @@ namespace GarraLia.RemotingSharedLib.Business
         [EnumMember(Value = "ErrorWithoutSnapshot")]
         ErrorWithoutSnapshot,
         [EnumMember(Value = "MaintenanceMode")]
-        MaintenanceMode
+        MaintenanceMode,
+        Alert = 9,
+        Cancelled = 10,
+        Critical = 11,
+        Empty = 12,
+        Failure = 13,
+        Info = 14,
+        Notification = 15,
+        Paused = 16,
+        Question = 17,
+        ServiceUnavailable = 18,
     }
     /// <summary>
     /// The members up to DeleteSnapshot have no EnumMember and serialize by their member name or
@@ -68,6 +78,32 @@ namespace GarraLia.RemotingSharedLib.Business
         [EnumMember(Value = "ConsoleActionSynchroFailure")]
         ConsoleActionSynchroFailure,
         [EnumMember(Value = "ConsoleActionChangeWorkSpace")]
-        ConsoleActionChangeWorkSpace
+        ConsoleActionChangeWorkSpace,
+        AddSaveset = 23,
+        ConnectionStatus = 24,
+        ConsoleCommandAddSaveSet = 25,
+        ConsoleCommandConfig = 26,
+        ConsoleCommandDisableRestrictedAccess = 27,
+        ConsoleCommandEnableRestrictedAccess = 28,
+        ConsoleCommandRunBackup = 29,
+        ConsoleCommandSynchroConnect = 30,
+        ConsoleCommandSynchroDisconnect = 31,
+        ConsoleCommandSynchroFail = 32,
+        DeleteSaveSetEntries = 33,
+        EndOfBackup = 34,
+        ExportImport = 35,
+        Installation = 36,
+        Network = 37,
+        Restoration = 38,
+        RestoreConfiguration = 39,
+        SaveSetModified = 40,
+        SaveSetProperties = 41,
+        SaveSetRenamed = 42,
+        SaveSetSchedulerUpdated = 43,
+        SnapshotDeleted = 44,
+        Synchronization = 45,
+        SynchronizationOnline = 46,
+        UpdateInstall = 47,
+        WorkSpaceChanging = 48,
     }
 }

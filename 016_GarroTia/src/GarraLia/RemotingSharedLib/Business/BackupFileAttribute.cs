@@ -13,6 +13,9 @@ namespace GarraLia.RemotingSharedLib.Business
         VMDiskConfig = 2,
         VMDisk = 4,
         VMConfig = 8,
-        VMBios = 16
+        VMBios = 16,
+        DirectWrite = 32,
+        Ignore = 64,
+        Plain = 0,
     }
 }

@@ -18,7 +18,8 @@ namespace GarraLia.RemotingSharedLib.Business
         Unknown = 0,
         Linux,
         OSX,
-        Windows
+        Windows,
+        NotDefined = 4,
     }
 
     /// <summary>
@@ -78,7 +79,10 @@ namespace GarraLia.RemotingSharedLib.Business
         /// Admin gets the implicit value 1, after Restricted at 0.
         /// </summary>
         [XmlEnum("ADMIN")]
-        Admin
+        Admin,
+        Administrator = 2,
+        MainAccountManager = 3,
+        RestrictedAccess = 4,
     }
 
     /// <summary>
@@ -127,7 +131,38 @@ namespace GarraLia.RemotingSharedLib.Business
         /// <summary>
         /// None is 27, not 0, so a default(UserActionType) is SetEncryptionMode rather than None.
         /// </summary>
-        None = 27
+        None = 27,
+        AddSaveSet = 28,
+        Alert = 29,
+        ConfigureOptions = 30,
+        CreateSaveSet = 31,
+        DeleteSnapshot = 32,
+        FilterSub = 33,
+        ForceSaveSetBackup = 34,
+        History = 35,
+        LaunchOptions = 36,
+        ModeEncrypt = 37,
+        ModeEncryptReset = 38,
+        ModificationsApplied = 39,
+        ModifyBandwidthUsage = 40,
+        ModifyDestination = 41,
+        ModifyDisconnectedConfiguration = 42,
+        ModifyFileGroups = 43,
+        ModifyProxy = 44,
+        PauseTransfer = 45,
+        PlanifyBackup = 46,
+        ProtectionDataChanged = 47,
+        RemoveSaveSet = 48,
+        Restore = 49,
+        RestoreRulesRemoved = 50,
+        SaveSetBrowser = 51,
+        SaveSetDeleted = 52,
+        SaveSetModify = 53,
+        SaveSetProperties = 54,
+        SaveSetsPrioritiesChanged = 55,
+        StopTransfer = 56,
+        UnPauseTransfer = 57,
+        UpdateSaveSetFilters = 58,
     }
 
     public enum SaveSetStorageType
@@ -138,14 +173,26 @@ namespace GarraLia.RemotingSharedLib.Business
         [EnumMember(Value = "ONLINE")]
         Online = 0,
         [EnumMember(Value = "LOCAL")]
-        Local = 1
+        Local = 1,
+        Both = 2,
+        None = 3,
+        Other = 4,
+        Remote = 5,
     }
 
     public enum SynchronizationState
     {
         Synchronized = 0,
         NotSynchronized = 1,
-        Error = 2
+        Error = 2,
+        Copied = 3,
+        Done = 4,
+        IN_SYNC = 5,
+        Idle = 6,
+        InProgress = 7,
+        NeverSynchronized = 8,
+        None = 9,
+        Stopped = 10,
     }
 
     /// <summary>
@@ -169,7 +216,20 @@ namespace GarraLia.RemotingSharedLib.Business
         /// No member is 0, so default(SaveSetStatus) matches no named status.
         /// </summary>
         [EnumMember(Value = "SUSPENDED")]
-        Suspended = 4
+        Suspended = 4,
+        CompletedBackup = 5,
+        DISABLED = 6,
+        Deleting = 7,
+        Disabled = DISABLED,
+        Enabled = 8,
+        IDLE = 9,
+        None = 10,
+        Offline = 11,
+        Ok = 12,
+        Online = 13,
+        Running = 14,
+        Waiting = 15,
+        Initialized = 16,
     }
 
     /// <summary>
@@ -184,7 +244,13 @@ namespace GarraLia.RemotingSharedLib.Business
 
         AlwaysReplace,
 
-        NeverReplace
+        NeverReplace,
+        CreateAllLocations = 3,
+        Newer = 4,
+        Normal = 5,
+        Overwrite = 6,
+        RESTORE_WITH_DIRECTORIES = 7,
+        Skip = 8,
     }
 
     /// <summary>
@@ -197,14 +263,44 @@ namespace GarraLia.RemotingSharedLib.Business
         /// </summary>
         DEFAULT,
 
-        BMR
+        BMR,
+        AllDomain = 2,
+        Backup = 3,
+        Bmr = BMR,
+        File = 4,
+        FileLevel = 5,
+        FileSystem = 6,
+        GranularHyperV = 7,
+        Local = 8,
+        Mirror = 9,
+        MsExchange = 10,
+        Normal = 11,
+        Professional = 12,
+        Server = 13,
+        Shadow = 14,
+        Unknown = 15,
+        VirtualStandby = 16,
+        VmwareEsx = 17,
+        SyncOnly = 18,
     }
 
     public enum GroupApplicationType
     {
         RemoteSqlServer = 0,
         VMwareHypervisor = 1,
-        Standard = 2
+        Standard = 2,
+        Custom = 3,
+        CustomerApplication = 4,
+        Hypervisor = 5,
+        HypervisorApplication = 6,
+        Normal = 7,
+        OracleRman = 8,
+        Simple = 9,
+        System = 10,
+        Undefined = 11,
+        VMWareVM = 12,
+        VMware = 13,
+        VmProcess = 14,
     }
 
     [Serializable]
@@ -254,6 +350,7 @@ namespace GarraLia.RemotingSharedLib.Business
         Failure,
         [EnumMember(Value = "success")]
         Success,
+        InProgress = 2,
     }
 
     /// <summary>
@@ -265,7 +362,9 @@ namespace GarraLia.RemotingSharedLib.Business
         [EnumMember(Value = "auto")]
         Auto,
         [EnumMember(Value = "manual")]
-        Manual
+        Manual,
+        AUTO = Auto,
+        Silent = 2,
     }
 
     /// <summary>
@@ -280,7 +379,9 @@ namespace GarraLia.RemotingSharedLib.Business
         /// </summary>
         Manual = 0,
         OnComputerStart = 1,
-        Custom = 2
+        Custom = 2,
+        Cdp = 3,
+        Realtime = 4,
     }
 
     /// <summary>
@@ -300,10 +401,11 @@ namespace GarraLia.RemotingSharedLib.Business
         /// <summary>
         /// The comment that follows applies to Custom.
         /// </summary>
-        Custom = 8	/// affecté aux tâches dont la date de start n'est pas la première.
+        Custom = 8,/// affecté aux tâches dont la date de start n'est pas la première.
                     /// Exemple : création d'une tâche quotidienne démarrant le lundi mais non exécutée car l'utilisateur n'était pas connecté au prochaine backup, il faut alors 
                     /// remplacer la date de début par la date du prochain backup afin de synchroniser le rythme de la planification.
-                    
+        CDP = 9,
+        Realtime = 10,
     }
 
     /// <summary>
@@ -313,7 +415,8 @@ namespace GarraLia.RemotingSharedLib.Business
     public enum ScheduleTaskActions
     {
         Backup = 1,
-        Restore = 2
+        Restore = 2,
+        DoNotExecuteBackup = 3,
     }
 
     /// <summary>
@@ -337,7 +440,8 @@ namespace GarraLia.RemotingSharedLib.Business
         /// Continued is serialized as "continued".
         /// </summary>
         [EnumMember(Value = "continued")]
-        Continued   = 3
+        Continued   = 3,
+        AfterEveryBackup = 4,
     }
 
     /// <summary>
@@ -346,7 +450,9 @@ namespace GarraLia.RemotingSharedLib.Business
     public enum ScheduleTaskEditMode
     {
         Create,
-        Update
+        Update,
+        Add = 2,
+        Modify = 3,
     }
 
     /// <summary>
@@ -364,7 +470,15 @@ namespace GarraLia.RemotingSharedLib.Business
         AccessDeniedFolders = 4,
         AccessDeniedFiles = 5, 
         System = 6,
-        LargeFileCount = 7
+        LargeFileCount = 7,
+        FilesAccessDenied = 8,
+        FilesMultimedia = 9,
+        FilesMusic = 10,
+        FilesPathTooLong = 11,
+        FilesSize = 12,
+        FilesSystem = 13,
+        FilesTotalCount = 14,
+        FoldersAccessDenied = 15,
     }
 
     public enum FileAttributeType
@@ -391,7 +505,33 @@ namespace GarraLia.RemotingSharedLib.Business
         VirtualFile = 27,
 
         [EnumMember(Value = "VirtualDirectory")]
-        VirtualDirectory = 28
+        VirtualDirectory = 28,
+        AnyDirectory = 276,
+        AnyFile = 277,
+        AppDescendant = 278,
+        Application = 279,
+        ApplicationGroup = 280,
+        Archive = 281,
+        CustomApplication = 282,
+        CustomApplicationAttribute = 283,
+        Deep = 284,
+        Disk = 285,
+        EntireVolume = 286,
+        Folder = 287,
+        Hidden = 288,
+        Multiple = 289,
+        Protection = 290,
+        ReadOnly = 291,
+        Recursive = 292,
+        ReparsePoint = 293,
+        SPECIAL_FILE = 294,
+        SPECIAL_FOLDER = 295,
+        SnapshotFile = 296,
+        SnapshotFolder = 297,
+        SnapshotSource = 298,
+        SpecialFile = 299,
+        System = 300,
+        SystemState = 301,
     }
 
     /// <summary>
@@ -420,6 +560,20 @@ namespace GarraLia.RemotingSharedLib.Business
         /// </summary>
         [EnumMember(Value = "IsExist")]
         IsExist = 64,
+        Completed = 128,
+        Default = 256,
+        Deleted = 512,
+        Directory = 1024,
+        Fss = 2048,
+        Hidden = 4096,
+        IsFiltered = 8192,
+        IsInvalidPath = 16384,
+        NonExisting = 32768,
+        Nonexistent = 65536,
+        Normal = 131072,
+        PermissionDenied = 262144,
+        UnableToAccess = 524288,
+        Undefined = 1048576,
     }
 
     public enum RuleTarget
@@ -466,7 +620,29 @@ namespace GarraLia.RemotingSharedLib.Business
         /// <summary>
         /// A la suite d'un cancel ou d'une operation dans une etape précédente, l'on effectue un nettoyage.
         /// </summary>
-        Clean
+        Clean,
+        AuthentificationStep = 6,
+        Canceling = 7,
+        Canceling_task = 8,
+        Cancelling = 9,
+        CreateReport = 10,
+        EndBackup = 11,
+        Executing = 12,
+        File = 13,
+        None = 14,
+        Optimisation = 15,
+        PostTransfer = 16,
+        Preparing = 17,
+        ReportSynchro = 18,
+        Reporting = 19,
+        Restore = 20,
+        SaveReport = 21,
+        Scanning = 22,
+        SendResults = 23,
+        Sending = 24,
+        SendingSnapshot = 25,
+        Terminating = 26,
+        Transferring = 27,
     }
 
     [Serializable]
@@ -479,7 +655,8 @@ namespace GarraLia.RemotingSharedLib.Business
         Exclusion,
         UnSelection,
         [Obsolete]
-        Retention
+        Retention,
+        NotDeleted = 4,
     }
 
     [Serializable]
@@ -492,7 +669,13 @@ namespace GarraLia.RemotingSharedLib.Business
         Other = -1,
         Backup = 0,
         Restore = 1,
-        Sync = 2
+        Sync = 2,
+        NoCommand = 3,
+        None = 4,
+        RestoreCalculation = 5,
+        Save = 6,
+        Synchronization = 7,
+        Update = 8,
     }
 
     /// <summary>
@@ -648,6 +831,95 @@ namespace GarraLia.RemotingSharedLib.Business
         ActivationCorruptedDiskAlert, // Activation de l'alerte fichier corrompu
         ActivationRansomwareAlert, // Activation de l'alerte fichier ransonware
         ActivateAccount, // Employé a clicker sur le bouton activer le compte
+        ADPROFILEADD = 140,
+        ADPROFILESERVICECHANGE = 141,
+        AUTHENTICATION_KEY_RESETED = 142,
+        AddGroup = 143,
+        AddSchedule = 144,
+        Alerts = 145,
+        ApplyChanges = 146,
+        BACKUP_SELECTION = 147,
+        BackupListView = 148,
+        BrowseDisconnectedStoragePath = 149,
+        CONFIGURE_OPTIONS = 150,
+        CancelBackup = 151,
+        CancelChanges = 152,
+        ChangeBackupLocation = 153,
+        Cmd_RENAME_SAVESET = 154,
+        Connection = 155,
+        CustomApplications = 156,
+        DeleteGroup = 157,
+        DeleteSchedule = 158,
+        DiagnosticView = 159,
+        Disconnected = 160,
+        DisplayCompleted = 161,
+        DisplayNotDone = 162,
+        DisplayUncompleted = 163,
+        Execution = 164,
+        ExportConfig = 165,
+        FileGroups = 166,
+        FilterTransfersAll = 167,
+        GenerateReport = 168,
+        GoToWebSiteMenu = 169,
+        HelpMenu = 170,
+        ImportConfig = 171,
+        MassStorageFilter = 172,
+        ModifyProxy = 173,
+        ModifySchedule = 174,
+        MoveSaveSetUp = 175,
+        Ok = 176,
+        OpenHelpForgottenPassword = 177,
+        Performance = 178,
+        Profiles = 179,
+        Protection = 180,
+        ProxyCommand = 181,
+        Quit = 182,
+        Reconnect = 183,
+        ReportView = 184,
+        ResetFilters = 185,
+        ResetPassphrase = 186,
+        Restore = 187,
+        RestoreNow = 188,
+        RestoreSelectFiles = 189,
+        SAVESET_BROWSER = 190,
+        SaveSet = 191,
+        SaveSetBmr = 192,
+        Search = 193,
+        SendReport = 194,
+        ShowAccessMode = 195,
+        ShowDashboard = ShowDashBoard,
+        ShowLocalBackupReports = 196,
+        ShowLocalReports = 197,
+        ShowLocalRestoreReports = 198,
+        ShowLogFile = 199,
+        ShowOnlineReports = 200,
+        ShowReport = 201,
+        ShowSaveSetBrowser = 202,
+        ShowSelection = 203,
+        StartOfflineRestore = 204,
+        SystematicExtensions = 205,
+        TransferSpeedInterval = 206,
+        Transferts = 207,
+        UC_AutomaticAnalysisAlert = 208,
+        UC_ChangeTempFolderPath = 209,
+        UC_CorruptedDiskAlert = 210,
+        UC_EmailReport = 211,
+        UC_EmptySelectionAlert = 212,
+        UC_ExecuteBackupInForeground = 213,
+        UC_ExecuteBackupWhileOnBattery = 214,
+        UC_MinimizedOnLaunch = 215,
+        UC_RansomwareAlert = 216,
+        UC_RetentionAlert = 217,
+        UC_ShowSplash = 218,
+        UC_ShutdownComputer = 219,
+        UC_StorageGainAlert = 220,
+        UC_UseStandBy = 221,
+        UPDATE_COMPUTERLIST = 222,
+        UPDATE_PROTECTION = 223,
+        UPDATE_RESTRICTEDMODE = 224,
+        configuration_fileextensions_add = 225,
+        configuration_fileextensions_delete = 226,
+        configuration_fileextensions_modify = 227,
     }
 
     public enum SelectionItemState
@@ -662,6 +934,31 @@ namespace GarraLia.RemotingSharedLib.Business
         [EnumMember(Value = "Unselected")]
         Unselected = 2,
         [EnumMember(Value = "Partial")]
-        Partial = 3
+        Partial = 3,
+        All = 4,
+        Both = 5,
+        Checked = 6,
+        Deselected = 7,
+        Error = 8,
+        Exclude = 9,
+        Include = 10,
+        Included = 11,
+        Indeterminate = 12,
+        Inherited = 13,
+        MixedSelection = 14,
+        None = 15,
+        Normal = 16,
+        NotSelected = 17,
+        NotVerified = 18,
+        Optional = 19,
+        Outdated = 20,
+        ReadOnly = 21,
+        RemovedFromGroup = 22,
+        SELECTED = Selected,
+        Select = 23,
+        Unchanged = 24,
+        Unchecked = 25,
+        Undefined = 26,
+        Unknown = 27,
     }
 }

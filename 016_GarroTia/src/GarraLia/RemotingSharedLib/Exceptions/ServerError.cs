@@ -53,6 +53,10 @@ namespace GarraLia.RemotingSharedLib.Exceptions
         /// <summary>
         /// Unhandled runtime error.
         /// </summary>
-        UnhandledRuntime = 50007
+        UnhandledRuntime = 50007,
+        NotAllowedForAccount = 53702,
+        SaveSetParamExist = 53703,
+        DuplicatedName = DuplicateSaveset,
+        Maintenance = InMaintenance,
     }
 }

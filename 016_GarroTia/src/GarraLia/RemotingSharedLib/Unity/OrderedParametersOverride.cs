@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using global::Unity.Builder;
-using global::Unity.Injection;
-using global::Unity.Policy;
+using System.Reflection;
 using global::Unity.Resolution;
 
 namespace GarraLia.RemotingSharedLib.Unity
@@ -12,27 +10,32 @@ namespace GarraLia.RemotingSharedLib.Unity
     /// Gives values to dependencies in the order they are requested, whatever their type. The queue
     /// is used up as values are taken, so each instance supplies each value only once.
     /// </summary>
-    public class OrderedParametersOverride : ResolverOverride
+    public class OrderedParametersOverride : ResolverOverride, IEquatable<ParameterInfo>, IResolve
     {
-        private readonly Queue<InjectionParameterValue> parameterValues;
+        private readonly Queue<object> parameterValues;
 
         public OrderedParametersOverride(params object[] parameterValues)
+            : base(null)
         {
-            this.parameterValues = new Queue<InjectionParameterValue>();
+            this.parameterValues = new Queue<object>();
             foreach (object val in parameterValues)
             {
-                this.parameterValues.Enqueue(InjectionParameterValue.ToParameter(val));
+                this.parameterValues.Enqueue(val);
             }
         }
 
-        public override IDependencyResolverPolicy GetResolver(IBuilderContext context, Type dependencyType)
+        /// <summary>
+        /// After the values run out no parameter matches, so the container resolves the remaining
+        /// dependencies itself.
+        /// </summary>
+        public bool Equals(ParameterInfo other)
         {
-            // After the values run out, returning null lets the container resolve the remaining
-            // dependencies itself.
-            if (parameterValues.Count < 1)
-                return null;
+            return parameterValues.Count > 0;
+        }
 
-            return parameterValues.Dequeue().GetResolverPolicy(dependencyType);
+        public object Resolve<TContext>(ref TContext context) where TContext : IResolveContext
+        {
+            return parameterValues.Dequeue();
         }
     }
 }

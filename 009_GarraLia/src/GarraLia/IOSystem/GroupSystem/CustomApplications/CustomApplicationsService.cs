@@ -18,7 +18,6 @@ using Microsoft.SqlServer.Management.Smo;
 using Microsoft.SqlServer.Management.Common;
 using NLog;
 using Unity;
-using Unity.Attributes;
 
 namespace GarraLia.IOSystem.GroupSystem.CustomApplications
 {

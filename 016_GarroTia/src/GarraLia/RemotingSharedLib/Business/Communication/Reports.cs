@@ -15,7 +15,8 @@ namespace GarraLia.RemotingSharedLib.Business.Communication
         /// <summary>
         /// Backup effectué par le ServiceBackup (planifié ou alerte sélection)
         /// </summary>
-        Scheduled
+        Scheduled,
+        Normal = 2,
     }
 
     /// <summary>
@@ -27,7 +28,12 @@ namespace GarraLia.RemotingSharedLib.Business.Communication
         /// Matches the first two values of OperationType.
         /// </summary>
         Backup = 0,
-        Restore = 1
+        Restore = 1,
+        Automatic = 2,
+        BACKUP = Backup,
+        BackupReport = 3,
+        RESTORE = Restore,
+        Restoration = 4,
     }
 
     /// <summary>
@@ -230,7 +236,87 @@ namespace GarraLia.RemotingSharedLib.Business.Communication
         /// <summary>
         /// Erreur disque plein
         /// </summary>
-        DiskFull = 619
+        DiskFull = 619,
+        Aborted = 620,
+        AbortedByServer = 621,
+        AccountIsNotOk = 622,
+        AlreadyBackFiles = 623,
+        AuthenticationFailed = 624,
+        Backup = 625,
+        BackupIssuesDetected = 626,
+        BackupItemsError = 627,
+        BackupItemsWarning = 628,
+        BackupSuccessWithErrors = 629,
+        BackupSuccessWithWarnings = 630,
+        BackupWarningDetected = 631,
+        BadComputer = 632,
+        Cancelled = 633,
+        CannotOptimizeLocalStorage = 634,
+        CommunicationError = 635,
+        CommunicationLost = 636,
+        CommunicationLostError = 637,
+        ComputerVerificationError = 638,
+        ComputerVerificationException = 639,
+        ComputerVerificationFailure = 640,
+        ConnectionLost = 641,
+        CorruptedLocalStorage = 642,
+        CorruptedLocalStorageHash = 643,
+        Empty_snapshot_Succeeded = 644,
+        Failed = 645,
+        Failed_BackupLocalDrivePathNotFound = 646,
+        Failed_LocalSnapshotsDesynchronized = 647,
+        Failed_cancelled = 648,
+        Failed_communicationLost = 649,
+        Failed_networkUnavailable = 650,
+        Fatal = 651,
+        FatalError = 652,
+        FileCancel = 653,
+        FileError = 654,
+        FileErrorUnknown = 655,
+        FileRestoreCancel = 656,
+        FileRestoreError = 657,
+        FileRestoreErrorUnknown = 658,
+        Halted = 659,
+        HasWarning = 660,
+        IllegalPathException = 661,
+        IncompatibleVolumeTarget = 662,
+        Incomplete = 663,
+        InvalidTempFolderException = 664,
+        LoginFailed = 665,
+        NeedLocalBackupDrive = 666,
+        None = 667,
+        NotDefined = 668,
+        OfflineStorageLocationNotFound = 669,
+        OfflineStorageSnapshotsDesynchronized = 670,
+        PlanificationException = 671,
+        PlanificationFailed = 672,
+        PowerVerificationFailed = 673,
+        PowerVerificationFailure = 674,
+        RESULT_FINISHED = 675,
+        RESULT_TRANSFERT_COMPLETED = 676,
+        RESULT_TRANSFERT_COMPLETED_BUT_ERROR_DETECTED = 677,
+        RansomwareDetected = 678,
+        Restore = 679,
+        RestoreFatal = 680,
+        RestoreHalted = 681,
+        RestoreIssuesDetected = 682,
+        RestoreSuccessWithErrors = 683,
+        RestoreSuccessWithWarnings = 684,
+        RestoreWarningDetected = 685,
+        SavesetSuspended = 686,
+        ScheduleError = 687,
+        StorageSafeSetCorrupted = 688,
+        Succeeded = 689,
+        Success = 690,
+        Suspended = 691,
+        SuspendedAccount = 692,
+        SuspendedAccountException = 693,
+        SuspendedSaveSetException = 694,
+        SyncItemsError = 695,
+        SyncItemsWarning = 696,
+        Unkown = 697,
+        WarningFilesNotFound = 698,
+        WarningModificationDuringBackup = 699,
     }
 
     /// <summary>
@@ -260,7 +346,14 @@ namespace GarraLia.RemotingSharedLib.Business.Communication
         /// Rapport de restauration hors ligne
         /// </summary>
         [EnumMember(Value = "backupoffline")]
-        BackupOffline = 4
+        BackupOffline = 4,
+        BACKUP = Backup,
+        Disconnected = 5,
+        Local = 6,
+        RESTORE = 7,
+        Restore = RESTORE,
+        SynchroBackup = 8,
+        Synchronize = 9,
     }
 
     /// <summary>
@@ -283,6 +376,12 @@ namespace GarraLia.RemotingSharedLib.Business.Communication
         /// <summary>
         /// Mise à jour version majeure
         /// </summary>
-        Critical = 2
+        Critical = 2,
+        CONNECTION_ERROR = 3,
+        FORCE_WITH_CONFIRMATION = 4,
+        Mandatory = 5,
+        NONE = None,
+        SUGGEST = 6,
+        Version = 7,
     }
 }

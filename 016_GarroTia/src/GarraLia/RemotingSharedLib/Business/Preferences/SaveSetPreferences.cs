@@ -2,7 +2,6 @@ using System;
 using System.Xml.Serialization;
 using GarraLia.RemotingSharedLib.Business.Communication;
 using AttributeTargets = System.AttributeTargets;
-using GarraLia.RemotingSharedLib.Business.Communication.Interfaces;
 
 namespace GarraLia.RemotingSharedLib.Business.Preferences
 {

@@ -16,7 +16,7 @@ namespace GarraLia.RemotingSharedLib.Business.SaveSetContent
         /// <value>
         ///   <c>true</c> if the processing succeeded; otherwise, <c>false</c>.
         /// </value>
-        public static bool IsSucceeded(ReportResult reportResult)
+        public static bool IsSucceeded(this ReportResult reportResult)
         {
             // A result missing from all three ReportResult lists makes Succeeded, Warning and
             // Error all false, so a new enum value must be added to one of them.
@@ -30,7 +30,7 @@ namespace GarraLia.RemotingSharedLib.Business.SaveSetContent
         /// <value>
         ///   <c>true</c> if the processing warning; otherwise, <c>false</c>.
         /// </value>
-        public static bool IsWarning(ReportResult reportResult)
+        public static bool IsWarning(this ReportResult reportResult)
         {
             // Stops, lost connections, incomplete runs, setup problems and a full disk count as
             // warnings, not errors, so the run still shows as partly usable.
@@ -50,7 +50,7 @@ namespace GarraLia.RemotingSharedLib.Business.SaveSetContent
         /// <value>
         ///   <c>true</c> if the processing failed; otherwise, <c>false</c>.
         /// </value>
-        public static bool IsError(ReportResult reportResult)
+        public static bool IsError(this ReportResult reportResult)
         {
             // A lost connection is listed both as a warning and as an error; the two enum values
             // are distinct and must stay in their own list.
@@ -67,7 +67,7 @@ namespace GarraLia.RemotingSharedLib.Business.SaveSetContent
         /// <value>
         ///   <c>true</c> if the processing failed; otherwise, <c>false</c>.
         /// </value>
-        public static bool IsError(FileState state)
+        public static bool IsError(this FileState state)
         {
             // Only these per-file states count as errors; everything in the warning list below is
             // a file-level warning.
@@ -81,7 +81,7 @@ namespace GarraLia.RemotingSharedLib.Business.SaveSetContent
         /// <value>
         ///   <c>true</c> if the processing warning; otherwise, <c>false</c>.
         /// </value>
-        public static bool IsWarning(FileState state)
+        public static bool IsWarning(this FileState state)
         {
             return state.In(
                 FileState.InUse,
@@ -113,7 +113,7 @@ namespace GarraLia.RemotingSharedLib.Business.SaveSetContent
         /// <value>
         ///   <c>true</c> if the file can be restored; otherwise, <c>false</c>.
         /// </value>
-        public static bool IsRestorable(FileState state)
+        public static bool IsRestorable(this FileState state)
         {
             // InvalidToolIntegration and FileCorrupted are both warnings and restorable, so a file
             // can be flagged and still offered for restore.
@@ -138,7 +138,7 @@ namespace GarraLia.RemotingSharedLib.Business.SaveSetContent
         /// <summary>
         /// Excluded and unselected files count as removed together with deleted ones.
         /// </summary>
-        public static bool IsRemoved(FileState state)
+        public static bool IsRemoved(this FileState state)
         {
             return state.In(FileState.RemoveOk, FileState.Excluded, FileState.UnSelected);
         }

@@ -17,6 +17,8 @@ namespace GarraLia.RemotingSharedLib.Business.SaveSetContent
         File,
         Directory,
         Any,
+        Name = 3,
+        None = 4,
     }
 
     /// <summary>
@@ -29,6 +31,8 @@ namespace GarraLia.RemotingSharedLib.Business.SaveSetContent
         Size,
         ModificationDate,
         State,
+        LastWriteTime = 5,
+        Name = 6,
     }
 
     public enum FilterOperator
@@ -67,5 +71,12 @@ namespace GarraLia.RemotingSharedLib.Business.SaveSetContent
     public interface IFilterableFile : IFilterable
     {
         long Size { get; }
+    }
+
+    /// <summary>
+    /// A folder: filters aimed at directories apply to it.
+    /// </summary>
+    public interface IFilterableDirectory : IFilterable
+    {
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using System.Linq;
 using GarraLia.Localization;
-using GarraLia.RemotingSharedLib.Business.Communication.Interfaces;
 using GarraLia.RemotingSharedLib.Service;
 using GarraLia.RemotingSharedLib.Utils;
 

@@ -17,6 +17,16 @@ namespace GarraLia.RemotingSharedLib.Business.UserContent
         AUTO = 1,
 
         [EnumMember(Value = "MANUAL")]
-        MANUAL = 2
+        MANUAL = 2,
+        Auto = AUTO,
+        CONFIG_AND_FILE = 3,
+        Generated = 4,
+        None = NONE,
+        PassPhrase = 5,
+        Passphrase = PassPhrase,
+        Unknow = 6,
+        UserPassPhrase = 7,
+        Account = 8,
+        EncryptionFromWeb = 9,
     }
 }

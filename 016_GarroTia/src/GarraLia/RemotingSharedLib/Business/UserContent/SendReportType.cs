@@ -16,6 +16,9 @@ namespace GarraLia.RemotingSharedLib.Business.UserContent
         AfterBackupError = 1,
 
         [EnumMember(Value = "AFTER_EACH_BACKUP")]
-        AfterEachBackup = 2
+        AfterEachBackup = 2,
+        NoReport = 3,
+        OnlyWhenErrorsOccured = 4,
+        WhenError = 5,
     }
 }

@@ -1,0 +1,9 @@
+namespace GarraLia.ProcessToolbox.Interfaces
+{
+    /// <summary>
+    /// Marks a stage that ProcessBuilder runs: producers and consumers alike.
+    /// </summary>
+    public interface IProcessItem
+    {
+    }
+}
