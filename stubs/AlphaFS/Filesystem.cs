@@ -151,7 +151,8 @@ namespace Alphaleonis.Win32.Filesystem
     {
         public const string LongPathPrefix = @"\\?\";
 
-        public static readonly char DirectorySeparatorChar = System.IO.Path.DirectorySeparatorChar;
+        /// <summary>A string, as in the fork.</summary>
+        public static readonly string DirectorySeparatorChar = System.IO.Path.DirectorySeparatorChar.ToString();
 
         public static string GetLongPath(string path) => path;
 

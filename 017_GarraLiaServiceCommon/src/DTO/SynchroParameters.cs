@@ -1,6 +1,4 @@
 using GarraLia.ServiceCommon.Reports;
-using GarraLia.ServiceCommon.Tasks;
-using GarraLia.ServiceCommon.Workers;
 
 namespace GarraLia.ServiceCommon.DTO
 {

@@ -1,4 +1,3 @@
-using GarraLia.RemotingSharedLib.ExchangeClasses.Core;
 using GarraLia.ServiceCommon.DTO;
 
 namespace GarraLia.ServiceCommon.Environment

@@ -8,7 +8,6 @@ using GarraLia.RemotingSharedLib.Business.Communication;
 using GarraLia.RemotingSharedLib.Business.Exceptions;
 using GarraLia.RemotingSharedLib.Business.SaveSetContent;
 using GarraLia.RemotingSharedLib.Exceptions;
-using GarraLia.RemotingSharedLib.UserMessages;
 using GarraLia.ServiceCommon.Environment;
 using GarraLia.Utils.Extensions.Core;
 

@@ -1,7 +1,6 @@
 using System.Security.Principal;
 using Microsoft.Win32;
 using Newtonsoft.Json;
-using GarraLia.RemotingSharedLib.Business.Constants;
 using System;
 
 namespace GarraLia.ServiceCommon.Information

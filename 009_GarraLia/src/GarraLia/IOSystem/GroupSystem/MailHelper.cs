@@ -59,7 +59,7 @@ namespace GarraLia.IOSystem.GroupSystem
             RegistryKey userReg;
             // The user hive is opened for the last user SID. It stays open while the getters run,
             // because they read it through userReg.
-            using (RegistryKey hkcu = RegistryExtensions.OpenRegistryUser(pref.LocalPref.LastUserSID, false, out userReg))
+            using (RegistryExtensions.OpenRegistryUser(pref.LocalPref.LastUserSID, false, out userReg))
                 foreach (string subkeyName in subKeys)
                 {
                     GroupItem groupItem = null;
@@ -491,7 +491,7 @@ namespace GarraLia.IOSystem.GroupSystem
             subKeys = mailClientsKey.GetSubKeyNames();
 
             RegistryKey userReg;
-            using (RegistryKey hkcu = RegistryExtensions.OpenRegistryUser(pref.LocalPref.LastUserSID, false, out userReg))
+            using (RegistryExtensions.OpenRegistryUser(pref.LocalPref.LastUserSID, false, out userReg))
                 foreach (string subkeyName in subKeys)
                 {
                     GroupItem groupItem = null;

@@ -142,7 +142,7 @@ namespace GarraLia.IOSystem.GroupSystem.CustomApplications
             CustomApplication customApplication = PreferencesManager.GetCustomApplication(item.ApplicationId);
             CustomApplicationInfo customApplicationInfo = PrepareSelectionForApplication(customApplication, item);
 
-            item.Selection = customApplicationInfo.Selection.ToList();
+            item.Selection = customApplicationInfo.Selection.ToList<ISelectionItem>();
             return customApplicationInfo.PrepareException;
         }
 
