@@ -1,6 +1,5 @@
 using Unity;
 using GarraLia.ServiceCommon.Reports;
-using GarraLia.ServiceCommon.ToolBox;
 
 namespace GarraLia.ProcessToolbox.Modules
 {

@@ -10,7 +10,6 @@ using GarraLia.ServiceCommon.Services;
 using GarraLia.ServiceCommon.SystemIO;
 using NLog;
 using GarraLia.Utils.Extensions.Core;
-using GarraLia.Utils.Extensions.System;
 
 namespace GarraLia.ProcessToolbox.Modules
 {

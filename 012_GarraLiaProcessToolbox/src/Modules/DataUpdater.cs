@@ -13,7 +13,7 @@ using Unity;
 
 namespace GarraLia.ProcessToolbox.Modules
 {
-    public partial class DataUpdater : IItemSink<IWorkItem>
+    public partial class DataUpdater : IItemSink<IWorkItem>, IItemWorker
     {
         private readonly List<FileWorkItem> _pendingFileItems;
         private readonly List<DirectoryWorkItem> _pendingDirectoryItems;

@@ -12,7 +12,6 @@ using GarraLia.RemotingSharedLib.Business.Preferences;
 using GarraLia.RemotingSharedLib.Business.SaveSetContent;
 using GarraLia.RemotingSharedLib.Service;
 using GarraLia.RemotingSharedLib.Utils;
-using GarraLia.ServiceCommon.Business.Filesystem;
 using GarraLia.ServiceCommon.Business.Preferences;
 using GarraLia.ServiceCommon.DTO;
 using GarraLia.ServiceCommon.Environment;

@@ -17,8 +17,6 @@ using Unity;
 
 namespace GarraLia.ProcessToolbox.Modules
 {
-    using Unity.Attributes;
-
     public class DirectoryScannerChecker : IItemProducer
     {
         private readonly Dictionary<long?, long> _parentIdMapping;

@@ -26,7 +26,6 @@ using GarraLia.ServiceCommon.Services;
 using GarraLia.ServiceCommon.SystemIO;
 using GarraLia.ServiceCommon.VMWare;
 using GarraLia.Utils.Extensions.Core;
-using GarraLia.Utils.Logging;
 using IServiceConfig = GarraLia.ServiceCommon.Business.IServiceConfig;
 
 namespace GarraLia.ProcessToolbox.Modules
@@ -499,12 +498,12 @@ namespace GarraLia.ProcessToolbox.Modules
 
                 // get VMDKs
                 var vmDks = groupItem.Files.Where(fItem =>
-                        fItem.State == FileState.Undefined && (fItem.FileInfo.BackupAttribute & VirtualFileAttribute.Descriptor) > 0);
+                        fItem.State == FileState.Undefined && (fItem.FileInfo.BackupAttribute & BackupFileAttribute.VMDiskConfig) > 0);
                 var vmHashDataDks = groupItem.Files.Where(fItem =>
-                        fItem.State == FileState.Undefined && (fItem.FileInfo.BackupAttribute & VirtualFileAttribute.PreservedDisk) > 0);
+                        fItem.State == FileState.Undefined && (fItem.FileInfo.BackupAttribute & BackupFileAttribute.HashedSequence) > 0);
                 // Analyse and Backup VM system items
                 foreach (var fileWorkItem in groupItem.Files.Where(fItem =>
-                            fItem.State == FileState.Undefined && (fItem.FileInfo.BackupAttribute & VirtualFileAttribute.Normal) == 0))
+                            fItem.State == FileState.Undefined && (fItem.FileInfo.BackupAttribute & (BackupFileAttribute.VMDiskConfig | BackupFileAttribute.HashedSequence)) == 0))
                 {
                     ProcessItem(fileWorkItem);
                 }
@@ -540,7 +539,7 @@ namespace GarraLia.ProcessToolbox.Modules
                 {
                     // Descriptor files that are not virtual disks are read whole as plain files
                     // and skip change tracking.
-                    if ((fileWorkItem.FileInfo.BackupAttribute & VirtualFileAttribute.VirtualDisk) == 0)
+                    if ((fileWorkItem.FileInfo.BackupAttribute & BackupFileAttribute.VMDisk) == 0)
                     {
                         try
                         {

@@ -145,7 +145,7 @@ namespace GarraLia.ProcessToolbox.Modules
                 }
                 catch (Exception ex)
                 {
-                    var exDef = ExceptionDefinition.Create(ex);
+                    var exDef = ExceptionDefinition.Create(ex, false);
                     Log.Error(ex, "Restore failed for file '{0}', {1} (error code {2})",
                         restoreItem.FileInfo.FullName, exDef.Message, exDef.ErrorCode);
                     restoreItem.FileWorkItem.State = exDef.FileState;
@@ -178,7 +178,7 @@ namespace GarraLia.ProcessToolbox.Modules
                 }
                 catch (Exception ex)
                 {
-                    var exDef = ExceptionDefinition.Create(ex);
+                    var exDef = ExceptionDefinition.Create(ex, false);
                     Log.Error(ex, "Restore failed for directory '{0}', {1} (error code {2})",
                         directoryItem.DirectoryWorkItem.DirectoryInfo.FullName, exDef.Message, exDef.ErrorCode);
                     directoryItem.DirectoryWorkItem.State = exDef.FileState;
@@ -204,7 +204,7 @@ namespace GarraLia.ProcessToolbox.Modules
             Counting.BeginTransferTarget(BackupConfig.ContentSize);
             IEnumerable<byte[]> blocks = Parameters.CommunicationTransport.GetBlocksByHash(ProcessControl,
                 BackupConfig.ContentSize, blockHashes, OnReceiveBlocks);
-            Counting.EndTransfer();
+            Counting.EndTransfer(false);
             try
             {
                 var blockIndex = 0;
@@ -237,7 +237,7 @@ namespace GarraLia.ProcessToolbox.Modules
                         }
                         catch (Exception ex)
                         {
-                            var exDef = ExceptionDefinition.Create(ex);
+                            var exDef = ExceptionDefinition.Create(ex, false);
                             IRestoreItem restoreItem = _pendingFiles[index];
                             if (!FileStateHelper.IsError(restoreItem.FileWorkItem.State))
                             {
@@ -296,7 +296,7 @@ namespace GarraLia.ProcessToolbox.Modules
                     }
                     catch (Exception ex)
                     {
-                        var exDef = ExceptionDefinition.Create(ex);
+                        var exDef = ExceptionDefinition.Create(ex, false);
                         RestoreItemDirectory restoreItem = _pendingDirectories[index];
                         if (!FileStateHelper.IsError(restoreItem.DirectoryWorkItem.State))
                         {
@@ -363,7 +363,7 @@ namespace GarraLia.ProcessToolbox.Modules
             }
             catch (Exception ex)
             {
-                var exDef = ExceptionDefinition.Create(ex);
+                var exDef = ExceptionDefinition.Create(ex, false);
                 // Marks every item in the batch that is not yet RestoreSuccess with the error's
                 // state. Fatal errors go to the caller only after the finally block has flushed
                 // the items.
@@ -420,7 +420,7 @@ namespace GarraLia.ProcessToolbox.Modules
             }
             catch (Exception ex)
             {
-                var exDef = ExceptionDefinition.Create(ex);
+                var exDef = ExceptionDefinition.Create(ex, false);
                 // A copy carries the error, so the incoming work item is not changed.
                 var failedItem = new FileWorkItem(item);
                 failedItem.State = exDef.FileState;
@@ -531,7 +531,7 @@ namespace GarraLia.ProcessToolbox.Modules
                 }
                 catch (Exception ex)
                 {
-                    var exDef = ExceptionDefinition.Create(ex);
+                    var exDef = ExceptionDefinition.Create(ex, false);
                     Log.Error(ex, "", exDef.Message, exDef.ErrorCode);
                     foreach (RestoreItemDirectory p in _pendingDirectories.Where(p => p.DirectoryWorkItem.State != FileState.RestoreSuccess))
                     {
@@ -586,7 +586,7 @@ namespace GarraLia.ProcessToolbox.Modules
             }
             catch (Exception ex)
             {
-                var exDef = ExceptionDefinition.Create(ex);
+                var exDef = ExceptionDefinition.Create(ex, false);
                 item.State = exDef.FileState;
                 Log.Error(ex, $"Cannot restore group {item.GroupItem.FileName}, restore status is {item.State}");
                 if (exDef.Fatal)
@@ -674,7 +674,7 @@ namespace GarraLia.ProcessToolbox.Modules
             }
             catch (Exception ex)
             {
-                var exDef = ExceptionDefinition.Create(ex);
+                var exDef = ExceptionDefinition.Create(ex, false);
                 foreach (FileWorkItem file in groupItem.Files)
                 {
                     file.FileInfo = ItemsRepository.GetFileById(file.ItemId);
@@ -720,7 +720,7 @@ namespace GarraLia.ProcessToolbox.Modules
             }
             catch (Exception ex)
             {
-                var exDef = ExceptionDefinition.Create(ex);
+                var exDef = ExceptionDefinition.Create(ex, false);
                 item.State = exDef.FileState;
                 Log.Error(ex, $"Cannot restore volume {item.VolumeItem.GetDisplayName()}, restore status is {item.State}");
                 if (exDef.Fatal)

@@ -153,10 +153,9 @@ namespace GarraLia.ProcessToolbox.Modules {
                 WaitTask();
                 if (dataFrameStore != null || fileStore != null) {
                     _task = Task.Factory.StartNew(() => {
-                        if (dataFrameStore != null) dataFrameStore.Send(CountingService.BackupInfo.BackupId, Database, BackupParameters.BackupBlockRepository, BlockDatabase);
-                        // The hash length is taken from the size of an encrypted 128-byte buffer,
-                        // so GetBlocks cuts each sequence file into entries of that size.
-                        if (fileStore != null) fileStore.SendFiles(BackupParameters.BackupBlockRepository, BlockDatabase, SequenceDatabase, CryptoService.Encrypt(new byte[128], 0, 128, null).Length);
+                        if (dataFrameStore != null) dataFrameStore.SendDataFrame(BlockDatabase, BackupParameters.CommunicationTransport.SendBlocks, true);
+                        // GetBlocks cuts each sequence file into entries of one block hash length.
+                        if (fileStore != null) fileStore.SendFiles(BackupParameters.CommunicationTransport, BlockDatabase, SequenceDatabase, CryptoService.HashLength);
                     });
                     if (end) WaitTask();
                 }
@@ -166,7 +165,7 @@ namespace GarraLia.ProcessToolbox.Modules {
                 foreach (var ex in exception.InnerExceptions) {
                     // A fatal inner exception is rethrown by itself; otherwise the whole
                     // AggregateException goes up.
-                    if (ExceptionDefinition.Create(ex).Fatal) throw ex;
+                    if (ExceptionDefinition.Create(ex, true).Fatal) throw ex;
                 }
                 throw;
             }

@@ -103,7 +103,7 @@ namespace GarraLia.ProcessToolbox.Modules {
                 }
                 catch (Exception ex) {
                     _log.Error(ex, "Cannot send sequences to server, {0} files in error", oks.Count);
-                    var exDef = ExceptionDefinition.Create(ex);
+                    var exDef = ExceptionDefinition.Create(ex, true);
                     // On a send failure every file without missing blocks takes the state the
                     // exception maps to, and all files are still recorded before a fatal error is
                     // rethrown.
@@ -155,7 +155,7 @@ namespace GarraLia.ProcessToolbox.Modules {
                     var totalSize = contentStream.Length;
                     // Hashes are added to the repository only after the send returns, so a failed
                     // send leaves them unrecorded and they are sent again later.
-                    backupCommProvider.SendSequences(_processControl, headerStream, contentStream);
+                    backupCommProvider.SendSequences(_processControl, headerStream, contentStream, null);
                     // Update sequence repository
                     sequenceDatabase.AddRange(hashSequence);
                     _log.Info("Sequence frame sent (size {0})", totalSize);

@@ -138,7 +138,7 @@ namespace GarraLia.ProcessToolbox.Modules {
                 }
             }
             catch (Exception e) {
-                ExceptionDefinition definition = ExceptionDefinition.Create(e);
+                ExceptionDefinition definition = ExceptionDefinition.Create(e, false);
                 item.State = definition.FileState;
 
                 Log.Error(e, "Cannot download file '{0}'", item.FileInfo.FullName);
@@ -183,7 +183,7 @@ namespace GarraLia.ProcessToolbox.Modules {
                 return true;
             }
             catch (Exception e) {
-                ExceptionDefinition definition = ExceptionDefinition.Create(e);
+                ExceptionDefinition definition = ExceptionDefinition.Create(e, false);
                 // A new item is sent downstream rather than the original, which keeps ItemId and
                 // adds the error state, message and code.
                 FileWorkItem newItem = new FileWorkItem(item){State = definition.FileState, ErrorMessage = definition.Message, ErrorCode = definition.ErrorCode};

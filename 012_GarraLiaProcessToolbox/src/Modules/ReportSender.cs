@@ -60,7 +60,7 @@ namespace GarraLia.ProcessToolbox.Modules
             try
             {
                 Log.Info("Sending initial report...");
-                CommunicationTransport.SendInitialReport(ReportsInfo.BackupMethod, ReportsInfo.Type, ReportsInfo.BeginTime);
+                CommunicationTransport.SendInitialReport((ReportMethod)ReportsInfo.BackupMethod, ReportsInfo.Type, ReportsInfo.BeginTime);
             }
             catch (Exception ex)
             {

@@ -1,5 +1,4 @@
 using GarraLia.RemotingSharedLib.Business;
-using GarraLia.RemotingSharedLib.Business.Enums;
 using GarraLia.RemotingSharedLib.Business.Filesystem;
 using GarraLia.RemotingSharedLib.Business.SaveSetContent;
 using GarraLia.ServiceCommon.SystemIO;

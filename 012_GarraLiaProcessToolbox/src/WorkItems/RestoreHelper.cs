@@ -1,6 +1,5 @@
 using GarraLia.RemotingSharedLib;
 using GarraLia.RemotingSharedLib.Business;
-using GarraLia.RemotingSharedLib.Business.Enums;
 using GarraLia.RemotingSharedLib.Business.Filesystem;
 using GarraLia.RemotingSharedLib.Business.SaveSetContent;
 using GarraLia.ServiceCommon.DTO;
@@ -11,7 +10,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using GarraLia.ProcessToolbox.Modules;
-using GarraLia.ServiceCommon.Helpers;
 using Unity;
 using NLog;
 using OperatingSystem = GarraLia.ServiceCommon.Information.OperatingSystem;

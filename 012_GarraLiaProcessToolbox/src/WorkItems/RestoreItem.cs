@@ -183,7 +183,7 @@ namespace GarraLia.ProcessToolbox.WorkItems
                 {
                     // Compressed content hashes each block's hash, matching ComputeHash; this
                     // relies on reads returning whole blocks of BlockLength.
-                    if (FileInfo.BackupAttribute.HasFlag(FileAttributeBackup.Compressed))
+                    if (FileInfo.BackupAttribute.HasFlag(BackupFileAttribute.HashedSequence))
                     {
                         using (var hash = CryptoService.GetHashAlgorithm())
                         {

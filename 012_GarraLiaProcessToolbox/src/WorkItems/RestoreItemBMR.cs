@@ -27,7 +27,7 @@ namespace GarraLia.ProcessToolbox.WorkItems
             if (FileSystem.Volume.IsVolume(false, TargetFilename))
             {
                 // Raw volumes are opened shared and unlocked so their content can be overwritten.
-                return FileSystem.Volume.Open(TargetFilename, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite, unlock: true);
+                return FileSystem.Volume.Open(TargetFilename, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite, useBackup: true);
             }
             FileSystem.Directory.CreateDirectory(FileSystem.Path.GetDirectoryName(TargetFilename));
             return FileSystem.File.Open(TargetFilename, FileMode.OpenOrCreate, FileAccess.ReadWrite);

@@ -1,7 +1,6 @@
 using GarraLia.RemotingSharedLib.Business;
 using GarraLia.RemotingSharedLib.Business.SaveSetContent;
 using GarraLia.ServiceCommon.DTO;
-using GarraLia.ServiceCommon.Helpers;
 using GarraLia.ServiceCommon.Services;
 using GarraLia.ServiceCommon.SystemIO;
 using GarraLia.Utils.Extensions.Core;
@@ -92,7 +91,7 @@ namespace GarraLia.ProcessToolbox.WorkItems
         /// </summary>
         protected virtual void ComputeHash(byte[] clearBuffer)
         {
-            if (FileInfo.BackupAttribute.HasFlag(FileAttributeBackup.Compressed))
+            if (FileInfo.BackupAttribute.HasFlag(BackupFileAttribute.HashedSequence))
             {
                 using (var hash = CryptoService.GetHashAlgorithm())
                 {

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
-using GarraLia.RemotingSharedLib.Business.Constants;
+using GarraLia.RemotingSharedLib.Business;
 using GarraLia.RemotingSharedLib.Business.Exceptions;
 using GarraLia.ServiceCommon.Services;
 using GarraLia.ServiceCommon.DTO;
@@ -125,7 +125,7 @@ namespace GarraLia.ProcessToolbox.WorkItems
             FileWorkItem = item;
             _hashAlgorithm = CryptoService.GetHashAlgorithm();
 
-            if ((item.FileInfo.BackupAttribute & BackupAttributes.VirtualMachineDisk) != BackupAttributes.VirtualMachineDisk)
+            if ((item.FileInfo.BackupAttribute & BackupFileAttribute.VMDisk) != BackupFileAttribute.VMDisk)
             {
                 // Any item not flagged as a virtual machine disk is collected here; its presence
                 // later selects the in-memory path in AddBlock and the upload in Complete.

@@ -13,7 +13,7 @@ namespace GarraLia.ServiceCommon.DTO
     {
         /// <summary>
         /// With begin true the search presumably restarts from the start of the header rather than
-        /// the current position.
+        /// the current position. Returns false when the hash is not found.
         /// </summary>
         bool Seek(byte[] hash, bool begin = false);
 
@@ -43,12 +43,14 @@ namespace GarraLia.ServiceCommon.DTO
         BinaryReader GetHeaderStream();
 
         /// <summary>
-        /// Returns a byte code, not a bool, so it can report several different results.
+        /// Returns a byte code, not a bool, so it can report several different results. Returns a
+        /// status byte instead of throwing, so callers must check it.
         /// </summary>
         byte Open(string headerFilename, string contentFilename);
 
         /// <summary>
         /// Sorts hashes into the valid and invalid repositories; fullcheck is off by default.
+        /// fullcheck selects a complete content check instead of the default lighter one.
         /// </summary>
         bool VerifyContent(int hashLength, IHashRepository validHashRepository, IHashRepository invalidHashRepository, bool fullcheck = false);
     }

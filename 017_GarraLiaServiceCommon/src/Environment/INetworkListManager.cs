@@ -6,6 +6,49 @@ using System.Runtime.InteropServices;
 namespace GarraLia.ServiceCommon.Environment
 {
     /// <summary>
+    /// The Network List Manager interface that NetworkListManagerClass implements; the members
+    /// follow its vtable order (DispId 1 to 7).
+    /// </summary>
+    [ComImport, Guid("DCB00000-570F-4A9B-8D69-199FDBA5723B"),
+     TypeLibType((short)0x1040)]
+    internal interface INetworkListManager
+    {
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        [DispId(1)]
+        IEnumerable GetNetworks([In] NetworkConnectivityLevels Flags);
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        [DispId(2)]
+        INetwork GetNetwork([In] Guid gdNetworkId);
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        [DispId(3)]
+        IEnumerable GetNetworkConnections();
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        [DispId(4)]
+        INetworkConnection GetNetworkConnection([In] Guid gdNetworkConnectionId);
+        [DispId(5)]
+        bool IsConnectedToInternet { [MethodImpl(MethodImplOptions.InternalCall), DispId(5)] get; }
+        [DispId(6)]
+        bool IsConnected { [MethodImpl(MethodImplOptions.InternalCall), DispId(6)] get; }
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        [DispId(7)]
+        ConnectivityStates GetConnectivity();
+    }
+
+    /// <summary>
+    /// A network as returned by the Network List Manager. Nothing calls its members, so none are
+    /// declared; any added must follow the vtable order of INetwork in netlistmgr.idl.
+    /// </summary>
+    [ComImport, Guid("DCB00002-570F-4A9B-8D69-199FDBA5723B"),
+     TypeLibType((short)0x1040)]
+    internal interface INetwork
+    {
+    }
+
+    /// <summary>
     /// Members of a ComImport interface map to COM vtable slots in declaration order, so reordering
     /// or inserting members misroutes every later call.
     /// </summary>

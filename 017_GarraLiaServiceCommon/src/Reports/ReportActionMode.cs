@@ -29,6 +29,38 @@ namespace GarraLia.ServiceCommon.Reports
         VolumesRemovedCount = 68,
 
         FolderWarningCount = 69,
-        ForlderErrorCount = 70
+        ForlderErrorCount = 70,
+
+        // Names under which BackupsInfo writes and reads its records. Each takes the number of
+        // the record it names: the scan totals, the snapshot total (FilesTotal = 11 in the older
+        // copy, read as the snapshot count by RestorationsInfo too), and the removed and
+        // not-found counts that ReportInfo sends for FileState.Removed (9) and
+        // FileState.FileNotFoundOnDestination (15).
+        ScanOk = FilesScanned,
+        ScanFileNew = FilesNew,
+        ScanFileMod = FilesModified,
+        AllFileOk = 11,
+        RemoveOk = 9,
+        FileNotFound = 15,
+
+        // Names under which the report list read from the server (HttpProtocolProvider.DecodeReports)
+        // takes the records back: the transferred bytes of a backup (7) or a restore (14), and
+        // the totals sent under 57 to 70.
+        Uploaded = BackupOk,
+        Transferred = RestoreOk,
+        FilesUploaded = FilesProcessedCount,
+        FilesSkipped = FilesWarningCount,
+        FilesassertionFailed = FilesErrorCount,
+        FilesCleanup = FilesRemovedCount,
+        GroupsUploaded = GroupsProcessedCount,
+        GroupsSkipped = GroupsWarningCount,
+        GroupsassertionFailed = GroupsErrorCount,
+        GroupsCleanup = GroupsRemovedCount,
+        VolumesUploaded = VolumesProcessedCount,
+        VolumesSkipped = VolumesWarningCount,
+        VolumesassertionFailed = VolumesErrorCount,
+        VolumesCleanup = VolumesRemovedCount,
+        FoldersIgnored = FolderWarningCount,
+        FoldersError = ForlderErrorCount
     }
 }

@@ -313,7 +313,44 @@ namespace GarraLia.ServiceCommon.Reports
                 case FileState.FilteredOut: return 56;
                 case FileState.SoftLinkProcessed: return 55;
                 case FileState.ProcessedMoved: return 31;
+                // The codes BackupsInfo sends its transfer, removal and not-found totals under.
+                case FileState.ToBackup: return 6;
+                case FileState.BackupOk: return (int)ReportActionMode.BackupOk;
+                case FileState.RemoveOk: return (int)ReportActionMode.RemoveOk;
+                case FileState.FileNotFound: return (int)ReportActionMode.FileNotFound;
                 default: throw new ArgumentOutOfRangeException(nameof(fileState));
+            }
+        }
+
+        /// <summary>
+        /// The file, group, volume and folder totals as records with the codes 57 to 70, in the
+        /// order of ReportActionMode; a zero total adds no record.
+        /// </summary>
+        protected IEnumerable<ReportActionType> GetWarningCounters()
+        {
+            var counters = new[]
+            {
+                (ReportActionMode.FilesProcessedCount, FilesProcessedCount),
+                (ReportActionMode.FilesWarningCount, FilesWarningCount),
+                (ReportActionMode.FilesErrorCount, FilesErrorCount),
+                (ReportActionMode.FilesRemovedCount, FilesRemovedCount),
+                (ReportActionMode.GroupsProcessedCount, GroupsProcessedCount),
+                (ReportActionMode.GroupsWarningCount, GroupsWarningCount),
+                (ReportActionMode.GroupsErrorCount, GroupsErrorCount),
+                (ReportActionMode.GroupsRemovedCount, GroupsRemovedCount),
+                (ReportActionMode.VolumesProcessedCount, VolumesProcessedCount),
+                (ReportActionMode.VolumesWarningCount, VolumesWarningCount),
+                (ReportActionMode.VolumesErrorCount, VolumesErrorCount),
+                (ReportActionMode.VolumesRemovedCount, VolumesRemovedCount),
+                (ReportActionMode.FolderWarningCount, FoldersWarningCount),
+                (ReportActionMode.ForlderErrorCount, FoldersErrorCount)
+            };
+            foreach (var (mode, count) in counters)
+            {
+                if (count != 0)
+                {
+                    yield return new ReportActionType { Number = count, Mode = (int)mode };
+                }
             }
         }
 

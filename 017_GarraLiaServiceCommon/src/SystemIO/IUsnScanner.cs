@@ -45,6 +45,9 @@ namespace GarraLia.ServiceCommon.SystemIO
 		Created,
 		Modified,
 		Deleted,
-		Renamed
+		Renamed,
+		// The names DirectoryEnumerator reads the scanner's Deleted and Renamed events under.
+		Delete = Deleted,
+		Rename = Renamed
 	}
 }

@@ -1,13 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Xml;
 using System.Xml.Serialization;
+using GarraLia.RemotingSharedLib.Service;
+using GarraLia.ServiceCommon.Business;
 using GarraLia.ServiceCommon.Services;
 using GarraLia.ServiceCommon.SystemIO;
 using GarraLia.RemotingSharedLib.Business;
 using NLog;
-using Unity.Attributes;
+using Unity;
 
 namespace GarraLia.Business
 {
@@ -100,6 +103,30 @@ namespace GarraLia.Business
 
             // Raised after the lock is released, so handlers never run while holding it.
             if (notify) OnEventAdded();
+        }
+
+        public IList<ApplicationEvent> GetEvents(DateTime fromDate, IList<ISaveSet> include)
+        {
+            var folder = Path.Combine(FileSystem.CommonApplicationData, "Eventlogs");
+            var from = fromDate.ToUniversalTime();
+            var result = new List<ApplicationEvent>();
+
+            // One file per month, read oldest first, so the events come back in the order they
+            // were added.
+            lock (_eventLock)
+            {
+                for (var month = new DateTime(from.Year, from.Month, 1); month <= TimeService.UtcNow; month = month.AddMonths(1))
+                {
+                    var fileName = Path.Combine(folder, string.Format("events.{0:yyyyMM}.xml", month));
+                    if (!File.Exists(fileName)) continue;
+
+                    // Events of no save set are always kept; the others only for the given sets.
+                    result.AddRange(LoadEvents(fileName).Where(e => e.Timestamp >= from &&
+                        (!e.SaveSetId.HasValue || include == null || include.Any(s => s.SaveSetID == e.SaveSetId.Value))));
+                }
+            }
+
+            return result;
         }
 
         public event EventHandler EventAdded;

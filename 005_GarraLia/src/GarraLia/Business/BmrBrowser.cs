@@ -1,5 +1,4 @@
 using Unity;
-using Unity.Attributes;
 using GarraLia.ServiceCommon.Repositories;
 using GarraLia.ServiceCommon.SystemIO;
 using GarraLia.RemotingSharedLib.Business;

@@ -12,7 +12,7 @@ using GarraLia.ServiceCommon.Protocols;
 using GarraLia.ServiceCommon.Repositories;
 using GarraLia.Utils.Extensions.Collections;
 using GarraLia.Utils.Extensions.Core;
-using Unity.Attributes;
+using Unity;
 using NtfsUsnInfo = GarraLia.RemotingSharedLib.Business.IOSystem.NtfsUsnInfo;
 
 #pragma warning disable 649
@@ -25,7 +25,7 @@ namespace GarraLia.Business
 		private IList<ComputerElement> _computers = new List<ComputerElement>();
 		private UserInfo _userInfo;
 		private string _motherBoardSerial;
-		private readonly Logger _logger = LogManager.GetCurrentClassLogger();
+		private readonly NLog.Logger _logger = LogManager.GetCurrentClassLogger();
 
 		#endregion
 

@@ -9,7 +9,7 @@ using GarraLia.ServiceCommon.Business.Preferences;
 using GarraLia.ServiceCommon.Protocols;
 using System.Collections.Generic;
 using GarraLia.RemotingSharedLib.Exceptions;
-using Unity.Attributes;
+using Unity;
 using NLog;
 
 namespace GarraLia.Business

@@ -40,7 +40,7 @@ namespace GarraLia.Business
         private bool _onStartup;
         private readonly IApplicationEventLogger _eventLogger;
 
-        private readonly Logger _logger = LogManager.GetCurrentClassLogger();
+        private readonly NLog.Logger _logger = LogManager.GetCurrentClassLogger();
 
         private class AbortedItem
         {

@@ -22,7 +22,7 @@ namespace GarraLia.Business
 	/// </summary>
 	public class ProgressEventHelper : IProgressEvent, IDisposable
 	{
-		private static readonly Logger _logger = LogManager.GetCurrentClassLogger();
+		private static readonly NLog.Logger _logger = LogManager.GetCurrentClassLogger();
 
 		private const int NotificationFrequency = 200;
 

@@ -45,7 +45,7 @@ namespace GarraLia.Business
     {
         private ManualResetEvent _isIdleEvent = new ManualResetEvent(true);
 
-        private Logger _logger = LogManager.GetCurrentClassLogger();
+        private NLog.Logger _logger = LogManager.GetCurrentClassLogger();
 
         private readonly ISaveSetRepository _saveSetRepository;
         private ISaveSetRepository _disconnectedSaveSetRepository;
@@ -502,8 +502,7 @@ namespace GarraLia.Business
         /// </summary>
         public void CancelBackup()
         {
-            // Cancellation also closes the transfer's open connections.
-            _backupProcess?.Cancel(closeCurrentConnections: true);
+            _backupProcess?.Cancel(cancelledByUser: true);
         }
 
         /// <summary>
@@ -511,7 +510,7 @@ namespace GarraLia.Business
         /// </summary>
         public void CancelRestore()
         {
-            _restoreProcess?.Cancel(closeCurrentConnections: true);
+            _restoreProcess?.Cancel(cancelledByUser: true);
         }
 
         /// <summary>
@@ -519,7 +518,7 @@ namespace GarraLia.Business
         /// </summary>
         public void CancelSynchronisation()
         {
-            _syncProcess?.Cancel(closeCurrentConnections: true);
+            _syncProcess?.Cancel(cancelledByUser: true);
         }
 
         /// <summary>

@@ -153,7 +153,7 @@ namespace GarraLia.Business
         #region Fields
 
         private IUnityContainer _granularContainer;
-        private static readonly Logger _logger = LogManager.GetCurrentClassLogger();
+        private static readonly NLog.Logger _logger = LogManager.GetCurrentClassLogger();
         private readonly ISaveSetRepository _saveSetRepository;
         private readonly SaveSetElement _saveSetElement;
         private static readonly object LockCancelCounter = new object();

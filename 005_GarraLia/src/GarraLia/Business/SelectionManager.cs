@@ -12,7 +12,6 @@ using GarraLia.ServiceCommon.SystemIO.Volumes;
 using GarraLia.Utils.Extensions.Collections;
 using GarraLia.Utils.Extensions.Core;
 using Unity;
-using Unity.Attributes;
 
 namespace GarraLia.Business
 {

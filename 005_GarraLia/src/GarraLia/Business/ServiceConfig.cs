@@ -1184,7 +1184,7 @@ namespace GarraLia.Business
             }
         }
 
-        private IEnumerable<long> GetSaveSetsId(string driveLetter)
+        public IList<long> GetRestoreOfflineSaveSets(string driveLetter)
         {
             var savesets = GetSaveSets(true);
             var directories = Directory.GetDirectories(_container.Resolve<BackupOfflineHelper>().GetRestoreOfflineDirectory(driveLetter)).Select(Path.GetFileName);

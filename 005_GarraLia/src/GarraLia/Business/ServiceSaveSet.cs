@@ -23,7 +23,6 @@ using GarraLia.ServiceCommon.Services;
 using GarraLia.ServiceCommon.SystemIO;
 using GarraLia.DataAccess;
 using Unity;
-using Unity.Attributes;
 using Unity.Lifetime;
 using Unity.Resolution;
 
@@ -32,7 +31,7 @@ namespace GarraLia.Business
     public partial class ServiceSaveSet : IServiceSaveSet, ISelectionBrowser, IDisposable
     {
         private readonly IUnityContainer _container;
-        private static readonly Logger _logger = LogManager.GetCurrentClassLogger();
+        private static readonly NLog.Logger _logger = LogManager.GetCurrentClassLogger();
         private SaveSet _saveSet;
         private ISaveSetRepository _saveSetRepository;
 
@@ -931,6 +930,14 @@ namespace GarraLia.Business
         public IList<GroupItem> GetNotSavedGroups(SnapshotElement snapshot)
         {
             return _saveSet.GetNotSavedGroups(snapshot);
+        }
+
+        public void Dispose()
+        {
+            onBackupStop -= RemotingSaveSet_onBackupStop;
+            onSyncStop -= RemotingSaveSet_onSyncStop;
+            _selectionCounter?.CancelSelectionCounters();
+            _saveSet?.DisposeDiskAnalyzer();
         }
     }
 }

@@ -1,6 +1,4 @@
 using GarraLia.Utils.Extensions.Core;
-using GarraLia.Utils.IO.Readers;
-using GarraLia.Utils.IO.Writers;
 
 namespace GarraLia.ServiceCommon.Protocols.Data
 {

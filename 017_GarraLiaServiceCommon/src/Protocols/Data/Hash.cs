@@ -1,7 +1,5 @@
 using System.IO;
 using GarraLia.RemotingSharedLib.Business.SaveSetContent;
-using GarraLia.Utils.IO.Readers;
-using GarraLia.Utils.IO.Writers;
 
 namespace GarraLia.ServiceCommon.Protocols.Data
 {

@@ -14,7 +14,7 @@ namespace GarraLia.Business.Jobs
     [DisallowConcurrentExecution]
     internal class BackupJob : IJob
     {
-        private static readonly Logger _logger = LogManager.GetCurrentClassLogger();
+        private static readonly NLog.Logger _logger = LogManager.GetCurrentClassLogger();
 
         public async Task Execute(IJobExecutionContext context)
         {

@@ -14,7 +14,6 @@ using GarraLia.RemotingSharedLib;
 using Unity;
 using GarraLia.RemotingSharedLib.Business;
 using GarraLia.RemotingSharedLib.Business.SaveSetContent;
-using Unity.Attributes;
 using GarraLia.RemotingSharedLib.Service;
 using System.Threading.Tasks;
 

@@ -18,7 +18,7 @@ namespace GarraLia.Business.Jobs
     [DisallowConcurrentExecution]
     internal class PollingJob : IJob
     {
-        private static readonly Logger _logger = LogManager.GetCurrentClassLogger();
+        private static readonly NLog.Logger _logger = LogManager.GetCurrentClassLogger();
 
         public async Task Execute(IJobExecutionContext context)
         {

@@ -11,7 +11,7 @@ namespace GarraLia.Business.Jobs
     [DisallowConcurrentExecution]
     internal class SynchronisationJob : IJob
     {
-        private static readonly Logger _logger = LogManager.GetCurrentClassLogger();
+        private static readonly NLog.Logger _logger = LogManager.GetCurrentClassLogger();
 
         public async Task Execute(IJobExecutionContext context)
         {

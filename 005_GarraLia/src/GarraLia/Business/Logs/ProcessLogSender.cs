@@ -12,13 +12,13 @@ using GarraLia.ServiceCommon.Business;
 using GarraLia.ServiceCommon.DTO;
 using GarraLia.ServiceCommon.Protocols;
 using GarraLia.ServiceCommon.SystemIO;
-using Unity.Attributes;
+using Unity;
 
 namespace GarraLia.Business.Logs
 {
     internal class ProcessLogSender
     {
-        private readonly Logger _logger = LogManager.GetCurrentClassLogger();
+        private readonly NLog.Logger _logger = LogManager.GetCurrentClassLogger();
 
         private Target _fileAppender;
 

@@ -5,7 +5,7 @@ using System.Xml;
 using GarraLia.RemotingSharedLib.Service;
 using GarraLia.ServiceCommon.Protocols;
 using GarraLia.ServiceCommon.SystemIO;
-using Unity.Attributes;
+using Unity;
 
 namespace GarraLia.Business.Logs
 {

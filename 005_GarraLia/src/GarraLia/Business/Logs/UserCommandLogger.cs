@@ -8,7 +8,6 @@ using GarraLia.RemotingSharedLib.Business;
 using GarraLia.ServiceCommon.Protocols;
 using GarraLia.ServiceCommon.SystemIO;
 using Unity;
-using Unity.Attributes;
 using Unity.Exceptions;
 using Unity.Resolution;
 
@@ -20,7 +19,7 @@ namespace GarraLia.Business.Logs
     /// </summary>
     public class UserCommandLogger
     {
-        private static readonly Logger _logger = LogManager.GetCurrentClassLogger();
+        private static readonly NLog.Logger _logger = LogManager.GetCurrentClassLogger();
 
         private readonly XmlSerializer _commandSerializer =
             new XmlSerializer(typeof(List<UserCommand>), new XmlRootAttribute("UserCommands"));

@@ -10,7 +10,6 @@ using GarraLia.ServiceCommon.Business;
 using GarraLia.ServiceCommon.SystemIO;
 using GarraLia.Utils.Extensions.Core;
 using Unity;
-using Unity.Attributes;
 
 namespace GarraLia.Business.Preferences
 {

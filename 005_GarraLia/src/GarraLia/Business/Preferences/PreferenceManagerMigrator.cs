@@ -29,11 +29,11 @@ namespace GarraLia.Business.Preferences
     {
         readonly NLog.Logger _logger = LogManager.GetCurrentClassLogger();
 
-        [Unity.Attributes.Dependency]
+        [Dependency]
         public Unity.IUnityContainer Container { get; set; }
-        [Unity.Attributes.Dependency]
+        [Dependency]
         public IFileSystem FileSystem { get; set; }
-        [Unity.Attributes.Dependency]
+        [Dependency]
         public IGroupBrowserManager GroupBrowserManager { get; set; }
 
         private const string OutlookVirtualpath = @"Email\Microsoft Outlook";

@@ -44,7 +44,7 @@ namespace GarraLia.Business.Preferences
         /// <summary>
         /// Logger
         /// </summary>
-        private static readonly Logger _logger = LogManager.GetCurrentClassLogger();
+        private static readonly NLog.Logger _logger = LogManager.GetCurrentClassLogger();
 
         #endregion Constantes
 

@@ -71,7 +71,7 @@ namespace GarraLia.Business.Process
 	{
 		#region Members
 
-		private readonly Logger _logger = LogManager.GetCurrentClassLogger();
+		private readonly NLog.Logger _logger = LogManager.GetCurrentClassLogger();
 
 		private readonly IPreferencesManager _appPreferences;
 		private readonly IFileSystem _fileSystem;

@@ -28,7 +28,6 @@ using GarraLia.ServiceCommon.VDS;
 using GarraLia.Utils.Extensions.Core;
 using GarraLia.DataAccess;
 using Unity;
-using Unity.Attributes;
 using NLog;
 using CommunicationType = GarraLia.RemotingSharedLib.Business.CommunicationType;
 

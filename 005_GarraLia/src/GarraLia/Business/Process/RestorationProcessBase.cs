@@ -40,7 +40,7 @@ namespace GarraLia.Business.Process
     public abstract class RestorationProcessBase : IProcessControl
     {
         private  ProcessControl                    _processControl;
-        protected readonly Logger                  _logger = LogManager.GetCurrentClassLogger();
+        protected readonly NLog.Logger                  _logger = LogManager.GetCurrentClassLogger();
         protected IProgressEvent                   ProgressHelper;
         protected RestorationsInfo                 RestorationsInfo;
         protected bool                             IsCancelled;

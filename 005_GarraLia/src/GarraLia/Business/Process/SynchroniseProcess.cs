@@ -42,7 +42,7 @@ namespace GarraLia.Business.Process
     {
         private readonly SynchroParameters _synchroParameters;
         private readonly BackupsInfo _backupsInfo;
-        private readonly Logger _logger = LogManager.GetCurrentClassLogger();
+        private readonly NLog.Logger _logger = LogManager.GetCurrentClassLogger();
         private readonly IMessage _client;
         private readonly ISaveSetPreferences _preferencesSaveSet;
         private IProgressEvent _progressHelper;
@@ -152,7 +152,7 @@ namespace GarraLia.Business.Process
                         if (_saveset.Status != SaveSetStatus.Ok)
                         {
                             _client.RaiseMessageEvent(new MessageEventArgs(MessageEventType.SaveSetSuspended));
-                            _saveset.ServiceConfig.InitBackupStatusTimer(migrating: true);
+                            _saveset.ServiceConfig.InitBackupStatusTimer(true);
                             throw new SuspendedSaveSetException(LocalizedStrings.Instance.Suspended_SaveSet_Exception_msg);
                         }
 

@@ -4,7 +4,6 @@ using System.Data;
 using System.Linq;
 using System.Text.RegularExpressions;
 using GarraLia.RemotingSharedLib.Business.DataAccess;
-using GarraLia.ServiceCommon.Logger;
 using GarraLia.RemotingSharedLib.Business;
 using GarraLia.RemotingSharedLib.Utils;
 using GarraLia.RemotingSharedLib.Business.SaveSetContent;

@@ -9,11 +9,9 @@ using GarraLia.ServiceCommon.SystemIO;
 using GarraLia.ServiceCommon.VDS;
 using GarraLia.Utils.Extensions.Collections;
 using GarraLia.Utils.Extensions.Core;
-using GarraLia.Utils.Extensions.LINQ;
 using GarraLia.RemotingSharedLib;
 using GarraLia.RemotingSharedLib.Business.IOSystem;
 using GarraLia.RemotingSharedLib.Business.SaveSetContent;
-using GarraLia.RemotingSharedLib.DotNetWrapper;
 using FileInfo = System.IO.FileInfo;
 using NLog;
 using System.Xml.Linq;
@@ -313,7 +311,7 @@ namespace GarraLia.DataAccess.Repositories
                         {
                             var vi = p.GetItem();
                             vi.Id = vsId++;
-                            vi.State = SaveSetContent.FileState.Shadowed;
+                            vi.State = RemotingSharedLib.Business.SaveSetContent.FileState.Shadowed;
                             // A volume starts as Shadowed. If its linked file is no longer
                             // restorable, it becomes Missed and is dropped by the restorability
                             // filter below. A null or non-positive FileId leaves it Shadowed with
@@ -321,7 +319,7 @@ namespace GarraLia.DataAccess.Repositories
                             if (p.FileId != null && p.FileId > 0)
                             {
                                 if (GetRestorableFileById(p.FileId.Value) == null)
-                                    vi.State = SaveSetContent.FileState.Missed;
+                                    vi.State = RemotingSharedLib.Business.SaveSetContent.FileState.Missed;
                                 else
                                     vi.Files.Add(p.FileId.Value);
                             }
@@ -343,7 +341,7 @@ namespace GarraLia.DataAccess.Repositories
                         gptVolumeEsp.Files = GetDbConnection().Query<long>(
                                 $"SELECT Id FROM Files WHERE Id NOT IN (SELECT FileId FROM Volumes)").ToList();
                         if (gptVolumeEsp.Files.Any(o => GetRestorableFileById(o) == null))
-                            gptVolumeEsp.State = SaveSetContent.FileState.Missed;
+                            gptVolumeEsp.State = RemotingSharedLib.Business.SaveSetContent.FileState.Missed;
                     }
 
                     // Only volumes whose state is restorable are exposed. Missed volumes disappear

@@ -102,8 +102,8 @@ namespace GarraLia.IOSystem.BCD
                 // Only boot, partition and ramdisk are accepted, and the type is only checked
                 // inside the loop, so an unsupported type with an empty DeviceList returns true
                 // without throwing.
-                if (type == BcdDeviceType.boot || type == BcdDeviceType.partition ||
-                    type == BcdDeviceType.ramdisk)
+                if (type == BcdDeviceType.Boot || type == BcdDeviceType.Partition ||
+                    type == BcdDeviceType.Ramdisk)
                 {
                     // &= keeps running the remaining writes after one fails, but any single
                     // failure makes the whole result false.
@@ -157,7 +157,7 @@ namespace GarraLia.IOSystem.BCD
                 var path = String.Empty;
                 // The type stays unknown if the device has no DeviceType property or its value
                 // does not parse to a BcdDeviceType name.
-                var volumn = BcdDeviceType.unknown;
+                var volumn = BcdDeviceType.Unknown;
 
                 foreach (var prop in device.Properties)
                 {

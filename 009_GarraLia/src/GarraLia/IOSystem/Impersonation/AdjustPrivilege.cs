@@ -69,6 +69,10 @@ namespace GarraLia.IOSystem.Impersonation
             int returnLength = 0;
             TOKEN_PRIVILEGES previousState = new TOKEN_PRIVILEGES();
 
+            // Token privileges exist on Windows only; elsewhere there is nothing to enable or revert.
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+                return new RevertPrivilege(IntPtr.Zero, previousState);
+
             Process currentProcess = Process.GetCurrentProcess();
 
             try

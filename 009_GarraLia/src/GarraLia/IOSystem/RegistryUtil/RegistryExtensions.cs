@@ -1,9 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Win32;
 using NLog;
+using GarraLia.RemotingSharedLib.Business;
 using GarraLia.ServiceCommon.Business.Preferences;
 using GarraLia.ServiceCommon.Utils;
+using GarraLia.Utils.Extensions.Core;
 
 namespace GarraLia.IOSystem.RegistryUtil
 {
@@ -49,6 +52,42 @@ namespace GarraLia.IOSystem.RegistryUtil
         public static IDisposable OpenRegistryUser(string userSid, bool writable, out RegistryKey userKey)
         {
             return new UserRegistryLoader(userSid, writable, out userKey);
+        }
+
+        /// <summary>
+        /// The quick access folders (desktop, documents...) of the last user, read from the user's
+        /// shell folders. Pro versions skip the videos, pictures and music folders. Any registry
+        /// error leaves the folders found so far.
+        /// </summary>
+        public static Dictionary<QuickAccessFolders, string> GetQuickAccessFolders(this IPreferencesManager pref, bool isProVersion)
+        {
+            var quickAccessFolders = new Dictionary<QuickAccessFolders, string>();
+            try
+            {
+                const string shellFoldersKey = @"Software\Microsoft\Windows\CurrentVersion\Explorer\User Shell Folders";
+                RegistryKey userKey;
+                using (OpenRegistryUser(pref.LocalPref.LastUserSID, false, out userKey))
+                using (var subKey = userKey?.OpenSubKey(shellFoldersKey))
+                {
+                    foreach (QuickAccessFolders accessFolder in Enum.GetValues(typeof(QuickAccessFolders)))
+                    {
+                        if (!isProVersion || !accessFolder.In(QuickAccessFolders.MyVideos, QuickAccessFolders.MyPictures, QuickAccessFolders.MyMusic))
+                        {
+                            var folderPath = subKey?.GetValue(accessFolder.ToEnumDescription()) as string;
+                            // Paths under this process's profile are rewritten to the user's profile.
+                            folderPath = folderPath?.Replace(
+                                Environment.GetFolderPath(Environment.SpecialFolder.UserProfile),
+                                pref.GetFolderPath(Environment.SpecialFolder.UserProfile));
+                            if (!string.IsNullOrEmpty(folderPath))
+                                quickAccessFolders.Add(accessFolder, folderPath.NormalizePath());
+                        }
+                    }
+                }
+            }
+            catch (Exception)
+            {
+            }
+            return quickAccessFolders;
         }
     }
 }

@@ -365,6 +365,7 @@ namespace GarraLia.RemotingSharedLib.Business
         Manual,
         AUTO = Auto,
         Silent = 2,
+        Unknown = 3,
     }
 
     /// <summary>

@@ -246,7 +246,7 @@ namespace GarraLia.IOSystem.GroupSystem.CustomApplications
         /// </summary>
         public bool CheckVMIntegrationToolsOK(IVmMachine vm)
         {
-            return vm.PowerState == PowerState.Off || vm.ToolsStatus == VmToolsStatus.Ok;
+            return vm.PowerState == PowerState.Off || vm.ToolsStatus == VmToolsStatus.ToolsOk;
         }
 
         /// <summary>

@@ -120,4 +120,31 @@ namespace GarraLia.RemotingSharedLib.Business.UserContent
 
 		#endregion
 	}
+
+	/// <summary>
+	/// The account details the client reads from the server, one request per part.
+	/// </summary>
+	[Serializable]
+	public class UserInfo : IUserInfo
+	{
+		public UserDetail UserDetail { get; set; }
+
+		public UserProfileAccess UserProfile { get; set; }
+
+		public Encryption Encryption { get; set; }
+
+		public DateTime SubscriptionEndDate { get; set; }
+
+		public Storage Storage { get; set; }
+
+		public ReportAlert ReportAlert { get; set; }
+
+		/// <summary>
+		/// The server's localStorageRatio is the multiplier from the online to the local limit.
+		/// </summary>
+		public long GetMaxLocalStorage(long maxOnlineStorage)
+		{
+			return maxOnlineStorage * Storage.LocalRatio;
+		}
+	}
 }

@@ -2,22 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using Alphaleonis.Win32.Filesystem;
-using GarroTia.IOSystem.Impersonation;
-using GarroTia.RemotingSharedLib.Business;
-using GarroTia.RemotingSharedLib.Business.Filesystem;
-using GarroTia.RemotingSharedLib.Business.SaveSetContent;
-using GarraLia.ServiceCommon.BusinessHelpers;
+using GarraLia.RemotingSharedLib.Business;
+using GarraLia.RemotingSharedLib.Business.Filesystem;
+using GarraLia.RemotingSharedLib.Business.SaveSetContent;
+using GarraLia.ServiceCommon.Services;
 using GarraLia.ServiceCommon.SystemIO;
-using GarroTia.Utils.Extensions.Core;
-using Microsoft.Practices.Unity;
-using GarraLia.ServiceCommon;
-using Directory = Alphaleonis.Win32.Filesystem.Directory;
-using File = Alphaleonis.Win32.Filesystem.File;
-using Path = Alphaleonis.Win32.Filesystem.Path;
-using GarraLia.ProcessToolbox.Logging;
+using GarraLia.Utils.Extensions.Core;
+using Unity;
 
-namespace GarroTia.Business
+namespace GarraLia.Business
 {
     /// <summary>
     /// This class is an implementation of <see cref="IVolumeBrowser"/> that enumerates files and directories
@@ -26,10 +19,10 @@ namespace GarroTia.Business
     public class RemotingVolumeBrowser : IVolumeBrowser, IDisposable
     {
         readonly List<FileSystemItem> _errorItems = new List<FileSystemItem>();
-        IEnumerator<FileSystemEntryInfo> _dirEnumerator;
-        SelectionManager _selectionManager;
+        IEnumerator<FileSystemInfo> _dirEnumerator;
+        ISelectionManager _selectionManager;
         string _path;
-        FileSystemEntryInfo _current;
+        FileSystemInfo _current;
         Predicate<IFilterable> _predicate;
         bool _initialised = false;
         ScanOptions _scanOptions;
@@ -37,7 +30,10 @@ namespace GarroTia.Business
         [Dependency]
         public IFileSystem FileSystemService { get; set; }
 
-        public void Initialise(string path, SelectionManager selectionManager, Predicate<IFilterable> predicate, ScanOptions scanOptions)
+        [Dependency]
+        public IImpersonation Impersonation { get; set; }
+
+        public void Initialise(string path, ISelectionManager selectionManager, Predicate<IFilterable> predicate, ScanOptions scanOptions)
         {
             _path = path;
             _selectionManager = selectionManager;
@@ -55,7 +51,7 @@ namespace GarroTia.Business
             _current = null;
             do
             {
-                ImpersonationProxy.EnsureDriveMapped(_path);
+                Impersonation.EnsureDriveMapped(_path);
 
                 // A missing directory leaves _dirEnumerator null and _current null, so
                 // GetChildItems returns only the error items, and every later call retries the
@@ -65,8 +61,7 @@ namespace GarroTia.Business
 
                 try
                 {
-                    _dirEnumerator = (Directory.GetFullFileSystemEntries(null, Path.GetLongPath(_path), "*.*",
-                        SearchOption.TopDirectoryOnly, false, ExceptionHandler, null) as IEnumerable<FileSystemEntryInfo>)
+                    _dirEnumerator = new DirectoryInfo(_path).EnumerateFileSystemInfos("*.*", SearchOption.TopDirectoryOnly)
                         .GetEnumerator();
 
                     // The first entry is read here so that _current holds the next entry to emit;
@@ -79,7 +74,7 @@ namespace GarroTia.Business
                 catch (Exception e)
                 {
                     // once only
-                    if (tryAgain || !ImpersonationProxy.ForPath(_path, e))
+                    if (tryAgain || !Impersonation.ForPath(_path, e))
                         throw;
 
                     tryAgain = true;
@@ -88,31 +83,43 @@ namespace GarroTia.Business
         }
 
         /// <summary>
-        /// Called by the enumerator for each entry it fails on. An access error cancels the whole
-        /// enumeration; any other error is recorded as an error item and enumeration continues.
-        /// Errors raised before the first entry is read (while _current is null) are dropped, not
-        /// recorded.
+        /// Called when reading the next entry fails. A System.IO listing cannot go on after an
+        /// error, so the listing ends there. An access error is not recorded; any other error is
+        /// recorded as an error item. Errors raised before the first entry is read (while _current
+        /// is null) are dropped, not recorded.
         /// </summary>
-        EnumerationExceptionDecision ExceptionHandler(string path, string filename, Exception ex)
+        FileSystemInfo ExceptionHandler(string path, string filename, Exception ex)
         {
-            if (ImpersonationProxy.IsAccessException(ex))
-                return EnumerationExceptionDecision.Cancel;
+            if (Impersonation.IsAccessException(ex))
+                return null;
 
             if (_current != null)
             {
                 // The kind of error item follows the entry held in _current, which may not be the
                 // entry that failed. Directory items get the full path, file items only the name,
                 // matching how GetChildItems builds them.
-                var errorItem = _current.IsDirectory
-                    ? (FileSystemItem)new DirectoryItem(Path.GetRegularPath(path) + filename, System.IO.FileAttributes.Directory, 0)
+                var errorItem = _current is DirectoryInfo
+                    ? (FileSystemItem)new DirectoryItem(Path.Combine(path, filename), System.IO.FileAttributes.Directory, 0)
                     : new FileItem(filename, System.IO.FileAttributes.Normal, 0, 0);
 
                 _errorItems.Add(errorItem);
 
-                errorItem.FileSystemState |= FileSystemState.AllErrors;
+                errorItem.FileSystemState |= FileSystemState.UnableToAccess;
             }
 
-            return EnumerationExceptionDecision.Continue;
+            return null;
+        }
+
+        FileSystemInfo NextEntry()
+        {
+            try
+            {
+                return _dirEnumerator.MoveNext() ? _dirEnumerator.Current : null;
+            }
+            catch (Exception e)
+            {
+                return ExceptionHandler(_path, _current.Name, e);
+            }
         }
 
         /// <summary>
@@ -135,12 +142,13 @@ namespace GarroTia.Business
             {
                 // Reparse points such as junctions and symbolic links are skipped completely and
                 // never appear in the result.
-                if (!_current.Attributes.HasFlag(Alphaleonis.Win32.Filesystem.FileAttributes.ReparsePoint))
+                if (!_current.Attributes.HasFlag(FileAttributes.ReparsePoint))
                 {
+                    var isDirectory = _current is DirectoryInfo;
                     long modTicks;
                     try
                     {
-                        modTicks = _current.LastModified.ToUniversalTime().Ticks;
+                        modTicks = _current.LastWriteTimeUtc.Ticks;
                     }
                     catch
                     {
@@ -149,19 +157,19 @@ namespace GarroTia.Business
                         modTicks = 0;
                     }
 
-                    var item = _current.IsDirectory
-                        ? (FileSystemItem)new DirectoryItem(Path.GetRegularPath(_current.FullPath), _current.Attributes, modTicks)
-                        : new FileItem(_current.FileName, _current.Attributes, modTicks, _current.FileSize);
+                    var item = isDirectory
+                        ? (FileSystemItem)new DirectoryItem(_current.FullName, _current.Attributes, modTicks)
+                        : new FileItem(_current.Name, _current.Attributes, modTicks, ((FileInfo)_current).Length);
 
-                    var regularPath = Path.GetRegularPath(_current.FullPath);
+                    var regularPath = _current.FullName;
                     // Only directory paths are normalised before the lookup, so files and folders
                     // are looked up under different path forms in the selection manager.
-                    item.SelectionState = _selectionManager.GetState(_current.IsDirectory ? regularPath.NormalizePath() : regularPath, _current.IsDirectory ? FileAttributeType.Directory : FileAttributeType.File);
+                    item.SelectionState = _selectionManager.GetState(isDirectory ? regularPath.NormalizePath() : regularPath, isDirectory ? FileAttributeType.Directory : FileAttributeType.File);
 
-                    // Filters and scan options only add the Disabled flag; the item is still
+                    // Filters and scan options only add the Filtered flag; the item is still
                     // returned, and its selection state is kept.
                     if (_predicate != null && !_predicate(item))
-                        item.FileSystemState |= FileSystemState.Disabled;
+                        item.FileSystemState |= FileSystemState.Filtered;
 
                     if (_scanOptions != null)
                     {
@@ -170,13 +178,13 @@ namespace GarroTia.Business
                          || (!_scanOptions.IncludePathTooLongFiles && item.IsPathTooLong) 
                          || (!_scanOptions.IncludeAccessDeniedFiles && item.IsAccessDenied))
                         
-                            item.FileSystemState |= FileSystemState.Disabled;
+                            item.FileSystemState |= FileSystemState.Filtered;
                     }
 
                     items.Add(item);
                 }
 
-                _current = _dirEnumerator.MoveNext() ? _dirEnumerator.Current : null;
+                _current = NextEntry();
             }
 
             items.AddRange(_errorItems);
@@ -191,12 +199,12 @@ namespace GarroTia.Business
 
         /// <summary>
         /// Builds the state flags for a single path. Any exception, including one from the
-        /// predicate, gives the flags gathered so far plus Missing. An unknown type gives Missing
+        /// predicate, gives the flags gathered so far plus NonExisting. An unknown type gives NonExisting
         /// alone.
         /// </summary>
         public FileSystemState GetState(string path, FileAttributeType type, Predicate<IFilterable> predicate = null)
         {
-            var state = FileSystemState.New;
+            var state = FileSystemState.None;
             try
             {
                 FileSystemItem item = null;
@@ -210,11 +218,11 @@ namespace GarroTia.Business
                         if (fileInfo.IsPathTooLong)
                             state |= FileSystemState.PathTooLong;
                         if (!fileInfo.Exists)
-                            state |= FileSystemState.Missing;
+                            state |= FileSystemState.NonExisting;
                         
                         // A DirectoryItem is built for files as well; only its flags and attribute
                         // checks are used, and they are returned.
-                        item = new DirectoryItem(fileInfo.FullName, fileInfo.State, fileInfo.ModificationDate.ToUniversalTime().Ticks);
+                        item = new DirectoryItem(fileInfo.FullName, fileInfo.Attributes, fileInfo.ModificationDate.ToUniversalTime().Ticks);
                         item.FileSystemState = state;
                         break;
                     case FileAttributeType.Directory:
@@ -224,19 +232,19 @@ namespace GarroTia.Business
                         if (folderInfo.IsPathTooLong)
                             state |= FileSystemState.PathTooLong;
                         if (!folderInfo.Exists)
-                            state |= FileSystemState.Missing;
+                            state |= FileSystemState.NonExisting;
 
-                        item = new DirectoryItem(folderInfo.FullName, folderInfo.State, folderInfo.ModificationDate.ToUniversalTime().Ticks)
+                        item = new DirectoryItem(folderInfo.FullName, folderInfo.Attributes, folderInfo.ModificationDate.ToUniversalTime().Ticks)
                         {
                             FileSystemState = state
                         };
                         break;
                     default:
-                        return FileSystemState.Missing;
+                        return FileSystemState.NonExisting;
                 }
 
                 if (predicate != null && !predicate(item))
-                    item.FileSystemState |= FileSystemState.Disabled;
+                    item.FileSystemState |= FileSystemState.Filtered;
 
                 // The scan options come from Initialise, whereas the predicate comes from the
                 // caller of this method.
@@ -247,14 +255,14 @@ namespace GarroTia.Business
                      || (!_scanOptions.IncludePathTooLongFiles && item.IsPathTooLong)
                      || (!_scanOptions.IncludeAccessDeniedFiles && item.IsAccessDenied))
 
-                        item.FileSystemState |= FileSystemState.Disabled;
+                        item.FileSystemState |= FileSystemState.Filtered;
                 }
 
                 return item.FileSystemState;
             }
             catch (Exception)
             {
-                state |= FileSystemState.Missing;
+                state |= FileSystemState.NonExisting;
             }
             return state;
         }

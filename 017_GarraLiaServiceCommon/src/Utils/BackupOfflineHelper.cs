@@ -2,14 +2,17 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using GarraLia.ServiceCommon.Services;
+using Unity;
 
-namespace GarroTia.RemotingSharedLib.Utils
+namespace GarraLia.ServiceCommon.Utils
 {
     /// <summary>
     /// Finds where offline backup and restore data live and reads or writes the request number
-    /// files kept there.
+    /// files kept there. Resolved through the container, which supplies the service's registry
+    /// settings as ILocalConfig.
     /// </summary>
-    public static class BackupOfflineHelper
+    public class BackupOfflineHelper
     {
         /// <summary>
         /// A drive whose volume label equals this string is taken as the offline backup drive when
@@ -19,13 +22,20 @@ namespace GarroTia.RemotingSharedLib.Utils
 
         private const string BackupOfflineDirectory = "backup";
 
-        public static string TestUnitPath { get; set; }
+        /// <summary>
+        /// The service's registry settings (RegistryHelper), where PSSPDirectory and RODirectory
+        /// are read.
+        /// </summary>
+        [Dependency]
+        public ILocalConfig LocalConfig { get; set; }
+
+        public string TestUnitPath { get; set; }
 
         /// <summary>
         /// Example: savesetId 42 gives "&lt;offline path&gt;\backup\42", formatted with the
         /// invariant culture so no group separators appear.
         /// </summary>
-        public static string GetBackupOfflineDirectory(long savesetId)
+        public string GetBackupOfflineDirectory(long savesetId)
         {
             return Path.Combine(GetOfflinePath(), BackupOfflineDirectory, savesetId.ToString(CultureInfo.InvariantCulture));
         }
@@ -34,12 +44,12 @@ namespace GarroTia.RemotingSharedLib.Utils
         /// Order of lookup: the test path, then the PSSPDirectory registry value, then the first
         /// ready drive with the offline label. Returns an empty string when none is found.
         /// </summary>
-        public static string GetOfflinePath()
+        public string GetOfflinePath()
         {
             if (!String.IsNullOrEmpty(TestUnitPath)) return Path.Combine(TestUnitPath, BackupOfflineDirectory);
 
             // Search backup mode saved path from registry.
-            string backupPath = RegistryHelper.GetKeyValue("PSSPDirectory", "");
+            string backupPath = LocalConfig.GetKeyValue("PSSPDirectory", "");
             if (!String.IsNullOrEmpty(backupPath)) return backupPath;
 
             try
@@ -73,14 +83,14 @@ namespace GarroTia.RemotingSharedLib.Utils
         /// True whenever GetOfflinePath finds any location, including the test path or the registry
         /// value, not only a labelled drive.
         /// </summary>
-        public static bool IsBackupOfflineDriveConnected
+        public bool IsBackupOfflineDriveConnected
         {
             get { return !String.IsNullOrEmpty(GetOfflinePath()); }
         }
 
         private const string RestoreOfflineDirectory = "restore";
 
-        public static string GetRestoreOfflineSaveSetDirectory(string letterDrive, long saveSetId)
+        public string GetRestoreOfflineSaveSetDirectory(string letterDrive, long saveSetId)
         {
             return Path.Combine(GetRestoreOfflineDirectory(letterDrive),
                                 saveSetId.ToString(CultureInfo.InvariantCulture));
@@ -90,12 +100,12 @@ namespace GarroTia.RemotingSharedLib.Utils
         /// A non-empty RODirectory registry value wins over driveLetter, so driveLetter is ignored
         /// in that case.
         /// </summary>
-        public static string GetRestoreOfflineDirectory(string driveLetter)
+        public string GetRestoreOfflineDirectory(string driveLetter)
         {
             if (!String.IsNullOrEmpty(TestUnitPath)) return Path.Combine(TestUnitPath, RestoreOfflineDirectory);
 
             // Search restore mode saved path from registry.
-            string restorePath = RegistryHelper.GetKeyValue("RODirectory", "");
+            string restorePath = LocalConfig.GetKeyValue("RODirectory", "");
             if (!String.IsNullOrEmpty(restorePath)) return restorePath;
 
             string dir;
@@ -116,7 +126,7 @@ namespace GarroTia.RemotingSharedLib.Utils
         /// Reads the first line of restore.info as a long. A missing file, an empty file or a
         /// non-numeric line throws.
         /// </summary>
-        public static long GetRestoreDemandId(string driveLetter)
+        public long GetRestoreDemandId(string driveLetter)
         {
             const string file = RestoreInfoFilename;
             using (
@@ -133,7 +143,7 @@ namespace GarroTia.RemotingSharedLib.Utils
         /// If no offline path is found, the path becomes relative ("backup\backup.info") and is
         /// resolved against the current directory.
         /// </summary>
-        public static long GetBackupDemandId()
+        public long GetBackupDemandId()
         {
             const string file = BackupInfoFilename;
             using (var streamReader = new StreamReader(Path.Combine(GetOfflinePath(), BackupOfflineDirectory, file)))
@@ -146,7 +156,7 @@ namespace GarroTia.RemotingSharedLib.Utils
         /// Overwrites backup.info with the single number, creating the backup folder first when it
         /// is absent.
         /// </summary>
-        public static void SetBackupDemandId(long demandId)
+        public void SetBackupDemandId(long demandId)
         {
             const string file = BackupInfoFilename;
             string dir = Path.Combine(GetOfflinePath(), BackupOfflineDirectory);

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using GarraLia.ServiceCommon.VDS;
 using GarraLia.Native.Vds;
 
-namespace GarroTia.Business
+namespace GarraLia.Business
 {
     /// <summary>
     /// Readonly version of the Disk management service

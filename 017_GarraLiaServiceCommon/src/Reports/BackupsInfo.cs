@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using GarroTia.RemotingSharedLib.Business.Communication;
+using GarraLia.RemotingSharedLib.Business.SaveSetContent;
 
-namespace GarroTia.RemotingSharedLib.Business.SaveSetContent
+namespace GarraLia.ServiceCommon.Reports
 {
     [Serializable]
     public class BackupsInfo : ReportInfo
@@ -52,6 +52,15 @@ namespace GarroTia.RemotingSharedLib.Business.SaveSetContent
         public long FilesNotModified { get; set; }
 
         /// <summary>
+        /// In a backup, items counted as Backuped are taken as processed.
+        /// </summary>
+        public override long FilesProcessedCount => Count(s => s == FileState.Backuped, FileCounters);
+
+        public override long GroupsProcessedCount => Count(s => s == FileState.Backuped, GroupCounters);
+
+        public override long VolumesProcessedCount => Count(s => s == FileState.Backuped, VolumeCounters);
+
+        /// <summary>
         /// Builds the full set of actions sent at the end of a backup.
         /// </summary>
         public override IEnumerable<ReportActionType> GetEndReportActions()
@@ -64,18 +73,18 @@ namespace GarroTia.RemotingSharedLib.Business.SaveSetContent
                                                    // its uncompressed size.
                                                    Number = FilesScanned,
                                                    SizeUncompressed = BytesScanned,
-                                                   Mode = ReportActionMode.ScanOk
+                                                   Mode = (int)ReportActionMode.ScanOk
                                                },
                                            new ReportActionType()
                                                {
                                                    Number = FilesNew,
-                                                   Mode = ReportActionMode.ScanFileNew
+                                                   Mode = (int)ReportActionMode.ScanFileNew
                                                    
                                                },
                                            new ReportActionType()
                                                {
                                                    Number = FilesModified,
-                                                   Mode = ReportActionMode.ScanFileMod
+                                                   Mode = (int)ReportActionMode.ScanFileMod
                                                },
                                            GetReportAction(FileState.ToBackup, FilesNew+FilesModified),
                                            GetReportAction(FileState.BackupOk, FilesTransferred, BytesCompressed, BytesTransferred),
@@ -90,7 +99,7 @@ namespace GarroTia.RemotingSharedLib.Business.SaveSetContent
                                                    Number = SnapshotFilesCount,
                                                    SizeCompressed = 0,
                                                    SizeUncompressed = SnapshotFilesSize,
-                                                   Mode = ReportActionMode.AllFileOk
+                                                   Mode = (int)ReportActionMode.AllFileOk
                                                },
                                            GetReportAction(FileState.FileNotFound, FilesNotFound),
                                        };
@@ -112,30 +121,30 @@ namespace GarroTia.RemotingSharedLib.Business.SaveSetContent
         {
             switch (action.Mode)
             {
-                case ReportActionMode.ScanOk:
+                case (int)ReportActionMode.ScanOk:
                     FilesScanned = action.Number;
                     BytesScanned = action.SizeUncompressed;
                     break;
-                case ReportActionMode.ScanFileNew:
+                case (int)ReportActionMode.ScanFileNew:
                     FilesNew = action.Number;
                     break;
-                case ReportActionMode.ScanFileMod:
+                case (int)ReportActionMode.ScanFileMod:
                     FilesModified = action.Number;
                     break;
-                case ReportActionMode.BackupOk:
+                case (int)ReportActionMode.BackupOk:
                     FilesTransferred = action.Number;
                     BytesCompressed = action.SizeCompressed;
                     BytesTransferred = action.SizeUncompressed;
                     break;
-                case ReportActionMode.RemoveOk:
+                case (int)ReportActionMode.RemoveOk:
                     FilesRemoved = action.Number;
                     TotalBytesRemoved = action.SizeUncompressed;
                     break;
-                case ReportActionMode.AllFileOk:
+                case (int)ReportActionMode.AllFileOk:
                     SnapshotFilesCount = action.Number;
                     SnapshotFilesSize = action.SizeUncompressed;
                     break;
-                case ReportActionMode.FileNotFound:
+                case (int)ReportActionMode.FileNotFound:
                     FilesNotFound = action.Number;
                     break;
                 #region Obsolete code

@@ -1,8 +1,7 @@
 using System;
 using System.Security.Cryptography;
-using GarroTia.RemotingSharedLib;
 
-namespace GarroTia.Business
+namespace GarraLia.Business
 {
     /// <summary>
     /// Counter mode on top of a bare AES block cipher. Encryptor and decryptor are built the same

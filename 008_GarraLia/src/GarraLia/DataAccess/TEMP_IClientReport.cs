@@ -1,0 +1,1 @@
+namespace GarraLia.ServiceCommon.Repositories { public interface IClientReportItemsRepository : IClientItemsRepository {} }

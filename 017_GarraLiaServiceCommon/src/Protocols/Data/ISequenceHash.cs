@@ -1,0 +1,16 @@
+namespace GarraLia.ServiceCommon.Protocols.Data
+{
+    /// <summary>
+    /// A sequence hash and where its data lies in a content file; GetValue gives the stored form
+    /// of the location (see SequenceHash).
+    /// </summary>
+    public interface ISequenceHash
+    {
+        byte[] Hash { get; set; }
+        int ContentId { get; set; }
+        int Offset { get; set; }
+        int Length { get; set; }
+        int SourceLength { get; set; }
+        byte[] GetValue();
+    }
+}

@@ -1,0 +1,6 @@
+namespace GarraLia.ServiceCommon.VDS
+{
+    public class DiskPackInfo
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace GarraLia.ServiceCommon.VMWare
+{
+    public class VirtualMachineConfiguration
+    {
+    }
+}
