@@ -90,13 +90,11 @@ namespace Alphaleonis.Win32.Filesystem
         internal FileSystemEntryInfo(System.IO.FileSystemInfo info)
         {
             FullPath = info.FullName;
-            FileName = info.Name;
             IsDirectory = info is System.IO.DirectoryInfo;
             FileSize = !IsDirectory && info.Exists ? ((System.IO.FileInfo)info).Length : 0;
         }
 
         public string FullPath { get; }
-        public string FileName { get; }
         public bool IsDirectory { get; }
         public long FileSize { get; }
     }
@@ -114,9 +112,7 @@ namespace Alphaleonis.Win32.Filesystem
         public string FullName => Info.FullName;
         public string Name => Info.Name;
         public FileAttributes Attributes => (FileAttributes)Info.Attributes;
-        public DateTime CreationTimeUtc => Info.CreationTimeUtc;
         public DateTime LastWriteTimeUtc => Info.LastWriteTimeUtc;
-        public DateTime LastAccessTimeUtc => Info.LastAccessTimeUtc;
 
         /// <summary>The entry as the listing reports it (size included).</summary>
         public FileSystemEntryInfo SystemInfo
@@ -127,8 +123,6 @@ namespace Alphaleonis.Win32.Filesystem
                 return new FileSystemEntryInfo(Info);
             }
         }
-
-        public void Refresh() => Info.Refresh();
     }
 
     public sealed class FileInfo : FileSystemInfo

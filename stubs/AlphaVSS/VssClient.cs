@@ -118,12 +118,6 @@ namespace GarraLia.IOSystem.ShadowCopy
         public List<string> Values { get; } = new List<string>();
 
         public int Count => Labels.Count;
-
-        public void Add(string label, string value)
-        {
-            Labels.Add(label);
-            Values.Add(value);
-        }
     }
 
     public static class StringFormatter

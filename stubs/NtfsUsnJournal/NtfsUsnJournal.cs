@@ -27,10 +27,7 @@ namespace GarraLia.IOSystem.NtfsChangeJournal
     {
         public NtfsUsnJournal(string driveLetter)
         {
-            DriveLetter = driveLetter;
         }
-
-        public string DriveLetter { get; }
 
         public UsnJournalReturnCode GetUsnJournalState(ref Win32Api.USN_JOURNAL_DATA journalState)
         {

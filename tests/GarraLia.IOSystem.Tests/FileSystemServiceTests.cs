@@ -110,6 +110,17 @@ namespace GarraLia.IOSystem.Tests
         }
 
         [Fact]
+        public void DiskUsageIsThatOfTheVolumeHoldingThePath()
+        {
+            var usage = _fileSystem.GetDiskUsage(_root);
+            var drive = _fileSystem.GetDriveInfo(_root);
+
+            Assert.True(usage.TotalSize > 0);
+            Assert.InRange(usage.AvailableFreeSpace, 0, usage.TotalSize);
+            Assert.Equal(Path.GetPathRoot(_root), drive.Name);
+        }
+
+        [Fact]
         public void AncestorsRunFromTheRootDown()
         {
             Assert.Equal(new[] { "/", "/data/", "/data/sub/" }, _fileSystem.Path.GetAncestors("/data/sub/file.txt"));

@@ -24,5 +24,6 @@ namespace GarraLia.ServiceCommon.BCD
         Unknown,
         QualifiedPartition,
         Locate = 7,
+        Integer = 8,
     }
 }

@@ -11,6 +11,9 @@ namespace GarraLia.ServiceCommon.Business
         Update = 2,
         Shutdown = 3,
         Sync = 4,
-        Polling = 5
+        Polling = 5,
+        CheckForUpdate = 6,
+        Synchronisation = 7,
+        Polls = 8
     }
 }

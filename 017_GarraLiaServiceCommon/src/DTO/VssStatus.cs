@@ -9,6 +9,8 @@ namespace GarraLia.ServiceCommon.DTO
         Degraded = 3,
         NonRecoverableError = 7,
         NoContact = 12,
-        LostCommunication = 13
+        LostCommunication = 13,
+        Installed = 14,
+        VSS_BS_HYPERV_PREPARE_BACKUP = 15
     }
 }

@@ -8,7 +8,9 @@ namespace GarraLia.ServiceCommon.Environment
     public enum Firmware
     {
         BIOS,
-        UEFI
+        UEFI,
+        // The name BareMetalChecker reads the UEFI firmware under.
+        Efi = UEFI
     }
 
     /// <summary>
@@ -17,6 +19,10 @@ namespace GarraLia.ServiceCommon.Environment
     public interface IEnvironment
     {
         NetworkAdapterInfo[] GetAdapters();
+        /// <summary>
+        /// The mobile broadband (3G) adapter, or null when the computer has none.
+        /// </summary>
+        NetworkAdapterInfo Get3GPAdapter();
         bool IsConnectedToInternet();
         bool InteractiveUserLogged();
         bool ComputerOnBattery();

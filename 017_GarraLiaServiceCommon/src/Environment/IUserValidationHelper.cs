@@ -18,6 +18,6 @@ namespace GarraLia.ServiceCommon.Environment
         /// <summary>
         /// The function used to prompt for VSS user validation
         /// </summary>
-        bool PromptUserValidation(ActionToValidate action, bool defaultValue);
+        bool PromptUserValidation(ActionToValidate action, bool defaultValue = false);
     }
 }

@@ -280,6 +280,12 @@ namespace GarraLia.ServiceCommon.Information
         /// </summary>
         [Description("Linux")]
         Linux = 27,
+
+        /// <summary>
+        /// Windows Server
+        /// </summary>
+        [Description("Windows Server")]
+        WindowsServer = 28,
         #endregion
     }
 }

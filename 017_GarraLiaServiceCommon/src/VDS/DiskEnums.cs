@@ -17,7 +17,9 @@ namespace GarraLia.ServiceCommon.VDS
         Span = 11,
         Stripe = 12,
         Mirror = 13,
-        Parity = 14
+        Parity = 14,
+        // The spelling RestorationProcessBMR uses for Stripe.
+        Striped = Stripe
     }
 
     /// <summary>
@@ -63,7 +65,10 @@ namespace GarraLia.ServiceCommon.VDS
 		NTFS = 4,
 		CDFS = 5,
 		UDF = 6,
-		ExFAT = 7
+		ExFAT = 7,
+		// The spelling RestorationProcessBMR uses for Raw.
+		RAW = Raw,
+		NONE = 8
 	}
 
 	/// <summary>

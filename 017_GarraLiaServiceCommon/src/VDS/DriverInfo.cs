@@ -1,6 +1,10 @@
 namespace GarraLia.ServiceCommon.VDS
 {
-    public class DriverInfo
-    {
-    }
+	/// <summary>
+	/// The driver service a driver package installs.
+	/// </summary>
+	public class DriverInfo
+	{
+		public string ServiceName { get; set; }
+	}
 }

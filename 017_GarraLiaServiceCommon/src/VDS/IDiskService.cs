@@ -20,7 +20,7 @@ namespace GarraLia.ServiceCommon.VDS
 		/// Clean narrow the sectors layout at required value
 		/// </summary>
 		/// <param name="diskGuid">Disk Guid</param>
-		void Clean(Guid diskGuid, bool force, bool forceOEM, bool fullClean);
+		void Clean(Guid diskGuid, bool force, bool forceOEM, bool fullClean = true);
 
 		/// <summary>
 		/// Creates a MBR partition
@@ -45,7 +45,7 @@ namespace GarraLia.ServiceCommon.VDS
 		/// <param name="name">Partition Name</param>
 		/// <param name="partitionId">Partition Guid or Guid.Empty to generate a random id</param>
 		/// <returns>The created partition identifier</returns>
-		Guid CreateGptPartition(Guid diskGuid, Guid partitionType, FileSystemType fileSystem, ulong offset, ulong size, GptAttribute attributes, string name, Guid partitionId);
+		Guid CreateGptPartition(Guid diskGuid, Guid partitionType, FileSystemType fileSystem, ulong offset, ulong size, GptAttribute attributes, string name, Guid partitionId = default(Guid));
 
 		/// <summary>
 		/// Delete a partition
@@ -86,7 +86,7 @@ namespace GarraLia.ServiceCommon.VDS
 		/// <param name="force"></param>
 		/// <param name="quickFormat"></param>
 		/// <param name="enableCompression"></param>
-		void FormatVolume(Guid volumeId, ulong offset, FileSystemType fileSystem, string label, uint unitAllocation, bool force, bool quickFormat, bool enableCompression);
+		void FormatVolume(Guid volumeId, ulong offset, FileSystemType fileSystem, string label, uint unitAllocation, bool force, bool quickFormat, bool enableCompression = false);
 
 		/// <summary>
 		/// Sets disk flags
@@ -121,7 +121,7 @@ namespace GarraLia.ServiceCommon.VDS
 		/// <param name="diskGuid"></param>
 		/// <param name="align"></param>
 		/// <returns></returns>
-		List<ExtentInfo> GetFreeExtents(Guid diskGuid, uint align);
+		List<ExtentInfo> GetFreeExtents(Guid diskGuid, uint align = 0);
 
 		/// <summary>
 		/// Gets disk partition(s)

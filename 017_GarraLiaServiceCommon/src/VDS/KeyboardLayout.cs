@@ -1,6 +1,9 @@
 namespace GarraLia.ServiceCommon.VDS
 {
-    public class KeyboardLayout
-    {
-    }
+	/// <summary>
+	/// A keyboard layout offered by the recovery system (IWinPESystem).
+	/// </summary>
+	public class KeyboardLayout
+	{
+	}
 }

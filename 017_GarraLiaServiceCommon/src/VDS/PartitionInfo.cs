@@ -1,6 +1,9 @@
 namespace GarraLia.ServiceCommon.VDS
 {
-    public class PartitionInfo
-    {
-    }
+	/// <summary>
+	/// A partition of a disk; callers only count the partitions a disk has.
+	/// </summary>
+	public class PartitionInfo
+	{
+	}
 }

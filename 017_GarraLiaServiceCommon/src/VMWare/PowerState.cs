@@ -11,5 +11,7 @@ namespace GarraLia.ServiceCommon.VMWare
         Off,
         On,
         Suspended,
+        // The name FileBlockDownloader reads Off under.
+        PoweredOff = Off,
     }
 }

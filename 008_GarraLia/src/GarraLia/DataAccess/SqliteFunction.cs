@@ -47,7 +47,7 @@ namespace GarraLia.DataAccess
         /// <returns>true if the state is a warning state, false otherwise</returns>
         /// <seealso cref="FileStateHelper.IsWarning"/>
         public static bool IsWarningState(string args) =>
-            FileState.TryParse(args, out var state)
+            FileState.TryParse(args, out FileState state)
             && state.IsWarning();
         
         /// <summary>
@@ -57,7 +57,7 @@ namespace GarraLia.DataAccess
         /// <returns>true if the state is an error state, false otherwise</returns>
         /// <seealso cref="FileStateHelper.IsError"/>
         public static bool IsErrorState(string args) =>
-            FileState.TryParse(args, out var state)
+            FileState.TryParse(args, out FileState state)
             && state.IsError();
         
         /// <summary>
@@ -67,7 +67,7 @@ namespace GarraLia.DataAccess
         /// <returns>true if the state is a removed state, false otherwise</returns>
         /// <seealso cref="FileStateHelper.IsRemoved"/>
         public static bool IsRemovedState(string args) =>
-            FileState.TryParse(args, out var state)
+            FileState.TryParse(args, out FileState state)
             && state.IsRemoved();
 
         /// <summary>

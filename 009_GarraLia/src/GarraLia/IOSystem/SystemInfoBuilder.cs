@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Text;
 using System.Management;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
-using GarraLia.ServiceCommon.DTO;
 using GarraLia.ServiceCommon.Information;
 using GarraLia.ServiceCommon.SystemIO;
 using GarraLia.ServiceCommon;

@@ -26,7 +26,6 @@ using GarraLia.RemotingSharedLib.Business.UserContent;
 using GarraLia.RemotingSharedLib.Impersonation;
 using GarraLia.RemotingSharedLib.Business.Communication;
 using GarraLia.RemotingSharedLib.OAuth;
-using GarraLia.RemotingSharedLib.Business.Authentication;
 using GarraLia.RemotingSharedLib.Business.CustomApplications;
 using GarraLia.RemotingSharedLib.Business.IOSystem;
 using System.Threading.Tasks;
@@ -936,9 +935,16 @@ namespace GarraLia.RemotingClient
         string GetSID()
         {
             var user = WindowsIdentity.GetCurrent();
-            if (user != null && user.User != null)
+            try
             {
-                return user.User.Value;
+                if (user != null && user.User != null)
+                {
+                    return user.User.Value;
+                }
+            }
+            catch (NotImplementedException)
+            {
+                // Mono has no SID for WindowsIdentity.User; the user paths are sent without one.
             }
 
             return string.Empty;

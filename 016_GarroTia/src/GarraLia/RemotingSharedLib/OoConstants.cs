@@ -11,6 +11,17 @@ namespace GarraLia.RemotingSharedLib
         public static readonly byte[] HashRefCleaned = { 0 };
 
         /// <summary>
+        /// Referential hash of a local store that has no referential yet. One byte long, like
+        /// HashRefCleaned, so it never equals a real hash.
+        /// </summary>
+        public static readonly byte[] HashRefNotInit = { 1 };
+
+        /// <summary>
+        /// Referential hash of a local store whose referential changed since it was last hashed.
+        /// </summary>
+        public static readonly byte[] HashRefOutOfDate = { 2 };
+
+        /// <summary>
         /// Top-level groups whose restore goes through VSS.
         /// </summary>
         public static readonly IList<string> VssRestorableGroups = new List<string> { "Hyper-V" }.AsReadOnly();

@@ -1,9 +1,13 @@
 using System;
 using System.Reflection;
+using FluentMigrator.Expressions;
 using FluentMigrator.Runner;
+using FluentMigrator.Runner.Generators;
+using FluentMigrator.Runner.Generators.SQLite;
 using FluentMigrator.Runner.Initialization;
 using FluentMigrator.Runner.Processors;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Options;
 
 namespace GarraLia.DataAccess.Migrations
 {
@@ -34,6 +38,9 @@ namespace GarraLia.DataAccess.Migrations
                            .AddSQLite()
                            .WithGlobalConnectionString(_connectionString)
                            .ScanIn(assembly).For.Migrations())
+                       .AddScoped<SQLiteGenerator>(sp => new UniqueIndexSQLiteGenerator(new SQLiteQuoter(false), sp.GetRequiredService<IOptions<GeneratorOptions>>()))
+                       // Loose, as FluentMigrator 1.x was: what SQLite lacks (foreign keys) is skipped.
+                       .Configure<GeneratorOptions>(o => o.CompatibilityMode = CompatibilityMode.LOOSE)
                        .Configure<TypeFilterOptions>(o => o.Namespace = _nameSpace)
                        // Timeout 0 places no command timeout on migration statements.
                        .Configure<ProcessorOptions>(o => { o.PreviewOnly = false; o.Timeout = TimeSpan.Zero; })
@@ -56,6 +63,24 @@ namespace GarraLia.DataAccess.Migrations
 
                 // True only when at least one migration ran.
                 return runMigration;
+            }
+        }
+
+        /// <summary>
+        /// SQLite cannot add a UNIQUE column with ALTER TABLE. The unique index that Unique(name)
+        /// declares beside a new column is created on its own, so the column is added without the
+        /// keyword, as FluentMigrator before 5.x wrote it.
+        /// </summary>
+        private class UniqueIndexSQLiteGenerator : SQLiteGenerator
+        {
+            public UniqueIndexSQLiteGenerator(SQLiteQuoter quoter, IOptions<GeneratorOptions> options) : base(quoter, options)
+            {
+            }
+
+            public override string Generate(CreateColumnExpression expression)
+            {
+                expression.Column.IsUnique = false;
+                return base.Generate(expression);
             }
         }
     }

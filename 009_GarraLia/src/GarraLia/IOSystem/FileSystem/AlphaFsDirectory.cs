@@ -5,7 +5,6 @@ using GarraLia.Utils.Extensions.Core;
 using System;
 using System.IO;
 using System.Linq;
-using System.Security;
 using System.Threading;
 using GarraLia.IOSystem.ShadowCopy;
 

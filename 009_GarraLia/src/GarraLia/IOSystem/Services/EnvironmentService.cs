@@ -32,6 +32,17 @@ namespace GarraLia.IOSystem.Services
         }
 
         /// <summary>
+        /// The first mobile broadband adapter, or null when the computer has none.
+        /// </summary>
+        public NetworkAdapterInfo Get3GPAdapter()
+        {
+            return NetworkInterface.GetAllNetworkInterfaces()
+                .Where(n => n.NetworkInterfaceType == NetworkInterfaceType.Wwanpp || n.NetworkInterfaceType == NetworkInterfaceType.Wwanpp2)
+                .Select(n => new NetworkAdapterInfo(n.Description, n.Name, n.OperationalStatus == OperationalStatus.Up))
+                .FirstOrDefault();
+        }
+
+        /// <summary>
         /// True when an adapter other than loopback or a tunnel is up; no outside host is contacted.
         /// </summary>
         public bool IsConnectedToInternet()

@@ -6,7 +6,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Bson;
 using Microsoft.Win32;
 using GarraLia.ServiceCommon.Services;
-using GarraLia.RemotingSharedLib;
 
 
 namespace GarraLia.IOSystem.Services

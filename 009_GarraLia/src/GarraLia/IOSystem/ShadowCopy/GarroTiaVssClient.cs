@@ -169,7 +169,7 @@ namespace GarraLia.IOSystem.ShadowCopy
             {
                 return
                     component.LogicalPath.Split(new[] { '\\' })
-                        .AsEnumerable().Reverse()
+                        .Reverse()
                         .Select(name => existingComponents.FirstOrDefault(c => c.ComponentName == name))
                         .FirstOrDefault(parent => parent != null);
             }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Newtonsoft.Json;
 using Alphaleonis.Win32.Filesystem;
 using Alphaleonis.Win32.Vss;
 using GarraLia.IOSystem.FileSystem;
@@ -12,10 +11,8 @@ using GarraLia.RemotingSharedLib.Business.Filesystem;
 using GarraLia.RemotingSharedLib.Business.IOSystem;
 using GarraLia.RemotingSharedLib.Business.SaveSetContent;
 using GarraLia.RemotingSharedLib.Service;
-using GarraLia.ServiceCommon.SystemIO;
 using Unity;
 using GarraLia.Utils.Extensions.Core;
-using GarraLia.Utils.Extensions.Collections;
 using Stream = System.IO.Stream;
 
 namespace GarraLia.IOSystem.ShadowCopy

@@ -1,4 +1,3 @@
-using GarraLia.RemotingSharedLib;
 using GarraLia.RemotingSharedLib.Business;
 using GarraLia.RemotingSharedLib.Business.CustomApplications;
 using GarraLia.RemotingSharedLib.Business.Filesystem;

@@ -1,6 +1,5 @@
 using Microsoft.Win32;
 using Newtonsoft.Json;
-using NLog;
 using GarraLia.RemotingSharedLib.Business;
 using GarraLia.RemotingSharedLib.Business.Filesystem;
 using GarraLia.RemotingSharedLib.Business.SaveSetContent;

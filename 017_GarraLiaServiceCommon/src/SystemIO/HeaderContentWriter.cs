@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using GarroTia.RemotingSharedLib;
-using GarraLia.ServiceCommon.SystemIO;
 using IOFile = System.IO.File;
 
-namespace GarroTia.IOSystem.FileSystem
+namespace GarraLia.ServiceCommon.SystemIO
 {
     /// <summary>
     /// Writes a header file (version byte, then key and Int32 size per record) together with a

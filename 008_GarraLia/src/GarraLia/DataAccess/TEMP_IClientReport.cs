@@ -1,1 +1,0 @@
-namespace GarraLia.ServiceCommon.Repositories { public interface IClientReportItemsRepository : IClientItemsRepository {} }

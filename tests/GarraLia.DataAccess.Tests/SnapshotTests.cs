@@ -1,0 +1,101 @@
+using System;
+using System.IO;
+using System.Linq;
+using Dapper;
+using GarraLia.DataAccess.FileSystem;
+using GarraLia.RemotingSharedLib.Business.SaveSetContent;
+using GarraLia.ServiceCommon.Protocols.Data;
+using GarraLia.ServiceCommon.Repositories;
+using Xunit;
+
+namespace GarraLia.DataAccess.Tests
+{
+    /// <summary>
+    /// The snapshot database of a saveset: a backup starts a working snapshot (a new database made
+    /// by the migrations), writes the scanned items into it, and commits it under its hash; browsing
+    /// and restore read it back.
+    /// </summary>
+    public class SnapshotTests : TestContainer
+    {
+        private static readonly byte[] SnapshotHash = { 0xAB, 0x01, 0xCD };
+
+        private readonly SaveSetRepository _repository;
+        private readonly IServiceItemsRepository _items;
+
+        public SnapshotTests()
+        {
+            _repository = new SaveSetRepository(Container, Dir, 7);
+            _items = _repository.CreateWorkingSnapshot(null, null, Crypto());
+        }
+
+        public override void Dispose()
+        {
+            _items.ClosePendingSessions();
+            base.Dispose();
+        }
+
+        private long AddFile(long folderId, string name, FileState state, IRepositoryTransaction transaction) =>
+            _items.AddFile(new FileInfoDbWrapper
+            {
+                ParentId = folderId, FullName = "/data/" + name, Size = 5, State = state,
+                ModificationDate = new DateTime(2024, 1, 2, 3, 4, 5), Hash = new byte[] { 1, 2, 3 }
+            }, transaction.Transaction);
+
+        private long AddFolder(IRepositoryTransaction transaction) =>
+            _items.AddFolder(new DirectoryInfoDbWrapper { FullName = "/data/", State = FileState.BackupOk }, transaction.Transaction);
+
+        [Fact]
+        public void NewSnapshotIsMigratedAndItsItemsAreReadBackAfterCommit()
+        {
+            Assert.True(File.Exists(_repository.WorkingSnapshotFilename));
+            Assert.Equal(21, _items.GetDbUserVersion());
+            long fileId;
+            using (var transaction = _items.CreateDbTransaction())
+            {
+                fileId = AddFile(AddFolder(transaction), "a.txt", FileState.BackupOk, transaction);
+                transaction.Commit();
+            }
+
+            _repository.CommitWorkingSnapshot(_items, BlockData.HashToString(SnapshotHash));
+
+            using (var snapshot = _repository.OpenSnapshot(SnapshotHash, 0, false))
+            {
+                var file = snapshot.GetRestorableFileById(fileId);
+                Assert.Equal("/data/a.txt", file.FullName);
+                Assert.Equal(5, file.Size);
+                Assert.Equal(new DateTime(2024, 1, 2, 3, 4, 5), file.ModificationDate);
+                Assert.Equal(new byte[] { 1, 2, 3 }, file.Hash);
+                Assert.Equal("/data/", snapshot.GetFolderByPath("/data/").FullName);
+            }
+        }
+
+        [Fact]
+        public void CleaningRemovedItemsKeepsOnlyTheOthers()
+        {
+            long keptId, removedId, excludedId;
+            using (var transaction = _items.CreateDbTransaction())
+            {
+                var folderId = AddFolder(transaction);
+                keptId = AddFile(folderId, "kept", FileState.BackupOk, transaction);
+                removedId = AddFile(folderId, "removed", FileState.RemoveOk, transaction);
+                excludedId = AddFile(folderId, "excluded", FileState.Excluded, transaction);
+                _items.CleanRemovedItems(transaction.Transaction);
+                transaction.Commit();
+            }
+
+            Assert.NotNull(_items.GetFileById(keptId));
+            Assert.Null(_items.GetFileById(removedId));
+            Assert.Null(_items.GetFileById(excludedId));
+        }
+
+        [Theory]
+        [InlineData("a/b.txt", ".txt")]
+        [InlineData("a.b/c", "")]
+        [InlineData("file.", "")]
+        [InlineData("disk.VHDX", ".VHDX")]
+        public void FileExtensionFunctionAnswersInQueries(string path, string extension)
+        {
+            Assert.Equal(extension, _items.GetDbConnection().Query<string>("SELECT GetFileExtension(@path)", new { path }).Single());
+        }
+    }
+}
