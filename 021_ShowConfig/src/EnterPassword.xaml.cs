@@ -2,7 +2,7 @@ using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 using System.Security.Cryptography;
-using GarroTia.Utils.Extensions.Core;
+using GarraLia.Utils.Extensions.Core;
 
 
 namespace ShowConfig

@@ -5,9 +5,8 @@ using System.Linq;
 using System.ServiceProcess;
 using System.Text;
 using System.Windows;
-using GarroTia.IOSystem.Impersonation;
-using GarroTia.RemotingSharedLib;
-using GarroTia.RemotingSharedLib.Utils;
+using GarraLia.IOSystem.Impersonation;
+using GarraLia.IOSystem.Services;
 
 namespace ShowConfig
 {
@@ -79,7 +78,7 @@ namespace ShowConfig
                     // A single Read call is assumed to fill the buffer; files over int.MaxValue
                     // bytes would overflow the cast.
                     input.Read(bytes, 0, (int) input.Length);
-                    return Encoding.UTF8.GetString(CryptoManager.LocalDecrypt(bytes));
+                    return Encoding.UTF8.GetString(new CryptoManager().LocalDecrypt(bytes));
                 }
             }
             // A missing file yields an empty editor rather than an error.
@@ -96,7 +95,7 @@ namespace ShowConfig
                 using (var output = System.IO.File.Open(GetConfigPath(), System.IO.FileMode.Create))
                 {
                     var content = Encoding.UTF8.GetString(Json.Body);
-                    var bytes = CryptoManager.LocalEncrypt(Encoding.UTF8.GetBytes(content));
+                    var bytes = new CryptoManager().LocalEncrypt(Encoding.UTF8.GetBytes(content));
                     output.Write(bytes, 0, bytes.Length);
                 }
                 MessageBox.Show(string.Format("Configuration saved to file {0}", GetConfigPath()));
@@ -133,7 +132,7 @@ namespace ShowConfig
             // A Configuration.bin in the working directory takes precedence over the DataFolder
             // registry location.
             if (System.IO.File.Exists("Configuration.bin")) return System.IO.Path.GetFullPath("Configuration.bin");
-            var commonApplicationData = RegistryHelper.GetKeyValue("DataFolder", SystemIOHelper.CommonApplicationData);
+            var commonApplicationData = new RegistryHelper().GetKeyValue("DataFolder", SpecialFolder.CommonApplicationData);
             return System.IO.Path.GetFullPath(System.IO.Path.Combine(commonApplicationData, "Configuration.bin"));
         }
 

@@ -5,7 +5,6 @@ using System.Linq;
 using GarraLia.DataAccess.DiskAnalyzer;
 using GarraLia.RemotingSharedLib.Business;
 using GarraLia.RemotingSharedLib.Business.DataAccess;
-using GarraLia.RemotingSharedLib.Business.Filesystem;
 using GarraLia.RemotingSharedLib.Business.Preferences;
 using GarraLia.RemotingSharedLib.Business.SaveSetContent;
 using GarraLia.ServiceCommon.Business;

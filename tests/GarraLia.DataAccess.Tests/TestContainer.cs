@@ -8,8 +8,9 @@ using GarraLia.IOSystem.Impersonation;
 using GarraLia.IOSystem.Services;
 using GarraLia.IOSystem.ShadowCopy;
 using GarraLia.RemotingSharedLib;
-using GarraLia.ServiceCommon;
 using GarraLia.RemotingSharedLib.Business;
+using GarraLia.ServiceCommon;
+using GarraLia.ServiceCommon.Information;
 using GarraLia.ServiceCommon.Services;
 using GarraLia.ServiceCommon.SystemIO;
 using Unity;
@@ -18,8 +19,8 @@ using Unity.Lifetime;
 namespace GarraLia.DataAccess.Tests
 {
     /// <summary>
-    /// The container as the service wires it for the data stores (file system, VSS, impersonation
-    /// from IOSystem), a temp folder, and the crypto service of a server configuration.
+    /// The container as the service wires it for the data stores (file system, VSS, impersonation,
+    /// platform from IOSystem), a temp folder, and the crypto service of a server configuration.
     /// </summary>
     public abstract class TestContainer : IDisposable
     {
@@ -33,7 +34,8 @@ namespace GarraLia.DataAccess.Tests
             Container.RegisterType<IVssHelper, VssHelper>(new ContainerControlledLifetimeManager());
             Container.RegisterType<IImpersonation, WindowsImpersonation>(new ContainerControlledLifetimeManager());
             Container.RegisterType<IFileSystem, FileSystemService>(new ContainerControlledLifetimeManager());
-            Container.RegisterInstance(Fake<IServicePlatformFactory>());
+            Container.RegisterType<IOSHelper, OSHelperWin>(new ContainerControlledLifetimeManager());
+            Container.RegisterType<IServicePlatformFactory, ServicePlatformFactory>(new ContainerControlledLifetimeManager());
             var locator = new UnityLocator(Container);
             ServiceLocator.SetLocatorProvider(() => locator);
         }

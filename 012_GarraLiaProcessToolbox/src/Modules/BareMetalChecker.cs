@@ -1,15 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Security.Principal;
 using System.IO;
 using Unity;
 using GarraLia.RemotingSharedLib;
 using GarraLia.RemotingSharedLib.Business;
 using GarraLia.RemotingSharedLib.Business.IOSystem;
 using GarraLia.RemotingSharedLib.Business.SaveSetContent;
-using GarraLia.RemotingSharedLib.Service;
-using GarraLia.ServiceCommon.Business.Preferences;
 using GarraLia.ServiceCommon.Environment;
 using GarraLia.ServiceCommon.Repositories;
 using GarraLia.ServiceCommon.SystemIO;

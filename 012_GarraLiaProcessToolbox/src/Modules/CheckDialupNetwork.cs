@@ -2,7 +2,6 @@ using GarraLia.RemotingSharedLib.Business;
 using GarraLia.RemotingSharedLib.Business.Preferences;
 using Unity;
 using GarraLia.ProcessToolbox.Interfaces;
-using GarraLia.ServiceCommon;
 using GarraLia.ServiceCommon.Environment;
 using GarraLia.ServiceCommon.Exceptions;
 using GarraLia.ServiceCommon.Services;

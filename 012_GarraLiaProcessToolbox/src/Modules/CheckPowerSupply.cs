@@ -1,4 +1,3 @@
-using System;
 using Unity;
 using GarraLia.ProcessToolbox.Interfaces;
 using GarraLia.RemotingSharedLib;

@@ -1,11 +1,9 @@
 using System;
-using System.IO;
 using NLog;
 using GarraLia.Localization;
 using GarraLia.RemotingSharedLib;
 using GarraLia.RemotingSharedLib.Business;
 using GarraLia.ServiceCommon.DTO;
-using GarraLia.ServiceCommon.Exceptions;
 using GarraLia.ServiceCommon.Reports;
 using GarraLia.ServiceCommon.Repositories;
 using GarraLia.ServiceCommon.Services;

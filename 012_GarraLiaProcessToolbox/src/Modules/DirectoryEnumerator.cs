@@ -11,7 +11,6 @@ using GarraLia.ServiceCommon.Business.Preferences;
 using GarraLia.Utils.Extensions.Collections;
 using GarraLia.Utils.Extensions.Core;
 using Unity;
-using Unity.Resolution;
 
 namespace GarraLia.ProcessToolbox.Modules
 {
@@ -285,15 +284,17 @@ namespace GarraLia.ProcessToolbox.Modules
 
         private IEnumerable<IFileInfo> GetFilesNotModified(IDirectoryInfo di)
         {
-            if (ItemsRepository.IsFolderExist(di))
+            // di is a catalogue folder (or null when the path is not in the catalogue); its
+            // children are read from the catalogue.
+            if (di != null)
             {
-                foreach (IDirectoryInfo subDi in di.EnumChildren<IDirectoryInfo>())
+                foreach (IDirectoryInfo subDi in ItemsRepository.GetRestorableFoldersByParentId(di.Id))
                 {
                     if (!_processedFolders.Contains(subDi.Id))
                         foreach (IFileInfo sourceItem in GetFilesNotModified(subDi))
                             yield return sourceItem;
                 }
-                foreach (IFileInfo fi in di.EnumChildren<IFileInfo>())
+                foreach (IFileInfo fi in ItemsRepository.GetUnprocessedFilesByParentId(di.Id))
                 {
                     if (!_processedFiles.Contains(fi.Id))
                         yield return fi;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using GarraLia.ProcessToolbox.Interfaces;
 using GarraLia.ProcessToolbox.WorkItems;
@@ -10,7 +9,6 @@ using GarraLia.RemotingSharedLib.Business;
 using GarraLia.RemotingSharedLib.Business.Filesystem;
 using GarraLia.RemotingSharedLib.Business.Preferences;
 using GarraLia.RemotingSharedLib.Business.SaveSetContent;
-using GarraLia.RemotingSharedLib.Service;
 using GarraLia.RemotingSharedLib.Utils;
 using GarraLia.ServiceCommon.Business.Preferences;
 using GarraLia.ServiceCommon.DTO;

@@ -9,7 +9,6 @@ using GarraLia.RemotingSharedLib.Business;
 using GarraLia.RemotingSharedLib.Business.CustomApplications;
 using GarraLia.RemotingSharedLib.Business.Exceptions;
 using GarraLia.RemotingSharedLib.Business.SaveSetContent;
-using GarraLia.ServiceCommon;
 using GarraLia.ServiceCommon.Business.Preferences;
 using GarraLia.ServiceCommon.DTO;
 using GarraLia.ServiceCommon.Exceptions;
@@ -19,8 +18,6 @@ using GarraLia.ServiceCommon.SystemIO;
 using GarraLia.ServiceCommon.VMWare;
 using GarraLia.Utils.Extensions.Core;
 using Unity;
-using Unity.Resolution;
-using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 
 

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Threading.Tasks;
 using NLog;
 using GarraLia.ProcessToolbox.Interfaces;
@@ -8,11 +7,9 @@ using GarraLia.RemotingSharedLib;
 using GarraLia.RemotingSharedLib.Business;
 using GarraLia.ServiceCommon.DTO;
 using GarraLia.ServiceCommon.Exceptions;
-using GarraLia.ServiceCommon.Protocols;
 using GarraLia.ServiceCommon.Repositories;
 using GarraLia.ServiceCommon.Services;
 using GarraLia.ServiceCommon.SystemIO;
-using GarraLia.Utils.Extensions.Core;
 using Unity;
 
 namespace GarraLia.ProcessToolbox.Modules {

@@ -7,7 +7,6 @@ using GarraLia.RemotingSharedLib;
 using GarraLia.RemotingSharedLib.Business;
 using GarraLia.RemotingSharedLib.Business.Exceptions;
 using GarraLia.RemotingSharedLib.Business.SaveSetContent;
-using GarraLia.RemotingSharedLib.Exceptions;
 using GarraLia.RemotingSharedLib.Utils;
 using GarraLia.ServiceCommon.DTO;
 using GarraLia.ServiceCommon.Exceptions;

@@ -5,8 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using NLog;
 using GarraLia.RemotingSharedLib;
-using GarraLia.RemotingSharedLib.Business;
-using GarraLia.ServiceCommon;
 using GarraLia.ServiceCommon.Protocols;
 using GarraLia.ServiceCommon.Repositories;
 using GarraLia.ServiceCommon.Services;

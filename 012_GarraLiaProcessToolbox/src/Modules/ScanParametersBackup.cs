@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using GarraLia.RemotingSharedLib.Business.SaveSetContent;
 using GarraLia.RemotingSharedLib.Service;
-using GarraLia.ServiceCommon.DTO;
 
 namespace GarraLia.ProcessToolbox.Modules
 {

@@ -1,7 +1,6 @@
 using GarraLia.ProcessToolbox.Interfaces;
 using GarraLia.ServiceCommon.Business.Preferences;
 using GarraLia.ServiceCommon.Protocols;
-using GarraLia.Utils.Extensions.Core;
 using Unity;
 using NLog;
 

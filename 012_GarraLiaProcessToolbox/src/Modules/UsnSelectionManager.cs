@@ -8,7 +8,6 @@ using GarraLia.RemotingSharedLib.Business;
 using GarraLia.RemotingSharedLib.Business.IOSystem;
 using GarraLia.RemotingSharedLib.Business.Preferences;
 using GarraLia.RemotingSharedLib.Business.SaveSetContent;
-using GarraLia.ServiceCommon;
 using GarraLia.ServiceCommon.Business;
 using GarraLia.ServiceCommon.DTO;
 using GarraLia.ServiceCommon.SystemIO;

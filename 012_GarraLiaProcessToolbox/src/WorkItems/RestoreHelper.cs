@@ -1,13 +1,10 @@
-using GarraLia.RemotingSharedLib;
 using GarraLia.RemotingSharedLib.Business;
-using GarraLia.RemotingSharedLib.Business.Filesystem;
 using GarraLia.RemotingSharedLib.Business.SaveSetContent;
 using GarraLia.ServiceCommon.DTO;
 using GarraLia.ServiceCommon.Information;
 using GarraLia.ServiceCommon.SystemIO;
 using GarraLia.Utils.Extensions.Core;
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using GarraLia.ProcessToolbox.Modules;
 using Unity;

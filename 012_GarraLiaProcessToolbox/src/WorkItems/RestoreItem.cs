@@ -1,8 +1,6 @@
-using GarraLia.RemotingSharedLib;
 using GarraLia.RemotingSharedLib.Business;
 using GarraLia.RemotingSharedLib.Business.Exceptions;
 using GarraLia.RemotingSharedLib.Business.SaveSetContent;
-using GarraLia.ServiceCommon.SystemIO;
 using GarraLia.Utils.Extensions.Core;
 using System;
 using System.IO;

@@ -1,14 +1,10 @@
-using GarraLia.RemotingSharedLib;
-using GarraLia.RemotingSharedLib.Business;
 using GarraLia.RemotingSharedLib.Business.Exceptions;
 using GarraLia.RemotingSharedLib.Business.SaveSetContent;
-using GarraLia.ServiceCommon.SystemIO;
 using GarraLia.Utils.Extensions.Core;
 using System;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
-using Unity;
 
 namespace GarraLia.ProcessToolbox.WorkItems
 {

@@ -1,11 +1,8 @@
-using System;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using GarraLia.RemotingSharedLib.Business;
 using GarraLia.RemotingSharedLib.Business.Exceptions;
-using GarraLia.ServiceCommon.Services;
-using GarraLia.ServiceCommon.DTO;
 using GarraLia.ServiceCommon.VMWare;
 using GarraLia.Utils.Extensions.Core;
 

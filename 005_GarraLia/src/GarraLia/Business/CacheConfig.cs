@@ -7,6 +7,7 @@ using GarraLia.RemotingSharedLib;
 using GarraLia.RemotingSharedLib.Business;
 using GarraLia.RemotingSharedLib.Business.Exceptions;
 using GarraLia.RemotingSharedLib.Business.IOSystem;
+using GarraLia.RemotingSharedLib.Business.UserContent;
 using GarraLia.ServiceCommon;
 using GarraLia.ServiceCommon.Protocols;
 using GarraLia.ServiceCommon.Repositories;
@@ -363,7 +364,7 @@ namespace GarraLia.Business
 					_userInfo = httpProtocolProvider.GetUserInfo() as UserInfo;
 					// Accounts with web encryption at version 0 are migrated on the server. The
 					// user info already read is kept as it is.
-					if (_userInfo?.Encryption != null && _userInfo.Encryption.EncryptionMode == UserContent.EncryptionMode.EncryptionFromWeb && _userInfo.Encryption.EncryptionVersion == 0)
+					if (_userInfo?.Encryption != null && _userInfo.Encryption.EncryptionMode == EncryptionMode.EncryptionFromWeb && _userInfo.Encryption.EncryptionVersion == 0)
 					{
 						httpProtocolProvider.MigrateUserInfoEncryption();
 					}

@@ -144,7 +144,7 @@ namespace GarraLia.Business
         {
             // A failed shadow copy creation or any file counted as on a corrupted disk both count
             // as a disk problem.
-            if (ApplicationPreferences.ServerPref.IsCorruptedDiskAlert && (BackupsInfo.Result == RemotingSharedLib.Business.SaveSetValues.BackupStates.ERROR_BACKUP_CREATE_SHADOW || BackupsInfo.GetCounter(RemotingSharedLib.Business.SaveSetContent.FileState.CorruptedDisk) > 0))
+            if (ApplicationPreferences.ServerPref.IsCorruptedDiskAlert && (BackupsInfo.Result == RemotingSharedLib.Business.Communication.ReportResult.ERROR_BACKUP_CREATE_SHADOW || BackupsInfo.GetCounter(RemotingSharedLib.Business.SaveSetContent.FileState.CorruptedDisk) > 0))
             {
                 Log.Info("Corrupted disk mail alert send");
                 return new object();

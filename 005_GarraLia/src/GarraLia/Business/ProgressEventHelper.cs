@@ -396,9 +396,9 @@ namespace GarraLia.Business
 					var currentFile = counter.CurrentProcessedFile;
 					if (_args.CurrentStep == ProgressSteps.Scanning)
 					{
-						var lostDirectory = counter.GetCounter(SaveSetContent.FileState.Removed);
-						var unmodified = counter.GetCounter(SaveSetContent.FileState.Specified);
-						var fileScanned = counter.GetCounter(SaveSetContent.FileState.ContentAdded);
+						var lostDirectory = counter.GetCounter(RemotingSharedLib.Business.SaveSetContent.FileState.Removed);
+						var unmodified = counter.GetCounter(RemotingSharedLib.Business.SaveSetContent.FileState.Specified);
+						var fileScanned = counter.GetCounter(RemotingSharedLib.Business.SaveSetContent.FileState.ContentAdded);
 						
 						// Scan progress reports unmodified plus content-added files as the scanned
 						// count.
@@ -436,7 +436,7 @@ namespace GarraLia.Business
 
 					if (_args.CurrentStep == ProgressSteps.Scanning)
 					{
-						var fileScanned = counter.GetCounter(SaveSetContent.FileState.EnumerableFile);
+						var fileScanned = counter.GetCounter(RemotingSharedLib.Business.SaveSetContent.FileState.EnumerableFile);
 						RaiseScanProgress(counter.CurrentScannedDirectory, fileScanned, 0, 0);
 					}
 					else if (_args.CurrentStep == ProgressSteps.Executing)
@@ -473,7 +473,7 @@ namespace GarraLia.Business
 
 					if (_args.CurrentStep == ProgressSteps.Scanning)
 					{
-						var fileScanned = counter.GetCounter(SaveSetContent.FileState.EnumerableFile);
+						var fileScanned = counter.GetCounter(RemotingSharedLib.Business.SaveSetContent.FileState.EnumerableFile);
 						RaiseScanProgress(counter.CurrentScannedDirectory, fileScanned, 0, 0);
 					}
 					else if (_args.CurrentStep.In(ProgressSteps.Executing, ProgressSteps.Reporting))

@@ -8,7 +8,6 @@ using System.Net;
 using System.Text.RegularExpressions;
 using System.Threading;
 using GarraLia.Business.Process;
-using GarraLia.Business.Snapshots;
 using GarraLia.DataAccess;
 using GarraLia.DataAccess.DiskAnalyzer;
 using GarraLia.Localization;
@@ -31,9 +30,7 @@ using GarraLia.RemotingSharedLib.Business.IOSystem;
 using GarraLia.RemotingSharedLib.Business.SaveSetContent;
 using GarraLia.RemotingSharedLib.Business.UserContent;
 using GarraLia.RemotingSharedLib.Exceptions;
-using GarraLia.RemotingSharedLib.Presentation;
 using GarraLia.RemotingSharedLib.Utils;
-using GarraLia.ServiceCommon.Business.Preferences.LocalMachine;
 using GarraLia.RemotingSharedLib.Business.Preferences;
 using GarraLia.Utils.Extensions.Collections;
 using Unity;
@@ -130,7 +127,7 @@ namespace GarraLia.Business
         /// <summary>
         /// Process object for the current operation (null if no current operation)
         /// </summary>
-        public IProcessControl CurrentProcess => (IProcessControl)_backupProcess ?? _restoreProcess ?? _syncProcess;
+        public IProcessControl CurrentProcess => (IProcessControl)_backupProcess ?? (IProcessControl)_restoreProcess ?? _syncProcess;
 
         public SaveSetElement SaveSetElement { get; set; }
 

@@ -217,7 +217,7 @@ namespace GarraLia.Business
                         {
                             ReportId = string.Empty,
                             SaveSetId = null,
-                            EventType = ApplicationEventType.SoftwareUpdate,
+                            EventType = ApplicationEventType.Update,
                             Timestamp = TimeService.Now,
                             SaveSetName = string.Empty,
                             Severity = ApplicationEventSeverity.Error,
@@ -234,8 +234,8 @@ namespace GarraLia.Business
                             ReportId = string.Empty,
                             SaveSetId = null,
                             EventType = operation == SoftwareInstallOperation.Update
-                                ? ApplicationEventType.SoftwareUpdate
-                                : ApplicationEventType.SoftwareInstall,
+                                ? ApplicationEventType.Update
+                                : ApplicationEventType.Install,
                             Timestamp = TimeService.Now,
                             SaveSetName = string.Empty,
                             Severity = ApplicationEventSeverity.Info,

@@ -19,7 +19,6 @@ using GarraLia.RemotingSharedLib.Business.Communication;
 using GarraLia.RemotingSharedLib.Exceptions;
 using GarraLia.RemotingSharedLib.Business.Exceptions;
 using GarraLia.RemotingSharedLib.Business.Preferences;
-using GarraLia.RemotingSharedLib.Business.Recovery;
 using GarraLia.RemotingSharedLib.Business.UserContent;
 using GarraLia.RemotingSharedLib.Business.SaveSetContent;
 using GarraLia.RemotingSharedLib.Business.IOSystem;
@@ -30,15 +29,11 @@ using GarraLia.Utils.Extensions.Core;
 
 using GarraLia.ServiceCommon;
 using GarraLia.ServiceCommon.Business;
-using GarraLia.ServiceCommon.Business.FileManagement;
 using GarraLia.ServiceCommon.Business.Preferences;
-using GarraLia.ServiceCommon.Business.Recovery;
 using GarraLia.ServiceCommon.ControlStation;
 using GarraLia.ServiceCommon.Protocols;
 using GarraLia.ServiceCommon.Services;
 using GarraLia.ServiceCommon.SystemIO;
-using GarraLia.ServiceCommon.Vss;
-using GarraLia.ServiceCommon.Vss.Business;
 using GarraLia.ServiceCommon.Utils;
 using GarraLia.Business.Logs;
 

@@ -7,7 +7,6 @@ using NLog;
 using GarraLia.Business.Jobs;
 using GarraLia.Communication.BackupLocal;
 using GarraLia.RemotingSharedLib;
-using GarraLia.RemotingSharedLib.Api;
 using GarraLia.RemotingSharedLib.Business;
 using GarraLia.RemotingSharedLib.Business.Filesystem;
 using GarraLia.RemotingSharedLib.Business.IOSystem;

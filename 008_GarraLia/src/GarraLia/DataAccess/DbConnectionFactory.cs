@@ -34,13 +34,13 @@ namespace GarraLia.DataAccess
         public IDbConnection GetConnection()
         {
             // The first call on a thread opens the connection, and later calls on that thread
-            // reuse it. BusyTimeout is in milliseconds, so 60000 lets a locked database be waited
-            // on for 60 seconds.
+            // reuse it. Default Timeout is in seconds, so 60 lets a locked database be waited on
+            // for 60 seconds.
             if (!_threadConnection.IsValueCreated)
             {
                 var connection = new SqliteConnection($"Data Source={_filename};" +
                                                       "Cache Size=10240 ; " +
-                                                      "BusyTimeout=60000;");
+                                                      "Default Timeout=60;");
                 _threadConnection.Value = connection;
                 _threadConnection.Value.Open();
                 _connectionList.TryAdd(connection, connection);

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Text;
 
 namespace GarraLia.RemotingSharedLib
 {
@@ -25,5 +27,26 @@ namespace GarraLia.RemotingSharedLib
         /// Top-level groups whose restore goes through VSS.
         /// </summary>
         public static readonly IList<string> VssRestorableGroups = new List<string> { "Hyper-V" }.AsReadOnly();
+
+        /// <summary>
+        /// First bytes of an exported configuration file, before its version and key hash.
+        /// </summary>
+        public static readonly byte[] ConfigurationSignature = Encoding.ASCII.GetBytes("GARRALIACONF");
+
+        /// <summary>
+        /// Format version of an exported configuration file, written after its signature.
+        /// </summary>
+        public static readonly byte[] ConfigurationVersion = { 1 };
+
+        /// <summary>
+        /// How long an update install may take before the wait for the service stop gives up.
+        /// </summary>
+        public static readonly TimeSpan UpdateTimeout = TimeSpan.FromMinutes(10);
+
+        /// <summary>
+        /// Most seconds a disconnectable save set retries the server before it goes on
+        /// disconnected.
+        /// </summary>
+        public const int DisconnectedTimeout = 300;
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using GarraLia.Utils;
-using GarraLia.Utils.Extensions.Business;
 using GarraLia.Utils.Extensions.Core;
 using Quartz;
 using Quartz.Impl;

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using Newtonsoft.Json;
+using GarraLia.RemotingSharedLib;
 using GarraLia.RemotingSharedLib.Business.Preferences;
 using GarraLia.ServiceCommon;
 using GarraLia.ServiceCommon.Business;

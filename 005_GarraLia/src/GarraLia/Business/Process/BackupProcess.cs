@@ -15,7 +15,6 @@ using Microsoft.Win32;
 using Microsoft.Win32.SafeHandles;
 
 using GarraLia.Business.Logs;
-using GarraLia.Business.Services;
 using GarraLia.Communication;
 using GarraLia.Communication.BackupLocal;
 using GarraLia.Communication.Interceptors;
@@ -53,9 +52,6 @@ using GarraLia.ServiceCommon.Utils;
 using GarraLia.ServiceCommon.VDS;
 using GarraLia.Utils;
 using GarraLia.Utils.Extensions.Core;
-using Directory = GarraLia.ServiceCommon.SystemIO.Directory;
-using File = GarraLia.ServiceCommon.SystemIO.File;
-using Path = GarraLia.ServiceCommon.SystemIO.Path;
 using Thread = System.Threading.Thread;
 using Unity;
 using Unity.Injection;
@@ -731,7 +727,7 @@ namespace GarraLia.Business.Process
 				}
 				var result = new SaveSetRepository(container, databaseFolderPath, _saveset.SaveSetID);
 				var snapshotHash = _saveset.GetLastSnapshotHash(_backupParameters.ScheduleInfo.TaskId);
-				var snapshotFileName = result.GetSnapshotFilename(snapshotHash);
+				var snapshotFileName = result.GetSnapshotFilename(snapshotHash, false);
 				// When the local copy of the last snapshot is missing, it is copied from the
 				// ISaveSetRepository already registered in the container. The save set is then
 				// marked Copied and that hash is recorded as the base snapshot.

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading;
 using GarraLia.Business.Logs;
 using GarraLia.ProcessToolbox.Interfaces;
-using GarraLia.ProcessToolbox.Services;
 using GarraLia.ProcessToolbox.WorkItems;
 using GarraLia.RemotingSharedLib;
 using GarraLia.RemotingSharedLib.Business;
@@ -18,7 +17,6 @@ using GarraLia.ServiceCommon.DTO;
 using GarraLia.ServiceCommon.Environment;
 using GarraLia.ServiceCommon.Protocols;
 using GarraLia.ServiceCommon.Protocols.Data;
-using GarraLia.ServiceCommon.Protocols.Unity;
 using GarraLia.ServiceCommon.Repositories;
 using GarraLia.ServiceCommon.Reports;
 using GarraLia.ServiceCommon.Services;
@@ -29,7 +27,6 @@ using GarraLia.Utils.Extensions.Core;
 using GarraLia.DataAccess;
 using Unity;
 using NLog;
-using CommunicationType = GarraLia.RemotingSharedLib.Business.CommunicationType;
 
 namespace GarraLia.Business.Process
 {
@@ -116,7 +113,7 @@ namespace GarraLia.Business.Process
                         // The order is fixed: disks must be partitioned before RunProcess restores
                         // into them, and PostProcess repairs what the restore wrote.
                         PrepareDisks(childContainer);
-                        RunProcess(childContainer);
+                        RunProcess(childContainer, false);
                         PostProcess();
                         EndOfflineRestore();
                         SetRestoreResult(childContainer);
@@ -772,7 +769,7 @@ namespace GarraLia.Business.Process
             // container.
             container.RegisterType<IRestoreItem, RestoreItemBMR>();
 
-            RestoreParameters.CommunicationTransport = CreateRestoreComProvider(container, mainProtocolProvider, SaveSet, OfflineDriveLetter, LocalStoragePath);
+            RestoreParameters.CommunicationTransport = CreateRestoreComProvider(container, mainProtocolProvider, SaveSet, OfflineDriveLetter, LocalStoragePath, false, null);
             container.RegisterInstance<ICommProvider>(RestoreParameters.CommunicationTransport);
 
             OpenSnapshot(container, snapshotId, snapshotHash, letterDrive);

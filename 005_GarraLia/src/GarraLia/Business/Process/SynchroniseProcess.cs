@@ -214,7 +214,7 @@ namespace GarraLia.Business.Process
                                 _progressHelper.StartNotification(childContainer.Resolve<ICountingService>(), OperationType.Synchronization);
                                 disconnectedSynchroniser.ValidateBaseSnapshots();
 
-                                disconnectedSynchroniser.BeginSynchro(_backupsInfo.BackupMethod);
+                                disconnectedSynchroniser.BeginSynchro((ReportMethod)_backupsInfo.BackupMethod);
 
                                 try
                                 {
@@ -430,7 +430,9 @@ namespace GarraLia.Business.Process
                             // duplicate entries across readers are sent only once.
                             if (!databaseStore.ContainsHash(headerValues.Key))
                             {
-                                if (databaseStore.AddItem(headerValues.Key, headerContentReader.ReadContent(headerValues.Value)))
+                                // The stored content keeps no record of its size before compression, so its own length is counted.
+                                var content = headerContentReader.ReadContent(headerValues.Value);
+                                if (databaseStore.AddItem(headerValues.Key, content, content.Length))
                                 {
                                     // Items are gathered until the frame grows past the configured
                                     // ContentSize. The frame is then sent and counted as one file.
@@ -479,7 +481,9 @@ namespace GarraLia.Business.Process
 
                         if (!databaseStore.ContainsHash(headerValues.Key))
                         {
-                            if (databaseStore.AddItem(headerValues.Key, headerContentReader.ReadContent(headerValues.Value)))
+                            // The stored content keeps no record of its size before compression, so its own length is counted.
+                            var content = headerContentReader.ReadContent(headerValues.Value);
+                            if (databaseStore.AddItem(headerValues.Key, content, content.Length))
                             {
                                 // Same frame flushing rule as for sequences. CheckStopEvents runs
                                 // before each send so that a stop request is honoured between

@@ -11,6 +11,10 @@ namespace GarraLia.Common.Service
         OK,
         Error,
         Warning,
-        Update
+        Update,
+        Question,
+        Exclamation,
+        Information,
+        Standard
     }
 }

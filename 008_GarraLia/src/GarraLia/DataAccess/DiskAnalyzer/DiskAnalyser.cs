@@ -176,7 +176,7 @@ namespace GarraLia.DataAccess.DiskAnalyzer
                             // ending with it: for extension ".jpg" the pattern is "%.jpg", which
                             // matches "photo.jpg". When groups share an extension, the group
                             // processed last wins.
-                            DbConnection.Execute(DapperAnalyserRequests.UpdateFileType, new { Extension = $"%{ext}", group.ResourceKey }, transaction);
+                            DbConnection.Execute(DapperAnalyserRequests.UpdateFileType, new { Extension = $"%{ext}", FileType = group.ResourceKey }, transaction);
                         }
                     }
 

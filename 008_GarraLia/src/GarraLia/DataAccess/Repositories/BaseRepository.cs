@@ -19,10 +19,10 @@ namespace GarraLia.DataAccess.Repositories
         /// constructor.
         /// </summary>
         [Dependency]
-        protected IFileSystem FileSystem { get; set; }
+        protected internal IFileSystem FileSystem { get; set; }
 
         [Dependency]
-        protected IServicePlatformFactory PlatformFactory { get; set; }
+        protected internal IServicePlatformFactory PlatformFactory { get; set; }
 
         public BaseRepository(SqliteBaseRepository sqliteRepository)
         {

@@ -18,11 +18,11 @@ namespace GarraLia.DataAccess.Repositories
         #region Constants
 
         /// <summary>
-        /// BusyTimeout of 60000 ms makes SQLite wait up to a minute on a locked database before
+        /// Default Timeout of 60 s makes SQLite wait up to a minute on a locked database before
         /// failing.
         /// </summary>
-        private const string ReadWriteString = "Data Source={0};Cache Size=10240;BusyTimeout=60000";
-        private const string ReadOnlyString = "Data Source={0};Cache Size=10240;BusyTimeout=60000;Read Only=True";
+        private const string ReadWriteString = "Data Source={0};Cache Size=10240;Default Timeout=60";
+        private const string ReadOnlyString = "Data Source={0};Cache Size=10240;Default Timeout=60;Read Only=True";
         #endregion
 
         #region Fields

@@ -317,6 +317,7 @@ namespace GarraLia.RemotingSharedLib.Business.Communication
         Unkown = 697,
         WarningFilesNotFound = 698,
         WarningModificationDuringBackup = 699,
+        ERROR_BACKUP_CREATE_SHADOW = 700,
     }
 
     /// <summary>
