@@ -6,7 +6,7 @@ using System.Collections.Generic;
 
 namespace LevelDB
 {
-    public class DB : IEnumerable<KeyValuePair<byte[], byte[]>>, IDisposable
+    public class DB : IEnumerable<KeyValuePair<byte[], byte[]>>
     {
         private IntPtr _handle;
 
@@ -68,8 +68,6 @@ namespace LevelDB
             Native.leveldb_close(_handle);
             _handle = IntPtr.Zero;
         }
-
-        public void Dispose() => Close();
 
         /// <summary>
         /// Enumerates every entry in key order. The native iterator is made here, so it reads the

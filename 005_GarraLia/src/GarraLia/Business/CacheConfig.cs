@@ -10,7 +10,6 @@ using GarraLia.RemotingSharedLib.Business.IOSystem;
 using GarraLia.RemotingSharedLib.Business.UserContent;
 using GarraLia.ServiceCommon;
 using GarraLia.ServiceCommon.Protocols;
-using GarraLia.ServiceCommon.Repositories;
 using GarraLia.Utils.Extensions.Collections;
 using GarraLia.Utils.Extensions.Core;
 using Unity;

@@ -8,7 +8,6 @@ using System.Net;
 using System.Text.RegularExpressions;
 using System.Threading;
 using GarraLia.Business.Process;
-using GarraLia.DataAccess;
 using GarraLia.DataAccess.DiskAnalyzer;
 using GarraLia.Localization;
 using GarraLia.ServiceCommon;

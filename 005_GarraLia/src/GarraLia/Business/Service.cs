@@ -13,7 +13,6 @@ using GarraLia.Communication.Interceptors;
 using GarraLia.Communication.Protocols;
 using GarraLia.RemotingSharedLib;
 using GarraLia.RemotingSharedLib.Business;
-using GarraLia.RemotingSharedLib.Business.SaveSetContent;
 using GarraLia.RemotingSharedLib.Exceptions;
 using GarraLia.RemotingSharedLib.Service;
 using GarraLia.ServiceCommon;

@@ -11,7 +11,6 @@ using Unity;
 
 using GarraLia.Localization;
 using GarraLia.Logger;
-using GarraLia.ProcessToolbox;
 using GarraLia.ProcessToolbox.Modules;
 using GarraLia.RemotingSharedLib;
 using GarraLia.RemotingSharedLib.Business;
@@ -24,7 +23,6 @@ using GarraLia.RemotingSharedLib.Business.SaveSetContent;
 using GarraLia.RemotingSharedLib.Business.IOSystem;
 using GarraLia.RemotingSharedLib.Impersonation;
 using GarraLia.RemotingSharedLib.OAuth;
-using GarraLia.Utils;
 using GarraLia.Utils.Extensions.Core;
 
 using GarraLia.ServiceCommon;

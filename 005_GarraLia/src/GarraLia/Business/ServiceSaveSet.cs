@@ -23,7 +23,6 @@ using GarraLia.ServiceCommon.SystemIO;
 using GarraLia.DataAccess;
 using Unity;
 using Unity.Lifetime;
-using Unity.Resolution;
 
 namespace GarraLia.Business
 {

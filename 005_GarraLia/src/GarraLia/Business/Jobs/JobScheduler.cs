@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using GarraLia.Utils;
 using GarraLia.Utils.Extensions.Core;
 using Quartz;
 using Quartz.Impl;
-using Quartz.Impl.Matchers;
 using GarraLia.ServiceCommon.Business;
 using GarraLia.ServiceCommon.Business.Preferences;
 using NLog;
@@ -14,7 +12,6 @@ using Unity;
 using GarraLia.RemotingSharedLib.Business;
 using GarraLia.RemotingSharedLib.Business.SaveSetContent;
 using GarraLia.RemotingSharedLib.Service;
-using System.Threading.Tasks;
 
 namespace GarraLia.Business.Jobs
 {

@@ -2,10 +2,8 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using NLog;
-using GarraLia.RemotingSharedLib.Service;
 using GarraLia.ServiceCommon.Business;
 using GarraLia.ServiceCommon.Business.Preferences;
-using GarraLia.Utils.Extensions.Core;
 using Quartz;
 using Unity;
 

@@ -1,7 +1,6 @@
 using System;
 
 using GarraLia.ServiceCommon.Business;
-using GarraLia.Utils.Extensions.Core;
 using Quartz;
 
 namespace GarraLia.Business.Jobs

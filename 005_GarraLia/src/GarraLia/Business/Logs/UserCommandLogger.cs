@@ -3,13 +3,10 @@ using System.Collections.Generic;
 using System.Xml;
 using System.Xml.Serialization;
 using NLog;
-using NLog.Fluent;
 using GarraLia.RemotingSharedLib.Business;
 using GarraLia.ServiceCommon.Protocols;
 using GarraLia.ServiceCommon.SystemIO;
 using Unity;
-using Unity.Exceptions;
-using Unity.Resolution;
 
 namespace GarraLia.Business.Logs
 {

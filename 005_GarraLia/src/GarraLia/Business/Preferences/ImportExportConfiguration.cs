@@ -6,7 +6,6 @@ using System.Text;
 using Newtonsoft.Json;
 using GarraLia.RemotingSharedLib;
 using GarraLia.RemotingSharedLib.Business.Preferences;
-using GarraLia.ServiceCommon;
 using GarraLia.ServiceCommon.Business;
 using GarraLia.ServiceCommon.SystemIO;
 using GarraLia.Utils.Extensions.Core;

@@ -5,7 +5,6 @@ using GarraLia.RemotingSharedLib.Business;
 using GarraLia.RemotingSharedLib.Business.CustomApplications;
 using GarraLia.RemotingSharedLib.Impersonation;
 using GarraLia.ServiceCommon;
-using GarraLia.ServiceCommon.Services;
 using Unity;
 
 namespace GarraLia.Business.Preferences

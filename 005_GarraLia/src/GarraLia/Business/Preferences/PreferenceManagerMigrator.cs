@@ -17,7 +17,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using GarraLia.ServiceCommon.Services;
 using Unity;
 
 namespace GarraLia.Business.Preferences

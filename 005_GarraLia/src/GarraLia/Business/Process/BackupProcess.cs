@@ -1,26 +1,19 @@
 using System;
 using System.Collections.Generic;
-using System.Data;
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Security.Principal;
 using System.Text;
 
-using System.Threading;
 using NLog;
 using Castle.DynamicProxy;
-using Microsoft.Win32;
-using Microsoft.Win32.SafeHandles;
 
 using GarraLia.Business.Logs;
-using GarraLia.Communication;
 using GarraLia.Communication.BackupLocal;
 using GarraLia.Communication.Interceptors;
 using GarraLia.DataAccess;
 using GarraLia.Localization;
-using GarraLia.ProcessToolbox;
 using GarraLia.ProcessToolbox.Connectors;
 using GarraLia.ProcessToolbox.Interfaces;
 using GarraLia.ProcessToolbox.Modules;
@@ -56,9 +49,6 @@ using Thread = System.Threading.Thread;
 using Unity;
 using Unity.Injection;
 using Unity.Lifetime;
-using Unity.Registration;
-using Unity.Resolution;
-using VssSelectedComponent = GarraLia.RemotingSharedLib.Service.VssSelectedComponent;
 
 #pragma warning disable 1591
 namespace GarraLia.Business.Process

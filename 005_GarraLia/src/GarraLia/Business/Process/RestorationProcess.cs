@@ -1,12 +1,10 @@
 using System;
 using System.Globalization;
 using System.IO;
-using System.Linq;
 using System.Threading;
 using GarraLia.Business.Logs;
 using GarraLia.Communication.BackupLocal;
 using GarraLia.DataAccess;
-using GarraLia.ProcessToolbox;
 using GarraLia.ProcessToolbox.Connectors;
 using GarraLia.ProcessToolbox.Modules;
 using GarraLia.ProcessToolbox.WorkItems;
@@ -16,7 +14,6 @@ using GarraLia.RemotingSharedLib.Business.Communication;
 using GarraLia.RemotingSharedLib.Exceptions;
 using GarraLia.RemotingSharedLib.Service;
 using GarraLia.ProcessToolbox.Interfaces;
-using GarraLia.Localization;
 using GarraLia.ServiceCommon;
 using GarraLia.ServiceCommon.Business;
 using GarraLia.ServiceCommon.Business.Preferences;
@@ -27,7 +24,6 @@ using GarraLia.ServiceCommon.Reports;
 using GarraLia.ServiceCommon.Repositories;
 using GarraLia.ServiceCommon.Services;
 using GarraLia.ServiceCommon.SystemIO;
-using GarraLia.Utils;
 using Unity;
 
 namespace GarraLia.Business.Process

@@ -26,7 +26,6 @@ using GarraLia.ServiceCommon.VDS;
 using GarraLia.Utils.Extensions.Core;
 using GarraLia.DataAccess;
 using Unity;
-using NLog;
 
 namespace GarraLia.Business.Process
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using System.IO;
-using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using Castle.DynamicProxy;
@@ -30,8 +29,6 @@ using GarraLia.ServiceCommon.Services;
 using GarraLia.ServiceCommon.SystemIO;
 using Unity;
 using Unity.Lifetime;
-using Unity.Resolution;
-using Unity.Registration;
 using NLog;
 using GarraLia.DataAccess;
 using GarraLia.Utils.Extensions.Core;
