@@ -26,7 +26,7 @@ using GarraLia.ServiceCommon.Business.Preferences;
 using GarraLia.ServiceCommon.SystemIO;
 using GarraLia.Utils.Extensions.Core;
 using RalteZo.Backup.API.Fault;
-using Unity.Attributes;
+using Unity;
 using static RalteZo.Backup.API.ApiServiceHelper;
 
 namespace RalteZo.Backup.API
@@ -278,7 +278,7 @@ namespace RalteZo.Backup.API
             }
         }
 
-        public override void Backup(long saveSetId, Guid scheduleTaskGuid)
+        public override void Backup(long saveSetId)
         {
             CheckAccess();
 
@@ -295,7 +295,7 @@ namespace RalteZo.Backup.API
                     throw CreateFaultException<InvalidOperationFault>(Strings.unavailable_during_transfer);
                 }
 
-                saveSet.Backup(scheduleTaskGuid);
+                saveSet.Backup(SharedConstants.ManualTaskId);
                 WaitOperationStarted(saveSet, OperationType.Backup);
             }
             catch (Exception e)
