@@ -123,8 +123,7 @@ namespace RalteZo.Backup.API
 
         private static bool AllInRange(string[] values, int min, int max)
         {
-            int value;
-            return values.All(v => Int32.TryParse(v, out value) && value >= min && value <= max);
+            return values.All(v => Int32.TryParse(v, out var value) && value >= min && value <= max);
         }
     }
 }

@@ -106,20 +106,20 @@ namespace RalteZo.Backup.API
                 switch (ServiceConfig.UserInfo.Encryption.EncryptionMode)
                 {
                     case GarraLia.RemotingSharedLib.Business.UserContent.EncryptionMode.None:
-                        if (policy == EncryptionPolicy.NotSet)
+                        if (policy == EncryptionPolicy.None)
                         {
                             throw CreateFaultException<EncryptionPolicyFault>(Strings.encryption_policy_error);
                         }
-                        ServiceConfig.SetUserEncryptionInfo(policy, passphrase);
+                        ServiceConfig.SetUserEncryptionInfo((GarraLia.RemotingSharedLib.Business.UserContent.EncryptionMode)policy, passphrase);
                         break;
-                    case GarraLia.RemotingSharedLib.Business.UserContent.EncryptionMode.Account:
-                    case GarraLia.RemotingSharedLib.Business.UserContent.EncryptionMode.Passphrase:
-                        if (policy != ServiceConfig.UserInfo.Encryption.EncryptionMode)
+                    case GarraLia.RemotingSharedLib.Business.UserContent.EncryptionMode.AUTO:
+                    case GarraLia.RemotingSharedLib.Business.UserContent.EncryptionMode.MANUAL:
+                        if ((GarraLia.RemotingSharedLib.Business.UserContent.EncryptionMode)policy != ServiceConfig.UserInfo.Encryption.EncryptionMode)
                         {
                             throw CreateFaultException<EncryptionPolicyFault>(Strings.encryption_policy_error);
                         }
 
-                        if (policy == GarraLia.RemotingSharedLib.Business.UserContent.EncryptionMode.Passphrase &&
+                        if (policy == EncryptionPolicy.Manual &&
                             !ServiceConfig.CheckPassPhraseSignature(passphrase))
                         {
                             throw CreateFaultException<InvalidCredentialFault>(Strings.encryption_passphrase_error);
@@ -131,9 +131,9 @@ namespace RalteZo.Backup.API
 
                 if (!AppPreferences.LocalPref.IsConfigured)
                 {
-                    if (policy == EncryptionPolicy.WithPassPhrase)
+                    if (policy == EncryptionPolicy.Manual)
                     {
-                        ServiceConfig.SetUserEncryptionInfo(policy, passphrase);
+                        ServiceConfig.SetUserEncryptionInfo((GarraLia.RemotingSharedLib.Business.UserContent.EncryptionMode)policy, passphrase);
                     }
                     ServiceSaveSetManager.LoadSaveSetsAsync(null);
                 }
@@ -149,7 +149,7 @@ namespace RalteZo.Backup.API
             try
             {
                 CheckAccess();
-                return ServiceConfig.UserInfo.Encryption.EncryptionMode;
+                return (EncryptionPolicy)ServiceConfig.UserInfo.Encryption.EncryptionMode;
             }
             catch (Exception e)
             {
@@ -231,8 +231,8 @@ namespace RalteZo.Backup.API
                     .Select(s => new SelectionItem
                     {
                         Path = s.ItemPath,
-                        SelectionState = s.State,
-                        Type = s.Type
+                        SelectionState = (SelectionState)s.State,
+                        Type = (ItemType)s.Type
                     });
             }
             catch (Exception e)
@@ -254,7 +254,7 @@ namespace RalteZo.Backup.API
                 }
 
                 var selectionList = newSelection.ToList();
-                if (selectionList.Any(selectionItem => selectionItem.Type == ItemType.ApplicationGroup
+                if (selectionList.Any(selectionItem => selectionItem.Type == ItemType.Group
                         ? !ApplicationGroupExists(selectionItem.Path)
                         : !PathExists(selectionItem.Path, selectionItem.Type)))
                 {
@@ -265,8 +265,8 @@ namespace RalteZo.Backup.API
                     .Select(s => new GarraLia.RemotingSharedLib.Business.SaveSetContent.SelectionItem
                     {
                         ItemPath = GetNormalizePath(s.Type, s.Path),
-                        State = s.SelectionState,
-                        Type = s.Type
+                        State = (SelectionItemState)s.SelectionState,
+                        Type = (FileAttributeType)s.Type
                     }).Cast<ISelectionItem>().ToList();
 
                 saveSet.SetBackupSelection(newSelectionItemsList);
@@ -335,7 +335,7 @@ namespace RalteZo.Backup.API
                     var restoreOptions = new RestoreOptions
                     {
                         IsManualPath = !String.IsNullOrEmpty(restorePath),
-                        RestoreRule = replaceMode,
+                        RestoreRule = (RestoreRule)replaceMode,
                         SnapshotId = snapshot.Id,
                         IsDisconnected = snapshot.IsDisconnected,
                         SnapshotHash = snapshot.Hash,
@@ -349,7 +349,7 @@ namespace RalteZo.Backup.API
                     }
                     else
                     {
-                        restoreOptions.Selection = selection.Select(s => new GarraLia.RemotingSharedLib.Business.SaveSetContent.SelectionItem(s.Path, s.Type == ItemType.Folder ? FileAttributeType.Folder : FileAttributeType.File)).ToList<ISelectionItem>();
+                        restoreOptions.Selection = selection.Select(s => new GarraLia.RemotingSharedLib.Business.SaveSetContent.SelectionItem(s.Path, s.Type == ItemType.Directory ? FileAttributeType.Folder : FileAttributeType.File)).ToList<ISelectionItem>();
                     }
 
                     saveSet.Restore(restorePath, restoreOptions);
@@ -399,7 +399,7 @@ namespace RalteZo.Backup.API
                             ReportId = reportInfo.Id,
                             BeginTime = new DateTime(reportInfo.BeginTime),
                             EndTime = new DateTime(reportInfo.EndTime),
-                            Type = reportInfo.ReportOperationType == ReportOperationType.BackupReport ? OperationType.Backup : OperationType.Restore,
+                            Type = reportInfo.ReportOperationType == ReportOperationType.Backup ? OperationType.Backup : OperationType.Restore,
                             Result = GetResultFromReportInfo(reportInfo)
                         };
                     }
@@ -714,7 +714,7 @@ namespace RalteZo.Backup.API
             switch (itemType)
             {
                 case ItemType.File:
-                case ItemType.Folder:
+                case ItemType.Directory:
                     if (checkExists)
                     {
                         if (!PathExists(path, itemType))
@@ -739,11 +739,11 @@ namespace RalteZo.Backup.API
                     newSelectionItem = new GarraLia.RemotingSharedLib.Business.SaveSetContent.SelectionItem
                     {
                         ItemPath = GetNormalizePath(itemType, path),
-                        State = selectionState,
+                        State = (SelectionItemState)selectionState,
                         Type = itemType == ItemType.File ? FileAttributeType.File : FileAttributeType.Folder
                     };
                     break;
-                case ItemType.ApplicationGroup:
+                case ItemType.Group:
                     if (checkExists && !ApplicationGroupExists(path))
                     {
                         throw CreateFaultException<GroupNotFoundFault>(path);
@@ -751,7 +751,7 @@ namespace RalteZo.Backup.API
                     newSelectionItem = new GarraLia.RemotingSharedLib.Business.SaveSetContent.SelectionItem
                     {
                         ItemPath = path,
-                        State = selectionState,
+                        State = (SelectionItemState)selectionState,
                         Type = FileAttributeType.ApplicationGroup 
                     };
                     break;
@@ -783,7 +783,7 @@ namespace RalteZo.Backup.API
             {
                 var newSelectionItemsList = saveSet.GetSelectionsWithFilters()
                     .Where(s => !s.ItemPath.PathEquals(GetNormalizePath(ItemType.File, path)) &&
-                                !s.ItemPath.PathEquals(GetNormalizePath(ItemType.Folder, path))).ToList();
+                                !s.ItemPath.PathEquals(GetNormalizePath(ItemType.Directory, path))).ToList();
                 saveSet.SetBackupSelection(newSelectionItemsList);
                 ServiceConfig.SaveConfiguration();
             }
@@ -1040,7 +1040,7 @@ namespace RalteZo.Backup.API
                 {
                     case ItemType.File:
                         return FileSystem.File.Exists(false, path);
-                    case ItemType.Folder:
+                    case ItemType.Directory:
                         return FileSystem.Directory.Exists(false, path);
                 }
             }
@@ -1086,7 +1086,7 @@ namespace RalteZo.Backup.API
 
         private static string GetNormalizePath(ItemType type, string path)
         {
-            return type == ItemType.Folder && !String.IsNullOrEmpty(path) ? path.NormalizePath() : path;
+            return type == ItemType.Directory && !String.IsNullOrEmpty(path) ? path.NormalizePath() : path;
         }
 
         private void CheckAccess()
@@ -1101,9 +1101,9 @@ namespace RalteZo.Backup.API
         {
             if (reportInfo.Succeeded)
             {
-                return OperationResult.Success;
+                return OperationResult.Succeeded;
             }
-            return reportInfo.Warning ? OperationResult.Warning : OperationResult.Failed;
+            return reportInfo.Warning ? OperationResult.SucceededWithWarning : OperationResult.Failed;
         }
 
         private List<ISelectionItem> GetRestoreSelection(IServiceSaveSet serviceSaveSet, SnapshotElement snapshot)

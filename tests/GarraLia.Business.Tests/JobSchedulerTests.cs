@@ -17,6 +17,7 @@ namespace GarraLia.Business.Tests
     /// One class, so its tests run one after another: every JobScheduler shares Quartz's default
     /// scheduler.
     /// </summary>
+    [Collection("Quartz")]
     public class JobSchedulerTests
     {
         private static JobScheduler CreateScheduler()

@@ -8,7 +8,6 @@ namespace GarraLia.ViewModel.Common
     using System.Threading;
     using System.Windows;
     using System.Windows.Input;
-    using Business;
     using GarraLia.Common.Service;
     using GarraLia.Common.Utils.Win32;
     using GarraLia.Utils.Extensions.Core;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using GarraLia.RemotingSharedLib;
 using GarraLia.RemotingSharedLib.Business.SaveSetContent;
-using GarraLia.RemotingSharedLib.Business.UserContent.IOSystem;
 using GarraLia.ViewModel.Common.Explorer;
 
 namespace GarraLia.ViewModel.Common

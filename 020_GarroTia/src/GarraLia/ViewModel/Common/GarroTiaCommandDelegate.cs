@@ -5,12 +5,10 @@ using System.Runtime.Remoting;
 using System.Windows;
 using System.Windows.Input;
 using GarraLia.Common.Service;
-using GarraLia.Common.ViewModels;
-using GarraLia.DirectoryInfoEx;
 using GarraLia.Localization;
 using GarraLia.Logger;
 using GarraLia.RemotingClient;
-using Unity.Attributes;
+using Unity;
 
 namespace GarraLia.ViewModel.Common
 {

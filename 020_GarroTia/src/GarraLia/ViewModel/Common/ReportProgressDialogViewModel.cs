@@ -1,4 +1,3 @@
-using GarraLia.Common.ExceptionManagement;
 using GarraLia.RemotingSharedLib;
 using GarraLia.Utils.Extensions.Core;
 using System;

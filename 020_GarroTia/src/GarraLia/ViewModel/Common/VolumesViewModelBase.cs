@@ -1,5 +1,3 @@
-using GarraLia.Common.Commands;
-using GarraLia.Common.ExceptionManagement;
 using GarraLia.Common.Service;
 using GarraLia.Common.Utils.Collections;
 using GarraLia.Localization;
@@ -8,9 +6,7 @@ using GarraLia.RemotingSharedLib.Business.SaveSetContent;
 using GarraLia.RemotingSharedLib.Remoting;
 using GarraLia.Utils.Extensions.Core;
 using GarraLia.Utils.IO;
-using GarraLia.Utils.Log;
 using GarraLia.ViewModel.Common.Explorer;
-using GarraLia.ViewModel.Common.Sorting;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

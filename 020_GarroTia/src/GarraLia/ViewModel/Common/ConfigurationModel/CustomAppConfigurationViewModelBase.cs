@@ -13,7 +13,6 @@ using GarraLia.Utils.Extensions.Collections;
 using GarraLia.Utils.Extensions.Core;
 using GarraLia.RemotingSharedLib.Utils;
 using GarraLia.ViewModel.Common.ConfigurationModel.CustomApplications;
-using GarraLia.ViewModel.Windows;
 using IDialogService = GarraLia.Common.Service.IDialogService;
 
 namespace GarraLia.ViewModel.Common.ConfigurationModel

@@ -11,7 +11,6 @@ using GarraLia.RemotingClient;
 using GarraLia.RemotingSharedLib.Business;
 using GarraLia.RemotingSharedLib.Business.Preferences;
 using GarraLia.ViewModel.Common.Explorer;
-using GarraLia.ViewModel.Common.ScreenModel;
 
 namespace GarraLia.ViewModel.Common.ConfigurationModel
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows;
-using Unity.Attributes;
+using Unity;
 using GarraLia.Common.Service;
 using GarraLia.Localization;
 using GarraLia.Utils.Extensions.Core;

@@ -7,7 +7,6 @@ using System.Windows;
 using GarraLia.Common.Service;
 using GarraLia.RemotingSharedLib.Business;
 using GarraLia.RemotingSharedLib.Business.Preferences;
-using GarraLia.ViewModel.Windows.ConfigurationModel;
 
 namespace GarraLia.ViewModel.Common.ConfigurationModel
 {

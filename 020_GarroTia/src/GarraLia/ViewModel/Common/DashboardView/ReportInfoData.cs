@@ -8,7 +8,6 @@ using GarraLia.RemotingSharedLib.Business.SaveSetContent;
 using GarraLia.RemotingSharedLib.Remoting;
 using GarraLia.RemotingSharedLib.Service;
 using GarraLia.RemotingSharedLib.Utils;
-using GarraLia.ViewModel.Common.Data.Observables;
 using System.Collections.ObjectModel;
 
 namespace GarraLia.ViewModel.Common.DashboardView

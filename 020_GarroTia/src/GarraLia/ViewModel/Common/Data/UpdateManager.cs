@@ -8,7 +8,6 @@ using GarraLia.RemotingSharedLib.Business;
 using GarraLia.RemotingSharedLib.Business.Communication;
 using GarraLia.RemotingSharedLib.Exceptions;
 using GarraLia.RemotingSharedLib.Utils;
-using GarraLia.ViewModel.Common.Data.Observables;
 
 namespace GarraLia.ViewModel.Common.Data
 {

@@ -5,21 +5,16 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Input;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using GarraLia.Common.Utils.Extensions;
 using GarraLia.Localization;
 using GarraLia.Logger;
 using GarraLia.RemotingSharedLib;
 using GarraLia.RemotingSharedLib.Business;
-using GarraLia.RemotingSharedLib.Business.FileCatalog;
-using GarraLia.RemotingSharedLib.Business.FileCatalog.Shared;
-using GarraLia.RemotingSharedLib.Business.FileTransferQueue;
 using GarraLia.RemotingSharedLib.Business.SaveSetContent;
 using GarraLia.Utils;
 using GarraLia.Utils.Extensions.Core;
-using GarraLia.ViewModel.Common.Business;
 using GarraLia.ViewModel.Common.Data;
-using GarraLia.ViewModel.Common.Properties;
 using Unity;
 
 namespace GarraLia.ViewModel.Common.Explorer {

@@ -5,7 +5,6 @@ using System.Windows.Media;
 using GarraLia.Common.Service;
 using GarraLia.RemotingSharedLib;
 using GarraLia.RemotingSharedLib.Business.SaveSetContent;
-using GarraLia.ViewModel.Common.Data.Observables;
 
 namespace GarraLia.ViewModel.Common.Data.SaveSets
 {

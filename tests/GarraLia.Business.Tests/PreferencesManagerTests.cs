@@ -1,0 +1,62 @@
+using System.IO;
+using System.Text;
+using GarraLia.Business.Preferences;
+using GarraLia.RemotingSharedLib;
+using GarraLia.RemotingSharedLib.Business;
+using GarraLia.ServiceCommon.Business.Preferences;
+using Unity;
+using Xunit;
+
+namespace GarraLia.Business.Tests
+{
+    public class PreferencesManagerTests
+    {
+        /// <summary>
+        /// The configuration is written encrypted to Configuration.bin in the data folder, and a
+        /// new start of a configured client reads it back.
+        /// </summary>
+        [Fact]
+        public void The_configuration_is_saved_encrypted_and_loaded_back_at_the_next_start()
+        {
+            var localConfig = new MemoryLocalConfig();
+            var container = Wiring.Container(localConfig);
+            container.RegisterInstance(new SoftwareConfig());
+            var folder = Wiring.NewFolder();
+
+            var preferences = new PreferencesManager(container, folder);
+            container.RegisterInstance<IPreferencesManager>(preferences);
+            preferences.SetConfPrefEmail("owner@example.org");
+            preferences.SetSaveSetInfo(12, "Documents", "3", "5.0.0.0", false, 1, SaveSetStorageType.Online, "", SaveSetType.FileLevel);
+            preferences.SetLocalPrefIsConfigured(true);
+            preferences.SaveLocalApplicationPreferences();
+            Assert.True(preferences.SaveConfiguration(false));
+
+            var file = Path.Combine(folder, "Configuration.bin");
+            Assert.DoesNotContain("owner@example.org", Encoding.UTF8.GetString(File.ReadAllBytes(file)));
+
+            var reloaded = new PreferencesManager(container, folder);
+            Assert.Equal("owner@example.org", reloaded.ServerPref.Email);
+            Assert.Equal("Documents", reloaded.GetSaveSetInfo(12).SaveSetName);
+        }
+
+        /// <summary>
+        /// A configuration file that cannot be decrypted is not used: the client starts from a
+        /// fresh configuration with no save set.
+        /// </summary>
+        [Fact]
+        public void An_unreadable_configuration_file_gives_a_fresh_configuration()
+        {
+            var localConfig = new MemoryLocalConfig();
+            var container = Wiring.Container(localConfig);
+            container.RegisterInstance(new SoftwareConfig());
+            var folder = Wiring.NewFolder();
+            localConfig.Values["IsConfigured"] = 1;
+            File.WriteAllBytes(Path.Combine(folder, "Configuration.bin"), Encoding.UTF8.GetBytes("not encrypted"));
+
+            var preferences = new PreferencesManager(container, folder);
+
+            Assert.True(preferences.LocalPref.IsConfigured);
+            Assert.Null(preferences.GetSaveSetInfo(12));
+        }
+    }
+}
