@@ -6,24 +6,27 @@ using System.Resources;
 using System.Threading;
 using System.Windows;
 using System.Windows.Media;
-using GarroTia.Common.Service;
-using GarroTia.Common.Service.Implementation;
-using GarroTia.Common.Templates.Controls;
-using GarroTia.Common.Utils;
-using GarroTia.Localization;
-using GarroTia.RemotingClient;
-using GarroTia.RemotingSharedLib;
-using GarroTia.RemotingSharedLib.Service;
-using GarroTia.RemotingSharedLib.Utils;
-using GarroTia.Utils.Extensions.Core;
-using GarroTia.ViewModel.Common;
-using RalneFen.Service.Implementation;
-using RalneFen.Utils;
-using RalneFen.ViewModel.Models;
+using GarraLia.Common.Service;
+using GarraLia.Common.Service.Implementation;
+using GarraLia.Common.Templates.Controls;
+using GarraLia.Common.Utils;
+using GarraLia.IOSystem.Services;
+using GarraLia.Localization;
+using GarraLia.RemotingClient;
+using GarraLia.RemotingSharedLib;
+using GarraLia.RemotingSharedLib.Utils;
+using GarraLia.Utils.Extensions.Core;
+using GarraLia.ViewModel.Common;
+using ElreLin.Service.Implementation;
+using ElreLin.Utils;
+using ElreLin.ViewModel.Models;
 using Castle.DynamicProxy;
-using DialogService = RalneFen.Service.Implementation.DialogService;
+using CommonServiceLocator;
+using Unity;
+using Unity.ServiceLocation;
+using DialogService = ElreLin.Service.Implementation.DialogService;
 
-namespace RalneFen
+namespace ElreLin
 {
     /// <summary>
     /// Interaction logic for App.xaml
@@ -69,7 +72,7 @@ namespace RalneFen
             InitServices();
             // This resolves the proxied client, since it was registered last without a name; the
             // flag is therefore set through the proxy.
-            ServiceLocator.Instance.GetService<IRemotingClient>().StartupLaunch = startupLaunch;
+            ServiceLocator.Current.GetInstance<IRemotingClient>().StartupLaunch = startupLaunch;
 
             // The language metadata may only be overridden once per process, so this must run
             // before any window is created.
@@ -81,6 +84,9 @@ namespace RalneFen
             // Int32.MaxValue milliseconds keeps tooltips open until the mouse leaves the element.
             System.Windows.Controls.ToolTipService.ShowDurationProperty.OverrideMetadata(typeof (FrameworkElement),
                                                                      new FrameworkPropertyMetadata(Int32.MaxValue));
+
+            // MainWindow.xaml takes this view model as its DataContext; it needs the services above.
+            Resources["mainWindowViewModel"] = new MainWindowViewModel(ProductName);
 
             base.OnStartup(e);
         }
@@ -96,36 +102,45 @@ namespace RalneFen
             Trace.Listeners.Add(new TextWriterTraceListener(logFilePath));
         }
 
+        /// <summary>
+        /// The container every service is registered in; the main window passes it to the view
+        /// model's Init.
+        /// </summary>
+        public static IUnityContainer Container { get; private set; }
+
         private static void InitServices()
         {
-            ServiceLocator.Instance.Register(LocalizedStrings.Instance.ResourceManager);
+            Container = new UnityContainer();
+            var locator = new UnityServiceLocator(Container);
+            ServiceLocator.SetLocatorProvider(() => locator);
+
+            Container.RegisterInstance(LocalizedStrings.Instance.ResourceManager);
             ProxyGenerator pg = new ProxyGenerator();
 
-            GarroTia.RemotingClient.RemotingClient rc = new GarroTia.RemotingClient.RemotingClient();
+            GarraLia.RemotingClient.RemotingClient rc = new GarraLia.RemotingClient.RemotingClient();
             // Calls through the interface go to the proxy, which passes them to rc; the unproxied
             // instance stays reachable under the name "real".
             IRemotingClient proxiedClient = (IRemotingClient)pg.CreateInterfaceProxyWithTarget(typeof(IRemotingClient), rc, new RemotingClientProxy(rc));
 
-            ServiceLocator.Instance.Register<IRemotingClient>(rc, "real");
-            ServiceLocator.Instance.Register<IRemotingClient>(proxiedClient);
+            Container.RegisterInstance<IRemotingClient>("real", rc);
+            Container.RegisterInstance<IRemotingClient>(proxiedClient);
 
             DialogService aService = new DialogService();
-            ServiceLocator.Instance.Register<IDialogService>(aService);
+            Container.RegisterInstance<IDialogService>(aService);
 
             FileDialogService aService2 = new FileDialogService();
-            ServiceLocator.Instance.Register<IFileDialogService>(aService2);
+            Container.RegisterInstance<IFileDialogService>(aService2);
 
             FolderDialogService service3 = new FolderDialogService();
-            ServiceLocator.Instance.Register<IFolderDialogService>(service3);
+            Container.RegisterInstance<IFolderDialogService>(service3);
 
             CursorService service4 = new CursorService("waitCursor");
-            ServiceLocator.Instance.Register<ICursorService>(service4);
+            Container.RegisterInstance<ICursorService>(service4);
 
             FileIconService service5 = new FileIconService();
-            ServiceLocator.Instance.Register<IFileIconService>(service5);
+            Container.RegisterInstance<IFileIconService>(service5);
 
-            NotifyIconService service6 = new NotifyIconService(ThemeData.Images.ApplicationIcon, ThemeData.Images.BackupAnimationIcons, ThemeData.Images.RestoreAnimationIcons);
-            ServiceLocator.Instance.Register<INotifyIconService>(service6);
+            // The tray icon service is made and registered by MainWindowViewModelBase.Init.
         }
 
         /// <summary>
@@ -134,21 +149,14 @@ namespace RalneFen
         /// </summary>
         private static bool MustShowSplashScreen()
         {
-            using (Microsoft.Win32.RegistryKey key = RegistryHelper.GetProfileKey())
+            try
             {
-                if (key == null)
-                {
-                    return true;
-                }
-                try
-                {
-                    int v = (int)key.GetValue("ShowSplashScreen", 1);
-                    return v != 0;
-                }
-                catch (Exception)
-                {
-                    return true;
-                }
+                int v = (int)new RegistryHelper().GetKeyValue<object>("ShowSplashScreen", 1);
+                return v != 0;
+            }
+            catch (Exception)
+            {
+                return true;
             }
         }
 
@@ -198,8 +206,9 @@ namespace RalneFen
 
             // The dialog service may not be registered yet if the error happens during startup, so
             // a plain MessageBox is used instead.
-            IDialogService service;
-            ServiceLocator.Instance.TryGetService(out service);
+            IDialogService service = null;
+            if (Container != null && Container.IsRegistered<IDialogService>())
+                service = Container.Resolve<IDialogService>();
             ThreadStart showError;
             if (service == null)
             {
@@ -229,7 +238,7 @@ namespace RalneFen
                 // registry to be read again on the next get.
                 if(string.IsNullOrEmpty(_productName))
                 {
-                    _productName = RegistryHelper.GetKeyValue("DisplayName", ResourceHelper.GetString("ProductName"));
+                    _productName = new RegistryHelper().GetKeyValue("DisplayName", ResourceHelper.GetString("ProductName"));
                 }
                 return _productName;
             }

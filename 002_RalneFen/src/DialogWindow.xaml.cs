@@ -1,15 +1,15 @@
 using System.Windows;
 using System.Windows.Data;
-using GarroTia.Common.Service;
+using GarraLia.Common.Service;
 
-namespace RalneFen
+namespace ElreLin
 {
     using System.Windows.Markup;
     using System.Threading;
     /// <summary>
     /// Interaction logic for DialogWindow.xaml
     /// </summary>
-    public partial class DialogWindow : GarroTia.Common.Templates.Controls.GlassWindow
+    public partial class DialogWindow : GarraLia.Common.Templates.DialogWindow
     {
         public DialogWindow()
         {

@@ -1,4 +1,4 @@
-namespace RalneFen
+namespace ElreLin
 {
     using System;
     using System.ComponentModel;
@@ -8,14 +8,14 @@ namespace RalneFen
     using System.Windows.Media;
     using System.Windows.Media.Imaging;
     using System.Windows.Threading;
-    using GarroTia.Common.Utils;
-    using GarroTia.Localization;
-    using GarroTia.ViewModel.Common;
-    using RalneFen.Utils;
-    using RalneFen.ViewModel.Models;
-    using GarroTia.Utils.Extensions.ComponentModel;
+    using GarraLia.Common.Utils;
+    using GarraLia.Localization;
+    using GarraLia.ViewModel.Common;
+    using ElreLin.Utils;
+    using ElreLin.ViewModel.Models;
+    using GarraLia.Utils.Extensions.ComponentModel;
     using System.Windows.Markup;
-    using GarroTia.Common.Templates.Controls;
+    using GarraLia.Common.Templates.Controls;
     using System.Threading;
 
     /// <summary>
@@ -66,6 +66,8 @@ namespace RalneFen
             // The view model must be declared as the DataContext in the XAML; the cast throws if
             // it is missing or of another type.
             _mainWindowViewModel = (MainWindowViewModel)DataContext;
+            _mainWindowViewModel.OnShowApp += MainWindowViewModel_OnShowApp;
+            _mainWindowViewModel.OnCloseAppEvent += MainWindowViewModel_OnCloseAppEvent;
 
             _mainWindowViewModel.ProductName = this.Title;
         }
@@ -73,45 +75,36 @@ namespace RalneFen
         #region Show/Close managing
 
         /// <summary>
-        /// Returns false only when the access-password prompt is refused; the window then stays
-        /// hidden.
+        /// Always true: the access password this window once asked for was replaced by restricted
+        /// access, which the view model applies to what the window shows.
         /// </summary>
         internal bool ShowApp()
         {
-            ///acces password popup, to show or not window
             if (!IsVisible)
             {
-                if (_mainWindowViewModel.PromptAccessPassword())
+                bool any = false;
+                //Show dialog window if any, but do not show main window
+                foreach (Window window in OwnedWindows)
                 {
-                    bool any = false;
-                    //Show dialog window if any, but do not show main window
-                    foreach (Window window in OwnedWindows)
+                    if (!window.IsVisible)
                     {
-                        if (!window.IsVisible)
-                        {
-                            window.Show();
-                        }
-                        window.WindowState = WindowState.Normal;
-                        window.Activate();
-                        any = true;
+                        window.Show();
                     }
-                    if (!any)
-                    {
-                        Show();
-                        // .Net does not take in account 
-                        // Restoring to WindowStyle.None from WindowState.Minimized!
-                        WindowState = WindowState.Normal;
-                        Activate();
-                        //Trick to activate window
-                        Topmost = true;
-                        Topmost = false;
-                        Focus();
-                    }
+                    window.WindowState = WindowState.Normal;
+                    window.Activate();
+                    any = true;
                 }
-                else
+                if (!any)
                 {
-                    //Catch error from Viewmodel to close window and don't refresh UI.
-                    return false;
+                    Show();
+                    // .Net does not take in account 
+                    // Restoring to WindowStyle.None from WindowState.Minimized!
+                    WindowState = WindowState.Normal;
+                    Activate();
+                    //Trick to activate window
+                    Topmost = true;
+                    Topmost = false;
+                    Focus();
                 }
             }
             else
@@ -165,7 +158,7 @@ namespace RalneFen
             // Starts minimized; the login watcher below decides whether the window is shown.
             WindowState = WindowState.Minimized;
 
-            _mainWindowViewModel.Init();
+            _mainWindowViewModel.Init(App.Container);
 
             App.CloseSplashScreen();
 
@@ -184,7 +177,7 @@ namespace RalneFen
                     this.MinHeight = LoggedInMinHeight;
                     MoveToCenter();
                     //Show window if apps is normal
-                    var appPreferences = _mainWindowViewModel.RemotingClientInstance.ApplicationPreferences;
+                    var appPreferences = _mainWindowViewModel.RemotingClientInstance.ServerApplicationPref;
                     if (appPreferences != null)
                     {
                         if (appPreferences.MinimizeOnLaunch)
@@ -192,17 +185,6 @@ namespace RalneFen
                             // Here Close only hides, because _isAppExiting is false, so the app
                             // stays running in the tray.
                             Dispatcher.Invoke(new Action(Close));
-                        }
-                        else if (appPreferences.UseAccessPassword)
-                        {
-                            Dispatcher.BeginInvoke((Action) delegate()
-                            {
-                                Hide();
-                                if (_mainWindowViewModel.PromptAccessPassword())
-                                {
-                                    Show();
-                                }
-                            });
                         }
                         else
                         {
@@ -251,16 +233,16 @@ namespace RalneFen
             Dispatcher.Invoke(new Action(() => e.IsShown = ShowApp()));
         }
 
-        private void MainWindowViewModel_OnCloseAppEvent(object sender, GarroTia.RemotingSharedLib.WindowCloseEventArgs e)
+        private void MainWindowViewModel_OnCloseAppEvent(object sender, GarraLia.RemotingSharedLib.WindowCloseEventArgs e)
         {
             switch (e.CloseAction)
             {
-                case GarroTia.RemotingSharedLib.WindowCloseAction.Minimize:
+                case GarraLia.RemotingSharedLib.WindowCloseAction.Minimize:
                     Activate();
                     WindowState = WindowState.Minimized;
                     Hide();
                     break;
-                case GarroTia.RemotingSharedLib.WindowCloseAction.CancelShutdown:
+                case GarraLia.RemotingSharedLib.WindowCloseAction.CancelShutdown:
                     Show();
                     Activate();
                     if (WindowState == WindowState.Minimized)
@@ -268,7 +250,7 @@ namespace RalneFen
                         WindowState = WindowState.Normal;
                     }
                     break;
-                case GarroTia.RemotingSharedLib.WindowCloseAction.Close:
+                case GarraLia.RemotingSharedLib.WindowCloseAction.Close:
                 // Any unknown close action is treated as a full close and shutdown.
                 default:
                     var closePhase = new Action(ClosePhase);

@@ -38,7 +38,7 @@ namespace GarraLia.Business.Tests
                 Id = 41,
                 Name = "Documents",
                 StorageType = SaveSetStorageType.Online,
-                Config = new BackupConfig { CipherAlgo = "AES", CipherMode = "CBC", CipherPadding = "PKCS5Padding", CipherKeySize = 256 }
+                Config = new BackupConfig { HashType = "SHA1", CipherAlgo = "AES", CipherMode = "CBC", CipherPadding = "PKCS5Padding", CipherKeySize = 256 }
             };
             container.RegisterInstance(Fake.Of<IServiceConfig>(new Dictionary<string, Func<object[], object>>
             {

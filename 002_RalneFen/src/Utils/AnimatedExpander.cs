@@ -3,11 +3,11 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using GarroTia.Common.Utils.Extensions;
-using RalneFen.Utils;
+using GarraLia.Common.Utils.Extensions;
+using ElreLin.Utils;
 
 
-namespace RalneFen.Utils
+namespace ElreLin.Utils
 {
     /// <summary>
     /// Custom animated expander control.

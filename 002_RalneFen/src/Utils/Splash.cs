@@ -3,7 +3,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 
-namespace RalneFen.Utils
+namespace ElreLin.Utils
 {
     public class Splash:Window
     {

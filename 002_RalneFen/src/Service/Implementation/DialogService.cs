@@ -1,15 +1,15 @@
 using System;
 using System.Windows;
-using GarroTia.Localization;
-using GarroTia.ViewModel.Common;
+using GarraLia.Localization;
+using GarraLia.ViewModel.Common;
 
-namespace RalneFen.Service.Implementation
+namespace ElreLin.Service.Implementation
 {
     /// <summary>
     /// Window-dialog service for this edition; message boxes, exception dialogs and dialog windows
     /// are built here, while showing them is left to the base class.
     /// </summary>
-    class DialogService : GarroTia.Common.Service.Implementation.WindowDialogServiceBase
+    class DialogService : GarraLia.Common.Service.Implementation.WindowDialogServiceBase
     {
         /// <summary>
         /// The product name passed to the base comes from App.ProductName, which reads the registry
@@ -23,17 +23,17 @@ namespace RalneFen.Service.Implementation
         /// <summary>
         /// Builds the message box view model fluently; a null timeout is passed through unchanged.
         /// </summary>
-        protected override GarroTia.Common.Service.IMessageBoxViewModel CreateMessageBoxViewModel(string messageBoxText,
+        protected override GarraLia.Common.Service.IMessageBoxViewModel CreateMessageBoxViewModel(string messageBoxText,
                                                                                          string caption,
                                                                                          MessageBoxButton button,
-                                                                                         GarroTia.Common.Service.MessageType type,
+                                                                                         GarraLia.Common.Service.MessageType type,
                                                                                          MessageBoxResult defaultResult,
                                                                                          TimeSpan? timeout)
         {
             return BasicMessageBoxViewModel.Create().SetTitle(caption).SetText(messageBoxText).SetButtons(button).SetMessageType(type).SetDefaultResult(defaultResult).SetTimeout(timeout);
         }
 
-        protected override GarroTia.Common.Service.IDialogViewModel CreateExceptionDialogViewModel(Exception exception, string message, string title)
+        protected override GarraLia.Common.Service.IDialogViewModel CreateExceptionDialogViewModel(Exception exception, string message, string title)
         {
             return new ExceptionDialogViewModel(exception, message, title);
         }

@@ -108,9 +108,10 @@ namespace GarraLia.Business
                 return null;
 
             // Fires when the share of files gone reaches the threshold, e.g. 1000 files before and
-            // 700 after gives 1 - 0.7 = 0.3, which fires at 30%. The test on the count before
-            // backup avoids a division by zero.
-            if (_fileCountBeforeBackup > 0 && 1 - ((double)BackupsInfo.SnapshotFilesCount / (double)_fileCountBeforeBackup) >= ApplicationPreferences.ServerPref.RetentionAlertPercentage / 100)
+            // 700 after gives 300 / 1000 = 0.3, which fires at 30%. The share is computed from the
+            // difference, as 1 - 0.7 in floating point can fall just short of the threshold. The
+            // test on the count before backup avoids a division by zero.
+            if (_fileCountBeforeBackup > 0 && (double)(_fileCountBeforeBackup - BackupsInfo.SnapshotFilesCount) / _fileCountBeforeBackup >= ApplicationPreferences.ServerPref.RetentionAlertPercentage / 100)
             {
                 Log.Info("Deleted file mail alert send, {0} files before, {1} after backup", _fileCountBeforeBackup, BackupsInfo.SnapshotFilesCount);
                 return new AlertItem { Percentage = ApplicationPreferences.ServerPref.RetentionAlertPercentage };
@@ -126,9 +127,9 @@ namespace GarraLia.Business
             if (!ApplicationPreferences.ServerPref.IsStorageGainAlert || BackupsInfo.SnapshotFilesSize >= _storageBeforeBackup)
                 return null;
             
-            // For example 10 GB before and 8 GB after gives 1 - 0.8 = 0.2, which fires at 20% or
-            // less.
-            if (1 - ((double)BackupsInfo.SnapshotFilesSize / (double)_storageBeforeBackup) >= ApplicationPreferences.ServerPref.StorageGainAlertPercentage / 100)
+            // For example 10 GB before and 8 GB after gives 2 / 10 = 0.2, which fires at 20% or
+            // less (1 - 0.8 in floating point would give 0.19999..., just short of it).
+            if ((double)(_storageBeforeBackup - BackupsInfo.SnapshotFilesSize) / _storageBeforeBackup >= ApplicationPreferences.ServerPref.StorageGainAlertPercentage / 100)
             {
                 Log.Info("Storage mail alert send, {0} before, {1} after", FormatHelper.FormatSizeToString(_storageBeforeBackup), FormatHelper.FormatSizeToString(BackupsInfo.SnapshotFilesSize));
                 return new AlertItem { Percentage = ApplicationPreferences.ServerPref.StorageGainAlertPercentage };

@@ -44,6 +44,11 @@ namespace GarraLia.Business
         [Dependency]
         public IMessage Message { get; set; }
 
+        public ServiceSaveSet(IUnityContainer container)
+        {
+            _container = container;
+        }
+
         private IJobScheduler JobScheduler
         {
             get { return _container.Resolve<IJobScheduler>() as JobScheduler; }

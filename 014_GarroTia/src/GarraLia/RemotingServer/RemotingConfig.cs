@@ -16,13 +16,13 @@ namespace GarraLia.RemotingServer
     using GarraLia.RemotingSharedLib.Remoting;
 
     using Unity;
-    using Unity.Attributes;
     using GarraLia.ServiceCommon;
     using GarraLia.ServiceCommon.Business;
     using GarraLia.ServiceCommon.Business.Preferences;
     using GarraLia.ServiceCommon.Protocols;
     using GarraLia.ServiceCommon.Services;
     using GarraLia.RemotingSharedLib;
+    using GarraLia.Business;
     using GarraLia.Business.Logs;
     using GarraLia.ServiceCommon.SystemIO;
     using GarraLia.ServiceCommon.Utils;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using Unity;
-using Unity.Attributes;
 using GarraLia.RemotingSharedLib;
 using GarraLia.RemotingSharedLib.Business;
 using GarraLia.RemotingSharedLib.Business.Filesystem;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Unity;
-using Unity.Attributes;
 using GarraLia.RemotingSharedLib;
 using GarraLia.RemotingSharedLib.Business.Preferences;
 using GarraLia.RemotingSharedLib.Remoting;

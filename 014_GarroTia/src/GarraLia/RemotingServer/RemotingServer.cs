@@ -14,7 +14,6 @@ using System.ServiceModel;
 using System.Xml;
 
 using Unity;
-using Unity.Attributes;
 using Unity.Resolution;
 
 using NLog;
@@ -40,6 +39,7 @@ using GarraLia.ServiceCommon.SystemIO;
 using GarraLia.ServiceCommon.VDS;
 using GarraLia.Utils;
 using GarraLia.Utils.Extensions.Core;
+using HttpNamespaceManager.Lib;
 using RalteZo.Backup.API;
 
 namespace GarraLia.RemotingServer
@@ -67,7 +67,7 @@ namespace GarraLia.RemotingServer
 
         public bool IsNotRemoteConfigurationMode { get { return !Container.Resolve<IControlStationManager>().IsConnected; } }
 
-        private readonly Logger _logger = LogManager.GetCurrentClassLogger();
+        private readonly NLog.Logger _logger = LogManager.GetCurrentClassLogger();
 
         private ServiceHost _apiService;
 

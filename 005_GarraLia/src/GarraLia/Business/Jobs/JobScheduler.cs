@@ -90,7 +90,7 @@ namespace GarraLia.Business.Jobs
             // Triggers are rebuilt before Start so no stale schedule fires first.
             InitializeScheduler();
             _logger.Info("Starting Job Scheduler");
-            _scheduler.Start();
+            _scheduler.Start().Wait();
             // The processor is started after the scheduler, and only if it is not already running,
             // so repeated Start calls leave one processor.
             if (!_jobProcessor.IsRunning) _jobProcessor.Start();
@@ -101,7 +101,7 @@ namespace GarraLia.Business.Jobs
             _logger.Info("Stop Job Scheduler");
             // Shutdown(true) waits for running Quartz jobs to finish before the processor is
             // stopped.
-            _scheduler.Shutdown(true);
+            _scheduler.Shutdown(true).Wait();
             if(_jobProcessor.IsRunning)
                 _jobProcessor.Stop();
             // After Stop this instance holds no scheduler.
@@ -132,7 +132,7 @@ namespace GarraLia.Business.Jobs
                 foreach (IJobDescription job in pendingJobs)
                     job.Cancel();
 
-                _scheduler.DeleteJob(jobKey);
+                _scheduler.DeleteJob(jobKey).Wait();
             }
 
         }
@@ -154,7 +154,7 @@ namespace GarraLia.Business.Jobs
                     ITrigger ldmTrigger = CreateLastDayMonthTrigger(saveSet, task);
                     RescheduleTask(task, saveSet, ldmTrigger);
                 }
-                else _scheduler.UnscheduleJob(GetTriggerKey(task.Id, false, true, group));
+                else _scheduler.UnscheduleJob(GetTriggerKey(task.Id, false, true, group)).Wait();
             }
             else
             {
@@ -168,7 +168,7 @@ namespace GarraLia.Business.Jobs
 
                     _logger.Info($"RescheduleTask for saveset {saveSet.SaveSetName} task {task.Id} at {ldmTrigger.StartTimeUtc.ToLocalTime()}, suspended : {task.Suspended}");
                 }
-                else _scheduler.UnscheduleJob(GetTriggerKey(task.Id, false, false, group));
+                else _scheduler.UnscheduleJob(GetTriggerKey(task.Id, false, false, group)).Wait();
             }
         }
 
@@ -245,12 +245,12 @@ namespace GarraLia.Business.Jobs
             // Check and remove old job                     
             if (_scheduler.CheckExists(jobDetail.Key).Result)
             {
-                _scheduler.DeleteJob(jobDetail.Key);
+                _scheduler.DeleteJob(jobDetail.Key).Wait();
             }
             
-            _scheduler.ScheduleJob(jobDetail, trigger);
+            _scheduler.ScheduleJob(jobDetail, trigger).Wait();
             // Resume in case the job's group was paused by PauseAll.
-            _scheduler.ResumeJob(jobDetail.Key);
+            _scheduler.ResumeJob(jobDetail.Key).Wait();
 
         }
 
@@ -290,10 +290,10 @@ namespace GarraLia.Business.Jobs
                 // Check and remove old job                     
                 if (_scheduler.CheckExists(jobDetail.Key).Result)
                 {
-                    _scheduler.DeleteJob(jobDetail.Key);
+                    _scheduler.DeleteJob(jobDetail.Key).Wait();
                 }
 
-                _scheduler.ScheduleJob(jobDetail, jobTriggerWighNewSchedule);
+                _scheduler.ScheduleJob(jobDetail, jobTriggerWighNewSchedule).Wait();
 
                 _logger.Info($"updater job is scheduled at 6:00 AM");
             }
@@ -340,10 +340,10 @@ namespace GarraLia.Business.Jobs
                 // Check and remove old job                     
                 if (_scheduler.CheckExists(jobDetail.Key).Result)
                 {
-                    _scheduler.DeleteJob(jobDetail.Key);
+                    _scheduler.DeleteJob(jobDetail.Key).Wait();
                 }
 
-                _scheduler.ScheduleJob(jobDetail, jobTriggerWighNewSchedule);
+                _scheduler.ScheduleJob(jobDetail, jobTriggerWighNewSchedule).Wait();
 
                 _logger.Info($"Polling job is scheduled every {serverPollingIntervalMinutes} minute");
             }
@@ -388,10 +388,10 @@ namespace GarraLia.Business.Jobs
             // Check and remove old job                     
             if (_scheduler.CheckExists(jobDetail.Key).Result)
             {
-                _scheduler.DeleteJob(jobDetail.Key);
+                _scheduler.DeleteJob(jobDetail.Key).Wait();
             }
 
-            _scheduler.ScheduleJob(jobDetail, jobTriggerWithNewSchedule);
+            _scheduler.ScheduleJob(jobDetail, jobTriggerWithNewSchedule).Wait();
 
             return dateTime;
         }
@@ -432,10 +432,10 @@ namespace GarraLia.Business.Jobs
                 // Check and remove old job                     
                 if (_scheduler.CheckExists(jobDetail.Key).Result)
                 {
-                    _scheduler.DeleteJob(jobDetail.Key);
+                    _scheduler.DeleteJob(jobDetail.Key).Wait();
                 }
 
-                _scheduler.ScheduleJob(jobDetail, syncTrigger);
+                _scheduler.ScheduleJob(jobDetail, syncTrigger).Wait();
 
                 _logger.Info($"synchronisation job for saveset {saveSet.SaveSetName} is scheduled at {dt}");
             }

@@ -221,7 +221,10 @@ namespace GarraLia.RemotingSharedLib.Business
         DISABLED = 6,
         Deleting = 7,
         Disabled = DISABLED,
-        Enabled = 8,
+        /// <summary>
+        /// The engine reads an open save set (sent as "OPEN") under this name and Initialized.
+        /// </summary>
+        Enabled = Active,
         IDLE = 9,
         None = 10,
         Offline = 11,
@@ -229,7 +232,7 @@ namespace GarraLia.RemotingSharedLib.Business
         Online = 13,
         Running = 14,
         Waiting = 15,
-        Initialized = 16,
+        Initialized = Active,
     }
 
     /// <summary>

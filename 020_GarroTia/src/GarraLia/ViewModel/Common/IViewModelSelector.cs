@@ -45,7 +45,7 @@ namespace GarraLia.ViewModel.Common
 
         void ShowMessage(string title, string message, Action okAction, TimeSpan? timeout);
 
-        void ShowMessage(string title, string message, Action okAction, TimeSpan? timeout,MessageType type);
+        void ShowMessage(string title, string message, Action okAction = null, TimeSpan? timeout = null, MessageType msgType = MessageType.Standard);
 
         Task<string> OpenSelectFolderBoxAsync(string currentPath, string saveSetName, bool canSelectNetworkLocation = false, string title=null, string caption=null);
 

@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Runtime.Remoting.Channels;
 
-namespace GarroTia.RemotingServer
+namespace GarraLia.RemotingServer
 {
     /// <summary>
     /// Interceptor Server Channel Sink Provider

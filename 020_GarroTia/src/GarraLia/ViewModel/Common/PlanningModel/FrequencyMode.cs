@@ -1,4 +1,4 @@
-namespace GarroTia.ViewModel.Common.PlanningModel
+namespace GarraLia.ViewModel.Common.PlanningModel
 {
     /// <summary>
     /// Unit for a planning frequency.
