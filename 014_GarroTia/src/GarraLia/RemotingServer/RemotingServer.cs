@@ -432,6 +432,9 @@ namespace GarraLia.RemotingServer
             {
                 if (r.Mode == WellKnownObjectMode.Singleton && r.ObjectType == GetType())
                 {
+                    // Mono (unlike .NET) binds a configured well-known URI at once to an instance of its own making,
+                    // and Marshal then fails with "Uri already in use": free the URI so this instance is served there.
+                    (typeof(RemotingServices).GetField("uri_hash", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)?.GetValue(null) as Hashtable)?.Remove(r.ObjectUri);
                     RemotingServices.Marshal(this, r.ObjectUri, r.ObjectType);
                     ChannelServices.GetUrlsForObject(this);
                 }
