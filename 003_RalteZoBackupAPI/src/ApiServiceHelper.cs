@@ -80,7 +80,8 @@ namespace RalteZo.Backup.API
         /// <summary>
         /// Checks a task against the span forms the schedule understands: Daily/Weekly "1,2,5"
         /// (days 1-7), Monthly "D,1,15" (days 1-31, 32 the last day) or "N,week,weekday" (week 1-5,
-        /// weekday 1-7), Continued "H,hours" or a minute count. Throws the ScheduleTask faults.
+        /// weekday 1-7), Continued "H,hours" (1-23) or a minute count (1-59), the increments a cron
+        /// schedule takes. Throws the ScheduleTask faults.
         /// </summary>
         public static bool Validate(this ScheduleTask task)
         {
@@ -106,8 +107,8 @@ namespace RalteZo.Backup.API
                     break;
                 case TaskType.Continued:
                     valid = values.Length == 2 && values[0] == "H"
-                        ? AllInRange(new[] { values[1] }, 1, 24)
-                        : values.Length == 1 && AllInRange(values, 1, Int32.MaxValue);
+                        ? AllInRange(new[] { values[1] }, 1, 23)
+                        : values.Length == 1 && AllInRange(values, 1, 59);
                     break;
                 default:
                     valid = values.Length > 0 && AllInRange(values, 1, 7);

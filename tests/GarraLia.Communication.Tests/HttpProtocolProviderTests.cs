@@ -36,6 +36,20 @@ namespace GarraLia.Communication.Tests
         }
 
         [Fact]
+        public void CreateComputer_PostsJsonBodyAndParsesReply()
+        {
+            using (var server = new LocalServer(r => (200, "{\"id\":\"c-7\",\"name\":\"PC1\",\"address\":\"10.0.0.5\"}")))
+            {
+                var computer = Provider(server).CreateComputer("PC1", "10.0.0.5");
+
+                var seen = server.Requests.Single();
+                Assert.Equal("POST /backup-ws/backup/account/computer", seen.Method + " " + seen.Path);
+                Assert.Equal("{\"computerAdresse\":\"10.0.0.5\",\"computerName\":\"PC1\"}", seen.Text);
+                Assert.Equal("c-7", computer.Id);
+            }
+        }
+
+        [Fact]
         public void SendBlocks_PostsChunkedMultipartWithHeaderThenContent()
         {
             // A frame as the backup builds it: version byte, then hash + Int32 size per block;

@@ -43,7 +43,7 @@ namespace RalteZo.Backup.API.Tests
             { TaskType.Monthly, 10, "N,6,1", 7, typeof(ScheduleTaskInvalidDaySpan) },
             { TaskType.Monthly, 10, "1,15", 7, typeof(ScheduleTaskInvalidDaySpan) },
             { TaskType.Continued, null, "H,x", 7, typeof(ScheduleTaskInvalidDaySpan) },
-            { TaskType.Continued, null, "0", 7, typeof(ScheduleTaskInvalidDaySpan) },
+            { TaskType.Continued, null, "60", 7, typeof(ScheduleTaskInvalidDaySpan) },
             { TaskType.Daily, 10, "1", -1, typeof(ScheduleTaskFault) },
             { (TaskType)9, 10, "1", 7, typeof(ScheduleTaskFault) },
         };
@@ -70,7 +70,7 @@ namespace RalteZo.Backup.API.Tests
             var task = new ScheduleTask { Task = type, LaunchTime = new TimeSpan(2, 30, 0), ScheduleSpan = span, Retention = 3 };
 
             Assert.True(task.Validate());
-            Assert.NotNull(Convert(task).CronSchedule);
+            Assert.True(Quartz.CronExpression.IsValidExpression(Convert(task).CronSchedule));
         }
 
         [Fact]

@@ -77,6 +77,9 @@ namespace GarraLia.Communication
             // The closing delimiter adds "--" after the boundary, so this must be the last write
             // on the request.
             Append(_requestStream, CarriageReturn + "--" + _boundary + "--" + CarriageReturn);
+            // .NET Framework's GetResponse closes a request stream left open; Mono's waits for it,
+            // so the body (and its final chunk) is closed here.
+            _requestStream.Close();
             
             return hash;
         }

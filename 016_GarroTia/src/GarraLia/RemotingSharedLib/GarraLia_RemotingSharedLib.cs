@@ -128,6 +128,7 @@ namespace GarraLia.RemotingSharedLib
         Normal = 6,
         Shutdown = 7,
         CancelShutdown = 8,
+        Exit = 9,
     }
     /// <summary>
     /// Handle how to display the progression

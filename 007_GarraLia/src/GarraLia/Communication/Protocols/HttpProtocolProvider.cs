@@ -1743,7 +1743,8 @@ namespace GarraLia.Communication.Protocols
             if (request.Method == "POST" && request.ContentLength == -1 && !request.SendChunked)
             {
                 //A server can refuse a POST request without a ContentLength or a Chunked option activated.
-                request.ContentLength = 0;
+                // (Mono leaves -1 on a request whose body was already written, and refuses the setting then.)
+                try { request.ContentLength = 0; } catch (InvalidOperationException) { }
             }
             var response = (HttpWebResponse)request.GetResponse();
             if (response.Cookies.Count > 0)

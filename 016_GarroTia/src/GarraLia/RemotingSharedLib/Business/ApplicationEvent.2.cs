@@ -105,5 +105,6 @@ namespace GarraLia.RemotingSharedLib.Business
         SynchronizationOnline = 46,
         UpdateInstall = 47,
         WorkSpaceChanging = 48,
+        Update_Preferences = 49,
     }
 }

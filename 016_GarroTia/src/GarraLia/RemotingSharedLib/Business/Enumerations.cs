@@ -163,6 +163,7 @@ namespace GarraLia.RemotingSharedLib.Business
         StopTransfer = 56,
         UnPauseTransfer = 57,
         UpdateSaveSetFilters = 58,
+        Update_Preferences = 59,
     }
 
     public enum SaveSetStorageType
@@ -514,14 +515,14 @@ namespace GarraLia.RemotingSharedLib.Business
         AnyFile = 277,
         AppDescendant = 278,
         Application = 279,
-        ApplicationGroup = 280,
+        ApplicationGroup = Group,
         Archive = 281,
         CustomApplication = 282,
         CustomApplicationAttribute = 283,
         Deep = 284,
         Disk = 285,
         EntireVolume = 286,
-        Folder = 287,
+        Folder = Directory,
         Hidden = 288,
         Multiple = 289,
         Protection = 290,
@@ -924,6 +925,17 @@ namespace GarraLia.RemotingSharedLib.Business
         configuration_fileextensions_add = 225,
         configuration_fileextensions_delete = 226,
         configuration_fileextensions_modify = 227,
+        AddExtensionGroupFile = 228,
+        DeleteExtensionGroupFile = 229,
+        ModifyExtensionGroupFile = 230,
+        Browse = 231,
+        RestoreBrowsePath = 232,
+        SaveSetOption_Disconnected = 233,
+        SaveSetOption_BeforeAfter_Abort = 234,
+        UpdatePreferences = 235,
+        RunScript = 236,
+        ImportScript = 237,
+        ExportScript = 238,
     }
 
     public enum SelectionItemState

@@ -74,8 +74,8 @@ namespace GarraLia.ViewModel.Common
         {
 			// Always hidden because GetTargetSource yields a single choice.
 			IsTargetTypeVisible = false;
-            IsCriteriaVisible = this.FilterType != Explorer.FilterType.None && this.TargetType != FilterTargetType.None;
-            IsOperatorVisible = this.IsCriteriaVisible && this.Criteria != Criteria.None;
+            IsCriteriaVisible = this.FilterType != UnknownFilterType && this.TargetType != UnknownTargetType;
+            IsOperatorVisible = this.IsCriteriaVisible && this.Criteria != UnknownCriteria;
             IsListOperandVisible = this.IsOperatorVisible && this.MustShowListOperand();
             IsFreeTextOperandVisible = this.IsOperatorVisible && this.MustShowFreeTextOperand();
             IsDateOperandVisible = this.IsOperatorVisible && this.MustShowDateOperand();

@@ -11,6 +11,7 @@ using GarraLia.Common.Service;
 using GarraLia.Localization;
 using GarraLia.Utils.Extensions.Core;
 using System.Windows;
+using GarraLia.ViewModel.Common.Explorer;
 
 namespace GarraLia.ViewModel.Common
 {
@@ -104,7 +105,7 @@ namespace GarraLia.ViewModel.Common
                 {
                     // Dates are stored as a tick count. For example, midnight on 1 Jan 2000 is
                     // "630822816000000000". GetActualOperand writes them in the same form.
-                    if (_criteria == FilterCriteria.FileDate)
+                    if (_criteria == FilterCriteria.ModificationDate)
                     {
                         DateOperand = new DateTime(long.Parse(filter.Operand));
                     }
@@ -112,7 +113,7 @@ namespace GarraLia.ViewModel.Common
                     {
                         // For a FileType filter whose operand is free text, the "other" group is
                         // selected in the list and the pattern goes in the text box.
-                        if (_criteria == FilterCriteria.FileType)
+                        if (_criteria == FilterCriteria.Type)
                         {
                             // ensure "other" file group is shown instead of "empty" value.
                             ListOperand = _fileGroups.FirstOrDefault(g => g.Id == "other");
@@ -120,7 +121,7 @@ namespace GarraLia.ViewModel.Common
                         FreeTextOperand = filter.Operand;
                     }
                 }
-                else if (Criteria == FilterCriteria.FileType)
+                else if (Criteria == FilterCriteria.Type)
                 {
                     // A stored group id that is no longer offered leaves the filter unresolved. It
                     // is flagged as an error, left invalid and opened for editing. The early
@@ -515,7 +516,7 @@ namespace GarraLia.ViewModel.Common
             Debug.Assert(TargetType != UnknownTargetType);
 
             var filterCriteria = Criteria;
-            return filterCriteria == FilterCriteria.FileType
+            return filterCriteria == FilterCriteria.Type
                         && !string.IsNullOrEmpty(Operator);
         }
 
@@ -523,16 +524,16 @@ namespace GarraLia.ViewModel.Common
         {
             switch (Criteria)
             {
-                case FilterCriteria.FileDate:
+                case FilterCriteria.ModificationDate:
                     return false;
-                case FilterCriteria.FileType:
+                case FilterCriteria.Type:
                     // For FileType, the text box appears only while the "other" group is selected.
                     var fileGroup = ListOperand as FileGroupViewModel;
                     return !string.IsNullOrEmpty(Operator)
                         && fileGroup != null
                         && fileGroup.Id == "other";
                 case FilterCriteria.FileName:
-                case FilterCriteria.FileSize:
+                case FilterCriteria.Size:
                     return !string.IsNullOrEmpty(Operator);
                 default:
                     return false;
@@ -545,14 +546,14 @@ namespace GarraLia.ViewModel.Common
             var filterCriteria = Criteria;
             switch (filterCriteria)
             {
-                case FilterCriteria.FileType:
+                case FilterCriteria.Type:
                     result = new[] { "Equal", "NotEqual" };
                     break;
                 case FilterCriteria.FileName:
                     result = new[] { "StartsWith", "EndsWith", "Contains", "MatchesWildcard" };
                     break;
-                case FilterCriteria.FileSize:
-                case FilterCriteria.FileDate:
+                case FilterCriteria.Size:
+                case FilterCriteria.ModificationDate:
                     result = new[] { "LessThan", "GreaterThan", "Equal" };
                     break;
             }
@@ -562,7 +563,7 @@ namespace GarraLia.ViewModel.Common
         protected virtual IEnumerable<object> GetOperandSource()
         {
             var filterCriteria = Criteria;
-            if (filterCriteria == FilterCriteria.FileType
+            if (filterCriteria == FilterCriteria.Type
                 && !string.IsNullOrEmpty(Operator))
             {
                 // A fresh array is returned on every call, so the view receives a new source each
@@ -578,17 +579,17 @@ namespace GarraLia.ViewModel.Common
             var filterTarget = TargetType;
             switch (filterTarget)
             {
-                case FilterTargetType.Dir:
-                    // A Dir target is offered every criterion except FileAgeInDays. File and Both
-                    // get only name and date. Any other target gets an empty list.
+                case FilterTargetType.Directory:
+                    // A Directory target is offered every criterion except LastWriteTime (the date is
+                    // offered as ModificationDate). File and Any get only name and date. Any other target gets an empty list.
                     result = Enum.GetValues(typeof(FilterCriteria))
                                  .Cast<FilterCriteria>()
-                                 .Where(c => c != FilterCriteria.FileAgeInDays)
+                                 .Where(c => c != FilterCriteria.LastWriteTime)
                                  .ToArray();
                     break;
                 case FilterTargetType.File:
-                case FilterTargetType.Both:
-                    result = new[] { FilterCriteria.FileName, FilterCriteria.FileDate };
+                case FilterTargetType.Any:
+                    result = new[] { FilterCriteria.FileName, FilterCriteria.ModificationDate };
                     break;
             }
             return result;
@@ -598,7 +599,7 @@ namespace GarraLia.ViewModel.Common
         {
             if (FilterType == FilterType.Include)
             {
-                return new [] { FilterTargetType.Dir };
+                return new [] { FilterTargetType.Directory };
             }
             // An exclude filter may use any defined target.
             return Enum.GetValues(typeof(FilterTargetType))
@@ -628,7 +629,7 @@ namespace GarraLia.ViewModel.Common
                 return DateOperand.Ticks.ToString();
             }
             if (IsListOperandVisible
-                && Criteria == FilterCriteria.FileType)
+                && Criteria == FilterCriteria.Type)
             {
                 isFreeText = false;
                 var fileGroup = (FileGroupViewModel)ListOperand;
@@ -662,7 +663,7 @@ namespace GarraLia.ViewModel.Common
             Debug.Assert(TargetType != UnknownTargetType);
 
             var filterCriteria = Criteria;
-            return filterCriteria == FilterCriteria.FileDate
+            return filterCriteria == FilterCriteria.ModificationDate
                    && !string.IsNullOrEmpty(Operator);
         }
 

@@ -1484,7 +1484,7 @@ namespace GarraLia.ViewModel.Common
         {
             if (e.Completed)
             {
-                LanguageHelper.SetLanguage(RemotingClientInstance.GetLocalConfigurationKeyValue<string>("Language"), true);
+                LanguageHelper.SetLanguage(RemotingClientInstance.GetLocalConfigurationKeyValue<string>("Language", null), true);
 
                 LoadSaveSets();
                 
@@ -1512,7 +1512,7 @@ namespace GarraLia.ViewModel.Common
                 UserProfileAccess userProfileAccess = RemotingClientInstance.UserInfo?.UserProfile;
                 IRemotingServerApplicationPref applicationPref = RemotingClientInstance.ServerApplicationPref;
 
-                LanguageHelper.SetLanguage(RemotingClientInstance.GetLocalConfigurationKeyValue<string>("Language"), true);
+                LanguageHelper.SetLanguage(RemotingClientInstance.GetLocalConfigurationKeyValue<string>("Language", null), true);
 
                 LoadSaveSets();
 

@@ -40,20 +40,6 @@ namespace GarraLia.ViewModel.Common {
             _modelSelector.RemotingClientRealInstance.onUISyncProgress += RemotingClient_onProgress;
         }
 
-        /// <summary>
-        /// Every add registers an operation handler with the remoting client and every remove
-        /// unregisters one, so counts stay paired one-to-one with items added and removed.
-        /// </summary>
-        protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e) {
-            if ((e.Action == NotifyCollectionChangedAction.Add))
-                _modelSelector.RemotingClientRealInstance.RegisterOperationHandler();
-            else if (e.Action == NotifyCollectionChangedAction.Remove) {
-                _modelSelector.RemotingClientRealInstance.UnregisterOperationHandler();
-            }
-              
-            base.OnCollectionChanged(e);
-        }
-
         private void LoadSaveSets() {
             foreach (var saveSetViewModel in _modelSelector.RemotingClientInstance.GetSaveSets(true)
                                                             .Select(saveset => this._modelSelector.CreateSaveSetViewModel(saveset.Id, saveset.Name)).OrderBy(s => s.BackupOrder)) {
@@ -76,15 +62,14 @@ namespace GarraLia.ViewModel.Common {
             }
         }
 
-        private void RemotingClient_onUIBackupEnded(object sender, EventArgs e) {
-            // The sender is the finished backup set; a sender that is not an ISaveSet throws here.
-            var saveset = (ISaveSet)sender;
+        private void RemotingClient_onUIBackupEnded(ProgressTransferArgs e) {
+            // The arguments name the finished backup set and carry its new status.
 
             // Handlers may run on a remoting thread, so all list and view updates are done
             // synchronously on the UI dispatcher.
             Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new System.Windows.Threading.DispatcherOperationCallback(
                 delegate {
-                    var saveSetViewModel = this.FirstOrDefault(s => s.SaveSetName == saveset.SaveSetName);
+                    var saveSetViewModel = this.FirstOrDefault(s => s.SaveSetName == e.SaveSetName);
                     if (saveSetViewModel != null) {
                         saveSetViewModel.Refresh();
                     }
@@ -97,8 +82,8 @@ namespace GarraLia.ViewModel.Common {
                     defView.MoveCurrentTo(saveSetViewModel);
 
                     //Update Status
-                    if ((saveSetViewModel != null) && (saveSetViewModel.Status != saveset.Status) && (saveSetViewModel.LastBackupInfo.Succeeded)) {
-                        saveSetViewModel.Status = saveset.Status;
+                    if ((saveSetViewModel != null) && e.SaveSetStatus.HasValue && (saveSetViewModel.Status != e.SaveSetStatus.Value) && (saveSetViewModel.LastBackupInfo.Succeeded)) {
+                        saveSetViewModel.Status = e.SaveSetStatus.Value;
                         this._modelSelector.RemotingClientInstance.InitBackupStatusTimer(true);
                     }
 
@@ -106,29 +91,18 @@ namespace GarraLia.ViewModel.Common {
                 }), null);
         }
 
-        private void RemotingClientInstance_onUIOperationEnded(object sender, EventArgs e) {
-            var saveset = (ISaveSet)sender;
+        private void RemotingClientInstance_onUIOperationEnded(ProgressTransferArgs e) {
 
             Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new System.Windows.Threading.DispatcherOperationCallback(
                 delegate {
-                    this.FirstOrDefault(s => s.SaveSetName == saveset.SaveSetName)?.Refresh();
+                    this.FirstOrDefault(s => s.SaveSetName == e.SaveSetName)?.Refresh();
                     _modelSelector.DashBoardViewModel?.Refresh();
                     return null;
                 }), null);
         }
 
-        private void RemotingClient_onProgress(object sender, EventArgs e) {
-            var senderName = GetSenderName(sender);
-            var currentProgression = e as ProgressTransferArgs;
-            this.onProgress(senderName, currentProgression);
-        }
-
-        private string GetSenderName(object sender) {
-            if (sender is ISaveSet) {
-                return (sender as ISaveSet).SaveSetName;
-            }
-
-            return string.Empty;
+        private void RemotingClient_onProgress(ProgressTransferArgs e) {
+            this.onProgress(e.SaveSetName ?? string.Empty, e);
         }
 
         private void onProgress(string saveSetName, ProgressTransferArgs progressArgs) {
@@ -137,9 +111,9 @@ namespace GarraLia.ViewModel.Common {
             if (!_modelSelector.TransferInProgress) {
                 if ((progressArgs != null) && (!progressArgs.Finished)) {
                     Application.Current.Dispatcher.InvokeIfNeeded(() => {
-                        // The language is reapplied from the registry on the UI thread before the
+                        // The language setting is reapplied on the UI thread before the
                         // transfer view is built so its strings use the current setting.
-                        LanguageHelper.SetLanguageFromRegistry();
+                        LanguageHelper.SetLanguage(_modelSelector.RemotingClientInstance.GetLocalConfigurationKeyValue<string>("Language", null));
 
                         ShowProgression(saveSetName, progressArgs);
                     });
@@ -153,7 +127,7 @@ namespace GarraLia.ViewModel.Common {
         }
 
         private ProgressionViewModel GetProgressionViewModel(string saveSetName, ProgressTransferArgs progressArgs) {
-            IServerApplicationPref serverApplicationPref = this._modelSelector.RemotingClientInstance.ApplicationPreferences.Server;
+            IRemotingServerApplicationPref serverApplicationPref = this._modelSelector.RemotingClientInstance.ServerApplicationPref;
             ProgressionViewModel progressionViewModel = new ProgressionViewModel(this._modelSelector, saveSetName, progressArgs.Operation, progressArgs.PhaseName);
             // In foreground mode the main application window is hidden while the transfer runs.
             if (serverApplicationPref.ExecuteBackupInForeground) {

@@ -1,5 +1,6 @@
 using System;
 using System.Windows;
+using System.Windows.Media;
 
 namespace GarraLia.Common.Utils.Extensions
 {
@@ -23,6 +24,19 @@ namespace GarraLia.Common.Utils.Extensions
                 action(element);
             };
             element.Loaded += handler;
+        }
+
+        /// <summary>
+        /// The nearest ancestor of type T in the visual tree, or null when there is none.
+        /// </summary>
+        public static T FindAncestor<T>(this DependencyObject element) where T : DependencyObject
+        {
+            DependencyObject parent = VisualTreeHelper.GetParent(element);
+            while (parent != null && !(parent is T))
+            {
+                parent = VisualTreeHelper.GetParent(parent);
+            }
+            return (T)parent;
         }
     }
 }

@@ -16,6 +16,7 @@ namespace GarraLia.RemotingSharedLib.Business.SaveSetContent
         public bool FreeTextOperand { get; set; }
         public string ItemPath { get; set; }
         public bool FilterRule { get; set; }
+        public string FilterKey { get; set; }
 
         public override string ToString()
         {

@@ -20,13 +20,13 @@ namespace GarraLia.RemotingSharedLib.Business.UserContent
         MANUAL = 2,
         Auto = AUTO,
         CONFIG_AND_FILE = 3,
-        Generated = 4,
+        Generated = AUTO,
         None = NONE,
-        PassPhrase = 5,
+        PassPhrase = MANUAL,
         Passphrase = PassPhrase,
         Unknow = 6,
-        UserPassPhrase = 7,
-        Account = 8,
+        UserPassPhrase = MANUAL,
+        Account = AUTO,
         EncryptionFromWeb = 9,
     }
 }

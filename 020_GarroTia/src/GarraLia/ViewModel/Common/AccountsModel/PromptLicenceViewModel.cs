@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Windows.Input;
+using GarraLia.RemotingSharedLib.Business;
 using GarraLia.RemotingSharedLib.Business.Preferences;
 
 namespace GarraLia.ViewModel.Common.AccountsModel 
@@ -50,7 +51,7 @@ namespace GarraLia.ViewModel.Common.AccountsModel
             {
                 if (_licenceLinkComand == null)
                 {
-                    _licenceLinkComand = new GarroTiaCommandDelegate(HistoryCommand.License_GotoShop.ToString())
+                    _licenceLinkComand = new GarroTiaCommandDelegate(HistoryCommand.LicenceLink.ToString())
                     {
                         CheckConnection = true
                     };
@@ -62,7 +63,7 @@ namespace GarraLia.ViewModel.Common.AccountsModel
 
         private void GoToShop()
         {
-            var prefs = _modelSelector.RemotingClientInstance.ApplicationPreferences.Local;
+            var prefs = _modelSelector.RemotingClientInstance.LocalApplicationPref;
             // With UserURI "u" and UserWorkspace "w" this gives "u/workspace/w/".
             var licenseUrl = string.Format("{0}/workspace/{1}/", prefs.UserURI, prefs.UserWorkspace);
             try

@@ -34,7 +34,7 @@ namespace GarraLia.ViewModel.Common.SaveSetOptionsModel
         public Boolean IsValid(out String errorMessage, out Boolean isWarning)
         {
             // Validate the option only if the option is checked
-            if (IsDisconnectable && String.IsNullOrEmpty(_modelSelector.RemotingClientInstance.ApplicationPreferences.Server.DisconnectedStorageRoot))
+            if (IsDisconnectable && String.IsNullOrEmpty(_modelSelector.RemotingClientInstance.ServerApplicationPref.DisconnectedStorageRoot))
             {
                 errorMessage = Strings.invalid_folder_location;
                 isWarning = true;
@@ -71,7 +71,7 @@ namespace GarraLia.ViewModel.Common.SaveSetOptionsModel
                 // set.
                 var preferences = _remotingSaveSet?.SaveSetPreferences ?? _modelSelector.RemotingClientInstance.DefaultSaveSetPreferences;
                 // Anything other than Idle counts as having a disconnected copy.
-                _hasDisconnectedBackup = _remotingSaveSet != null && _modelSelector.RemotingClientInstance.GetSynchronizationState(_remotingSaveSet.SaveSetId) != NetFileSyncState.Idle;
+                _hasDisconnectedBackup = _remotingSaveSet != null && _modelSelector.RemotingClientInstance.GetSynchronizationState(_remotingSaveSet.SaveSetID) != SynchronizationState.Idle;
                 IsDisconnectable = preferences.IsDisconnectable;
             }
         }
@@ -98,7 +98,7 @@ namespace GarraLia.ViewModel.Common.SaveSetOptionsModel
             if (value)
             {
                 // Go to the disconnected model configuration dialog
-                if (String.IsNullOrEmpty((_modelSelector.RemotingClientInstance.ApplicationPreferences).Server.DisconnectedStorageRoot))
+                if (String.IsNullOrEmpty(_modelSelector.RemotingClientInstance.ServerApplicationPref.DisconnectedStorageRoot))
                 {
                     if (!ChangeDisconnectedConfiguration())
                     {

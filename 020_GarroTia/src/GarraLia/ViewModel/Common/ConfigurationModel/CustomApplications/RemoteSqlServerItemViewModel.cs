@@ -6,6 +6,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using GarraLia.Common.Service;
+using GarraLia.RemotingSharedLib.Business;
 using GarraLia.RemotingSharedLib.Business.CustomApplications;
 using GarraLia.RemotingSharedLib.Impersonation;
 using GarraLia.Utils.Extensions.Core;
