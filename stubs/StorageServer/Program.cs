@@ -1,8 +1,7 @@
 // Stand-in for the storage and account server that GarraLia.Communication talks to, written for this
 // project's tests and runs (it stands for the maker's REST servers: storage, account, sign-in, update
 // and control station, all under the one UserURI). Start: mono StorageServer.exe <port> <dataFolder>
-// It listens on http://127.0.0.1:<port>/ only (an HttpListener on an inner 127.0.0.1 port behind the
-// small front of Front.cs); point the client's UserURI at http://127.0.0.1:<port>.
+// It listens on http://127.0.0.1:<port>/ only; point the client's UserURI at http://127.0.0.1:<port>.
 // How accounts are created and what the data folder holds: see Store.cs and Accounts.cs.
 using System;
 using System.IO;
@@ -27,12 +26,9 @@ namespace StorageServer
             Accounts.Register(router);
             SaveSets.Register(router);
 
-            // The HttpListener serves an inner port; the front on the public port hands it every request (Front.cs says why).
-            var innerPort = Front.FreePort();
             var listener = new HttpListener();
-            listener.Prefixes.Add($"http://127.0.0.1:{innerPort}/");
+            listener.Prefixes.Add($"http://127.0.0.1:{port}/");
             listener.Start();
-            Front.Start(port, innerPort);
             Console.WriteLine($"Storage server stand-in listening on http://127.0.0.1:{port}/, data in {Store.Root}");
 
             while (listener.IsListening)

@@ -62,6 +62,7 @@ namespace GarraLia.RemotingService.Tests
                 try { client.Disconnect(); } catch { }
                 Stop(Path.Combine(run, "service.lock"));
                 Stop(Path.Combine(run, "server.pid"));
+                try { Directory.Delete(run, true); } catch (IOException) { }
             }
         }
 

@@ -1740,9 +1740,9 @@ namespace GarraLia.Communication.Protocols
         private HttpWebResponse GetResponse(HttpWebRequest request)
         {
             
-            if (request.Method == "POST" && request.ContentLength == -1 && !request.SendChunked)
+            if ((request.Method == "POST" || request.Method == "PUT") && request.ContentLength == -1 && !request.SendChunked)
             {
-                //A server can refuse a POST request without a ContentLength or a Chunked option activated.
+                //A server can refuse a POST or PUT request without a ContentLength or a Chunked option activated.
                 // (Mono leaves -1 on a request whose body was already written, and refuses the setting then.)
                 try { request.ContentLength = 0; } catch (InvalidOperationException) { }
             }

@@ -1673,7 +1673,7 @@ namespace GarraLia.ViewModel.Common
                     validPath = false;
                 }
                 else if (((await Task.Factory.StartNew(
-                    () => RemotingClientInstance.GetFolderInfo(path))).FileSystemState & FileInfoState.Accessible) != FileInfoState.Accessible)
+                    () => RemotingClientInstance.GetFolderInfo(path))).FileSystemState & FileSystemState.NotAccessible) == FileSystemState.NotAccessible)
                 {
                     validPath = false;
                 }

@@ -68,7 +68,7 @@ namespace GarraLia.ViewModel.Common.Explorer
             }
         }
         // Selection state is fetched on every call, so a reused entry shows the current selection.
-        oldQaDirVM.SelectionState = container.Resolve<ISelectionBrowser>().GetSelectionState(path, (FileAttributeType)StaticColumn.All);
+        oldQaDirVM.SelectionState = container.Resolve<ISelectionBrowser>().GetSelectionState(path, FileAttributeType.Directory);
         return oldQaDirVM;
     }
     
@@ -76,7 +76,7 @@ namespace GarraLia.ViewModel.Common.Explorer
     {
         var di = new DirectoryItem(path, System.IO.FileAttributes.Directory, modificationDate);
         var dirVM = DirectoryViewModel.Create(container, parent, di);
-        dirVM.SelectionState = container.Resolve<ISelectionBrowser>().GetSelectionState(path, (FileAttributeType)StaticColumn.All);
+        dirVM.SelectionState = container.Resolve<ISelectionBrowser>().GetSelectionState(path, FileAttributeType.Directory);
         return dirVM;
     }
     
