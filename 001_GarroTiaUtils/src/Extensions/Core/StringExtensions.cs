@@ -39,6 +39,19 @@ namespace GarraLia.Utils.Extensions.Core
       return string.IsNullOrEmpty(value);
     }
 
+    public static bool IsNullOrWhiteSpace(this string value)
+    {
+      return string.IsNullOrWhiteSpace(value);
+    }
+
+    /// <summary>
+    /// The items joined with the separator between them.
+    /// </summary>
+    public static string Join(this IEnumerable<string> values, string separator)
+    {
+      return string.Join(separator, values);
+    }
+
     public static bool Contains(this string value, string substring, StringComparison comparisonType)
     {
       return value.IndexOf(substring, comparisonType) >= 0;

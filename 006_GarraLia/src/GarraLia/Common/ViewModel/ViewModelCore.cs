@@ -73,6 +73,25 @@ namespace GarraLia.Common.ViewModel
         }
 
         /// <summary>
+        /// Stores the value and, when it differs from the field, raises the property named by the
+        /// expression and then each of the other given properties. Returns whether the value
+        /// changed.
+        /// </summary>
+        protected bool SetProperty<T>(ref T field, T value, Expression<Func<T>> property, params string[] alsoChanged)
+        {
+            if (EqualityComparer<T>.Default.Equals(field, value))
+                return false;
+
+            field = value;
+            OnPropertyChanged(GetMemberName(property.Body));
+            foreach (var propertyName in alsoChanged)
+            {
+                OnPropertyChanged(propertyName);
+            }
+            return true;
+        }
+
+        /// <summary>
         /// Sets a property of another object (the model behind this view model) when its value
         /// differs, then raises the calling property and, if given, one more property of this
         /// view model. Returns whether the value changed.

@@ -87,13 +87,21 @@ namespace GarraLia.ViewModel.Common
 
         public string Text => _text;
 
-        public MessageType MessageType => _messageType;
+        public MessageType MessageType
+        {
+            get { return _messageType; }
+            set { SetMessageType(value); }
+        }
 
         public MessageBoxResult Result { get; private set; } = MessageBoxResult.None;
 
         #region IDialogViewModel
 
-        public string DialogTitle => _title;
+        public string DialogTitle
+        {
+            get { return _title; }
+            set { SetTitle(value); }
+        }
 
         public virtual IEnumerable<object> Buttons
         {

@@ -943,8 +943,7 @@ namespace GarraLia.ViewModel.Common
             PromptImportExportConfigBase importExportModel = new PromptImportExportConfigBase(
                 RemotingClientInstance,
                 RemotingClientInstance.GetSaveSets(true),
-                importFile: null,
-                exportMode: true, null, null);
+                null, true, null, null);
 
             IDialogService dialog = GetService<IDialogService>();
 

@@ -148,7 +148,7 @@ namespace GarraLia.ViewModel.Common
         /// </summary>
         private async void BrowseRestoreLocation()
         {
-	        var result = await _modelSelector.OpenSelectFolderBoxAsync(_customRestoreLocation,string.Empty, isFolder:true, dialogTitle:Strings.restore_location_select,connectionId:string.Empty);
+	        var result = await _modelSelector.OpenSelectFolderBoxAsync(_customRestoreLocation,string.Empty, title:Strings.restore_location_select);
 			if(!string.IsNullOrEmpty(result))
 				CustomRestoreLocation = result;
         }

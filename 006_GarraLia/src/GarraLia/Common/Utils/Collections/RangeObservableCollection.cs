@@ -1,7 +1,9 @@
+using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
+using System.Linq;
 
 namespace GarraLia.Common.Utils.Collections
 {
@@ -27,6 +29,51 @@ namespace GarraLia.Common.Utils.Collections
             {
                 Items.Add(item);
             }
+            OnPropertyChanged(new PropertyChangedEventArgs(nameof(Count)));
+            OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
+            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+        }
+
+        /// <summary>
+        /// Removes every item that matches, with a single Reset notification; returns how many
+        /// were removed.
+        /// </summary>
+        public int RemoveAll(Predicate<T> match)
+        {
+            CheckReentrancy();
+            var removed = Items.Where(item => match(item)).ToList();
+            foreach (var item in removed)
+            {
+                Items.Remove(item);
+            }
+            if (removed.Count > 0)
+            {
+                RaiseReset();
+            }
+            return removed.Count;
+        }
+
+        /// <summary>
+        /// Orders the items by the value of the named property (compared with the default
+        /// comparer), with a single Reset notification.
+        /// </summary>
+        public void Sort(string propertyName, ListSortDirection direction)
+        {
+            CheckReentrancy();
+            Func<T, object> key = item => item == null ? null : item.GetType().GetProperty(propertyName)?.GetValue(item);
+            var sorted = direction == ListSortDirection.Ascending
+                ? Items.OrderBy(key, Comparer<object>.Default).ToList()
+                : Items.OrderByDescending(key, Comparer<object>.Default).ToList();
+            Items.Clear();
+            foreach (var item in sorted)
+            {
+                Items.Add(item);
+            }
+            RaiseReset();
+        }
+
+        private void RaiseReset()
+        {
             OnPropertyChanged(new PropertyChangedEventArgs(nameof(Count)));
             OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
             OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));

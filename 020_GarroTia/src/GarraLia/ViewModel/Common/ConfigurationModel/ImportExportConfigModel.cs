@@ -95,9 +95,10 @@ namespace GarraLia.ViewModel.Common.ConfigurationModel
 			get
 			{
 				// The command is built lazily once and then reused on every binding read.
-				return _checkAllSaveSetsCommand ?? (_checkAllSaveSetsCommand = new GarroTiaCommandDelegate
-                    {
-                        ExecuteTargets = delegate
+				if (_checkAllSaveSetsCommand == null)
+				{
+					_checkAllSaveSetsCommand = new GarroTiaCommandDelegate();
+					_checkAllSaveSetsCommand.ExecuteTargets += delegate
                             {
                                 foreach (ToImportExportSaveSet saveSet in ToImportExportSaveSets)
                                 {
@@ -110,9 +111,9 @@ namespace GarraLia.ViewModel.Common.ConfigurationModel
                                     saveSet.SelectionChanged += CheckSaveSetSelectionChanged;
                                 }
                                 CheckSaveSetSelectionChanged(null);
-                            }
-                    }
-                    );
+                            };
+				}
+				return _checkAllSaveSetsCommand;
 			}
 		}
 

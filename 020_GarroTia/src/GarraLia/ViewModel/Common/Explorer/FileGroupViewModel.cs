@@ -417,11 +417,11 @@ namespace GarraLia.ViewModel.Common.Explorer
                 return false;
             }
 
-            foreach (var savesetInstance in _remotingClient.SaveSetServerManager.GetRemotingSaveSets())
+            foreach (var savesetInstance in _remotingClient.SaveSetServerManager.GetSaveSetList())
             {
                 // A set counts as using the group only through a filter whose Criteria is "Type"
                 // and whose Operand is this group's Id. The first matching set wins.
-                var matchingfilter = savesetInstance.Value.GetFileFiltersForSelection().FirstOrDefault(bf => bf.Criteria == "Type" && bf.Operand == groupId);
+                var matchingfilter = savesetInstance.GetFileFiltersForSelection().FirstOrDefault(bf => bf.Criteria == "Type" && bf.Operand == groupId);
                 if (matchingfilter != null)
                 {
                     saveSetName = savesetInstance.Value.SaveSetName;

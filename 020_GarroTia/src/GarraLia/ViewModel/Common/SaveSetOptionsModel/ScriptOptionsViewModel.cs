@@ -207,7 +207,7 @@ namespace GarraLia.ViewModel.Common.SaveSetOptionsModel
             string path = null;
             // The nullable result is compared with true, so a closed or cancelled dialog (false or
             // null) leaves both scripts unchanged.
-            if (dialogService.ShowOpen( ref path, GetBatFileFilter( ), 0 ) == true)
+            if (dialogService.ShowOpen( ref path, GetBatFileFilter( ), 0, null ) == true)
             {
                 // The whole file replaces the current script; nothing is appended, and a read
                 // error is not caught here.
@@ -241,7 +241,7 @@ namespace GarraLia.ViewModel.Common.SaveSetOptionsModel
 
             IFileDialogService dialogService = this.GetService<IFileDialogService>( );
             string path = null;
-            if (dialogService.ShowSave( ref path, GetBatFileFilter( ), 0 ) == true)
+            if (dialogService.ShowSave( ref path, GetBatFileFilter( ), 0, null ) == true)
             {
                 // WriteAllText overwrites any existing file at the chosen path.
                 File.WriteAllText( path, script );

@@ -324,10 +324,12 @@ namespace GarraLia.ViewModel.Common.ConfigurationModel.CustomApplications
 		{
 			get
 			{
-				return _connectionTestCommand ?? (_connectionTestCommand = new GarroTiaCommandDelegate
-					{
-						ExecuteTargets = RunConnectionTestCommand
-					});
+				if (_connectionTestCommand == null)
+				{
+					_connectionTestCommand = new GarroTiaCommandDelegate();
+					_connectionTestCommand.ExecuteTargets += RunConnectionTestCommand;
+				}
+				return _connectionTestCommand;
 			}
 		}
 
