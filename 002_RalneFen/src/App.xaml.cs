@@ -63,7 +63,7 @@ namespace ElreLin
             SetupTrace();
             // The language must be set before the splash and services are created so that their
             // strings are localized.
-            LanguageHelper.SetLanguageFromRegistry();
+            LanguageHelper.SetLanguage(new RegistryHelper().GetKeyValue<string>("Language", null));
             if (!startupLaunch && MustShowSplashScreen())
             {
                 ShowSplashScreen();

@@ -12,7 +12,6 @@ using System.Windows;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Collections.Generic;
-using GarraLia.RemotingSharedLib.Browsing;
 using GarraLia.RemotingSharedLib;
 using GarraLia.RemotingSharedLib.Business.SaveSetContent;
 

@@ -7,5 +7,6 @@ namespace GarraLia.Common.Service
     {
         PrimaryButton,
         SecondaryButton,
+        Default,
     }
 }

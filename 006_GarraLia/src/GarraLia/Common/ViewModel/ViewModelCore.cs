@@ -91,6 +91,21 @@ namespace GarraLia.Common.ViewModel
             return true;
         }
 
+        protected bool SetProperty<T>(ref T field, T value, Expression<Func<T>> property)
+        {
+            return SetProperty(ref field, value, property, new string[0]);
+        }
+
+        protected bool SetProperty<T>(ref T field, T value, Expression<Func<T>> property, params Expression<Func<object>>[] alsoChanged)
+        {
+            var names = new string[alsoChanged.Length];
+            for (int i = 0; i < alsoChanged.Length; i++)
+            {
+                names[i] = GetMemberName(alsoChanged[i].Body);
+            }
+            return SetProperty(ref field, value, property, names);
+        }
+
         /// <summary>
         /// Sets a property of another object (the model behind this view model) when its value
         /// differs, then raises the calling property and, if given, one more property of this

@@ -19,7 +19,7 @@ namespace GarraLia.RemotingSharedLib.Business
         Linux,
         OSX,
         Windows,
-        NotDefined = 4,
+        NotDefined = Unknown,
     }
 
     /// <summary>

@@ -5,7 +5,6 @@ using GarraLia.RemotingSharedLib;
 using GarraLia.RemotingSharedLib.Business;
 using GarraLia.RemotingSharedLib.Business.SaveSetContent;
 using GarraLia.Utils;
-using GarraLia.Utils.Service;
 using GarraLia.ViewModel.Common;
 using GarraLia.ViewModel.Common.FeaturePermission;
 using System;
@@ -131,6 +130,20 @@ namespace ElreLin.ViewModel.Models
                 }
             }
             return true;
+        }
+
+        /// <summary>
+        /// The filters EventsFilter reads: "all", then each save set name and each event type found
+        /// in the current events, in order of first appearance.
+        /// </summary>
+        protected override void RefreshEventFilters()
+        {
+            var filters = new List<EventFilter> { new EventFilter { Caption = this.Strings.All_SaveSets, Type = EventFilterType.All } };
+            filters.AddRange(this.ApplicationEvents.Select(e => e.Event.SaveSetName).Where(name => !string.IsNullOrEmpty(name)).Distinct()
+                .Select(name => new EventFilter { Caption = name, Value = name, Type = EventFilterType.SaveSet }));
+            filters.AddRange(this.ApplicationEvents.Select(e => e.Event.EventType).Distinct()
+                .Select(type => new EventFilter { Caption = this.Strings.ResourceManager.GetString("ApplicationEventType_" + type) ?? type.ToString(), Value = type, Type = EventFilterType.EventType }));
+            this.EventFilters = filters;
         }
         #endregion Event
 

@@ -754,13 +754,13 @@ namespace ElreLin.ViewModel.Models
             var selection = CreateSelectionItem(parameters);
             switch (command)
             {
-                case ShellCommandType.AddToSelection:
+                case ShellCommandType.AddToSaveset:
                     // The dialog or wizard opens only if ShowApp reports that the window could be
                     // shown.
                     if (ShowApp(false))
                         ShowAddToSelectionDialog(selection);
                     break;
-                case ShellCommandType.BackupSelection:
+                case ShellCommandType.CreateNewSaveset:
                     if (ShowApp(false))
                         ShowSaveSetWizard(new RangeObservableCollection<ISelectionItem>(selection));
                     break;
@@ -869,8 +869,8 @@ namespace ElreLin.ViewModel.Models
                         PreferenceGetter = parameter.DontDisplayMessageGetter,
                         PreferenceSetter = parameter.DontDisplayMessageSetter,
                         DefaultResult = e.DefaultResult,
-                        Timeout = parameter.Timeout,
                     };
+                    backupMessageBoxViewModel.SetTimeout(parameter.Timeout);
                     // Only an explicit Yes allows the action. No, a closed dialog or a null result
                     // all deny it.
                     e.ActionAllowed = GetService<IDialogService>().Show(backupMessageBoxViewModel) == true;

@@ -6,10 +6,8 @@ namespace ElreLin.ViewModel.Models
     using GarraLia.RemotingSharedLib.Business.Exceptions;
     using GarraLia.RemotingSharedLib.Business.UserContent;
     using GarraLia.RemotingSharedLib.OAuth;
-    using GarraLia.RemotingSharedLib.Startup;
     using GarraLia.RemotingSharedLib.Utils;
     using GarraLia.ViewModel.Common;
-    using GarraLia.ViewModel.Domain;
     using ElreLin.ViewModel.Models.ConfigurationModel;
     using System;
     using System.Linq;

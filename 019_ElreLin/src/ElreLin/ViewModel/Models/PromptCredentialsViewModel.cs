@@ -46,7 +46,7 @@ namespace ElreLin.ViewModel.Models
 			PathLabel = GetLabel(args.DisplayedPath, args.Path);
 			// Known identities are listed without asking for their passwords again, so a saved
 			// login can be picked as is.
-			ExistingCredentials = GetService<IRemotingClient>().GetKnownIdentities().Select(cred => new ImpersonationCredentialsViewModel(cred, passwordRequired: false)).ToObservableCollection();
+			ExistingCredentials = GetService<IRemotingClient>().GetKnownIdentities().Select(cred => new ImpersonationCredentialsViewModel(cred, isnew: false)).ToObservableCollection();
 			if (ExistingCredentials.Count > 0)
 			{
 				HasExistingCredentials = true;

@@ -7,7 +7,6 @@ using GarraLia.Common.Service;
 using GarraLia.RemotingSharedLib;
 using GarraLia.RemotingSharedLib.Business;
 using GarraLia.RemotingSharedLib.Exceptions;
-using GarraLia.RemotingSharedLib.Notifications;
 using GarraLia.ViewModel.Common;
 using GarraLia.Utils.Extensions.Core;
 

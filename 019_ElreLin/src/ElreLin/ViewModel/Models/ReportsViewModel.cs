@@ -8,9 +8,7 @@ using System.Windows.Input;
 using GarraLia.RemotingSharedLib;
 using GarraLia.RemotingSharedLib.Business;
 using GarraLia.RemotingSharedLib.Business.Communication;
-using GarraLia.RemotingSharedLib.Notifications;
 using GarraLia.RemotingSharedLib.Utils;
-using GarraLia.RemotingSharedLib.Utils.CommandLine;
 using GarraLia.Utils.Extensions.Core;
 using GarraLia.ViewModel.Common;
 using GarraLia.ViewModel.Common.DashboardView;
@@ -246,7 +244,7 @@ namespace ElreLin.ViewModel.Models
 		{
 			ReportInfoData report = (ReportInfoData)o;
 			// Reports whose communication failed are always hidden.
-			if (report.ReportInfo.Result == RRunCommInfo.COMMUNICATION_FAILED)
+			if (report.ReportInfo.Result == ReportResult.CommunicationError)
 				return false;
 			// A selection that is not a SaveSetViewModel means no filtering by set.
 			if (_selectedSaveSet is SaveSetViewModel)

@@ -10,7 +10,6 @@ using GarraLia.Common.Service;
 using GarraLia.Localization;
 using GarraLia.RemotingSharedLib;
 using GarraLia.RemotingSharedLib.Business;
-using GarraLia.RemotingSharedLib.Business.Database;
 using GarraLia.RemotingSharedLib.Business.Filesystem;
 using GarraLia.RemotingSharedLib.Business.IOSystem;
 using GarraLia.RemotingSharedLib.Business.SaveSetContent;
@@ -628,7 +627,7 @@ namespace ElreLin.ViewModel.Models
             {
                 // OfType runs lazily. The items are enumerated by the caller after
                 // StopLoadingBranch has already run.
-                return remotingSaveSet.GetNextBranchItems(taskId).OfType<DirectoryItem>();
+                return remotingSaveSet.GetNextBranchItems(taskId, 0).OfType<DirectoryItem>();
             }
             finally
             {
@@ -737,7 +736,7 @@ namespace ElreLin.ViewModel.Models
             {
                 // As with branches, the returned sequence may be read after StopLoadingGroup has
                 // run.
-                return rmSaveSet.GetNextGroupItems(taskId);
+                return rmSaveSet.GetNextGroupItems(taskId, 0);
             }
             finally
             {
@@ -752,7 +751,7 @@ namespace ElreLin.ViewModel.Models
 
             try
             {
-                return rmSaveSet.GetGroupFileItems(taskId);
+                return rmSaveSet.GetGroupFileItems(taskId, 0);
             }
             finally
             {

@@ -11,7 +11,6 @@ using GarraLia.RemotingSharedLib.Business.SaveSetContent;
 using GarraLia.RemotingSharedLib.Remoting;
 using GarraLia.ViewModel.Common;
 using GarraLia.ViewModel.Common.Explorer;
-using GarraLia.ViewModel.Common.Explorer.ItemModel;
 
 namespace ElreLin.ViewModel.Models
 {

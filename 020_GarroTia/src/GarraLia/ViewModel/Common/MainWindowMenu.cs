@@ -17,5 +17,8 @@ namespace GarraLia.ViewModel.Common
         Share = 9,
         ImportExport = 10,
         Diagnostic = 11,
+        Reports = 12,
+        Status = 13,
+        Support = 14,
     }
 }

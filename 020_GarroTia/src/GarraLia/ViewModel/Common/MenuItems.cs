@@ -4,6 +4,10 @@ namespace GarraLia.ViewModel.Common
 {
     /// <summary>
     /// Identifiant des viewModel dans le mainwindow.
+    /// The short names used by the GarraLia main window (Dashboard, Restore, Account, ...) name
+    /// the same screens as the older *View names, so they share their values: TestAccount returns
+    /// DashboardView/RestoreView/ComputerParkView and the main window compares the result with
+    /// Dashboard/Restore/Account. Attach and Contact (support links) are new.
     /// </summary>
     public enum MenuItems
     {
@@ -33,6 +37,28 @@ namespace GarraLia.ViewModel.Common
         CustomApplicationsView=24,
         SystematicExtensionsView=25,
         RunDiagnostic=26,
+        Attach = 27,
+        Contact = 28,
+        Dashboard = DashboardView,
+        Account = ComputerParkView,
+        BackupsList = SaveSetBackupListView,
+        SaveSets = SaveSetWizardView,
+        Backup = SaveSetWizardView,
+        Backupbmr = BMRSaveSetWizardView,
+        Restore = RestoreView,
+        Reports = ReportsView,
+        Protection = ProtectionView,
+        Performance = PerformanceView,
+        Profiles = ProfilesView,
+        FileGroups = FileGroupsView,
+        Connection = ConnectionView,
+        Transfers = TransfersView,
+        Execution = ExecutionOptionsView,
+        Alert = AlertsOptionView,
+        Disconnected = DisconnectedView,
+        CustomApplications = CustomApplicationsView,
+        SystematicExtensions = SystematicExtensionsView,
+        Diagnostic = RunDiagnostic,
     }
 
 }

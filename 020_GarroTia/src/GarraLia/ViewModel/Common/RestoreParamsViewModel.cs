@@ -21,7 +21,8 @@ namespace GarraLia.ViewModel.Common
         public RestoreParamsViewModel(
             IViewModelSelector modelSelector,
             bool isBMR,
-            bool isCustomApplicationDeleted)
+            bool isCustomApplicationDeleted,
+            bool savePermissions)
         {
             _modelSelector = modelSelector;
 
@@ -38,7 +39,15 @@ namespace GarraLia.ViewModel.Common
 
             IsBMR = isBMR;
             IsCustomApplicationDeleted = isCustomApplicationDeleted;
+            // File permissions can be restored only when the save set kept them, and then they
+            // are restored unless the user unticks it.
+            CanRestoreACL = savePermissions;
+            IsRestoreACL = savePermissions;
         }
+
+        public bool CanRestoreACL { get; }
+
+        public bool IsRestoreACL { get; set; }
 
         public RestoreLocationType RestoreLocationType
         {

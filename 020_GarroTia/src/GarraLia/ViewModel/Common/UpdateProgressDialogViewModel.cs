@@ -30,17 +30,19 @@ namespace GarraLia.ViewModel.Common
             ViewModelSelector.RemotingClientInstance.onUIUpdateProgress -= RemotingClientInstance_onUIUpdateEvent;
         }
 
-        private void RemotingClientInstance_onUIUpdateEvent(object sender, ProgressTransferArgs e)
+        private void RemotingClientInstance_onUIUpdateEvent(ProgressEventArgs progress)
         {
             // A cancelled update closes with a false result; a finished one closes with true.
-            if (e.Finished || e.IsCanceled)
+            // Only transfer progress says whether the update finished or was cancelled.
+            var e = progress as ProgressTransferArgs;
+            if (e != null && (e.Finished || e.IsCanceled))
             {
                 OnCloseRequested(e.Finished);
             }
             else
             {
                 // PercentComplete is truncated toward zero, so 99.9 reports as 99.
-                ReportProgress((long)e.PercentComplete);
+                ReportProgress((long)progress.PercentComplete);
             }
         }
     }

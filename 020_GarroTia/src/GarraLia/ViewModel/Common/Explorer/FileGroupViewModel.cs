@@ -424,7 +424,7 @@ namespace GarraLia.ViewModel.Common.Explorer
                 var matchingfilter = savesetInstance.GetFileFiltersForSelection().FirstOrDefault(bf => bf.Criteria == "Type" && bf.Operand == groupId);
                 if (matchingfilter != null)
                 {
-                    saveSetName = savesetInstance.Value.SaveSetName;
+                    saveSetName = savesetInstance.SaveSetName;
                     filter = matchingfilter;
                     operation = OperationType.Backup;
                     return true;

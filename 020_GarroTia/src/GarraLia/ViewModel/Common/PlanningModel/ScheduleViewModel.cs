@@ -9,12 +9,6 @@ using GarraLia.RemotingSharedLib.Business.SaveSetContent;
 
 namespace GarraLia.ViewModel.Common.PlanningModel
 {
-    public enum ScheduleTaskEditMode
-    {
-        Add,
-        Modify
-    }
-
     /// <summary>
     /// Dialog adding or changing one schedule task: the kind of schedule (daily, weekly, monthly,
     /// continued), its days or frequency and its time. The task given is only changed when the

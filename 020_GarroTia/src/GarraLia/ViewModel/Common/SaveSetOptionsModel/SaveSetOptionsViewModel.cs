@@ -290,7 +290,7 @@ namespace GarraLia.ViewModel.Common.SaveSetOptionsModel
                     Name = _remotingSaveSet == null ? null : _remotingSaveSet.SaveSetName,
                     Sets =
                         _optionsModels.Values.Select( o => new { viewModel = o, model = ( o as ViewModelBase ) } )
-                            .Select( a => a.viewModel.GetActionContext( ) ).ToArray( )
+                            .Select( a => a.model.GetActionContext( ) ).ToArray( )
                 };
         }
 

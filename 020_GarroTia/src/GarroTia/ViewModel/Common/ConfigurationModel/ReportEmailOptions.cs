@@ -1,5 +1,6 @@
+using GarroTia.RemotingSharedLib.Configuration;
 
-namespace GarraLia.ViewModel.Common.ConfigurationModel
+namespace GarroTia.ViewModel.Common.ConfigurationModel
 {
     /// <summary>
     /// The explicit values fix the numbers stored for each choice, so reordering the members does

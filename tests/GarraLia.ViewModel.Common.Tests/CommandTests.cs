@@ -1,0 +1,20 @@
+using Xunit;
+
+namespace GarraLia.ViewModel.Common.Tests
+{
+    public class CommandTests
+    {
+        [Theory]
+        [InlineData(true, true, true)]
+        [InlineData(true, false, false)]
+        [InlineData(false, true, false)]
+        public void CanExecute_NeedsEveryTargetToAgree(bool first, bool second, bool expected)
+        {
+            var command = new GarroTiaCommandDelegate("Test");
+            command.CanExecuteTargets += () => first;
+            command.CanExecuteTargets += () => second;
+
+            Assert.Equal(expected, command.CanExecute(null));
+        }
+    }
+}
