@@ -158,7 +158,8 @@ namespace ElreLin
             // Starts minimized; the login watcher below decides whether the window is shown.
             WindowState = WindowState.Minimized;
 
-            _mainWindowViewModel.Init(App.Container);
+            // False: the service was not running, a restart was launched and the app is closing.
+            bool started = _mainWindowViewModel.Init(App.Container);
 
             App.CloseSplashScreen();
 
@@ -193,6 +194,12 @@ namespace ElreLin
                     }
                     loginOkWatcher.Dispose();
                 });
+
+            // Sign-in starts once the watcher is in place, so it sees IsLoginOK change.
+            if (started)
+            {
+                _mainWindowViewModel.Authenticate();
+            }
         }
 
         #endregion

@@ -877,8 +877,9 @@ namespace GarraLia.Business.Preferences
         {
             if (Configuration.SaveSetConfigurationList.ContainsKey(saveSetId))
             {
-                // Only checked and indeterminate items are stored. Unchecked items are left out.
-                Configuration.SaveSetConfigurationList[saveSetId].SetSelectionItemConfigurations(selectionFiles.Where(s => s.State.In(SelectionItemState.Checked, SelectionItemState.Indeterminate)));
+                // Only selected and excluded items are stored (the states the selection is set with
+                // and the scanner reads); deselected items are left out.
+                Configuration.SaveSetConfigurationList[saveSetId].SetSelectionItemConfigurations(selectionFiles.Where(s => s.State.In(SelectionItemState.Selected, SelectionItemState.Excluded)));
             }
         }
 
