@@ -8,6 +8,8 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using GarraLia.RemotingSharedLib.Business;
 
+using GarraLia.Common.Utils.Win32;
+
 namespace GarraLia.Common.Utils
 {
     /// <summary>
@@ -79,8 +81,8 @@ namespace GarraLia.Common.Utils
 
         private static ImageSource GetShellIcon(string path, uint attributes, uint flags)
         {
-            var info = new SHFILEINFO();
-            if (SHGetFileInfo(path, attributes, ref info, (uint)Marshal.SizeOf(info), flags) == IntPtr.Zero)
+            var info = new FileUtil.SHFILEINFO();
+            if (FileUtil.SHGetFileInfo(path, attributes, ref info, (uint)Marshal.SizeOf(info), flags) == IntPtr.Zero)
                 return null;
             return ToImageSource(info.hIcon);
         }
@@ -112,18 +114,6 @@ namespace GarraLia.Common.Utils
         private const uint SHGSI_SMALLICON = 0x1;
 
         [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
-        private struct SHFILEINFO
-        {
-            public IntPtr hIcon;
-            public int iIcon;
-            public uint dwAttributes;
-            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 260)]
-            public string szDisplayName;
-            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 80)]
-            public string szTypeName;
-        }
-
-        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
         private struct SHSTOCKICONINFO
         {
             public uint cbSize;
@@ -133,9 +123,6 @@ namespace GarraLia.Common.Utils
             [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 260)]
             public string szPath;
         }
-
-        [DllImport("shell32.dll", CharSet = CharSet.Unicode)]
-        private static extern IntPtr SHGetFileInfo(string pszPath, uint dwFileAttributes, ref SHFILEINFO psfi, uint cbFileInfo, uint uFlags);
 
         [DllImport("shell32.dll")]
         private static extern int SHGetStockIconInfo(SHSTOCKICONID siid, uint uFlags, ref SHSTOCKICONINFO psii);

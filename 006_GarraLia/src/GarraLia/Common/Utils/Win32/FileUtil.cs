@@ -68,7 +68,7 @@ namespace GarraLia.Common.Utils.Win32
         private const uint FILE_ATTRIBUTE_NORMAL = 0x80;
 
         [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
-        private struct SHFILEINFO
+        internal struct SHFILEINFO
         {
             public IntPtr hIcon;
             public int iIcon;
@@ -80,6 +80,6 @@ namespace GarraLia.Common.Utils.Win32
         }
 
         [DllImport("shell32.dll", CharSet = CharSet.Unicode)]
-        private static extern IntPtr SHGetFileInfo(string pszPath, uint dwFileAttributes, ref SHFILEINFO psfi, uint cbFileInfo, uint uFlags);
+        internal static extern IntPtr SHGetFileInfo(string pszPath, uint dwFileAttributes, ref SHFILEINFO psfi, uint cbFileInfo, uint uFlags);
     }
 }
