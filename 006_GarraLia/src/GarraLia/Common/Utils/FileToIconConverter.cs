@@ -6,9 +6,8 @@ using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using GarraLia.RemotingSharedLib.Business;
-
 using GarraLia.Common.Utils.Win32;
+using GarraLia.RemotingSharedLib.Business;
 
 namespace GarraLia.Common.Utils
 {
