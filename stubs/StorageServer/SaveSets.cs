@@ -56,6 +56,8 @@ namespace StorageServer
             {
                 RequireComputer(req);
                 var sent = req.Json;
+                if (OfComputer(req, req["cid"]).Any(s => (string)s["status"] == "OPEN" && (string)s["name"] == (string)sent["name"]))
+                    return Reply.ApiError(53703, "A save set named " + sent["name"] + " exists");
                 var id = Store.NextId(Store.PathOf("savesets"));
                 var config = (JObject)Store.BackupConfig().DeepClone();
                 config["saveSetId"] = id;

@@ -283,6 +283,12 @@ namespace GarraLia.Business
                         }
                     }
                 }
+                else
+                {
+                    // The run ends at the licence check; the connected clients are told why.
+                    _logger.Warn("Backup not started: " + LocalizedStrings.Instance.licence_reason_finished);
+                    Message.RaiseMessageEvent(new MessageEventArgs { Message = LocalizedStrings.Instance.licence_reason_finished, Title = LocalizedStrings.Instance.saveSet_saveError, MessageType = MessageEventType.WARNING });
+                }
             }
             catch (Exception ex)
             {

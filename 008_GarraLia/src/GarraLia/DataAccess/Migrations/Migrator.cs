@@ -22,7 +22,7 @@ namespace GarraLia.DataAccess.Migrations
         public Migrator(string dbPath,string nameSpace)
         {
             // New=True lets the connection create the database file when it does not exist.
-            _connectionString = string.Format("Data Source={0};Version=3;New=True;", dbPath);
+            _connectionString = string.Format("Data Source={0};Version=3;New=True;Enlist=False;", dbPath);
             _nameSpace = nameSpace;
         }
 

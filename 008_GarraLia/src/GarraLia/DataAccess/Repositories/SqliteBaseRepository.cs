@@ -21,8 +21,11 @@ namespace GarraLia.DataAccess.Repositories
         /// Default Timeout of 60 s makes SQLite wait up to a minute on a locked database before
         /// failing.
         /// </summary>
-        private const string ReadWriteString = "Data Source={0};Cache Size=10240;Default Timeout=60";
-        private const string ReadOnlyString = "Data Source={0};Cache Size=10240;Default Timeout=60;Read Only=True";
+        // Enlist=False: the code uses no ambient transactions. Under the running service (Mono) a
+        // pool thread was seen carrying one, and Mono.Data.Sqlite enlisted the connection in it, so
+        // the connection kept report.db locked and a backup's report insert waited 60 s on it.
+        private const string ReadWriteString = "Data Source={0};Cache Size=10240;Default Timeout=60;Enlist=False";
+        private const string ReadOnlyString = "Data Source={0};Cache Size=10240;Default Timeout=60;Read Only=True;Enlist=False";
         #endregion
 
         #region Fields

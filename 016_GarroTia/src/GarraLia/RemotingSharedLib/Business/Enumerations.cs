@@ -187,12 +187,13 @@ namespace GarraLia.RemotingSharedLib.Business
         NotSynchronized = 1,
         Error = 2,
         Copied = 3,
-        Done = 4,
+        // Nothing pending to synchronise: the state a connected save set is in.
+        Done = Synchronized,
         IN_SYNC = 5,
         Idle = 6,
         InProgress = 7,
         NeverSynchronized = 8,
-        None = 9,
+        None = Synchronized,
         Stopped = 10,
     }
 
@@ -226,7 +227,11 @@ namespace GarraLia.RemotingSharedLib.Business
         /// The engine reads an open save set (sent as "OPEN") under this name and Initialized.
         /// </summary>
         Enabled = Active,
-        IDLE = 9,
+        /// <summary>
+        /// The state a save set is built in (SaveSet's constructor), ready for a backup: the
+        /// scheduled backup job reads it as Initialized.
+        /// </summary>
+        IDLE = Active,
         None = 10,
         Offline = 11,
         Ok = 12,
@@ -626,28 +631,29 @@ namespace GarraLia.RemotingSharedLib.Business
         /// A la suite d'un cancel ou d'une operation dans une etape précédente, l'on effectue un nettoyage.
         /// </summary>
         Clean,
-        AuthentificationStep = 6,
-        Canceling = 7,
-        Canceling_task = 8,
-        Cancelling = 9,
-        CreateReport = 10,
-        EndBackup = 11,
-        Executing = 12,
+        // The names the processes raise and ProgressEventHelper reads stand for the five steps above.
+        AuthentificationStep = Init,
+        Canceling = Cancel,
+        Canceling_task = Cancel,
+        Cancelling = Cancel,
+        CreateReport = Reporting,
+        EndBackup = Finalisation,
+        Executing = Processing,
         File = 13,
         None = 14,
         Optimisation = 15,
-        PostTransfer = 16,
-        Preparing = 17,
-        ReportSynchro = 18,
+        PostTransfer = Finalisation,
+        Preparing = Init,
+        ReportSynchro = Reporting,
         Reporting = 19,
-        Restore = 20,
+        Restore = Processing,
         SaveReport = 21,
-        Scanning = 22,
-        SendResults = 23,
-        Sending = 24,
-        SendingSnapshot = 25,
-        Terminating = 26,
-        Transferring = 27,
+        Scanning = Init,
+        SendResults = Reporting,
+        Sending = Finalisation,
+        SendingSnapshot = Finalisation,
+        Terminating = Finalisation,
+        Transferring = Processing,
     }
 
     [Serializable]
