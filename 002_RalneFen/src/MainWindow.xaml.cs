@@ -75,8 +75,8 @@ namespace ElreLin
         #region Show/Close managing
 
         /// <summary>
-        /// Always true: the access password this window once asked for was replaced by restricted
-        /// access, which the view model applies to what the window shows.
+        /// Always true: access is limited by the view model's restricted access, which applies to
+        /// what the window shows.
         /// </summary>
         internal bool ShowApp()
         {

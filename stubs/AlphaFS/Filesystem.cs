@@ -15,52 +15,27 @@ namespace Alphaleonis.Win32.Filesystem
     [Flags]
     public enum FileAttributes
     {
-        ReadOnly = 0x1,
-        Hidden = 0x2,
-        System = 0x4,
-        Directory = 0x10,
-        Archive = 0x20,
-        Device = 0x40,
-        Normal = 0x80,
-        Temporary = 0x100,
-        SparseFile = 0x200,
-        ReparsePoint = 0x400,
-        Compressed = 0x800,
-        Offline = 0x1000,
-        NotContentIndexed = 0x2000,
-        Encrypted = 0x4000
+        ReparsePoint = 0x400
     }
 
     /// <summary>Open modes as the fork declares them (same values as System.IO.FileMode).</summary>
     public enum FileMode
     {
-        CreateNew = 1,
-        Create = 2,
-        Open = 3,
-        OpenOrCreate = 4,
-        Truncate = 5,
-        Append = 6
+        Open = 3
     }
 
     /// <summary>Access modes as the fork declares them (same values as System.IO.FileAccess).</summary>
     [Flags]
     public enum FileAccess
     {
-        Read = 1,
-        Write = 2,
-        ReadWrite = 3
+        Read = 1
     }
 
     /// <summary>Share modes as the fork declares them (same values as System.IO.FileShare).</summary>
     [Flags]
     public enum FileShare
     {
-        None = 0,
-        Read = 1,
-        Write = 2,
-        ReadWrite = 3,
-        Delete = 4,
-        Inheritable = 16
+        Read = 1
     }
 
     /// <summary>What an enumeration does after its exception handler ran.</summary>

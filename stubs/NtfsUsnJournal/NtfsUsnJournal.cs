@@ -10,14 +10,12 @@ namespace GarraLia.IOSystem.NtfsChangeJournal
 {
     public static class Win32Api
     {
-        /// <summary>Layout of the journal header (FSCTL_QUERY_USN_JOURNAL).</summary>
+        /// <summary>The fields of the journal header (FSCTL_QUERY_USN_JOURNAL) that the code reads.</summary>
         public struct USN_JOURNAL_DATA
         {
             public ulong UsnJournalID;
-            public long FirstUsn;
             public long NextUsn;
             public long LowestValidUsn;
-            public long MaxUsn;
             public ulong MaximumSize;
             public ulong AllocationDelta;
         }

@@ -77,17 +77,6 @@ namespace StorageServer
         private static Reply OAuthError(string error, string description) =>
             Reply.Json(new JObject { ["error"] = error, ["error_description"] = description }, 400);
 
-        private static Dictionary<string, string> Form(Req req)
-        {
-            var form = new Dictionary<string, string>();
-            foreach (var pair in req.Text.Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries))
-            {
-                var kv = pair.Split(new[] { '=' }, 2);
-                form[WebUtility.UrlDecode(kv[0])] = kv.Length > 1 ? WebUtility.UrlDecode(kv[1]) : "";
-            }
-            return form;
-        }
-
         private static Account SignIn(string workspace, string login, string password)
         {
             var account = Find(workspace, login);
@@ -108,7 +97,7 @@ namespace StorageServer
             // --- Sign-in (OAuthServiceProvider) ---
             r.Public("POST", "/auth/oauth/token", req =>
             {
-                var form = Form(req);
+                var form = Req.Pairs(req.Text);
                 form.TryGetValue("grant_type", out var grant);
                 switch (grant)
                 {
@@ -133,7 +122,7 @@ namespace StorageServer
             r.Public("GET", "/auth/oauth/authorize", req => LoginPage(req.Q("workspace"), req.Q("redirect_uri"), req.Q("state"), ""));
             r.Public("POST", "/auth/oauth/authorize", req =>
             {
-                var form = Form(req);
+                var form = Req.Pairs(req.Text);
                 string F(string key) => form.TryGetValue(key, out var v) ? v : "";
                 var account = SignIn(F("workspace"), F("username"), F("password"));
                 if (account == null) return LoginPage(F("workspace"), F("redirect_uri"), F("state"), "Bad credentials");

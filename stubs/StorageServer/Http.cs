@@ -17,7 +17,7 @@ namespace StorageServer
     {
         public HttpListenerRequest Raw;
         public Dictionary<string, string> Args = new Dictionary<string, string>();
-        public Dictionary<string, string> Query = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        public Dictionary<string, string> Query;
         public byte[] Body = new byte[0];
         public Account Account;
 
@@ -26,6 +26,18 @@ namespace StorageServer
         public string Text => Encoding.UTF8.GetString(Body);
         public JObject Json => Store.Parse(Body);
         public string Q(string name) => Query.TryGetValue(name, out var v) ? v : null;
+
+        /// <summary>The name=value pairs of a query string or a form body, URL-decoded.</summary>
+        public static Dictionary<string, string> Pairs(string text)
+        {
+            var pairs = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            foreach (var pair in (text ?? "").Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                var kv = pair.Split(new[] { '=' }, 2);
+                pairs[WebUtility.UrlDecode(kv[0])] = kv.Length > 1 ? WebUtility.UrlDecode(kv[1]) : "";
+            }
+            return pairs;
+        }
 
         /// <summary>Parts of a multipart/form-data body, by part name (MultipartWebStream's format).</summary>
         public Dictionary<string, byte[]> Parts()
@@ -116,12 +128,7 @@ namespace StorageServer
         public Reply Handle(HttpListenerContext ctx)
         {
             var request = ctx.Request;
-            var req = new Req { Raw = request };
-            foreach (var pair in (request.Url.Query ?? "").TrimStart('?').Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries))
-            {
-                var kv = pair.Split(new[] { '=' }, 2);
-                req.Query[WebUtility.UrlDecode(kv[0])] = kv.Length > 1 ? WebUtility.UrlDecode(kv[1]) : "";
-            }
+            var req = new Req { Raw = request, Query = Req.Pairs(request.Url.Query?.TrimStart('?')) };
             using (var ms = new MemoryStream())
             {
                 request.InputStream.CopyTo(ms);

@@ -35,13 +35,19 @@ namespace GarraLia.Communication.Tests
         public readonly ConcurrentQueue<Seen> Requests = new ConcurrentQueue<Seen>();
         public string Uri { get; }
 
-        public LocalServer(Func<Seen, (int status, string body)> handler)
+        /// <summary>A port on 127.0.0.1 that no listener holds now.</summary>
+        public static int FreePort()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             var port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            Uri = $"http://127.0.0.1:{port}";
+            return port;
+        }
+
+        public LocalServer(Func<Seen, (int status, string body)> handler)
+        {
+            Uri = $"http://127.0.0.1:{FreePort()}";
             _listener.Prefixes.Add(Uri + "/");
             _listener.Start();
             new Thread(() =>

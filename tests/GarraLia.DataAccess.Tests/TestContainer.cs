@@ -15,6 +15,7 @@ using GarraLia.ServiceCommon.Services;
 using GarraLia.ServiceCommon.SystemIO;
 using Unity;
 using Unity.Lifetime;
+using Unity.ServiceLocation;
 
 namespace GarraLia.DataAccess.Tests
 {
@@ -36,7 +37,7 @@ namespace GarraLia.DataAccess.Tests
             Container.RegisterType<IFileSystem, FileSystemService>(new ContainerControlledLifetimeManager());
             Container.RegisterType<IOSHelper, OSHelperWin>(new ContainerControlledLifetimeManager());
             Container.RegisterType<IServicePlatformFactory, ServicePlatformFactory>(new ContainerControlledLifetimeManager());
-            var locator = new UnityLocator(Container);
+            var locator = new UnityServiceLocator(Container);
             ServiceLocator.SetLocatorProvider(() => locator);
         }
 
@@ -66,14 +67,6 @@ namespace GarraLia.DataAccess.Tests
                 invocation.ReturnValue = _answers.TryGetValue(invocation.Method.Name, out var value) ? value
                     : type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
             }
-        }
-
-        private class UnityLocator : ServiceLocatorImplBase
-        {
-            private readonly IUnityContainer _container;
-            public UnityLocator(IUnityContainer container) { _container = container; }
-            protected override object DoGetInstance(Type serviceType, string key) => _container.Resolve(serviceType, key);
-            protected override IEnumerable<object> DoGetAllInstances(Type serviceType) => _container.ResolveAll(serviceType);
         }
     }
 }

@@ -57,7 +57,8 @@ namespace GarraLia.IOSystem.Tests
             var salt = Enumerable.Range(1, 16).Select(i => (byte)i).ToArray();
             var emptyKeyCipher = EncryptWithEmptyKey(block, salt);
 
-            Assert.Equal(block, new CryptoService("account key", ServerConfig()).DecryptAndDecompress(emptyKeyCipher, salt));        }
+            Assert.Equal(block, new CryptoService("account key", ServerConfig()).DecryptAndDecompress(emptyKeyCipher, salt));
+        }
 
         [Theory]
         [InlineData("NoSuchCipher", "CBC", "PKCS5Padding", "account key")]

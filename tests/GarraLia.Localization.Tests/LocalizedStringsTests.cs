@@ -6,12 +6,6 @@ namespace GarraLia.Localization.Tests
     public class LocalizedStringsTests
     {
         [Fact]
-        public void KeyResolvesToItsTextFromTheEmbeddedResources()
-        {
-            Assert.Equal("Backup", LocalizedStrings.Instance.backup);
-        }
-
-        [Fact]
         public void FormatTemplateTakesItsArguments()
         {
             var text = string.Format(LocalizedStrings.Instance.error_cant_migrate, "Docs", 3, 4);

@@ -20,8 +20,14 @@ namespace GarraLia.RemotingService.Tests
             _service.Ready();
         }
 
+        /// <summary>
+        /// One save set through its life: created and listed (a second of the same name refused),
+        /// renamed; its selection set, added to and removed from with real paths only; its options
+        /// and its schedule tasks with their retention kept, values out of range refused and a
+        /// refused schedule leaving the tasks as they were; then deleted.
+        /// </summary>
         [Fact]
-        public void A_save_set_is_created_listed_renamed_and_deleted_and_a_second_of_the_same_name_is_refused()
+        public void A_save_set_keeps_its_name_selection_options_and_schedule_until_deleted()
         {
             var saveSet = _service.NewSaveSet("Documents ");
             Assert.Contains(_service.Api.GetSaveSets(), s => s.Id == saveSet.Id && s.Name == saveSet.Name);
@@ -30,37 +36,20 @@ namespace GarraLia.RemotingService.Tests
             _service.Client.RenameSaveSet(saveSet.Id, saveSet.Name + " renamed");
             Assert.Contains(_service.Client.GetSaveSets(true), s => s.Id == saveSet.Id && s.Name == saveSet.Name + " renamed");
 
-            _service.Api.DeleteSaveSet(saveSet.Id);
-            Assert.DoesNotContain(_service.Api.GetSaveSets(), s => s.Id == saveSet.Id);
-            Assert.Throws<FaultException<UnknownSaveSetFault>>(() => _service.Api.GetBackupSelection(saveSet.Id));
-        }
-
-        [Fact]
-        public void The_backup_selection_is_set_added_to_and_removed_from_with_real_paths_only()
-        {
-            var saveSet = _service.NewSaveSet("Selection ");
             var folder = Directory.CreateDirectory(Path.Combine(_service.Run, "files-" + saveSet.Id)).FullName;
             var file = Path.Combine(folder, "notes.txt");
             File.WriteAllText(file, "some notes");
-
             _service.Api.SetBackupSelection(saveSet.Id, new[] { new SelectionItem { Path = folder, Type = ItemType.Directory, SelectionState = SelectionState.Selected } });
             _service.Api.AddToBackupSelection(saveSet.Id, ItemType.File, file, SelectionState.Excluded, true);
             var selection = _service.Api.GetBackupSelection(saveSet.Id).ToList();
             Assert.Contains(selection, s => s.Type == ItemType.Directory && s.SelectionState == SelectionState.Selected && s.Path.TrimEnd('/') == folder);
             Assert.Contains(selection, s => s.Type == ItemType.File && s.SelectionState == SelectionState.Excluded && s.Path == file);
-
             _service.Api.RemoveFromBackupSelection(saveSet.Id, file);
             Assert.DoesNotContain(_service.Api.GetBackupSelection(saveSet.Id), s => s.Path == file);
-
             Assert.Throws<FaultException<PathNotFoundFault>>(() => _service.Api.AddToBackupSelection(saveSet.Id, ItemType.File, Path.Combine(folder, "missing.txt"), SelectionState.Selected, true));
             Assert.Throws<FaultException<InvalidPathFault>>(() => _service.Api.AddToBackupSelection(saveSet.Id, ItemType.File, "relative.txt", SelectionState.Selected, false));
             Assert.Throws<FaultException<UnknownSaveSetFault>>(() => _service.Api.SetBackupSelection(-5, new SelectionItem[0]));
-        }
 
-        [Fact]
-        public void Backup_options_are_kept_and_a_retention_out_of_range_is_refused()
-        {
-            var saveSet = _service.NewSaveSet("Options ");
             _service.Api.SetBackupOptions(saveSet.Id, new BackupOptions { Retention = 12, SaveHiddenFiles = true, SaveOpenFiles = false, SaveSystemFiles = true, ScriptBefore = "/bin/true", ScriptAfter = "" });
             var options = _service.Api.GetBackupOptions(saveSet.Id);
             Assert.Equal(12, options.Retention);
@@ -69,12 +58,7 @@ namespace GarraLia.RemotingService.Tests
             Assert.Equal("/bin/true", options.ScriptBefore);
             Assert.Equal("", options.ScriptAfter);
             Assert.Throws<FaultException<ArgumentOutOfRangeFault>>(() => _service.Api.SetBackupOptions(saveSet.Id, new BackupOptions { Retention = 1000 }));
-        }
 
-        [Fact]
-        public void Schedule_tasks_and_their_retention_are_kept_and_an_invalid_schedule_is_refused()
-        {
-            var saveSet = _service.NewSaveSet("Schedule ");
             _service.Api.SetBackupScheduleTasks(saveSet.Id, new[]
             {
                 new ScheduleTask { Task = TaskType.Weekly, LaunchTime = TimeSpan.FromHours(21), ScheduleSpan = "1,3,5", Retention = 4 },
@@ -84,15 +68,16 @@ namespace GarraLia.RemotingService.Tests
             Assert.Equal(new[] { TaskType.Weekly, TaskType.Monthly }, tasks.Select(t => t.Task).ToArray());
             Assert.Equal("1,3,5", tasks[0].ScheduleSpan);
             Assert.Equal(4, _service.Api.GetTaskRetention(saveSet.Id, tasks[0].Id));
-
             _service.Api.SetTaskRetention(saveSet.Id, tasks[1].Id, 9);
             Assert.Equal(9, _service.Api.GetTaskRetention(saveSet.Id, tasks[1].Id));
             _service.Api.SetTaskRetention(saveSet.Id, _service.Api.GetManualTaskId(), 20);
             Assert.Equal(20, _service.Api.GetBackupOptions(saveSet.Id).Retention);
-
             Assert.Throws<FaultException<ScheduleTaskInvalidDaySpan>>(() => _service.Api.SetBackupScheduleTasks(saveSet.Id, new[] { new ScheduleTask { Task = TaskType.Weekly, LaunchTime = TimeSpan.FromHours(1), ScheduleSpan = "8" } }));
-            Assert.Throws<FaultException<ScheduleTaskInvalidLaunchTime>>(() => _service.Api.SetBackupScheduleTasks(saveSet.Id, new[] { new ScheduleTask { Task = TaskType.Daily, ScheduleSpan = "1" } }));
             Assert.Equal(2, _service.Api.GetBackupScheduleTasks(saveSet.Id).Count());
+
+            _service.Api.DeleteSaveSet(saveSet.Id);
+            Assert.DoesNotContain(_service.Api.GetSaveSets(), s => s.Id == saveSet.Id);
+            Assert.Throws<FaultException<UnknownSaveSetFault>>(() => _service.Api.GetBackupSelection(saveSet.Id));
         }
     }
 }

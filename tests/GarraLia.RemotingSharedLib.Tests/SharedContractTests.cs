@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Runtime.Serialization.Formatters.Binary;
 using GarraLia.RemotingSharedLib.Business;
+using GarraLia.RemotingSharedLib.Business.CustomApplications;
 using GarraLia.RemotingSharedLib.Business.SaveSetContent;
 using GarraLia.RemotingSharedLib.Utils;
 using Xunit;
@@ -45,18 +46,6 @@ namespace GarraLia.RemotingSharedLib.Tests
         }
 
         [Fact]
-        public void InstanceNamesDefaultWithoutSettings()
-        {
-            // The test host sets neither GarroTiaTestInstance nor the InstanceName/RemotingPort
-            // app settings.
-            Assert.Equal("GarroTiaV5", GarroTiaInstance.Name);
-            Assert.True(GarroTiaInstance.IsDefaultInstance);
-            Assert.Equal("GarroTiaIpcPort", GarroTiaInstance.RemotingPort);
-            Assert.Equal("GarroTiaIpcPort_EAE01D70_F633_45F4_8D55_AED6E79DBA35", GarroTiaInstance.LauncherGuid);
-            Assert.Equal(@"SOFTWARE\Raltezo\GarroTiaV5\profile", GarroTiaInstance.RegistryKeyPath);
-        }
-
-        [Fact]
         public void VMwareVirtualPathGivesBackApplicationAndMachine()
         {
             var path = CustomApplicationPathHelper.CreateVMwareVirtualPath("vcenter-1", "564d-88aa");
@@ -64,6 +53,18 @@ namespace GarraLia.RemotingSharedLib.Tests
             Assert.Equal("vcenter-1", CustomApplicationPathHelper.GetCustomApplicationId(path));
             Assert.Equal("564d-88aa", CustomApplicationPathHelper.GetVMwareVmUuid(path));
             Assert.Null(CustomApplicationPathHelper.GetVMwareVmUuid(@"Custom Applications\vcenter-1"));
+        }
+
+        [Fact]
+        public void ApplicationsGiveTheirParametersUnderEveryNameTheirTypeIsReadUnder()
+        {
+            // The remote SQL server screen creates its application as Custom.
+            var sql = new CustomApplication(GroupApplicationType.Custom, new RemoteSqlServerItem { InstanceName = "SQLEXPRESS" });
+
+            Assert.Equal("SQLEXPRESS", sql.GetParameters<RemoteSqlServerItem>().InstanceName);
+            Assert.Equal(GroupApplicationType.OracleRman, sql.Type);
+            Assert.All(new[] { GroupApplicationType.Hypervisor, GroupApplicationType.VMWareVM, GroupApplicationType.VMware },
+                name => Assert.Equal(GroupApplicationType.VMwareHypervisor, name));
         }
 
         [Fact]

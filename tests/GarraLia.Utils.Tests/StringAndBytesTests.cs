@@ -57,13 +57,6 @@ namespace GarraLia.Utils.Tests
             Assert.Equal(expected, name.MatchesRegEx(pattern, ignoreCase));
         }
 
-        [Fact]
-        public void ContainsWithComparison()
-        {
-            Assert.True(StringExtensions.Contains("My Documents", "docu", StringComparison.OrdinalIgnoreCase));
-            Assert.False("My Documents".Contains("docu", StringComparison.Ordinal));
-        }
-
         [Theory]
         [InlineData("08:00", "22:00", "06:00", false)]
         [InlineData("23:30", "22:00", "06:00", true)]

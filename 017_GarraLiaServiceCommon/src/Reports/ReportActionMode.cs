@@ -32,10 +32,9 @@ namespace GarraLia.ServiceCommon.Reports
         ForlderErrorCount = 70,
 
         // Names under which BackupsInfo writes and reads its records. Each takes the number of
-        // the record it names: the scan totals, the snapshot total (FilesTotal = 11 in the older
-        // copy, read as the snapshot count by RestorationsInfo too), and the removed and
-        // not-found counts that ReportInfo sends for FileState.Removed (9) and
-        // FileState.FileNotFoundOnDestination (15).
+        // the record it names: the scan totals, the snapshot total (11, read as the snapshot
+        // count by RestorationsInfo too), and the removed and not-found counts that ReportInfo
+        // sends for FileState.Removed (9) and FileState.FileNotFoundOnDestination (15).
         ScanOk = FilesScanned,
         ScanFileNew = FilesNew,
         ScanFileMod = FilesModified,

@@ -13,8 +13,6 @@ namespace GarraLia.ServiceCommon.SystemIO
 	/// </summary>
 	public class VirtualFileInfoWrapper : IFileInfo, IDirectoryInfo
 	{
-		private static readonly char[] DirectorySeparators = { '\\', '/' };
-
 		private readonly Exception _exception;
 
 		/// <summary>
@@ -26,9 +24,7 @@ namespace GarraLia.ServiceCommon.SystemIO
 			IsDirectory = isDirectory;
 			FullName = isDirectory ? path.NormalizePath() : path;
 			_exception = exception;
-
-			var trimmed = path?.TrimEnd(DirectorySeparators) ?? string.Empty;
-			FileName = trimmed.Substring(trimmed.LastIndexOfAny(DirectorySeparators) + 1);
+			FileName = path.GetDirectoryName() ?? string.Empty;
 		}
 
 		public long Id { get; set; }

@@ -122,7 +122,7 @@ namespace GarraLia.Business
 
                     // Events of no save set are always kept; the others only for the given sets.
                     result.AddRange(LoadEvents(fileName).Where(e => e.Timestamp >= from &&
-                        (!e.SaveSetId.HasValue || include == null || include.Any(s => s.SaveSetID == e.SaveSetId.Value))));
+                        (!e.SaveSetId.HasValue || include.Any(s => s.SaveSetID == e.SaveSetId.Value))));
                 }
             }
 

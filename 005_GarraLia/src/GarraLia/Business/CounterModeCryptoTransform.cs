@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Security.Cryptography;
 
@@ -19,13 +18,6 @@ namespace GarraLia.Business
 
         public CounterModeCryptoTransform(SymmetricAlgorithm symmetricAlgorithm, byte[] key, byte[] counter)
         {
-            if (symmetricAlgorithm == null) throw new ArgumentNullException("symmetricAlgorithm");
-            if (key == null) throw new ArgumentNullException("key");
-            if (counter == null) throw new ArgumentNullException("counter");
-            if (counter.Length != symmetricAlgorithm.BlockSize / 8)
-                throw new ArgumentException(String.Format("Counter size must be same as block size (actual: {0}, expected: {1})",
-                    counter.Length, symmetricAlgorithm.BlockSize / 8));
-
             _symmetricAlgorithm = symmetricAlgorithm;
             _counter = counter;
 

@@ -85,27 +85,23 @@ namespace GarraLia.Business
         /// <summary>
         /// Called when reading the next entry fails. A System.IO listing cannot go on after an
         /// error, so the listing ends there. An access error is not recorded; any other error is
-        /// recorded as an error item. Errors raised before the first entry is read (while _current
-        /// is null) are dropped, not recorded.
+        /// recorded as an error item.
         /// </summary>
         FileSystemInfo ExceptionHandler(string path, string filename, Exception ex)
         {
             if (Impersonation.IsAccessException(ex))
                 return null;
 
-            if (_current != null)
-            {
-                // The kind of error item follows the entry held in _current, which may not be the
-                // entry that failed. Directory items get the full path, file items only the name,
-                // matching how GetChildItems builds them.
-                var errorItem = _current is DirectoryInfo
-                    ? (FileSystemItem)new DirectoryItem(Path.Combine(path, filename), System.IO.FileAttributes.Directory, 0)
-                    : new FileItem(filename, System.IO.FileAttributes.Normal, 0, 0);
+            // The kind of error item follows the entry held in _current, which may not be the
+            // entry that failed. Directory items get the full path, file items only the name,
+            // matching how GetChildItems builds them.
+            var errorItem = _current is DirectoryInfo
+                ? (FileSystemItem)new DirectoryItem(Path.Combine(path, filename), System.IO.FileAttributes.Directory, 0)
+                : new FileItem(filename, System.IO.FileAttributes.Normal, 0, 0);
 
-                _errorItems.Add(errorItem);
+            _errorItems.Add(errorItem);
 
-                errorItem.FileSystemState |= FileSystemState.UnableToAccess;
-            }
+            errorItem.FileSystemState |= FileSystemState.UnableToAccess;
 
             return null;
         }

@@ -62,9 +62,6 @@ namespace GarraLia.Business
             _container.RegisterInstance(messageService);
             _container.RegisterInstance<IMessage>(messageService);
 
-            // Until the server answers, the edition is the default one: not pro, licence checked.
-            _container.RegisterInstance(new SoftwareConfig());
-
             var preferencesManager = new PreferencesManager(_container, _container.Resolve<IFileSystem>().CommonApplicationData);
             _container.RegisterInstance<IPreferencesManager>(preferencesManager);
 

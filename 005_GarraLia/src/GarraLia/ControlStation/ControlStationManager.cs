@@ -35,7 +35,7 @@ namespace GarraLia.ControlStation
         /// <summary>
         /// No synchro session (the control station's websocket) is ever open in this build.
         /// </summary>
-        public bool IsConnected { get; private set; }
+        public bool IsConnected => false;
 
         public void DoPolling()
         {

@@ -3,7 +3,7 @@ using System;
 namespace GarraLia.RemotingSharedLib
 {
     /// <summary>
-    /// Argument of MessageBoxEventHandler. No code raises or reads it yet.
+    /// Argument of MessageBoxEventHandler.
     /// </summary>
     [Serializable]
     public class MessageBoxEventArgs : EventArgs

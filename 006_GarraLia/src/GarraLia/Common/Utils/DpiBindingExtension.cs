@@ -11,11 +11,6 @@ namespace GarraLia.Common.Utils
     /// </summary>
     public class DpiBindingExtension : Binding
     {
-        public DpiBindingExtension()
-            : this(null, 1d)
-        {
-        }
-
         public DpiBindingExtension(string path, double dpiFactor)
             : base(path)
         {
@@ -23,7 +18,7 @@ namespace GarraLia.Common.Utils
             Converter = new DpiConverter(this);
         }
 
-        public double DpiFactor { get; set; }
+        public double DpiFactor { get; }
 
         private class DpiConverter : IValueConverter
         {

@@ -27,14 +27,7 @@ namespace GarraLia.Common.Utils
         /// </summary>
         public enum SHSTOCKICONID : uint
         {
-            SIID_DOCNOASSOC = 0,
-            SIID_DOCASSOC = 1,
-            SIID_FOLDER = 3,
-            SIID_FOLDEROPEN = 4,
-            SIID_DRIVEREMOVE = 7,
             SIID_DRIVEFIXED = 8,
-            SIID_DRIVENET = 9,
-            SIID_DRIVECD = 11,
         }
 
         /// <summary>
@@ -61,8 +54,7 @@ namespace GarraLia.Common.Utils
         /// </summary>
         public ImageSource GetSpecialFolderIcon(QuickAccessFolders folder)
         {
-            var specialFolder = (Environment.SpecialFolder)Enum.Parse(typeof(Environment.SpecialFolder), folder.ToString());
-            return GetImage(Environment.GetFolderPath(specialFolder), 16);
+            return GetImage(Environment.GetFolderPath(FileUtil.ToSpecialFolder(folder)), 16);
         }
 
         public ImageSource GetSystemResourceIcon(SHSTOCKICONID id, bool large)

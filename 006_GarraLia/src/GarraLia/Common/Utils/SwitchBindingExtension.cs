@@ -10,11 +10,6 @@ namespace GarraLia.Common.Utils
     /// </summary>
     public class SwitchBindingExtension : Binding
     {
-        public SwitchBindingExtension()
-        {
-            Converter = new SwitchConverter(this);
-        }
-
         public SwitchBindingExtension(string path, object valueIfTrue, object valueIfFalse)
             : base(path)
         {
@@ -23,9 +18,9 @@ namespace GarraLia.Common.Utils
             Converter = new SwitchConverter(this);
         }
 
-        public object ValueIfTrue { get; set; }
+        public object ValueIfTrue { get; }
 
-        public object ValueIfFalse { get; set; }
+        public object ValueIfFalse { get; }
 
         private class SwitchConverter : IValueConverter
         {

@@ -1,22 +1,15 @@
-using System;
 using System.Windows;
 
 namespace GarraLia.Common.Utils
 {
     /// <summary>
-    /// Arguments of TimePicker.SelectedTimeChanged: the time before and after the change.
+    /// Arguments of TimePicker.SelectedTimeChanged.
     /// </summary>
     public class TimeSelectedChangedRoutedEventArgs : RoutedEventArgs
     {
-        public TimeSelectedChangedRoutedEventArgs(RoutedEvent routedEvent, TimeSpan oldTime, TimeSpan newTime)
+        public TimeSelectedChangedRoutedEventArgs(RoutedEvent routedEvent)
             : base(routedEvent)
         {
-            OldTime = oldTime;
-            NewTime = newTime;
         }
-
-        public TimeSpan OldTime { get; }
-
-        public TimeSpan NewTime { get; }
     }
 }

@@ -171,9 +171,7 @@ namespace GarraLia.IOSystem.Impersonation
         /// </summary>
         public T Execute<T>(Func<T> action, string path, string vssRoot, string pathRoot)
         {
-            if (path != null && !string.IsNullOrEmpty(vssRoot) && pathRoot != null && path.StartsWith(vssRoot, StringComparison.OrdinalIgnoreCase))
-                path = pathRoot + path.Substring(vssRoot.Length);
-            return Execute(action, path);
+            return Execute(action, FileSystem.AlphaFsPath.GetRegularPath(path, vssRoot, pathRoot));
         }
 
         public string GetCurrentIdentity()

@@ -87,15 +87,6 @@ namespace GarraLia.ViewModel.Common
 
         public string Text => _text;
 
-        /// <summary>
-        /// Time after which the box closes by itself (OnTimeout); null for none.
-        /// </summary>
-        public TimeSpan? Timeout
-        {
-            get { return _timeout; }
-            set { SetTimeout(value); }
-        }
-
         public MessageType MessageType
         {
             get { return _messageType; }

@@ -15,7 +15,6 @@ namespace GarraLia.ViewModel.Common
     {
         protected readonly IViewModelSelector _modelSelector;
         private long _maxStorageSpace;
-        private long _usedStorageSpace;
         private ObservableCollection<ApplicationEventViewModel> _applicationEvents;
         private bool _isOfflineRestore;
         private string _restoreDrive;
@@ -34,15 +33,6 @@ namespace GarraLia.ViewModel.Common
         {
             get { return _maxStorageSpace; }
             set { SetProperty(ref _maxStorageSpace, value, "MaxStorageSpace"); }
-        }
-
-        /// <summary>
-        /// Space used by all save sets, in bytes (set by RefreshStats).
-        /// </summary>
-        public long UsedStorageSpace
-        {
-            get { return _usedStorageSpace; }
-            private set { SetProperty(ref _usedStorageSpace, value, "UsedStorageSpace"); }
         }
 
         public ObservableCollection<ApplicationEventViewModel> ApplicationEvents
@@ -70,24 +60,20 @@ namespace GarraLia.ViewModel.Common
         }
 
         /// <summary>
-        /// Sums the size of the save sets and sets each save set's share of MaxStorageSpace, in
-        /// percent (0 when the account has no storage limit set).
+        /// Sets each save set's share of MaxStorageSpace, in percent (0 when the account has no
+        /// storage limit set).
         /// </summary>
         protected void RefreshStats()
         {
             var saveSets = SaveSets;
             if (saveSets == null)
             {
-                UsedStorageSpace = 0;
                 return;
             }
-            long used = 0;
             foreach (var saveSet in saveSets.ToList())
             {
-                used += saveSet.TotalSize;
                 saveSet.SizePercentage = MaxStorageSpace > 0 ? saveSet.TotalSize * 100.0 / MaxStorageSpace : 0;
             }
-            UsedStorageSpace = used;
         }
 
         /// <summary>

@@ -7,7 +7,7 @@ namespace GarraLia.ViewModel.Common
     /// The short names used by the GarraLia main window (Dashboard, Restore, Account, ...) name
     /// the same screens as the older *View names, so they share their values: TestAccount returns
     /// DashboardView/RestoreView/ComputerParkView and the main window compares the result with
-    /// Dashboard/Restore/Account. Attach and Contact (support links) are new.
+    /// Dashboard/Restore/Account. Attach and Contact are the support links.
     /// </summary>
     public enum MenuItems
     {

@@ -39,13 +39,9 @@ namespace GarraLia.ViewModel.Common
 
             IsBMR = isBMR;
             IsCustomApplicationDeleted = isCustomApplicationDeleted;
-            // File permissions can be restored only when the save set kept them, and then they
-            // are restored unless the user unticks it.
-            CanRestoreACL = savePermissions;
+            // File permissions are restored when the save set kept them, unless the user unticks it.
             IsRestoreACL = savePermissions;
         }
-
-        public bool CanRestoreACL { get; }
 
         public bool IsRestoreACL { get; set; }
 

@@ -27,23 +27,5 @@ namespace GarraLia.Common.Templates.Controls
             get { return (int)GetValue(ModalPopupCountProperty); }
             set { SetValue(ModalPopupCountProperty, value); }
         }
-
-        public bool? ShowCloseButton
-        {
-            get { return (bool?)GetValue(ShowCloseButtonProperty); }
-            set { SetValue(ShowCloseButtonProperty, value); }
-        }
-
-        public bool? ShowMinimizeButton
-        {
-            get { return (bool?)GetValue(ShowMinimizeButtonProperty); }
-            set { SetValue(ShowMinimizeButtonProperty, value); }
-        }
-
-        public bool? ShowMaximizeButton
-        {
-            get { return (bool?)GetValue(ShowMaximizeButtonProperty); }
-            set { SetValue(ShowMaximizeButtonProperty, value); }
-        }
     }
 }

@@ -33,7 +33,7 @@ namespace GarraLia.Common.Templates.Controls
         private static void OnSelectedTimeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var picker = (TimePicker)d;
-            picker.RaiseEvent(new TimeSelectedChangedRoutedEventArgs(SelectedTimeChangedEvent, (TimeSpan)e.OldValue, (TimeSpan)e.NewValue));
+            picker.RaiseEvent(new TimeSelectedChangedRoutedEventArgs(SelectedTimeChangedEvent));
         }
     }
 }

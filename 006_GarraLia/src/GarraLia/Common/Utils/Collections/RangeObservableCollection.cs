@@ -29,9 +29,7 @@ namespace GarraLia.Common.Utils.Collections
             {
                 Items.Add(item);
             }
-            OnPropertyChanged(new PropertyChangedEventArgs(nameof(Count)));
-            OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
-            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+            RaiseReset();
         }
 
         /// <summary>

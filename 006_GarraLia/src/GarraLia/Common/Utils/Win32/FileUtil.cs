@@ -45,7 +45,7 @@ namespace GarraLia.Common.Utils.Win32
             return string.IsNullOrEmpty(info.szTypeName) ? null : info.szTypeName;
         }
 
-        private static Environment.SpecialFolder ToSpecialFolder(QuickAccessFolders folder)
+        internal static Environment.SpecialFolder ToSpecialFolder(QuickAccessFolders folder)
         {
             switch (folder)
             {

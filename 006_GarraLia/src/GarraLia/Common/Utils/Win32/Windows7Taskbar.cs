@@ -13,11 +13,7 @@ namespace GarraLia.Common.Utils.Win32
         /// </summary>
         public enum ThumbnailProgressState
         {
-            NoProgress = 0,
-            Indeterminate = 0x1,
-            Normal = 0x2,
-            Error = 0x4,
-            Paused = 0x8
+            NoProgress = 0
         }
 
         private static ITaskbarList3 _taskbarList;

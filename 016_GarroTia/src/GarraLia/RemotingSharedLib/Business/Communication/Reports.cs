@@ -31,7 +31,6 @@ namespace GarraLia.RemotingSharedLib.Business.Communication
         Restore = 1,
         Automatic = 2,
         BACKUP = Backup,
-        BackupReport = 3,
         RESTORE = Restore,
         Restoration = 4,
     }

@@ -18,7 +18,6 @@ namespace GarraLia.RemotingSharedLib.Business.SaveSetContent
         Directory,
         Any,
         Name = 3,
-        None = 4,
     }
 
     /// <summary>

@@ -22,14 +22,9 @@ namespace GarraLia.ViewModel.Common.PlanningModel
         [ReloadParameters("ScheduleSpan")]
         public override string ScheduleSpan
         {
-            get
-            {
-                _scheduleSpan = GetCheckedDays();
-                return _scheduleSpan;
-            }
+            get { return GetCheckedDays(); }
             set
             {
-                _scheduleSpan = value;
                 SetCheckedDays(value);
                 OnPropertyChanged("ScheduleSpan");
             }

@@ -58,14 +58,9 @@ namespace GarraLia.ViewModel.Common.PlanningModel
         [ReloadParameters("ScheduleSpan")]
         public override string ScheduleSpan
         {
-            get
-            {
-                _scheduleSpan = IsDayOfWeek ? $"N,{WeekNumber},{WeekDay}" : "D," + GetCheckedDays();
-                return _scheduleSpan;
-            }
+            get { return IsDayOfWeek ? $"N,{WeekNumber},{WeekDay}" : "D," + GetCheckedDays(); }
             set
             {
-                _scheduleSpan = value;
                 if (!string.IsNullOrEmpty(value))
                 {
                     var values = value.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);

@@ -24,14 +24,9 @@ namespace GarraLia.ViewModel.Common.PlanningModel
         [ReloadParameters("ScheduleSpan")]
         public override string ScheduleSpan
         {
-            get
-            {
-                _scheduleSpan = GetCheckedDays();
-                return _scheduleSpan;
-            }
+            get { return GetCheckedDays(); }
             set
             {
-                _scheduleSpan = value;
                 // Only the first listed day is kept, since a weekly task runs on one day.
                 SetCheckedDays(value?.Split(',', ' ').FirstOrDefault(s => s.Length > 0));
                 OnPropertyChanged("ScheduleSpan");
