@@ -25,7 +25,7 @@ namespace GarroTia.Common.CustomEffects
                 typeof (GreyscaleEffect), 0);
             // One frozen shader is shared by every instance of the effect.
             _pixelShader = new PixelShader();
-            _pixelShader.UriSource = Utils.PackUri.MakePackUri(typeof (GreyscaleEffect).Assembly,
+            _pixelShader.UriSource = GarraLia.Common.Utils.PackUri.MakePackUri(typeof (GreyscaleEffect).Assembly,
                 "CustomEffects/Bytecode/Greyscale.ps");
             _pixelShader.Freeze();
         }

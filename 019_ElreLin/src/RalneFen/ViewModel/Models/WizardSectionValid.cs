@@ -1,21 +1,15 @@
 using System.Windows;
-using GarroTia.Common;
-using GarroTia.Common.Utils.Progress;
-using GarroTia.Customizing;
-using GarroTia.Logging;
-using GarroTia.RemotingSharedLib;
-using GarroTia.RemotingSharedLib.Business;
-using GarroTia.Utils;
-using GarroTia.ViewModel.Common;
-using GarroTia.ViewModel.Common.Data.SaveSets;
-using GarroTia.ViewModel.Common.Data.SaveSets.Rules;
+using GarraLia.RemotingSharedLib;
+using GarraLia.RemotingSharedLib.Business;
+using GarraLia.Utils;
+using GarraLia.ViewModel.Common;
+using GarraLia.ViewModel.Common.Data.SaveSets;
 using RalneFen.ViewModel.Models;
 using Microsoft.Win32;
-using GarroTia.Common.Service;
-using GarroTia.Localization;
-using GarroTia.ViewModel.Common.Tools;
-using GarroTia.Common.Utils.Collections;
-using GarroTia.RemotingSharedLib.Business.SaveSetContent;
+using GarraLia.Common.Service;
+using GarraLia.Localization;
+using GarraLia.Common.Utils.Collections;
+using GarraLia.RemotingSharedLib.Business.SaveSetContent;
 
 namespace RalneFen.ViewModel.Models
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.ComponentModel;
+using GarraLia.ViewModel.Common.Explorer;
 
 namespace GarroTia.ViewModel.Common
 {

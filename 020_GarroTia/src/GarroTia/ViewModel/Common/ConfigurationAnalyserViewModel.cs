@@ -1,3 +1,4 @@
+using GarraLia.ViewModel.Common;
 namespace GarroTia.ViewModel.Common {
     /// <summary>
     /// Has no members beyond what ViewModelBase gives.

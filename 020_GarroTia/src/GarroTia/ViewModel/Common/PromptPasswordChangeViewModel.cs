@@ -3,8 +3,9 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows;
-using GarroTia.Common.Service;
-using GarroTia.Localization;
+using GarraLia.ViewModel.Common;
+using GarraLia.Common.Service;
+using GarraLia.Localization;
 
 namespace GarroTia.ViewModel.Common
 {

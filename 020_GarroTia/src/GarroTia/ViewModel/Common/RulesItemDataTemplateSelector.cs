@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
-using GarroTia.RemotingSharedLib.Business;
+using GarraLia.RemotingSharedLib.Business;
+using GarraLia.ViewModel.Common;
 
 namespace GarroTia.ViewModel.Common
 {

@@ -1,4 +1,5 @@
-using GarroTia.RemotingSharedLib.Business.SaveSetContent;
+using GarraLia.RemotingSharedLib.Business.SaveSetContent;
+using GarraLia.ViewModel.Common;
 
 // ReSharper disable once CheckNamespace
 namespace GarroTia.ViewModel.Common

@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Data;
+using GarraLia.ViewModel.Common.DashboardView;
 
 namespace GarroTia.ViewModel.Common.DashboardView {
     /// <summary>

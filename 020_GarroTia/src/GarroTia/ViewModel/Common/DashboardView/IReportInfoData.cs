@@ -1,5 +1,5 @@
 using System;
-using GarroTia.RemotingSharedLib.Business.Communication;
+using GarraLia.RemotingSharedLib.Business.Communication;
 
 namespace GarroTia.ViewModel.Common.DashboardView
 {

@@ -1,4 +1,5 @@
 using System;
+using GarraLia.ViewModel.Common;
 
 namespace GarroTia.ViewModel.Common.DashboardView
 {
