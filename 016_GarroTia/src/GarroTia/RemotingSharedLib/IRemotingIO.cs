@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using GarraLia.RemotingSharedLib.Service;
 using GarroTia.RemotingSharedLib.Business.IOSystem;
 using GarroTia.RemotingSharedLib.Service;
 

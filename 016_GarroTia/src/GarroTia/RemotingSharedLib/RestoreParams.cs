@@ -11,7 +11,7 @@ namespace GarroTia.RemotingSharedLib
         /// <summary>
         /// How restored files are handled, taken from RestoreRule.
         /// </summary>
-        public Business.RestoreRule RestoreOption { get; set; }
+        public GarraLia.RemotingSharedLib.Business.RestoreRule RestoreOption { get; set; }
 
         public bool IsManualPath { get; set; }
 

@@ -1,5 +1,5 @@
 using System;
-using GarroTia.Localization;
+using GarraLia.Localization;
 
 namespace GarroTia.RemotingSharedLib.Business
 {

@@ -1,5 +1,5 @@
 using System.Xml.Serialization;
-using GarroTia.Localization;
+using GarraLia.Localization;
 using GarroTia.RemotingSharedLib.Business.IOSystem;
 using GarroTia.RemotingSharedLib.Service;
 

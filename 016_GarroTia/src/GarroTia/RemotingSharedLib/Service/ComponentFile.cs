@@ -1,5 +1,5 @@
 using System.IO;
-using GarroTia.Localization;
+using GarraLia.Localization;
 using System;
 
 namespace GarroTia.RemotingSharedLib.Service

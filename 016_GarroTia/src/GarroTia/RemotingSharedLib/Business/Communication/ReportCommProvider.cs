@@ -1,3 +1,6 @@
+using GarraLia.RemotingSharedLib.Business;
+using GarraLia.RemotingSharedLib.Business.Communication;
+using GarraLia.RemotingSharedLib.Business.SaveSetContent;
 using GarroTia.RemotingSharedLib.Business.SaveSetContent;
 
 namespace GarroTia.RemotingSharedLib.Business.Communication

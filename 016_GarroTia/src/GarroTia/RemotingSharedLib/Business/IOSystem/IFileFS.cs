@@ -1,4 +1,5 @@
 using System.IO;
+using GarraLia.RemotingSharedLib.Business.SaveSetContent;
 using GarroTia.RemotingSharedLib.Business.SaveSetContent;
 
 namespace GarroTia.RemotingSharedLib.Business.IOSystem

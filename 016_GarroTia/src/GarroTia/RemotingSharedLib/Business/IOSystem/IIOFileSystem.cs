@@ -1,4 +1,6 @@
 using System;
+using GarraLia.RemotingSharedLib.Business;
+using GarraLia.RemotingSharedLib.Business.SaveSetContent;
 using GarroTia.RemotingSharedLib.Business.SaveSetContent;
 
 namespace GarroTia.RemotingSharedLib.Business.IOSystem

@@ -1,3 +1,5 @@
+using GarraLia.RemotingSharedLib.Business.SaveSetContent;
+
 namespace GarroTia.RemotingSharedLib.Business.SaveSetContent
 {
     /// <summary>

@@ -1,5 +1,5 @@
 using System.Resources;
-using GarroTia.RemotingSharedLib.Utils;
+using GarraLia.RemotingSharedLib.Utils;
 
 namespace GarroTia.RemotingSharedLib.Business.UserContent
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Security.Cryptography;
-using GarroTia.Localization;
-using GarroTia.RemotingSharedLib.Business.Logging;
+using GarraLia.Localization;
+using GarraLia.RemotingSharedLib.Business.UserContent;
 using GarroTia.RemotingSharedLib.Service;
 
 namespace GarroTia.RemotingSharedLib.Business.UserContent
