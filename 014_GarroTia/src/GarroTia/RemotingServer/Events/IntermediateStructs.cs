@@ -1,3 +1,4 @@
+using GarraLia.RemotingSharedLib;
 using GarroTia.RemotingSharedLib;
 
 namespace GarroTia.RemotingServer.Events
