@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Specialized;
 using System.Configuration;
 using System.Diagnostics;
 using System.Linq;
+using System.Reflection;
 using System.ServiceProcess;
 using System.Text;
 using System.Windows;
@@ -42,9 +44,13 @@ namespace ShowConfig
                 if (System.IO.File.Exists(filePath))
                 {
                     var configuration = ConfigurationManager.OpenExeConfiguration(filePath);
+                    // The loaded AppSettings are read-only; they are opened so the service's values
+                    // reach the later readers (ServiceIsStarted, GarroTiaInstance).
+                    var appSettings = ConfigurationManager.AppSettings;
+                    typeof(NameObjectCollectionBase).GetProperty("IsReadOnly", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(appSettings, false);
                     foreach (KeyValueConfigurationElement setting in configuration.AppSettings.Settings)
                     {
-                        ConfigurationManager.AppSettings[setting.Key] = setting.Value;
+                        appSettings[setting.Key] = setting.Value;
                     }
                     // Only the first executable found supplies settings.
                     break; 
