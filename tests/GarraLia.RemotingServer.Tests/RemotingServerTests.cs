@@ -1,31 +1,47 @@
 using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.Runtime.Remoting;
 using System.Runtime.Remoting.Channels;
 using Castle.DynamicProxy;
+using GarraLia.Business;
+using GarraLia.RemotingSharedLib;
 using GarraLia.RemotingSharedLib.Remoting;
 using GarraLia.RemotingSharedLib.Utils;
+using GarraLia.ServiceCommon;
 using GarraLia.ServiceCommon.Business;
 using GarraLia.ServiceCommon.Business.Preferences;
+using Unity;
 using Xunit;
 
 namespace GarraLia.RemotingServer.Tests
 {
     public class RemotingServerTests
     {
-        /// <summary>Interface stand-ins: Poll answers true, interfaces give stand-ins, others a default.</summary>
+        /// <summary>
+        /// Interface stand-ins: a member named in the answers gives its answer, Poll answers true,
+        /// interfaces give stand-ins (with the same answers), others a default.
+        /// </summary>
         private class Fake : IInterceptor
         {
-            public static T Of<T>() where T : class => (T)Of(typeof(T));
-            private static object Of(Type type) => new ProxyGenerator().CreateInterfaceProxyWithoutTarget(type, new Fake());
+            private readonly IDictionary<string, Func<object[], object>> _answers;
+            private Fake(IDictionary<string, Func<object[], object>> answers) { _answers = answers; }
+
+            public static T Of<T>(IDictionary<string, Func<object[], object>> answers = null) where T : class =>
+                (T)Of(typeof(T), answers ?? new Dictionary<string, Func<object[], object>>());
+            private static object Of(Type type, IDictionary<string, Func<object[], object>> answers) =>
+                new ProxyGenerator().CreateInterfaceProxyWithoutTarget(type, new Fake(answers));
 
             public void Intercept(IInvocation invocation)
             {
                 var type = invocation.Method.ReturnType;
-                if (invocation.Method.Name == "Poll")
+                if (_answers.TryGetValue(invocation.Method.Name, out var answer))
+                    invocation.ReturnValue = answer(invocation.Arguments);
+                else if (invocation.Method.Name == "Poll")
                     invocation.ReturnValue = true;
                 else if (type.IsInterface)
-                    invocation.ReturnValue = Of(type);
+                    invocation.ReturnValue = Of(type, _answers);
                 else if (type.IsValueType && type != typeof(void))
                     invocation.ReturnValue = Activator.CreateInstance(type);
             }
@@ -61,6 +77,51 @@ namespace GarraLia.RemotingServer.Tests
                 foreach (var channel in ChannelServices.RegisteredChannels)
                     ChannelServices.UnregisterChannel(channel);
                 File.Delete(configFile);
+            }
+        }
+
+        /// <summary>
+        /// The offline restore's watch: SetDriveWatchers adds the registry's RODirectory to the
+        /// device watcher started with the service; a file written in that folder reaches the
+        /// message service's file-changed event, with the folder and the offline label.
+        /// </summary>
+        [Fact]
+        public void A_file_written_in_the_RODirectory_reaches_the_file_changed_event()
+        {
+            var roDirectory = Path.Combine(Path.GetTempPath(), "GarraLiaRODirectory_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(roDirectory);
+            var answers = new Dictionary<string, Func<object[], object>>
+            {
+                ["GetKeyValue"] = a => (string)a[0] == "RODirectory" ? roDirectory : a[1],
+                ["get_TempFolder"] = a => roDirectory + "-temp",
+            };
+            var changes = new BlockingCollection<FileChangedEventArgs>();
+            var messages = new MessageService();
+            messages.RegisterClient(Fake.Of<IMessage>(new Dictionary<string, Func<object[], object>>
+            {
+                ["RaiseOnFileChanged"] = a => { changes.Add((FileChangedEventArgs)a[0]); return null; },
+            }));
+            var container = new UnityContainer();
+            container.RegisterInstance(messages);
+            container.RegisterInstance(Fake.Of<IServicePlatformFactory>(answers));
+            var server = new RemotingServer { Container = container, PreferenceManager = Fake.Of<IPreferencesManager>(answers) };
+            try
+            {
+                server.StartWatchDevices("GarraLia Service", IntPtr.Zero, () => { });
+                server.SetDriveWatchers();
+
+                File.WriteAllText(Path.Combine(roDirectory, "offline.txt"), "offline");
+
+                Assert.True(changes.TryTake(out var change, TimeSpan.FromSeconds(10)));
+                Assert.Equal(roDirectory, change.Path);
+                Assert.Equal("6036A6EF-B49B-403c-8124-D8FC070E", change.VolumeLabel);
+                // Mono raises the watcher's events asynchronously: Created and Changed come in either order.
+                Assert.Contains(change.ChangeType, new[] { WatcherChangeTypes.Created, WatcherChangeTypes.Changed });
+            }
+            finally
+            {
+                server.Dispose();
+                Directory.Delete(roDirectory, true);
             }
         }
     }
