@@ -3,7 +3,6 @@ using System.Collections.Specialized;
 using System.Configuration;
 using System.Diagnostics;
 using System.Linq;
-using System.Reflection;
 using System.ServiceProcess;
 using System.Text;
 using System.Windows;
@@ -23,12 +22,15 @@ namespace ShowConfig
         /// </summary>
         private string _cacheCredential;
 
+        // The tool's own settings, with the service's copied over them (ConfigurationManager.AppSettings is read-only).
+        private readonly NameValueCollection _appSettings = new NameValueCollection(ConfigurationManager.AppSettings);
+
         public MainWindow()
         {
             InitializeComponent();
 
             // Must run before LoadConfig, because GetConfigPath and ServiceIsStarted read values
-            // that this step copies into AppSettings.
+            // that this step copies into _appSettings.
             ReadInstance();
             LoadConfig();
             txtFileName.Text = GetConfigPath();
@@ -44,13 +46,9 @@ namespace ShowConfig
                 if (System.IO.File.Exists(filePath))
                 {
                     var configuration = ConfigurationManager.OpenExeConfiguration(filePath);
-                    // The loaded AppSettings are read-only; they are opened so the service's values
-                    // reach the later readers (ServiceIsStarted, GarroTiaInstance).
-                    var appSettings = ConfigurationManager.AppSettings;
-                    typeof(NameObjectCollectionBase).GetProperty("IsReadOnly", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(appSettings, false);
                     foreach (KeyValueConfigurationElement setting in configuration.AppSettings.Settings)
                     {
-                        appSettings[setting.Key] = setting.Value;
+                        _appSettings[setting.Key] = setting.Value;
                     }
                     // Only the first executable found supplies settings.
                     break; 
@@ -114,7 +112,7 @@ namespace ShowConfig
 
         private bool ServiceIsStarted()
         {
-            var serviceName = ConfigurationManager.AppSettings["ServiceName"] ?? "GarraLia Service";
+            var serviceName = _appSettings["ServiceName"] ?? "GarraLia Service";
             var serviceController = new ServiceController(serviceName);
             try
             {
