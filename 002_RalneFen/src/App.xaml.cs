@@ -12,6 +12,7 @@ using GarraLia.Common.Templates.Controls;
 using GarraLia.Common.Utils;
 using GarraLia.IOSystem.Services;
 using GarraLia.Localization;
+using GarraLia.Logger;
 using GarraLia.RemotingClient;
 using GarraLia.RemotingSharedLib;
 using GarraLia.RemotingSharedLib.Utils;
@@ -115,6 +116,11 @@ namespace ElreLin
             ServiceLocator.SetLocatorProvider(() => locator);
 
             Container.RegisterInstance(LocalizedStrings.Instance.ResourceManager);
+            // As in the service: a resolve of NLog's ILogger gives a logger named after the class
+            // that asks for it (MainWindowViewModelBase resolves one).
+            Container
+                .AddNewExtension<BuildTracking>()
+                .AddNewExtension<LogCreation<NLog.ILogger, NLogFactory>>();
             ProxyGenerator pg = new ProxyGenerator();
 
             GarraLia.RemotingClient.RemotingClient rc = new GarraLia.RemotingClient.RemotingClient();
