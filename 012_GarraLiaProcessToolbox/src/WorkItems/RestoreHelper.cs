@@ -40,17 +40,14 @@ namespace GarraLia.ProcessToolbox.WorkItems
                 switch (RestoreParameters.Options.RestoreRule)
                 {
                     case RestoreRule.Newer:
-                    case RestoreRule.ReplaceLocalIfOlder:
                         // Newer writes only when the existing target is strictly older than the
                         // source; equal dates are skipped.
                         return targetFile.ModificationDate < sourceModificationDate;
 
                     case RestoreRule.Overwrite:
-                    case RestoreRule.AlwaysReplace:
                         return true;
 
                     case RestoreRule.Skip:
-                    case RestoreRule.NeverReplace:
                         return false;
 
                     default:

@@ -254,12 +254,12 @@ namespace GarraLia.RemotingSharedLib.Business
         AlwaysReplace,
 
         NeverReplace,
-        CreateAllLocations = 3,
-        Newer = 4,
-        Normal = 5,
-        Overwrite = 6,
-        RESTORE_WITH_DIRECTORIES = 7,
-        Skip = 8,
+        CreateAllLocations = ReplaceLocalIfOlder,
+        Newer = ReplaceLocalIfOlder,
+        Normal = ReplaceLocalIfOlder,
+        Overwrite = AlwaysReplace,
+        RESTORE_WITH_DIRECTORIES = ReplaceLocalIfOlder,
+        Skip = NeverReplace,
     }
 
     /// <summary>
@@ -686,9 +686,10 @@ namespace GarraLia.RemotingSharedLib.Business
         Sync = 2,
         NoCommand = 3,
         None = 4,
-        RestoreCalculation = 5,
-        Save = 6,
-        Synchronization = 7,
+        // The backup, restore and sync processes start their progress and logs under these names.
+        RestoreCalculation = Restore,
+        Save = Backup,
+        Synchronization = Sync,
         Update = 8,
     }
 
@@ -962,11 +963,13 @@ namespace GarraLia.RemotingSharedLib.Business
         Partial = 3,
         All = 4,
         Both = 5,
-        Deselected = 7,
+        // The scanners, the restore and the selection tree read a stored selection (Selected,
+        // Excluded, Unselected) under these names.
+        Deselected = Unselected,
         Error = 8,
-        Exclude = 9,
-        Include = 10,
-        Included = 11,
+        Exclude = Excluded,
+        Include = Selected,
+        Included = Selected,
         Inherited = 13,
         MixedSelection = 14,
         None = 15,
@@ -978,9 +981,9 @@ namespace GarraLia.RemotingSharedLib.Business
         ReadOnly = 21,
         RemovedFromGroup = 22,
         SELECTED = Selected,
-        Select = 23,
-        Unchanged = 24,
-        Unchecked = 25,
+        Select = Selected,
+        Unchanged = Selected,
+        Unchecked = Unselected,
         Undefined = 26,
         Unknown = 27,
     }
