@@ -168,7 +168,7 @@ namespace RalteZo.Backup.API
 
             try
             {
-                ServiceConfig.CreateSaveSetForComputer(saveSetName, false, SaveSetStorageType.None, string.Empty, SaveSetType.Unknown);
+                ServiceConfig.CreateSaveSetForComputer(saveSetName, false, SaveSetStorageType.Online, string.Empty, SaveSetType.DEFAULT);
                 ServiceConfig.SaveConfiguration();
                 return GetSaveSets().FirstOrDefault(s => string.Compare(s.Name, saveSetName, StringComparison.InvariantCultureIgnoreCase) == 0);
             }
@@ -515,7 +515,7 @@ namespace RalteZo.Backup.API
 
             try
             {
-                var storageInfo = ServiceConfig.GetStorageInfo(SaveSetStorageType.None);
+                var storageInfo = ServiceConfig.GetStorageInfo(SaveSetStorageType.Online);
                 return new StorageInfo
                 {
                     TotalSize = ServiceConfig.UserInfo.Storage.MaximumSpace,

@@ -43,7 +43,7 @@ namespace GarraLia.RemotingSharedLib.Tests
                 Missing = (string)null,
                 Tags = new[] { "a", "b" },
                 Empty = new int[0],
-                Rule = RestoreRule.AlwaysReplace,
+                Rule = Edition.Perso,
                 Inner = new { When = new DateTime(2020, 1, 2, 3, 4, 5) }
             });
 
@@ -52,7 +52,7 @@ namespace GarraLia.RemotingSharedLib.Tests
             Assert.Equal("RemoveSaveSet", (string)action.Attribute("Type"));
             Assert.Equal("Docs <1>", (string)action.Attribute("Name"));
             Assert.Equal("3", (string)action.Attribute("Count"));
-            Assert.Equal("AlwaysReplace", (string)action.Attribute("Rule"));
+            Assert.Equal("Perso", (string)action.Attribute("Rule"));
             Assert.Null(action.Attribute("Missing"));
             Assert.Null(action.Element("EmptyList"));
             Assert.Equal(new[] { "a", "b" }, action.Element("TagsList").Elements("TagsChild").Select(e => e.Value));

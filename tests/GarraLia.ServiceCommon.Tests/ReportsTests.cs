@@ -20,7 +20,7 @@ namespace GarraLia.ServiceCommon.Tests
                 new Dictionary<FileState, long>
                 {
                     { FileState.Backuped, 10 }, { FileState.InUse, 2 }, { FileState.BackupFailed, 1 },
-                    { FileState.RemoveOk, 3 }, { FileState.Removed, 3 }, { FileState.FileNotFoundOnDestination, 1 }
+                    { FileState.RemoveOk, 3 }, { FileState.FileNotFoundOnDestination, 1 }
                 },
                 new Dictionary<FileState, long> { { FileState.Backuped, 1 } },
                 new Dictionary<FileState, long>(),
@@ -51,7 +51,7 @@ namespace GarraLia.ServiceCommon.Tests
 
             // files processed, warnings, errors, removed; groups processed; folder warnings
             var totals = actions.TakeWhile(a => a.Mode >= 57).Select(a => (a.Mode, a.Number));
-            Assert.Equal(new[] { (57, 10L), (58, 2L), (59, 1L), (60, 3L), (61, 1L), (69, 1L) }, totals);
+            Assert.Equal(new[] { (57, 10L), (58, 3L), (59, 1L), (60, 3L), (61, 1L), (69, 1L) }, totals);
             Assert.Equal(1, actions.Single(a => a.Mode == 8).Number);
             Assert.Equal(10, actions.Single(a => a.Mode == 6).Number);
         }

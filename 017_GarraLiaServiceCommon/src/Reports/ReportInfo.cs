@@ -109,7 +109,7 @@ namespace GarraLia.ServiceCommon.Reports
         /// Reads only FileCounters through GetCounter, so group and volume errors are not included
         /// here.
         /// </summary>
-        public long FilesFailed => (from FileState s in Enum.GetValues(typeof(FileState))
+        public long FilesFailed => (from FileState s in Enum.GetValues(typeof(FileState)).Cast<FileState>().Distinct()
                                     where s.IsError()
                                     select GetCounter(s)).Sum();
 
@@ -313,11 +313,6 @@ namespace GarraLia.ServiceCommon.Reports
                 case FileState.FilteredOut: return 56;
                 case FileState.SoftLinkProcessed: return 55;
                 case FileState.ProcessedMoved: return 31;
-                // The codes BackupsInfo sends its transfer, removal and not-found totals under.
-                case FileState.ToBackup: return 6;
-                case FileState.BackupOk: return (int)ReportActionMode.BackupOk;
-                case FileState.RemoveOk: return (int)ReportActionMode.RemoveOk;
-                case FileState.FileNotFound: return (int)ReportActionMode.FileNotFound;
                 default: throw new ArgumentOutOfRangeException(nameof(fileState));
             }
         }

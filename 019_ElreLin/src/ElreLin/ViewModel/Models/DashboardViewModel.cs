@@ -289,7 +289,7 @@ namespace ElreLin.ViewModel.Models
         {
 
 
-            this._modelSelector.GotoView(this._modelSelector.CreateSaveSetWizardViewModel(SaveSetType.Normal, null), MenuItems.SaveSets);
+            this._modelSelector.GotoView(this._modelSelector.CreateSaveSetWizardViewModel(SaveSetType.DEFAULT, null), MenuItems.SaveSets);
         }
 
         public class EventFilter

@@ -619,7 +619,7 @@ namespace ElreLin.ViewModel.Models
 
         public override void ShowSaveSetWizard(RangeObservableCollection<ISelectionItem> selections)
         {
-            GotoView(CreateSaveSetWizardViewModel(SaveSetType.FileSystem, selections), MenuItems.Backup);
+            GotoView(CreateSaveSetWizardViewModel(SaveSetType.DEFAULT, selections), MenuItems.Backup);
         }
 
         private void ShowReportsView()

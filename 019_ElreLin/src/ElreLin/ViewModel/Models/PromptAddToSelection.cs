@@ -36,7 +36,7 @@ namespace ElreLin.ViewModel.Models
         {
             // Only file backup sets are offered. The list is rebuilt on each read, and this throws
             // if SaveSetList is null.
-            get { return _modeleSelector.SaveSetList.Where(s => s.SaveSetType == GarraLia.RemotingSharedLib.Business.SaveSetType.File).ToList(); }
+            get { return _modeleSelector.SaveSetList.Where(s => s.SaveSetType == GarraLia.RemotingSharedLib.Business.SaveSetType.DEFAULT).ToList(); }
         }
 
         public SaveSetViewModelBase CurrentSaveSet

@@ -345,7 +345,7 @@ namespace ElreLin.ViewModel.Models
 
                         // When the last set has been deleted, the file save-set wizard opens.
                         if (_modelSelector.SaveSetList.Count == 0)
-                            _modelSelector.GotoView(_modelSelector.CreateSaveSetWizardViewModel(SaveSetType.File, null), MenuItems.None);
+                            _modelSelector.GotoView(_modelSelector.CreateSaveSetWizardViewModel(SaveSetType.DEFAULT, null), MenuItems.None);
 
                         // saveSetToDelete was set to null just above, so this clears the current
                         // selection.

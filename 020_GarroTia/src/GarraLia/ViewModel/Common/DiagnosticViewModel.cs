@@ -648,7 +648,7 @@ namespace GarraLia.ViewModel.Common
             // Removes leftovers of an interrupted earlier run, including a save set with the same
             // fixed name, and recreates the empty source folder.
             Cleanup(true);
-            _saveSet = _modelSelector.SaveSetList.AddSaveSet(SaveSetName, false, SaveSetStorageType.Online, string.Empty, SaveSetType.Local);
+            _saveSet = _modelSelector.SaveSetList.AddSaveSet(SaveSetName, false, SaveSetStorageType.Online, string.Empty, SaveSetType.DEFAULT);
             if (_saveSet != null)
             {
                 // Preferences are read, changed and assigned back before saving, so the change is

@@ -173,7 +173,7 @@ namespace GarraLia.ViewModel.Common.ConfigurationModel
 
 			ToImportExportSaveSets = new List<ToImportExportSaveSet>();
 			// Only Normal save sets are listed. Other types are silently skipped.
-			foreach (SaveSetElement saveSetElement in toDoSaveSets.Where(s => s.SaveSetType == SaveSetType.Normal))
+			foreach (SaveSetElement saveSetElement in toDoSaveSets.Where(s => s.SaveSetType == SaveSetType.DEFAULT))
 			{
 				// Name matching ignores case under the invariant culture, so "Daily" and "DAILY"
 				// count as the same existing save set.
