@@ -52,8 +52,8 @@ namespace ElreLin.Tests
 
             dashboard.Filters();
 
-            Assert.Equal(new[] { "All:", "SaveSet:Docs", "SaveSet:Photos", "EventType:Backup", "EventType:Restore", "EventType:Update" },
-                dashboard.EventFilters.Select(f => f.Type + ":" + f.Value));
+            Assert.Equal(new object[] { null, "Docs", "Photos", ApplicationEventType.Backup, ApplicationEventType.Restore, ApplicationEventType.Update },
+                dashboard.EventFilters.Select(f => f.Value));
         }
     }
 }

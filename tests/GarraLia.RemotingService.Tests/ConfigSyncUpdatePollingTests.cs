@@ -49,7 +49,7 @@ namespace GarraLia.RemotingService.Tests
             // A save set made on the server side for this computer is listed from the server.
             var computerId = Path.GetFileName(computer);
             var name = "Made on server " + saveSet.Id;
-            var made = Stub(HttpMethod.Put, $"backup-ws/backup/computer/{computerId}/saveset", new JObject { ["name"] = name, ["version"] = "1.0.0", ["storagetype"] = "None", ["savesettype"] = "Unknown" });
+            var made = Stub(HttpMethod.Put, $"backup-ws/backup/computer/{computerId}/saveset", new JObject { ["name"] = name, ["version"] = "1.0.0", ["storagetype"] = "ONLINE", ["savesettype"] = "DEFAULT" });
             var madeId = (long)made["saveSetId"];
             Assert.Contains(_service.Client.GetSaveSetsForComputer(computerId), s => s.Id == madeId && s.Name == name);
             Stub(HttpMethod.Delete, $"backup-ws/backup/saveset/{madeId}/delete", null);

@@ -1,10 +1,18 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using GarraLia.RemotingSharedLib.Business;
+using GarraLia.RemotingSharedLib.Business.Communication;
 using GarraLia.RemotingSharedLib.Business.CustomApplications;
 using GarraLia.RemotingSharedLib.Business.SaveSetContent;
+using GarraLia.RemotingSharedLib.Business.UserContent;
 using GarraLia.RemotingSharedLib.Utils;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
 using Xunit;
 
 namespace GarraLia.RemotingSharedLib.Tests
@@ -116,6 +124,28 @@ namespace GarraLia.RemotingSharedLib.Tests
             Assert.True(other.Handled && other.ActionAllowed);
             Assert.Equal(ActionToValidate.AcceptWarningOfflineBackup, other.ActionToValidate);
             Assert.False(asked.Handled);
+        }
+
+        /// <summary>
+        /// The enums the service writes to the server by name go out, for each value, under the
+        /// wire name of the member first declared with it, whatever later names share the value.
+        /// </summary>
+        [Theory]
+        [InlineData(typeof(SaveSetType))]
+        [InlineData(typeof(SaveSetStorageType))]
+        [InlineData(typeof(ReportType))]
+        [InlineData(typeof(ReportMethod))]
+        [InlineData(typeof(TaskFrequency))]
+        [InlineData(typeof(SoftwareInstallMethod))]
+        [InlineData(typeof(SendReportType))]
+        [InlineData(typeof(EncryptionMode))]
+        public void EnumsSentByNameKeepTheirWireNames(Type enumType)
+        {
+            foreach (var first in enumType.GetFields(BindingFlags.Public | BindingFlags.Static).GroupBy(f => f.GetValue(null)).Select(g => g.First()))
+            {
+                var wireName = first.GetCustomAttribute<EnumMemberAttribute>()?.Value ?? first.Name;
+                Assert.Equal("\"" + wireName + "\"", JsonConvert.SerializeObject(first.GetValue(null), new StringEnumConverter()));
+            }
         }
     }
 }

@@ -12,7 +12,7 @@ namespace GarraLia.ServiceCommon.Business
         Shutdown = 3,
         Sync = 4,
         Polling = 5,
-        CheckForUpdate = 6,
+        CheckForUpdate = Update,
         Synchronisation = 7,
         Polls = 8
     }

@@ -171,7 +171,7 @@ namespace GarraLia.Business
                     string latestVersion;
                     if (ServiceConfig.CheckForUpdate(out latestVersion).Level == UpdateLevel.Critical)
                     {
-                        if (ServiceConfig.InstallUpdate(SoftwareInstallMethod.Silent))
+                        if (ServiceConfig.InstallUpdate(SoftwareInstallMethod.Auto))
                         {
                             // After a successful silent update install, loading stops here.
                             // _isSavesetsLoaded stays false and no status timer is created, yet

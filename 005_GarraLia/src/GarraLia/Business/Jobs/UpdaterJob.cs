@@ -43,8 +43,7 @@ namespace GarraLia.Business.Jobs
                 if (processor != null)
                 {
                     _logger.Info("Enqueue job '{0}' for update", key.Name);
-                    // The processor only holds this kind back when it is JobKind.Update;
-                    // CheckForUpdate runs in normal queue order.
+                    // The processor holds this kind back until no other job is queued.
                     processor.Enqueue(new SequentialJob(JobKind.CheckForUpdate, key, context.ScheduledFireTimeUtc, action));
                 }
                 else

@@ -213,7 +213,7 @@ namespace GarraLia.Business.Process
 							                  && _mainContainer.Resolve<BackupLocalHelper>().CheckValidLocalPath(_saveset.LocalStoragePath, _saveset.SaveSetID);
 							
 							_backupsInfo.BackupMethod = _backupParameters.IsScheduled ? BackupMethod.Scheduled : BackupMethod.Manual;
-							_backupsInfo.Type = _saveset.IsBackupOffline ? ReportType.BackupOffline : ReportType.Local;
+							_backupsInfo.Type = _saveset.IsBackupOffline ? ReportType.BackupOffline : ReportType.Backup;
 							_backupParameters.StorageOverflow = (short)0; //no storage limitation
 
 							bool trySendSnapshot = false;

@@ -59,7 +59,7 @@ namespace GarraLia.Business.Process
             RestorationsInfo = new RestorationsInfo{
                 BeginTime       = now,
                 EndTime         = now,
-                Type            = ReportType.Restore,
+                Type            = ReportType.Restauration,
                 ReportOperationType = ReportOperationType.Automatic,
                 BackupMethod    = BackupMethod.Normal
             };

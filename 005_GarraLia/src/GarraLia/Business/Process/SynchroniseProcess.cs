@@ -162,7 +162,7 @@ namespace GarraLia.Business.Process
                             try
                             {
                                 var updateManager = childContainer.Resolve<UpdateManager>();
-                                if (updateManager.DoInstall(_client, OoConstants.UpdateTimeout, SoftwareInstallMethod.Silent, _processControl))
+                                if (updateManager.DoInstall(_client, OoConstants.UpdateTimeout, SoftwareInstallMethod.Auto, _processControl))
                                 {
                                     return;
                                 }
@@ -187,7 +187,7 @@ namespace GarraLia.Business.Process
                                                                _mainContainer.Resolve<BackupLocalHelper>().CheckValidLocalPath(_saveset.LocalStoragePath, _saveset.SaveSetID);
 
                             _backupsInfo.BackupMethod = _synchroParameters.IsScheduled ? BackupMethod.Scheduled : BackupMethod.Manual;
-                            _backupsInfo.Type = _saveset.IsBackupOffline ? ReportType.Disconnected : ReportType.SynchroBackup;
+                            _backupsInfo.Type = _saveset.IsBackupOffline ? ReportType.Disconnected : ReportType.Synchro;
 
                             OnSendFile += SendDbProgress;
 

@@ -261,7 +261,7 @@ namespace GarraLia.Communication.Protocols
             {
                 UID = UUID,
                 Method = reportMethod,
-                Type = ReportType.Synchronize,
+                Type = ReportType.Synchro,
                 ClientDate = DateTime.Now,
                 ScheduleFrequency = Schedule.Frequency,
                 CronSchedule = Schedule.CronSchedule

@@ -107,7 +107,7 @@ namespace GarraLia.Communication.Protocols
 
         public virtual void SendInitialReport(ReportMethod reportMethod, ReportType reportType, long begintime)
         {
-            string reportKind = reportType == ReportType.Restore ? "Restore" : "Backup";
+            string reportKind = reportType == ReportType.Restauration ? "Restore" : "Backup";
             // The file name depends on UUID, which must be set before this call. A repeated call
             // for the same UUID and kind overwrites the file.
             string filename = Filesystem.Path.Combine(ReportPath, $"{UUID}_{reportKind}_BeginReport");
@@ -135,7 +135,7 @@ namespace GarraLia.Communication.Protocols
 
         public virtual void SendErrorReport(ReportInfo reportInfo, Stream reportStream)
         {
-            string reportKind = reportInfo.Type == ReportType.Restore ? "Restore" : "Backup";
+            string reportKind = reportInfo.Type == ReportType.Restauration ? "Restore" : "Backup";
             string filename_report = Filesystem.Path.Combine(ReportPath, $"{UUID}_{reportKind}_ErrorReport");
             string filename_reportDetail = Filesystem.Path.Combine(ReportPath, $"{UUID}_{reportKind}_ErrorReportDetail");
             try

@@ -323,7 +323,7 @@ namespace GarraLia.Communication.Protocols
         {
             try
             {
-                var request = GetRequest(Requests.GetUserProfile, UserProfile.Administrator);
+                var request = GetRequest(Requests.GetUserProfile, UserProfile.Admin);
                 return ReadJson<UserProfileAccess>(request);
             }
             catch (Exception ex)
@@ -776,13 +776,13 @@ namespace GarraLia.Communication.Protocols
                         AuthorizeBackup = authorizeBackup,
                         AuthorizeRestore = authorizeRestore
                     };
-                    var request = GetRequest(Requests.PostUserProfile, UserProfile.Administrator);
+                    var request = GetRequest(Requests.PostUserProfile, UserProfile.Admin);
                     WriteJson(request, info);
                     SendRequest(request);
                 }
                 else
                 {
-                    var request = GetRequest(Requests.DeleteUserProfile, UserProfile.Administrator);
+                    var request = GetRequest(Requests.DeleteUserProfile, UserProfile.Admin);
                     SendRequest(request);
                 }
             }

@@ -8,9 +8,9 @@ namespace GarraLia.RemotingSharedLib.Business
     {
         BackupAfterConnectionLost,
         AcceptWarningOfflineBackup,
-        Backup = 2,
-        BackupOfflineFinishedWithWarning = 3,
-        BeginBackup = 4,
-        ExecuteOfflineBackup = 5,
+        Backup = BackupAfterConnectionLost,
+        BackupOfflineFinishedWithWarning = AcceptWarningOfflineBackup,
+        BeginBackup = BackupAfterConnectionLost,
+        ExecuteOfflineBackup = AcceptWarningOfflineBackup,
     }
 }

@@ -80,9 +80,6 @@ namespace GarraLia.RemotingSharedLib.Business
         /// </summary>
         [XmlEnum("ADMIN")]
         Admin,
-        Administrator = 2,
-        MainAccountManager = 3,
-        RestrictedAccess = 4,
     }
 
     /// <summary>
@@ -296,17 +293,17 @@ namespace GarraLia.RemotingSharedLib.Business
         // application as Custom and the configuration export reads it as OracleRman; the export,
         // the VMware restore and the migration read the hypervisor as Hypervisor, VMWareVM and VMware.
         Custom = RemoteSqlServer,
-        CustomerApplication = 4,
+        CustomerApplication = RemoteSqlServer,
         Hypervisor = VMwareHypervisor,
-        HypervisorApplication = 6,
-        Normal = 7,
+        HypervisorApplication = VMwareHypervisor,
+        Normal = Standard,
         OracleRman = RemoteSqlServer,
-        Simple = 9,
-        System = 10,
-        Undefined = 11,
+        Simple = RemoteSqlServer,
+        System = Standard,
+        Undefined = Standard,
         VMWareVM = VMwareHypervisor,
         VMware = VMwareHypervisor,
-        VmProcess = 14,
+        VmProcess = VMwareHypervisor,
     }
 
     [Serializable]
@@ -369,8 +366,6 @@ namespace GarraLia.RemotingSharedLib.Business
         Auto,
         [EnumMember(Value = "manual")]
         Manual,
-        AUTO = Auto,
-        Silent = 2,
         Unknown = 3,
     }
 
@@ -573,13 +568,13 @@ namespace GarraLia.RemotingSharedLib.Business
         Directory = 1024,
         Fss = 2048,
         Hidden = 4096,
-        IsFiltered = 8192,
+        IsFiltered = Filtered,
         IsInvalidPath = 16384,
         NonExisting = 32768,
-        Nonexistent = 65536,
+        Nonexistent = NonExisting,
         Normal = 131072,
         PermissionDenied = 262144,
-        UnableToAccess = 524288,
+        UnableToAccess = NotAccessible,
         Undefined = 1048576,
     }
 

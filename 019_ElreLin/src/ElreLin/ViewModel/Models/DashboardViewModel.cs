@@ -142,7 +142,12 @@ namespace ElreLin.ViewModel.Models
             filters.AddRange(this.ApplicationEvents.Select(e => e.Event.SaveSetName).Where(name => !string.IsNullOrEmpty(name)).Distinct()
                 .Select(name => new EventFilter { Caption = name, Value = name, Type = EventFilterType.SaveSet }));
             filters.AddRange(this.ApplicationEvents.Select(e => e.Event.EventType).Distinct()
-                .Select(type => new EventFilter { Caption = this.Strings.ResourceManager.GetString("ApplicationEventType_" + type) ?? type.ToString(), Value = type, Type = EventFilterType.EventType }));
+                .Select(type =>
+                {
+                    // A type that goes under several names is captioned under the first one declared.
+                    var name = typeof(ApplicationEventType).GetFields().First(f => f.IsLiteral && type.Equals(f.GetValue(null))).Name;
+                    return new EventFilter { Caption = this.Strings.ResourceManager.GetString("ApplicationEventType_" + name) ?? name, Value = type, Type = EventFilterType.EventType };
+                }));
             this.EventFilters = filters;
         }
         #endregion Event

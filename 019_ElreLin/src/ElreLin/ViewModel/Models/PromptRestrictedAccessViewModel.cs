@@ -52,7 +52,7 @@ namespace ElreLin.ViewModel.Models
 			try
 			{
 				bool result;
-				result = _modelSelector.RemotingClientInstance.CheckUserProfilePassword(UserProfile.MainAccountManager, _administratorEmail, password);
+				result = _modelSelector.RemotingClientInstance.CheckUserProfilePassword(UserProfile.Admin, _administratorEmail, password);
 				if (result == false)
 					message.ShowMessage(Strings.passd_invalid, Strings.configuration_restrictedaccess, MessageBoxButton.OK, MessageType.Error);
 				return result;

@@ -1112,7 +1112,7 @@ namespace GarraLia.ViewModel.Common
         {
             try
             {
-                RemotingClientInstance.ResetUserProfilePassword(UserProfile.RestrictedAccess);
+                RemotingClientInstance.ResetUserProfilePassword(UserProfile.Restricted);
                 GetService<IDialogService>().ShowMessage(Strings.configuration_modify_administrator_lost_email,
                     Strings.configuration_restrictedaccess);
             }

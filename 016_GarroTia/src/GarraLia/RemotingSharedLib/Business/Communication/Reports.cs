@@ -16,7 +16,7 @@ namespace GarraLia.RemotingSharedLib.Business.Communication
         /// Backup effectué par le ServiceBackup (planifié ou alerte sélection)
         /// </summary>
         Scheduled,
-        Normal = 2,
+        Normal = Manual,
     }
 
     /// <summary>
@@ -29,10 +29,10 @@ namespace GarraLia.RemotingSharedLib.Business.Communication
         /// </summary>
         Backup = 0,
         Restore = 1,
-        Automatic = 2,
+        Automatic = Restore,
         BACKUP = Backup,
         RESTORE = Restore,
-        Restoration = 4,
+        Restoration = Restore,
     }
 
     /// <summary>
@@ -349,11 +349,6 @@ namespace GarraLia.RemotingSharedLib.Business.Communication
         BackupOffline = 4,
         BACKUP = Backup,
         Disconnected = 5,
-        Local = 6,
-        RESTORE = 7,
-        Restore = RESTORE,
-        SynchroBackup = 8,
-        Synchronize = 9,
     }
 
     /// <summary>
@@ -377,11 +372,11 @@ namespace GarraLia.RemotingSharedLib.Business.Communication
         /// Mise à jour version majeure
         /// </summary>
         Critical = 2,
-        CONNECTION_ERROR = 3,
-        FORCE_WITH_CONFIRMATION = 4,
-        Mandatory = 5,
+        CONNECTION_ERROR = Error,
+        FORCE_WITH_CONFIRMATION = Critical,
+        Mandatory = Critical,
         NONE = None,
-        SUGGEST = 6,
+        SUGGEST = Normal,
         Version = 7,
     }
 }

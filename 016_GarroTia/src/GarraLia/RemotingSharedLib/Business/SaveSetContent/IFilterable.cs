@@ -17,7 +17,7 @@ namespace GarraLia.RemotingSharedLib.Business.SaveSetContent
         File,
         Directory,
         Any,
-        Name = 3,
+        Name = File,
     }
 
     /// <summary>

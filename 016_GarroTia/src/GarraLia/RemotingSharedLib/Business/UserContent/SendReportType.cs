@@ -17,8 +17,8 @@ namespace GarraLia.RemotingSharedLib.Business.UserContent
 
         [EnumMember(Value = "AFTER_EACH_BACKUP")]
         AfterEachBackup = 2,
-        NoReport = 3,
-        OnlyWhenErrorsOccured = 4,
-        WhenError = 5,
+        NoReport = None,
+        OnlyWhenErrorsOccured = AfterBackupError,
+        WhenError = AfterBackupError,
     }
 }

@@ -116,7 +116,7 @@ namespace GarraLia.ViewModel.Common.DashboardView
             {
                 ReportType reportType = ReportType.BACKUP;
                 if (InfoType == ReportOperationType.RESTORE)
-                    reportType = ReportType.RESTORE;
+                    reportType = ReportType.Restauration;
                 return FormatHelper.GetReportResult(reportType, _reportInfo.Result);
             }
         }

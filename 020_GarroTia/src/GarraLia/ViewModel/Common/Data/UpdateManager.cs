@@ -40,7 +40,7 @@ namespace GarraLia.ViewModel.Common.Data
         public UpdateManager(IViewModelSelector viewModelSelector)
         {
             _viewModelSelector = viewModelSelector;
-            Method = SoftwareInstallMethod.AUTO;
+            Method = SoftwareInstallMethod.Auto;
         }
 
         #endregion
@@ -126,7 +126,7 @@ namespace GarraLia.ViewModel.Common.Data
             try
             {
                 SoftwareInstallMethod method = Method;
-                Method = SoftwareInstallMethod.AUTO;
+                Method = SoftwareInstallMethod.Auto;
 
                 _viewModelSelector.RemotingClientInstance.StandByScheduler();
                 var result = _viewModelSelector.RemotingClientInstance.UpdateSoftware(method);
