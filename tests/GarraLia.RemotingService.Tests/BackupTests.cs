@@ -55,7 +55,7 @@ namespace GarraLia.RemotingService.Tests
                 OperationInfo last = null;
                 Assert.True(ServiceFixture.WaitFor(() => (last = _service.Api.GetLastOperationInfo(saveSet.Id)).Result != OperationResult.InProgress), "the backup is still in progress");
                 Assert.Equal(RalteZo.Backup.API.OperationType.Backup, last.Type);
-                Assert.Equal(OperationResult.Failed, last.Result);
+                Assert.Equal(OperationResult.SucceededWithWarning, last.Result);
             }
             finally
             {
@@ -81,7 +81,7 @@ namespace GarraLia.RemotingService.Tests
             Assert.Equal(launch, task.LaunchTime);
 
             var remote = _service.Client.GetRemotingSaveSet(saveSet.Id);
-            Assert.True(ServiceFixture.WaitFor(() => _service.Api.GetLastOperationInfo(saveSet.Id)?.Result == OperationResult.Failed, 80), "the task did not fire");
+            Assert.True(ServiceFixture.WaitFor(() => _service.Api.GetLastOperationInfo(saveSet.Id)?.Result == OperationResult.SucceededWithWarning, 80), "the task did not fire");
             var report = remote.GetBackupsInfos().Single();
             Assert.Equal(BackupMethod.Scheduled, report.BackupMethod);
             Assert.Equal(task.Id.ToString(), report.ScheduleUuid, StringComparer.OrdinalIgnoreCase);

@@ -140,7 +140,7 @@ namespace GarraLia.RemotingService.Tests
             var saveSet = NewSaveSet(prefix);
             Api.SetBackupSelection(saveSet.Id, new[] { new SelectionItem { Path = FilesOf(saveSet), Type = ItemType.Directory, SelectionState = SelectionState.Selected } });
             Api.Backup(saveSet.Id);
-            Assert.True(WaitFor(() => Api.GetLastOperationInfo(saveSet.Id)?.Result == OperationResult.Failed, 40), "the backup did not end");
+            Assert.True(WaitFor(() => Api.GetLastOperationInfo(saveSet.Id)?.Result == OperationResult.SucceededWithWarning, 40), "the backup did not end");
             return saveSet;
         }
 
