@@ -38,7 +38,7 @@ namespace GarraLia.RemotingService.Tests
 
             var endOfBackup = _service.Client.GetEvents(since).Single(e => e.SaveSetName == saveSet.Name);
             Assert.Equal(ApplicationEventType.EndOfBackup, endOfBackup.EventType);
-            Assert.Equal(ApplicationEventSeverity.Error, endOfBackup.Severity);
+            Assert.Equal(ApplicationEventSeverity.Warning, endOfBackup.Severity);
             Assert.Equal(report.UUID, endOfBackup.ReportId);
         }
     }
