@@ -80,9 +80,6 @@ namespace GarraLia.RemotingSharedLib.Business
         /// </summary>
         [XmlEnum("ADMIN")]
         Admin,
-        Administrator = 2,
-        MainAccountManager = 3,
-        RestrictedAccess = 4,
     }
 
     /// <summary>
@@ -176,7 +173,6 @@ namespace GarraLia.RemotingSharedLib.Business
         [EnumMember(Value = "LOCAL")]
         Local = 1,
         Both = 2,
-        None = 3,
         Other = 4,
         Remote = 5,
     }
@@ -186,15 +182,15 @@ namespace GarraLia.RemotingSharedLib.Business
         Synchronized = 0,
         NotSynchronized = 1,
         Error = 2,
-        Copied = 3,
+        Copied = NotSynchronized,
         // Nothing pending to synchronise: the state a connected save set is in.
         Done = Synchronized,
-        IN_SYNC = 5,
-        Idle = 6,
+        IN_SYNC = Synchronized,
+        Idle = Synchronized,
         InProgress = 7,
         NeverSynchronized = 8,
         None = Synchronized,
-        Stopped = 10,
+        Stopped = Synchronized,
     }
 
     /// <summary>
@@ -219,9 +215,9 @@ namespace GarraLia.RemotingSharedLib.Business
         /// </summary>
         [EnumMember(Value = "SUSPENDED")]
         Suspended = 4,
-        CompletedBackup = 5,
-        DISABLED = 6,
-        Deleting = 7,
+        CompletedBackup = Active,
+        DISABLED = Suspended,
+        Deleting = ToDelete,
         Disabled = DISABLED,
         /// <summary>
         /// The engine reads an open save set (sent as "OPEN") under this name and Initialized.
@@ -233,9 +229,9 @@ namespace GarraLia.RemotingSharedLib.Business
         /// </summary>
         IDLE = Active,
         None = 10,
-        Offline = 11,
-        Ok = 12,
-        Online = 13,
+        Offline = Suspended,
+        Ok = Active,
+        Online = Active,
         Running = 14,
         Waiting = 15,
         Initialized = Active,
@@ -254,12 +250,12 @@ namespace GarraLia.RemotingSharedLib.Business
         AlwaysReplace,
 
         NeverReplace,
-        CreateAllLocations = 3,
-        Newer = 4,
-        Normal = 5,
-        Overwrite = 6,
-        RESTORE_WITH_DIRECTORIES = 7,
-        Skip = 8,
+        CreateAllLocations = ReplaceLocalIfOlder,
+        Newer = ReplaceLocalIfOlder,
+        Normal = ReplaceLocalIfOlder,
+        Overwrite = AlwaysReplace,
+        RESTORE_WITH_DIRECTORIES = ReplaceLocalIfOlder,
+        Skip = NeverReplace,
     }
 
     /// <summary>
@@ -276,18 +272,13 @@ namespace GarraLia.RemotingSharedLib.Business
         AllDomain = 2,
         Backup = 3,
         Bmr = BMR,
-        File = 4,
         FileLevel = 5,
-        FileSystem = 6,
         GranularHyperV = 7,
-        Local = 8,
         Mirror = 9,
         MsExchange = 10,
-        Normal = 11,
         Professional = 12,
         Server = 13,
         Shadow = 14,
-        Unknown = 15,
         VirtualStandby = 16,
         VmwareEsx = 17,
         SyncOnly = 18,
@@ -302,17 +293,17 @@ namespace GarraLia.RemotingSharedLib.Business
         // application as Custom and the configuration export reads it as OracleRman; the export,
         // the VMware restore and the migration read the hypervisor as Hypervisor, VMWareVM and VMware.
         Custom = RemoteSqlServer,
-        CustomerApplication = 4,
+        CustomerApplication = RemoteSqlServer,
         Hypervisor = VMwareHypervisor,
-        HypervisorApplication = 6,
-        Normal = 7,
+        HypervisorApplication = VMwareHypervisor,
+        Normal = Standard,
         OracleRman = RemoteSqlServer,
-        Simple = 9,
-        System = 10,
-        Undefined = 11,
+        Simple = RemoteSqlServer,
+        System = Standard,
+        Undefined = Standard,
         VMWareVM = VMwareHypervisor,
         VMware = VMwareHypervisor,
-        VmProcess = 14,
+        VmProcess = VMwareHypervisor,
     }
 
     [Serializable]
@@ -375,8 +366,6 @@ namespace GarraLia.RemotingSharedLib.Business
         Auto,
         [EnumMember(Value = "manual")]
         Manual,
-        AUTO = Auto,
-        Silent = 2,
         Unknown = 3,
     }
 
@@ -519,17 +508,17 @@ namespace GarraLia.RemotingSharedLib.Business
 
         [EnumMember(Value = "VirtualDirectory")]
         VirtualDirectory = 28,
-        AnyDirectory = 276,
-        AnyFile = 277,
-        AppDescendant = 278,
-        Application = 279,
+        AnyDirectory = Directory,
+        AnyFile = File,
+        AppDescendant = Group,
+        Application = Group,
         ApplicationGroup = Group,
         Archive = 281,
         CustomApplication = 282,
         CustomApplicationAttribute = 283,
         Deep = 284,
         Disk = 285,
-        EntireVolume = 286,
+        EntireVolume = Volume,
         Folder = Directory,
         Hidden = 288,
         Multiple = 289,
@@ -537,7 +526,7 @@ namespace GarraLia.RemotingSharedLib.Business
         ReadOnly = 291,
         Recursive = 292,
         ReparsePoint = 293,
-        SPECIAL_FILE = 294,
+        SPECIAL_FILE = SpecialFile,
         SPECIAL_FOLDER = 295,
         SnapshotFile = 296,
         SnapshotFolder = 297,
@@ -579,13 +568,13 @@ namespace GarraLia.RemotingSharedLib.Business
         Directory = 1024,
         Fss = 2048,
         Hidden = 4096,
-        IsFiltered = 8192,
+        IsFiltered = Filtered,
         IsInvalidPath = 16384,
         NonExisting = 32768,
-        Nonexistent = 65536,
+        Nonexistent = NonExisting,
         Normal = 131072,
         PermissionDenied = 262144,
-        UnableToAccess = 524288,
+        UnableToAccess = NotAccessible,
         Undefined = 1048576,
     }
 
@@ -686,9 +675,10 @@ namespace GarraLia.RemotingSharedLib.Business
         Sync = 2,
         NoCommand = 3,
         None = 4,
-        RestoreCalculation = 5,
-        Save = 6,
-        Synchronization = 7,
+        // The backup, restore and sync processes start their progress and logs under these names.
+        RestoreCalculation = Restore,
+        Save = Backup,
+        Synchronization = Sync,
         Update = 8,
     }
 
@@ -962,11 +952,13 @@ namespace GarraLia.RemotingSharedLib.Business
         Partial = 3,
         All = 4,
         Both = 5,
-        Deselected = 7,
+        // The scanners, the restore and the selection tree read a stored selection (Selected,
+        // Excluded, Unselected) under these names.
+        Deselected = Unselected,
         Error = 8,
-        Exclude = 9,
-        Include = 10,
-        Included = 11,
+        Exclude = Excluded,
+        Include = Selected,
+        Included = Selected,
         Inherited = 13,
         MixedSelection = 14,
         None = 15,
@@ -978,9 +970,9 @@ namespace GarraLia.RemotingSharedLib.Business
         ReadOnly = 21,
         RemovedFromGroup = 22,
         SELECTED = Selected,
-        Select = 23,
-        Unchanged = 24,
-        Unchecked = 25,
+        Select = Selected,
+        Unchanged = Selected,
+        Unchecked = Unselected,
         Undefined = 26,
         Unknown = 27,
     }
