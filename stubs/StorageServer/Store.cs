@@ -92,7 +92,7 @@ namespace StorageServer
             if (config != null) return config;
             config = new JObject
             {
-                ["hashType"] = "SHA1",
+                ["hashType"] = "MD5", // the block hash is the AES IV of its block (16 bytes)
                 ["compressionAlgo"] = "GZIP",
                 ["blockAlgorithm"] = "rabin",
                 ["contentSize"] = 4 * 1024 * 1024,

@@ -124,7 +124,7 @@ namespace GarraLia.Communication.Tests
             var saveSetId = NewSaveSet(provider, "Blocks").Id;
             var blocks = new[] { Enumerable.Range(0, 300000).Select(i => (byte)(i * 7)).ToArray(), Encoding.ASCII.GetBytes("second block") };
             byte[][] hashes;
-            using (var sha1 = SHA1.Create()) hashes = blocks.Select(sha1.ComputeHash).ToArray();
+            using (var md5 = MD5.Create()) hashes = blocks.Select(md5.ComputeHash).ToArray();
             // A frame as the backup builds it: version byte, then hash + Int32 size per block.
             var header = new MemoryStream();
             using (var w = new BinaryWriter(header, Encoding.ASCII, true))
@@ -141,7 +141,7 @@ namespace GarraLia.Communication.Tests
             Assert.Equal(hashes[0].Concat(hashes[1]), referential.ToArray());
             // Each asked hash comes back as an Int32 length and the block, in the order asked; 0 for an unknown one.
             var reply = new MemoryStream();
-            provider.GetBlocksByHash(null, 0, new[] { hashes[1], new byte[20], hashes[0] }, saveSetId, "job-1", reply, null);
+            provider.GetBlocksByHash(null, 0, new[] { hashes[1], new byte[16], hashes[0] }, saveSetId, "job-1", reply, null);
             reply.Position = 0;
             var reader = new BinaryReader(reply);
             var read = Enumerable.Range(0, 3).Select(_ => reader.ReadBytes(reader.ReadInt32())).ToList();
