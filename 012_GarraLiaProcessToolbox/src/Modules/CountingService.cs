@@ -22,6 +22,7 @@ namespace GarraLia.ProcessToolbox.Modules
         /// </summary>
         private static readonly Dictionary<FileState, int> FileStateIndex = Enum.GetValues(typeof(FileState))
             .Cast<FileState>()
+            .Distinct()
             .Select((f, i) => new { FileState = f, Index = i })
             .ToDictionary(k => k.FileState, k => k.Index);
 
