@@ -34,7 +34,7 @@ namespace GarraLia.RemotingSharedLib
 
         public IList<ISelectionItem> Selection { get; set; }
 
-        public IList<ISelectionFilter> Filters { get; set; }
+        public IList<ISelectionFilter> Filters { get; set; } = new List<ISelectionFilter>();
 
         /// <summary>
         /// Ids of single items to restore; null or empty to restore the selection.

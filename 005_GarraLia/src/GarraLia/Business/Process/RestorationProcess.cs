@@ -94,7 +94,7 @@ namespace GarraLia.Business.Process
                         SaveSet.Config = CommunicationTransport.GetSaveSetConfig(out saveSetStatus);
 
                         ////Verifies if backup is deleted
-                        if (saveSetStatus != SaveSetStatus.Deleted && string.IsNullOrEmpty(restoreOptions.DriveLetter))
+                        if (saveSetStatus == SaveSetStatus.Deleted && string.IsNullOrEmpty(restoreOptions.DriveLetter))
                         {
                             _client.RaiseMessageEvent(new MessageEventArgs(MessageEventType.SaveSetObsolete));
                             _callingSaveSet?.ServiceConfig.InitBackupStatusTimer(true);
