@@ -10,6 +10,9 @@ using System.Threading;
 using RalteZo.Backup.API;
 using Xunit;
 
+// Both collections start a service on the same IPC port name and API port: one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace GarraLia.RemotingService.Tests
 {
     /// <summary>
@@ -18,7 +21,7 @@ namespace GarraLia.RemotingService.Tests
     /// remoting client connected over IPC and one API channel over basicHttp. The IPC port name and
     /// the API address are fixed, so no two services may run at once.
     /// </summary>
-    public sealed class ServiceFixture : IDisposable
+    public class ServiceFixture : IDisposable
     {
         public const string Login = "tester", Password = "secret";
         public static readonly string Bin = Path.GetDirectoryName(typeof(ServiceFixture).Assembly.Location);
@@ -35,17 +38,26 @@ namespace GarraLia.RemotingService.Tests
         public string AccountFile => Path.Combine(Run, "server", "accounts", "default", Login + ".json");
         public string DataFolder => Path.Combine(Run, "data");
 
-        public ServiceFixture()
+        private readonly AppDomain _domain;
+        private readonly InProcessService _inProcess;
+
+        public ServiceFixture() : this(false) { }
+
+        /// <summary>With <paramref name="inProcess"/>, the service runs in this process (see InProcessService).</summary>
+        protected ServiceFixture(bool inProcess)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(AccountFile));
             File.WriteAllText(AccountFile, "{\"password\":\"" + Password + "\",\"storageMax\":5000000000}");
+            var serviceBin = Path.Combine(Repo, "015_GarraLia", "bin", Path.GetFileName(Bin));
             var start = Exec("bash", $".ci/start-service \"{Run}\"", new Dictionary<string, string>
             {
                 ["STORAGE_PORT"] = FreePort().ToString(),
                 ["USE_API"] = "1",
-                ["SERVICE_BIN"] = Path.Combine(Repo, "015_GarraLia", "bin", Path.GetFileName(Bin))
+                ["SERVICE_BIN"] = serviceBin,
+                ["SERVICE"] = inProcess ? "0" : "1"
             });
             if (start.ExitCode != 0) { StartError = start.StandardError.ReadToEnd(); return; }
+            if (inProcess) _inProcess = InProcessService.StartIn(Run, serviceBin, out _domain);
             Client.Connect();
             var binding = new BasicHttpBinding { SendTimeout = TimeSpan.FromSeconds(60), MaxReceivedMessageSize = 10000000 };
             _factory = new ChannelFactory<IBackupService>(binding, new EndpointAddress("http://127.0.0.1:8733/GarraLia/API"));
@@ -169,6 +181,11 @@ namespace GarraLia.RemotingService.Tests
         {
             try { ((ICommunicationObject)Api)?.Abort(); _factory?.Abort(); } catch { }
             try { Client.Disconnect(); } catch { }
+            if (_inProcess != null)
+            {
+                _inProcess.Stop();
+                try { AppDomain.Unload(_domain); } catch (CannotUnloadAppDomainException) { }
+            }
             Stop(Path.Combine(Run, "service.lock"));
             Stop(Path.Combine(Run, "server.pid"));
             if (Environment.GetEnvironmentVariable("KEEP_SERVICE_RUN") == null)
@@ -213,5 +230,17 @@ namespace GarraLia.RemotingService.Tests
     public class ServiceCollection : ICollectionFixture<ServiceFixture>
     {
         public const string Name = "started service";
+    }
+
+    /// <summary>The service started in the test's process, where the test stands in for the bait check.</summary>
+    public class InProcessServiceFixture : ServiceFixture
+    {
+        public InProcessServiceFixture() : base(true) { }
+    }
+
+    [CollectionDefinition(Name)]
+    public class InProcessServiceCollection : ICollectionFixture<InProcessServiceFixture>
+    {
+        public const string Name = "service in the test process";
     }
 }
