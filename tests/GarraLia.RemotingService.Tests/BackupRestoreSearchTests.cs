@@ -3,6 +3,8 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using GarraLia.RemotingSharedLib.Business.Communication;
 using GarraLia.RemotingSharedLib;
 using RalteZo.Backup.API;
 using Xunit;
@@ -131,6 +133,47 @@ namespace GarraLia.RemotingService.Tests
             var branch = remote.StartLoadingBranch(remote.GetBackupSelections().Single().ItemPath, GarraLia.RemotingSharedLib.Business.SaveSetContent.ScanOptions.RestoreOptions, null, remote.GetLastSnapshot());
             var names = remote.GetNextBranchItems(branch, 0).Select(i => i.FileName).ToList();
             Assert.Equal(new[] { "a.txt", "sub" }, names.OrderBy(n => n));
+        }
+
+        /// <summary>
+        /// Job 7 on a running backup of a larger folder: while paused nothing more reaches the server,
+        /// it goes on when continued, and a cancel ends it as cancelled, with no snapshot.
+        /// </summary>
+        [Fact]
+        public void A_running_backup_pauses_continues_and_ends_cancelled()
+        {
+            _service.Subscription(true);
+            var saveSet = _service.NewSaveSet("Large ");
+            var folder = Directory.CreateDirectory(Path.Combine(_service.Run, "files", "Large")).FullName;
+            var random = new Random(11);
+            for (var i = 0; i < 40; i++)
+            {
+                var bytes = new byte[1000000];
+                random.NextBytes(bytes);
+                File.WriteAllBytes(Path.Combine(folder, i + ".bin"), bytes);
+            }
+            _service.Api.SetBackupSelection(saveSet.Id, new[] { new SelectionItem { Path = folder, Type = ItemType.Directory, SelectionState = SelectionState.Selected } });
+            var blocks = Path.Combine(_service.Run, "server", "savesets", saveSet.Id.ToString(), "blocks");
+            Func<int> sent = () => Directory.Exists(blocks) ? Directory.GetFiles(blocks).Length : 0;
+
+            _service.Api.Backup(saveSet.Id);
+            Assert.True(ServiceFixture.WaitFor(() => sent() > 0), "no block reached the server");
+            _service.Api.PauseOperation();
+            Assert.True(_service.Client.IsServerPaused);
+            Thread.Sleep(1500);
+            var whilePaused = sent();
+            Thread.Sleep(2000);
+            Assert.Equal(whilePaused, sent());
+            Assert.Equal(OperationResult.InProgress, _service.Api.GetLastOperationInfo(saveSet.Id).Result);
+
+            _service.Api.ContinueOperation();
+            Assert.False(_service.Client.IsServerPaused);
+            Assert.True(ServiceFixture.WaitFor(() => sent() > whilePaused), "the backup did not go on");
+            _service.Api.CancelOperation(saveSet.Id);
+            Assert.True(ServiceFixture.WaitFor(() => _service.Api.GetLastOperationInfo(saveSet.Id).Result != OperationResult.InProgress, 60), "the backup did not end");
+            Assert.Equal(ReportResult.Cancelled, _service.Client.GetRemotingSaveSet(saveSet.Id).GetBackupsInfos().Single().Result);
+            Assert.True(sent() < 40 * 1000000 / (16 * 1024), "the whole folder was sent");
+            Assert.Empty(_service.Api.GetSnapshots(saveSet.Id));
         }
     }
 }
