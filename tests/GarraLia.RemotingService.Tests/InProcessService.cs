@@ -1,9 +1,9 @@
 using System;
 using System.IO;
-using System.Threading;
 using CommonServiceLocator;
 using GarraLia.ProcessToolbox.Interfaces;
 using GarraLia.ProcessToolbox.Modules;
+using GarraLia.ServiceCommon.Business;
 using GarraLia.IOSystem.Impersonation;
 using Unity;
 using Unity.Builder;
@@ -19,7 +19,7 @@ namespace GarraLia.RemotingService.Tests
     /// stands in for the ransomware bait check in the container the backups resolve their tasks from;
     /// every other task, the subscription check among them, stays the service's own.
     /// </summary>
-    public class InProcessService : MarshalByRefObject
+    public static class InProcessService
     {
         private class Service : GarroTiaService
         {
@@ -51,11 +51,10 @@ namespace GarraLia.RemotingService.Tests
             }
         }
 
-        private Service _service;
+        private static Service _service;
 
-        public override object InitializeLifetimeService() => null;
-
-        public void Start()
+        /// <summary>Starts the service as OnStart does; run in the service's domain (AppDomain.DoCallBack).</summary>
+        public static void Start()
         {
             _service = new Service();
             _service.Start();
@@ -64,20 +63,27 @@ namespace GarraLia.RemotingService.Tests
             ServiceLocator.Current.GetInstance<IUnityContainer>().AddExtension(new BaitCheckStandIn());
         }
 
-        public void Stop() => _service?.End();
+        /// <summary>
+        /// Stops the service, and its job scheduler, which mono-service ends with the process; run in
+        /// the service's domain (AppDomain.DoCallBack).
+        /// </summary>
+        public static void Stop()
+        {
+            _service.End();
+            ServiceLocator.Current.GetInstance<IJobScheduler>().Stop();
+        }
 
         /// <summary>Starts the service in a new domain of this process, over the registry emulation of the run folder.</summary>
-        public static InProcessService StartIn(string run, string serviceBin, out AppDomain domain)
+        public static AppDomain StartIn(string run, string serviceBin)
         {
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(run, "registry"));
-            domain = AppDomain.CreateDomain("service", null, new AppDomainSetup
+            var domain = AppDomain.CreateDomain("service", null, new AppDomainSetup
             {
                 ApplicationBase = ServiceFixture.Bin,
                 ConfigurationFile = Path.Combine(serviceBin, "GarraLia.RemotingService.exe.config")
             });
-            var service = (InProcessService)domain.CreateInstanceAndUnwrap(typeof(InProcessService).Assembly.FullName, typeof(InProcessService).FullName);
-            service.Start();
-            return service;
+            domain.DoCallBack(Start);
+            return domain;
         }
     }
 }

@@ -38,8 +38,7 @@ namespace GarraLia.RemotingService.Tests
         public string AccountFile => Path.Combine(Run, "server", "accounts", "default", Login + ".json");
         public string DataFolder => Path.Combine(Run, "data");
 
-        private readonly AppDomain _domain;
-        private readonly InProcessService _inProcess;
+        private readonly AppDomain _serviceDomain;
 
         public ServiceFixture() : this(false) { }
 
@@ -57,7 +56,7 @@ namespace GarraLia.RemotingService.Tests
                 ["SERVICE"] = inProcess ? "0" : "1"
             });
             if (start.ExitCode != 0) { StartError = start.StandardError.ReadToEnd(); return; }
-            if (inProcess) _inProcess = InProcessService.StartIn(Run, serviceBin, out _domain);
+            if (inProcess) _serviceDomain = InProcessService.StartIn(Run, serviceBin);
             Client.Connect();
             var binding = new BasicHttpBinding { SendTimeout = TimeSpan.FromSeconds(60), MaxReceivedMessageSize = 10000000 };
             _factory = new ChannelFactory<IBackupService>(binding, new EndpointAddress("http://127.0.0.1:8733/GarraLia/API"));
@@ -181,13 +180,14 @@ namespace GarraLia.RemotingService.Tests
         {
             try { ((ICommunicationObject)Api)?.Abort(); _factory?.Abort(); } catch { }
             try { Client.Disconnect(); } catch { }
-            if (_inProcess != null)
+            // A service in this process stops as OnStop does; its domain stays loaded (Mono's unload can
+            // wait forever on the threads left in it).
+            try { _serviceDomain?.DoCallBack(InProcessService.Stop); }
+            finally
             {
-                _inProcess.Stop();
-                try { AppDomain.Unload(_domain); } catch (CannotUnloadAppDomainException) { }
+                Stop(Path.Combine(Run, "service.lock"));
+                Stop(Path.Combine(Run, "server.pid"));
             }
-            Stop(Path.Combine(Run, "service.lock"));
-            Stop(Path.Combine(Run, "server.pid"));
             if (Environment.GetEnvironmentVariable("KEEP_SERVICE_RUN") == null)
                 try { Directory.Delete(Run, true); } catch (IOException) { }
         }
