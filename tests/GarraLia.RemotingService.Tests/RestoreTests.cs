@@ -9,8 +9,9 @@ using Xunit;
 namespace GarraLia.RemotingService.Tests
 {
     /// <summary>
-    /// Job 4, restore and the snapshot list. No backup gets past the bait check, so no save set has a
-    /// snapshot: the list is empty and a restore, of the latest or of a chosen snapshot, starts nothing.
+    /// Job 4, restore and the snapshot list. Here no backup gets past the bait check, so no save set has
+    /// a snapshot: the list is empty and a restore, of the latest or of a chosen snapshot, starts nothing
+    /// (behind the check: BackupRestoreSearchTests).
     /// </summary>
     [Collection(ServiceCollection.Name)]
     public class RestoreTests
