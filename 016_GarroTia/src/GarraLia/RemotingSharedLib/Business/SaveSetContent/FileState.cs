@@ -269,7 +269,7 @@ namespace GarraLia.RemotingSharedLib.Business.SaveSetContent
         MultipleConnectionsSameUser = MultipleConnectionByUser,
         NetworkError = NetworkShareUnavailable,
         NoChange = 1055,
-        None = 1056,
+        None = Undefined,
         Normal = Undefined,
         NotFound = DirectoryNotFound,
         NotProcessed = 1059,
