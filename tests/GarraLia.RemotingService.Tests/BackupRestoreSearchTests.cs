@@ -88,6 +88,7 @@ namespace GarraLia.RemotingService.Tests
             var elsewhere = Path.Combine(_service.Run, "restored");
             Assert.Equal(OperationResult.Succeeded, RunToEnd(saveSet.Id, () => _service.Api.RestorePrevious(saveSet.Id, new SelectionItem[0], FileReplaceMode.AlwaysReplace, Path.Combine(elsewhere, "first"), snapshot.Id)).Result);
             Assert.Equal(first, Contents(Path.Combine(elsewhere, "first", "Docs")));
+            Assert.Equal(3, remote.GetRestorationsInfos().Single().FilesProcessedCount);
             Assert.Equal(OperationResult.Succeeded, RunToEnd(saveSet.Id, () => _service.Api.RestoreLatest(saveSet.Id, new SelectionItem[0], FileReplaceMode.AlwaysReplace, Path.Combine(elsewhere, "latest"))).Result);
             Assert.Equal(second, Contents(Path.Combine(elsewhere, "latest", "Docs")));
 

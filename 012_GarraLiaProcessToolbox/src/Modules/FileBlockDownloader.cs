@@ -138,6 +138,7 @@ namespace GarraLia.ProcessToolbox.Modules
                     {
                         restoreItem.Complete();
                         restoreItem.FileWorkItem.State = FileState.RestoreSuccess;
+                        Counting.IncrementFileCounter(FileState.RestoreSuccess);
                     }
                 }
                 catch (Exception ex)
@@ -475,6 +476,7 @@ namespace GarraLia.ProcessToolbox.Modules
                 var file = new FileWorkItem(item);
                 file.FileInfo = targetFile;
                 file.State = FileState.SkippedOnRestore;
+                Counting.IncrementFileCounter(FileState.SkippedOnRestore);
                 UpdateGlobalProcess(item.FileInfo.Size);
                 _dataUpdaterSink.Process(file);
             }
@@ -640,6 +642,7 @@ namespace GarraLia.ProcessToolbox.Modules
                         if (file.FileInfo.BackupAttribute == BackupFileAttribute.Ignore)
                         {
                             file.State = FileState.SkippedOnRestore;
+                            Counting.IncrementFileCounter(FileState.SkippedOnRestore);
                             _dataUpdaterSink.Process(file);
                         }
                         else

@@ -264,7 +264,7 @@ namespace GarraLia.RemotingSharedLib.Business.SaveSetContent
         LockedOrInUse = InUse,
         MissingInFilesystem = FileNotFound,
         Modified = 1050,
-        MoveDetected = 1051,
+        MoveDetected = RestoreOk,
         MovedAndModified = 1052,
         MultipleConnectionsSameUser = MultipleConnectionByUser,
         NetworkError = NetworkShareUnavailable,
