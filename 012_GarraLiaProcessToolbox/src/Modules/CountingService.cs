@@ -20,9 +20,7 @@ namespace GarraLia.ProcessToolbox.Modules
         /// <summary>
         /// Contains current index for each FileState
         /// </summary>
-        private static readonly Dictionary<FileState, int> FileStateIndex = Enum.GetValues(typeof(FileState))
-            .Cast<FileState>()
-            .Distinct()
+        private static readonly Dictionary<FileState, int> FileStateIndex = FileStateHelper.AllStates
             .Select((f, i) => new { FileState = f, Index = i })
             .ToDictionary(k => k.FileState, k => k.Index);
 

@@ -129,13 +129,12 @@ namespace GarraLia.ProcessToolbox.Modules {
                         RestoreFile(explorer, sourceInfo, restoredFilename);
 
                         item.State = FileState.EndOk;
-                        Counting.IncrementFileCounter(item.State);
                     }
                     else
                     {
                         item.State = FileState.Skipped;
-                        Counting.IncrementFileCounter(item.State);
                     }
+                    Counting.IncrementFileCounter(item.State);
                 }
             }
             catch (Exception e) {

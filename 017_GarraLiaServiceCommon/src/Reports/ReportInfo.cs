@@ -109,7 +109,7 @@ namespace GarraLia.ServiceCommon.Reports
         /// Reads only FileCounters through GetCounter, so group and volume errors are not included
         /// here.
         /// </summary>
-        public long FilesFailed => (from FileState s in Enum.GetValues(typeof(FileState)).Cast<FileState>().Distinct()
+        public long FilesFailed => (from FileState s in FileStateHelper.AllStates
                                     where s.IsError()
                                     select GetCounter(s)).Sum();
 

@@ -717,7 +717,7 @@ VALUES(null,@ParentId,@FullName,@State); SELECT last_insert_rowid();", child, tr
                 db.Execute("DELETE FROM FileStates", transaction: trans);
                 // One row per enum value, keyed by its integer value, so SQL state checks match
                 // the helper's classification.
-                foreach (FileState fs in Enum.GetValues(typeof (FileState)).Cast<FileState>().Distinct())
+                foreach (FileState fs in FileStateHelper.AllStates)
                 {
                     db.Execute(
                         @"INSERT INTO FileStates (Id,Name,IsRestorable,IsWarning,IsError,IsRemoved) VALUES (@Id,@Name,@IsRestorable,@IsWarning,@IsError,@IsRemoved)",

@@ -11,6 +11,11 @@ namespace GarraLia.RemotingSharedLib.Business.SaveSetContent
     public static class FileStateHelper
     {
         /// <summary>
+        /// Every FileState value once (aliases share a value, and GetEnumValues gives one entry per name).
+        /// </summary>
+        public static readonly FileState[] AllStates = typeof(FileState).GetEnumValues().Cast<FileState>().Distinct().ToArray();
+
+        /// <summary>
         /// Gets a value indicating whether the processing succeeded
         /// </summary>
         /// <value>
