@@ -170,7 +170,7 @@ namespace ElreLin
         {
             // Without a "splash" image resource, no splash is shown and CloseSplashScreen does
             // nothing.
-            var imageSource = FindResource("splash") as ImageSource;
+            var imageSource = TryFindResource("splash") as ImageSource;
             if (imageSource != null)
             {
                 _splash = new Splash();
