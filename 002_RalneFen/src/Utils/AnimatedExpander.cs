@@ -59,7 +59,7 @@ namespace ElreLin.Utils
             DependencyProperty.Register("CanExpand", typeof(bool), typeof(AnimatedExpander), new UIPropertyMetadata(true));
 
         public static readonly DependencyProperty CornerRadiusProperty =
-            DependencyProperty.Register("CornerRadius", typeof(CornerRadius), typeof(AnimatedExpander), new UIPropertyMetadata(null));
+            DependencyProperty.Register("CornerRadius", typeof(CornerRadius), typeof(AnimatedExpander), new UIPropertyMetadata(default(CornerRadius)));
          #endregion
         ListBoxItem _listBoxItem;
 
