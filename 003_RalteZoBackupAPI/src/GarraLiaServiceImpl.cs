@@ -415,6 +415,8 @@ namespace RalteZo.Backup.API
 
         public override IEnumerable<ApplicationGroupItem> GetApplcationGroupItems(string virtualPath)
         {
+            CheckAccess();
+
             var result = new List<ApplicationGroupItem>();
 
             try
