@@ -7,7 +7,7 @@ namespace RalteZo.Backup.API
     /// Backup options
     /// </summary>
     [DataContract(Namespace = Namespaces.DataContract)]
-    public class BackupOptions
+    public class BackupOptions : IExtensibleDataObject
     {
         /// <summary>
         /// Number of snapshots to retain (zero to keep all). This option will be ignored if a custom task as been scheduled.
