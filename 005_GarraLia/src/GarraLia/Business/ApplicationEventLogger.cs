@@ -97,6 +97,9 @@ namespace GarraLia.Business
                     events = new List<ApplicationEvent>();
                 }
 
+                // An unreadable month file is kept as it is, and the new event is not written.
+                if (events == null) return;
+
                 events.Add(appEvent);
                 SaveEvents(fileName, events);
             }
@@ -121,7 +124,7 @@ namespace GarraLia.Business
                     if (!File.Exists(fileName)) continue;
 
                     // Events of no save set are always kept; the others only for the given sets.
-                    result.AddRange(LoadEvents(fileName).Where(e => e.Timestamp >= from &&
+                    result.AddRange((LoadEvents(fileName) ?? new List<ApplicationEvent>()).Where(e => e.Timestamp >= from &&
                         (!e.SaveSetId.HasValue || include.Any(s => s.SaveSetID == e.SaveSetId.Value))));
                 }
             }
@@ -150,6 +153,8 @@ namespace GarraLia.Business
                 catch (Exception ex)
                 {
                     _logger.Error("{0} : {1}", fileName, ex.Message);
+                    // An unreadable file gives null, so AddEvent does not write over its events.
+                    return null;
                 }
                 return events;
             }
