@@ -219,7 +219,7 @@ namespace GarraLia.Business
 				{
 					_computers = httpProtocolProvider.GetListComputers();
 
-					ComputerElement currentComputer = _computers.FirstOrDefault(c => c.Address == _motherBoardSerial);
+					ComputerElement currentComputer = _computers?.FirstOrDefault(c => c.Address == _motherBoardSerial);
 					if (currentComputer == null)
 					{
 						// With no computer on the account yet, this machine is registered as the
@@ -301,9 +301,9 @@ namespace GarraLia.Business
 
 		private bool LoadSaveSets(IHttpProtocolProvider httpProtocolProvider, CacheConfig cachedConfig)
 		{
-			// Starts from the cached list, or from null when called from RefreshSaveSets. The
+			// Starts from the cached list, or from the list in memory when no cached list is given. The
 			// server list is then merged into it so per-task data on existing sets is kept.
-			LocalSaveSetInfos = cachedConfig?.LocalSaveSetInfos;
+			LocalSaveSetInfos = cachedConfig?.LocalSaveSetInfos ?? LocalSaveSetInfos;
 
 			if (httpProtocolProvider != null)
 			{
@@ -461,6 +461,7 @@ namespace GarraLia.Business
 			return (from saveSetInfo in LocalSaveSetInfos
 					where saveSetInfo.SaveSetElement.Id == saveSetId
 					from saveSet in saveSetInfo.ScheduleTasksInfos
+					where saveSet.LastSnapshotHash != null
 					select saveSet.LastSnapshotHash.ToLower()).ToList();
 		}
 
