@@ -120,9 +120,10 @@ namespace GarraLia.Business.Jobs
 
         public void RemoveSaveSetJobs(string groupName)
         {
-            // GroupContains matches by substring, so every group whose name contains groupName is
-            // included, not only an exact match.
-            IReadOnlyCollection<JobKey> jobsKeys = _scheduler.GetJobKeys(Quartz.Impl.Matchers.GroupMatcher<JobKey>.GroupContains(groupName)).Result;
+            // GroupEquals matches the group name exactly, so only this saveset's jobs and its
+            // "Sync_" synchronisation job are included.
+            IEnumerable<JobKey> jobsKeys = new[] { groupName, "Sync_" + groupName }
+                .SelectMany(group => _scheduler.GetJobKeys(Quartz.Impl.Matchers.GroupMatcher<JobKey>.GroupEquals(group)).Result);
 
             foreach (JobKey jobKey in jobsKeys)
             {
