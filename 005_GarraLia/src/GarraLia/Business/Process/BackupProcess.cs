@@ -1211,7 +1211,7 @@ namespace GarraLia.Business.Process
 				totalSpace = userInfo.GetMaxLocalStorage(userInfo.Storage.MaximumSpace);
 				// Local storage is flagged as limited only when usage already exceeds the allowed
 				// local maximum.
-				if (storageInfo.StorageUsed > totalSpace)
+				if (storageInfo != null && storageInfo.StorageUsed > totalSpace)
 				{
 					_backupParameters.StorageLimited = true;
 				}
@@ -1227,7 +1227,7 @@ namespace GarraLia.Business.Process
 			{
 				totalSpace = long.MaxValue; //This value is reserved by the server
 			}
-			_logger.Info($"Total {saveSet.StorageType} space : {FormatHelper.FormatSizeToString(totalSpace)}, used space : {FormatHelper.FormatSizeToString(storageInfo.StorageUsed)}");
+			_logger.Info($"Total {saveSet.StorageType} space : {FormatHelper.FormatSizeToString(totalSpace)}, used space : {FormatHelper.FormatSizeToString(storageInfo?.StorageUsed ?? 0)}");
 
 			// With no storage info, the whole total counts as free.
 			if (storageInfo == null) return totalSpace;
