@@ -339,9 +339,9 @@ namespace GarraLia.Business.Process
                             {
                                 //SYSTEM volume
                                 volume.GptType = GptPartitionType.PARTITION_SYSTEM_GUID;
-                                volume.FileSystemType = FileSystemType.RAW;
+                                volume.FileSystemType = FileSystemType.FAT32;
                                 // The converted system partition becomes the ESP with a 1024-byte
-                                // allocation unit and a raw file system type. Whether it is
+                                // allocation unit and a FAT32 file system type. Whether it is
                                 // formatted is decided in CreateGptPartition.
                                 volume.AllocationUnit = 1024;
                                 // Names longer than 11 characters are replaced by "System";
