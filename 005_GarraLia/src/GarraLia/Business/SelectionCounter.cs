@@ -267,7 +267,25 @@ namespace GarraLia.Business
 
             if (snapshot != null)
             {
-                Action asyncCount = () => { CountSnapshotSelectionFilesForGroup(client, selectionItem.ItemPath, helper, snapshot, letterDrive); };
+                Action asyncCount = () =>
+                {
+                    try
+                    {
+                        CountSnapshotSelectionFilesForGroup(client, selectionItem.ItemPath, helper, snapshot, letterDrive);
+                    }
+                    catch (Exception exception)
+                    {
+                        _logger.Error(exception, "Count selection failed");
+                        lock (LockCancelCounter)
+                        {
+                            _countHelpers.Remove(selectionItem.ItemPath);
+                            if (helper.StopCounting)
+                                return;
+                        }
+
+                        RaiseScanProgressEvent(OnSelectionCounterProgress, selectionItem.ItemPath, helper.FileCount, helper.FileSize, false, helper.Id, client);
+                    }
+                };
                 asyncCount.BeginInvoke(asyncCount.EndInvoke, null);
                 return;
             }
@@ -323,12 +341,10 @@ namespace GarraLia.Business
                 };
 
                 var groupId = snapdata.GetGroupIdByPath(selectionItemPath);
-                // If the path is not a group in the snapshot, the method returns without a final
-                // report and without removing the helper from _countHelpers.
-                if (!groupId.HasValue)
-                    return;
-
-                countSnapshotFiles(groupId);
+                // If the path is not a group in the snapshot, nothing is counted and the final
+                // report carries zero totals.
+                if (groupId.HasValue)
+                    countSnapshotFiles(groupId);
                 
                 if (helper.StopCounting)
                 {
@@ -428,8 +444,8 @@ namespace GarraLia.Business
         }
 
         /// <summary>
-        /// The group tree is walked from the root by following the first group whose VirtualPath is
-        /// a prefix of itemPath. The walk stops at an exact match or when nothing matches, in which
+        /// The group tree is walked from the root by following the group with the longest VirtualPath
+        /// that is a prefix of itemPath. The walk stops at an exact match or when nothing matches, in which
         /// case the result is null.
         /// </summary>
         private GroupItem GetGroup(string itemPath)
@@ -442,9 +458,11 @@ namespace GarraLia.Business
                 do
                 {
                     // int.MaxValue is passed as the timeout to wait for the whole level. Matching
-                    // uses a plain StartsWith prefix test, so the first listed prefix wins.
+                    // uses a plain StartsWith prefix test, and the longest matching prefix wins.
                     result = GetNextGroupItems(token, int.MaxValue)
-                        .FirstOrDefault(g => itemPath.StartsWith(g.VirtualPath));
+                        .Where(g => itemPath.StartsWith(g.VirtualPath))
+                        .OrderByDescending(g => g.VirtualPath.Length)
+                        .FirstOrDefault();
 
                     if (result != null)
                     {
