@@ -933,7 +933,7 @@ namespace GarraLia.Business
                 catch (Exception ex)
                 {
                     _logger.Error(ex, "Error importing saveset : " + saveset.Name);
-                    if (exists && serviceSaveSet != null)
+                    if (!exists && serviceSaveSet != null)
                     {
                         DeleteSaveSet(serviceSaveSet.SaveSetID, serviceSaveSet.SaveSetName);
                     }
