@@ -310,6 +310,7 @@ namespace GarraLia.Business
 
                 onBackupStop += RemotingSaveSet_onBackupStop;
                 onSyncStop += RemotingSaveSet_onSyncStop;
+                onRestoreStop += RemotingSaveSet_onRestoreStop;
                 // The selection counter needs both the save set's child container and the
                 // repository, so it is created last.
                 _selectionCounter = new SelectionCounter(_saveSet.Container, _saveSetRepository, _saveSet.SaveSetElement);
@@ -372,6 +373,7 @@ namespace GarraLia.Business
 
                 onBackupStop += RemotingSaveSet_onBackupStop;
                 onSyncStop += RemotingSaveSet_onSyncStop;
+                onRestoreStop += RemotingSaveSet_onRestoreStop;
 
                 _selectionCounter = new SelectionCounter(_saveSet.Container, _saveSetRepository, element);
 
@@ -939,6 +941,7 @@ namespace GarraLia.Business
         {
             onBackupStop -= RemotingSaveSet_onBackupStop;
             onSyncStop -= RemotingSaveSet_onSyncStop;
+            onRestoreStop -= RemotingSaveSet_onRestoreStop;
             _selectionCounter?.CancelSelectionCounters();
             _saveSet?.DisposeDiskAnalyzer();
         }
