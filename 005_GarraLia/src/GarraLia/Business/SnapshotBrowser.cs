@@ -181,8 +181,9 @@ namespace GarraLia.Business
                     break;
                 case FileAttributeType.AnyDirectory:
                     IDirectoryInfo dir = _repository.GetFolderByPath(path);
-                    if (dir != null)
-                        return GetFileSystemItem(dir, predicate).FileSystemState;
+                    FileSystemItem dirItem = dir != null ? GetFileSystemItem(dir, predicate) : null;
+                    if (dirItem != null)
+                        return dirItem.FileSystemState;
                     break;
                 case FileAttributeType.File:
                     IFileInfo file = _repository.GetRestorableFileByPath(path);
