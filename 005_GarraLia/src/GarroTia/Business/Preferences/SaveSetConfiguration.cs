@@ -289,6 +289,10 @@ namespace GarroTia.Business.Preferences
         /// </summary>
         public IEnumerable<ISelectionItem> GetBackupSelectionItems()
         {
+            if (SelectionItems == null)
+            {
+                SelectionItems = new List<SelectionItemConfiguration>();
+            }
             // removes all item from a regular backup run if they were not in the new selection model
             SelectionItems.RemoveAll(p => p.LegacySelectionMode == 1);
 
