@@ -91,7 +91,7 @@ namespace GarroTia.Business
             if (!_initialised) { throw new InvalidOperationException("RemotingSnapshotBrowser : Has not been intialised correctly"); }
             var ret = new List<FileSystemItem>();
             var sw = Stopwatch.StartNew();
-            // Only the directory loop guarantees at least one item past the timeout. The file loop
+            // Both loops guarantee at least one item past the timeout. The file loop
             // stops at the deadline, so a later call may return only files, and paging ends only
             // when a call returns an empty list.
             while (_dirEnumerator != null && (ret.Count == 0 || timeout == 0 || sw.ElapsedMilliseconds < timeout) && _dirEnumerator.MoveNext())
@@ -102,7 +102,7 @@ namespace GarroTia.Business
                     ret.Add(dir);
                 }
             }
-            while (_fileEnumerator != null && (timeout == 0 || sw.ElapsedMilliseconds < timeout) && _fileEnumerator.MoveNext())
+            while (_fileEnumerator != null && (ret.Count == 0 || timeout == 0 || sw.ElapsedMilliseconds < timeout) && _fileEnumerator.MoveNext())
             {
                 FileItem file = GetFileSystemItem(_fileEnumerator.Current, _predicate);
                 if (file != null) { ret.Add(file); }
@@ -196,9 +196,10 @@ namespace GarroTia.Business
                 case FileAttributeType.File | FileAttributeType.Database | FileAttributeType.Directory:
                     {
                         IDirectoryInfo folder = _repository.GetFolderByPath(path);
-                        if (folder != null)
+                        FileSystemItem folderItem = folder != null ? GetFileSystemItem(folder, predicate) : null;
+                        if (folderItem != null)
                         {
-                            return GetFileSystemItem(folder, predicate).FileSystemState;
+                            return folderItem.FileSystemState;
                         }
                     }
                     break;
@@ -228,7 +229,7 @@ namespace GarroTia.Business
         private FileSystemItem GetFileSystemItem(IDirectoryInfo dir, Predicate<IFilterable> predicate = null)
         {
             // Directories with a \\?\ device-style prefix are left out of the listing.
-            // GetChildItems drops the null, but GetState dereferences it for such a folder.
+            // GetChildItems drops the null, and GetState reports such a folder as NotAvailable.
             if (dir.FullName.StartsWith("\\\\?\\")) { return null; } // skip these
             var item = new DirectoryItem(dir.FullName, FileAttributes.Directory, dir.ModificationDate.Ticks);
             item.SelectionState = _selectionManager.GetState(dir.FullName.NormalizePath(), FileAttributeType.File | FileAttributeType.Database | FileAttributeType.Directory);
