@@ -166,11 +166,11 @@ namespace GarroTia.Business
             if (RestorationsInfo.Result != ReportResult.Success)
                 return;
 
-            var nbTotalFiles = countingService.GetCounter(FileState.NotScannedError);
+            var nbTotalFiles = RestoreDiskTargets.Sum(d => d.VolumeInfos.Count);
             var nbTransferedFiles = countingService.GetCounter(FileState.TransferSuccessful);
             Logger.Info($"Number of elements restored : {nbTransferedFiles}/{nbTotalFiles}");
             if (nbTotalFiles == nbTransferedFiles)
-                RestorationsInfo.Result = ReportResult.PartialSuccess;
+                RestorationsInfo.Result = ReportResult.Success;
             else
             {
                 Logger.Warn("One or more volumes has not been restored");
