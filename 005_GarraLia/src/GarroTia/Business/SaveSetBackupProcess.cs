@@ -57,8 +57,8 @@ namespace GarroTia.Business
         #region variables
 
         /// <summary>
-        /// HRESULT compared in GetReportResultFromException; it maps to SucceedEmptySnapshot there,
-        /// not to a failure result.
+        /// HRESULT compared in GetReportResultFromException; it maps to a failure result there,
+        /// not to SucceedEmptySnapshot.
         /// </summary>
         private const int DiskFullHResult = unchecked( (int)0x80070070 );
 
@@ -992,11 +992,11 @@ namespace GarroTia.Business
             // DiskFullHResult is compared as a signed int, which is why the constant is built with
             // unchecked: the value has its high bit set and does not fit a positive int literal.
             int hresult = HRResultException.GetHResultForException( ex );
-            // A disk-full HRESULT is reported as an empty snapshot rather than as a failure; the
+            // A disk-full HRESULT is reported as a failure rather than as an empty snapshot; the
             // check runs only after every typed exception above has been ruled out.
             if ( hresult == DiskFullHResult )
             {
-                return ReportResult.SucceedEmptySnapshot;
+                return ReportResult.FailedServerOther;
             }
 
             // unknown error
