@@ -35,7 +35,7 @@ namespace GarroTia.Business.SaveSetContent.Report
 
 			// The stylesheet instruction must come before the root element so viewers apply it
 			// when opening the file.
-			doc.Add(new XProcessingInstruction("xsl-stylesheet",
+			doc.Add(new XProcessingInstruction("xml-stylesheet",
 				String.Format("type=\"text/xsl\" href=\"report_{0}.xsl\"", language)));
 
 			doc.Add(
