@@ -153,8 +153,18 @@ namespace GarroTia.Business
 
             if (snapshot != null)
             {
-                Action action = () => CountSnapshotSelectionFilesForGroup(client, selectionItem.ItemPath, countHelper,
-                        snapshot, letterDrive);
+                Action action = () =>
+                {
+                    try
+                    {
+                        CountSnapshotSelectionFilesForGroup(client, selectionItem.ItemPath, countHelper,
+                            snapshot, letterDrive);
+                    }
+                    catch (Exception ex)
+                    {
+                        Logger.Error("Count selection failed", ex);
+                    }
+                };
                 action.BeginInvoke(action.EndInvoke, null);
                 return;
             }
@@ -218,10 +228,23 @@ namespace GarroTia.Business
 
                 long? parentGroupId = snapdata.GetGroupIdByPath(selectionItemPath);
 
-                // If the path is unknown in the snapshot, this returns without any progress event
-                // and without removing the helper from _countHelpers.
+                // If the path is unknown in the snapshot, the helper is removed and a final report
+                // with the zero totals is sent, unless cancelled.
                 if (parentGroupId == null)
+                {
+                    lock (LockCancelCounter)
+                    {
+                        _countHelpers.Remove(selectionItemPath);
+
+                        if (helper.StopCounting)
+                            return;
+                    }
+
+                    RaiseScanProgressEvent(OnSelectionCounterProgress,
+                        selectionItemPath, helper.FileCount, helper.FileSize,
+                        false, helper.Id, client);
                     return;
+                }
 
                 CountSnapshotFiles(parentGroupId);
 
@@ -341,8 +364,8 @@ namespace GarroTia.Business
         /// <summary>
         /// Descends from the root, at each level taking the first child whose VirtualPath is a
         /// prefix of itemPath. It returns when an exact match is found, or null when no child
-        /// matches. The match is a plain case-sensitive StartsWith, so a path like "A\\B2" also
-        /// matches the group "A\\B".
+        /// matches. The match is case-sensitive and requires a separator after the group path, so a
+        /// path like "A\\B2" does not match the group "A\\B".
         /// </summary>
         private GroupItem GetGroup(string itemPath)
         {
@@ -353,7 +376,8 @@ namespace GarroTia.Business
                 GroupItem group;
                 do
                 {
-                    group = GetNextGroupItems(branchToken, int.MaxValue).FirstOrDefault(g => itemPath.StartsWith(g.VirtualPath));
+                    group = GetNextGroupItems(branchToken, int.MaxValue).FirstOrDefault(g =>
+                        g.VirtualPath == itemPath || itemPath.StartsWith(g.VirtualPath + "\\"));
 
                     if (group != null)
                     {
