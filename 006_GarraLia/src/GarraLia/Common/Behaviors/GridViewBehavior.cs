@@ -188,20 +188,31 @@ namespace GarraLia.Common.Behaviors
             var oldValue = (bool)e.OldValue;
             var newValue = (bool)e.NewValue;
 
-            // Disabling also drops the Unloaded handler.
+            // Disabling also drops the Loaded and Unloaded handlers.
             if (oldValue && !newValue)
             {
                 // Detach columns width bidning.
                 listView.DoWhenLoaded(UnbindColumnsWidth);
                 listView.Unloaded -= listView_Unloaded;
+                listView.Loaded -= listView_Loaded;
 
             }
             else if (newValue && !oldValue)
             {
                 // Attach columns width binding.
                 listView.DoWhenLoaded(BindColumnsWidth);
-                // Unloading removes the watcher and the star bindings.
+                // Unloading removes the watcher and the star bindings; a later load restores them.
                 listView.Unloaded += listView_Unloaded;
+                listView.Loaded += listView_Loaded;
+            }
+        }
+
+        private static void listView_Loaded(object sender, RoutedEventArgs e)
+        {
+            var listView = (ListView)sender;
+            if (GetColumnsWatcher(listView) == null)
+            {
+                BindColumnsWidth(listView);
             }
         }
 
