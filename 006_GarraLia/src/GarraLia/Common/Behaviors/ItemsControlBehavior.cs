@@ -70,7 +70,10 @@ namespace GarraLia.Common.Behaviors
         {
             ItemsControl itemsControl = (ItemsControl)sender;
             ICollectionView items = CollectionViewSource.GetDefaultView(itemsControl.ItemsSource);
-            AutoScrollToCurrentItem(itemsControl, items.CurrentPosition);
+            if (items != null)
+            {
+                AutoScrollToCurrentItem(itemsControl, items.CurrentPosition);
+            }
         }
 
         private static void AutoScrollToCurrentItem(ItemsControl itemsControl, int index)
@@ -119,15 +122,21 @@ namespace GarraLia.Common.Behaviors
 
         private static void OnSynchronizedSelectedItemsChanged(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs e)
         {
-            if (dependencyObject is Selector selector && e.NewValue is System.Windows.Input.ICommand selectionCommand)
+            if (dependencyObject is Selector selector)
             {
-                // The command runs with the SelectionChangedEventArgs as its parameter, which
-                // carries the added and removed items.
-                selector.SelectionChanged += (sender, sel) =>
+                selector.SelectionChanged -= SelectorSelectionChanged;
+                if (e.NewValue is System.Windows.Input.ICommand)
                 {
-                    selectionCommand.Execute(sel);
-                };
+                    // The command runs with the SelectionChangedEventArgs as its parameter, which
+                    // carries the added and removed items.
+                    selector.SelectionChanged += SelectorSelectionChanged;
+                }
             }
+        }
+
+        private static void SelectorSelectionChanged(object sender, SelectionChangedEventArgs sel)
+        {
+            GetSelectionChangedCommand((DependencyObject)sender)?.Execute(sel);
         }
     }
 }
