@@ -64,6 +64,23 @@ namespace GarraLia.Common.Behaviors
             {
                 listBox.Unloaded -= OnUnloaded;
                 _itemsSourceDescriptor.RemoveValueChanged(listBox, ItemsSourceChanged);
+                listBox.Loaded -= OnLoaded;
+                listBox.Loaded += OnLoaded;
+            }
+        }
+
+        private static void OnLoaded(object sender, RoutedEventArgs e)
+        {
+            var listBox = sender as ListBox;
+            if (listBox == null) return;
+
+            listBox.Loaded -= OnLoaded;
+            if (GetBringFirstItemIntoView(listBox))
+            {
+                _itemsSourceDescriptor.RemoveValueChanged(listBox, ItemsSourceChanged);
+                _itemsSourceDescriptor.AddValueChanged(listBox, ItemsSourceChanged);
+                listBox.Unloaded -= OnUnloaded;
+                listBox.Unloaded += OnUnloaded;
             }
         }
 
