@@ -347,14 +347,14 @@ namespace GarraLia.Common.Service.Implementation
                     var wndController = viewModel as IDialogWindowController;
                     if (wndController != null)
                     {
-                        // This assumes an owner with a presentation source; a null or not yet
-                        // shown owner would make source null here.
-                        var source = PresentationSource.FromVisual(owner);
+                        // A null or not yet shown owner has no presentation source; the factors
+                        // then stay at 1.0 (no scaling).
+                        var source = owner != null ? PresentationSource.FromVisual(owner) : null;
 
                         // Device pixels per WPF unit, for example 1.5 at 144 DPI, handed to the
                         // bindings that scale the view model sizes.
-                        double dpiFactorX = source.CompositionTarget.TransformToDevice.M11;
-                        double dpiFactorY = source.CompositionTarget.TransformToDevice.M22;
+                        double dpiFactorX = source?.CompositionTarget?.TransformToDevice.M11 ?? 1.0;
+                        double dpiFactorY = source?.CompositionTarget?.TransformToDevice.M22 ?? 1.0;
 
                         _window.SetBinding(Window.SizeToContentProperty,
                                            new SwitchBindingExtension(nameof(IDialogWindowController.CanResize),
