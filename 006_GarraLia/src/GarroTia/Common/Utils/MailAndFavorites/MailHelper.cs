@@ -68,6 +68,7 @@ namespace GarroTia.Common.Utils.MailAndFavorites
                     }
                     catch (Exception)
                     {
+                        continue;
                     }
 
                     yield return item;
