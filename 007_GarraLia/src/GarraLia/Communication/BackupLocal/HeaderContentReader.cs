@@ -47,7 +47,7 @@ namespace GarraLia.Communication.BackupLocal
             invalidHashRepository.AddRange(lookupHashLen[true].Select(p => p.Key));
             validHashRepository.AddRange(lookupHashLen[false].Select(p => p.Key));
 
-            var maxposhdr = lookupHashLen[false].Max(p => p.Value.Position + p.Value.Size);
+            var maxposhdr = lookupHashLen[false].Select(p => p.Value.Position + p.Value.Size).DefaultIfEmpty().Max();
             // Valid records that end before the content file does mean the file holds extra bytes,
             // which also counts as a finding.
             var truncated = maxposhdr < maxlen;
