@@ -58,11 +58,12 @@ namespace GarraLia.Communication.Interceptors
                 }
                 else
                 {
-                    // For a StreamReader only the base stream is moved, and any text the reader
-                    // has already buffered is kept.
+                    // For a StreamReader the base stream is moved, and any text the reader
+                    // has already buffered is discarded.
                     if (arg is StreamReader sr && sr.BaseStream.CanSeek)
                     {
                         sr.BaseStream.Seek(0, SeekOrigin.Begin);
+                        sr.DiscardBufferedData();
                     }
                 }
             }
