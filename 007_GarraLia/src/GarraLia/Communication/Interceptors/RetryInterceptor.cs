@@ -61,7 +61,7 @@ namespace GarraLia.Communication.Interceptors
                     if (ex is AuthenticationException)
                     {
                         // Try to refresh token
-                        if (!RefreshOAuthToken())
+                        if (retryCount > Preferences.LocalPref.MaxConnectionRetry || !RefreshOAuthToken())
                         {
                             throw;
                         }
