@@ -118,8 +118,8 @@ namespace GarraLia.Communication.OAuth
         
 		private HttpWebRequest CreateRequest(string body, string query)
 		{
-			// Without a trailing slash on UserURI, its last path segment is replaced by query.
-			var url = new Uri(new Uri(Preferences.LocalPref.UserURI), query);
+			// The trailing slash on UserURI makes query append to the base instead of replacing its last segment.
+			var url = new Uri(new Uri(Preferences.LocalPref.UserURI.EnsureEndsWith("/")), query);
 
 			var request = (HttpWebRequest) WebRequest.Create(url);
 			request.Method = "POST";
