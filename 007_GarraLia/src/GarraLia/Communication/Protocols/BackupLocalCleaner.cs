@@ -724,6 +724,10 @@ namespace GarraLia.Communication.Protocols
                 catch (Exception e)
                 {
                     _logger.Error(e, "could not replace header file " + headerfile);
+                    if (_fileSystem.File.Exists(false, headerfile))
+                    {
+                        _fileSystem.File.Delete(headerfile);
+                    }
                     _fileSystem.File.Move(headerbak, headerfile);
                     throw;
                 }
