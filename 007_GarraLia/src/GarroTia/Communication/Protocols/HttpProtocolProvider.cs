@@ -976,7 +976,14 @@ namespace GarroTia.Communication.Protocols
             catch (Exception ex)
             {
                 if (HttpNotFound(ex)) return null;
-                ProcessException(ex, "Cannot get configuration version");
+                try
+                {
+                    ProcessException(ex, "Cannot get configuration version");
+                }
+                catch (CommunicationLostException)
+                {
+                    return string.Empty;
+                }
                 throw;
             }
         }
