@@ -645,7 +645,7 @@ namespace GarraLia.DataAccess
         public const string GetRestorableGroupIdByPath =
             @"SELECT gp.Id FROM Groups gp" +
             @" INNER JOIN FileStates fs on fs.Id = gp.State " +
-            @" WHERE VirtualPath=@VirtualPath AND fs.IsRestorable=1 COLLATE NOCASE ";
+            @" WHERE VirtualPath=@VirtualPath COLLATE NOCASE AND fs.IsRestorable=1 ";
 
         public const string GetCountByGroupId =
             @"SELECT Count(*) AS Count, ifnull(Sum(fi.Size),0) AS Size " +
