@@ -51,7 +51,7 @@ namespace GarraLia.DataAccess {
                 DriveLetter = DriveLetter,
                 GptType = GptType ?? Guid.Empty,
                 State = State.GetValueOrDefault(),
-                Id = Id ?? 1
+                Id = Id.GetValueOrDefault()
             };
         }
     }
