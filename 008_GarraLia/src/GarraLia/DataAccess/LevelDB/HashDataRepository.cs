@@ -15,6 +15,7 @@ namespace GarraLia.DataAccess.LevelDB
         {
             lock (Locker)
             {
+                CheckIsOpen();
                 return HeaderIndexData.FromArray(_blockDb.Get(hash));
             }
         }
