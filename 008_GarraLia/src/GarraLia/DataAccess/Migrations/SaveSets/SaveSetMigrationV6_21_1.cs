@@ -15,13 +15,13 @@ namespace GarraLia.DataAccess.Migrations.SaveSets
         private void UpdateFolders()
         {
             // Files must go before their folders: once folders are deleted the hierarchy query can
-            // no longer find their ids. The recursive query starts from one id per group of
-            // folders whose FullName matches ignoring case, then walks down through child folders
-            // by ParentId.
+            // no longer find their ids. The recursive query starts from every id but the lowest in
+            // each group of folders whose FullName matches ignoring case, then walks down through
+            // child folders by ParentId.
             Execute.Sql(@"DELETE FROM Files WHERE Files.ParentId IN (
                                         WITH FolderHierarchy AS
                                         (
-                                          SELECT Id FROM Folders GROUP BY UPPER(FullName) HAVING COUNT(ID) > 1
+                                          SELECT Id FROM Folders WHERE Id NOT IN (SELECT MIN(Id) FROM Folders GROUP BY UPPER(FullName))
                                           UNION ALL
                                           SELECT c.Id
                                           FROM Folders c
@@ -33,7 +33,7 @@ namespace GarraLia.DataAccess.Migrations.SaveSets
             Execute.Sql(@"DELETE FROM Folders WHERE Folders.Id IN (
                                         WITH FolderHierarchy AS
                                         (
-                                          SELECT Id FROM Folders GROUP BY UPPER(FullName) HAVING COUNT(ID) > 1
+                                          SELECT Id FROM Folders WHERE Id NOT IN (SELECT MIN(Id) FROM Folders GROUP BY UPPER(FullName))
                                           UNION ALL
                                           SELECT c.Id
                                           FROM Folders c
