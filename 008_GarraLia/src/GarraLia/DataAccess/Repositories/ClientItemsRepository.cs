@@ -113,10 +113,9 @@ namespace GarraLia.DataAccess.Repositories
                 return result;
             }
 
-            // parentId.Value throws InvalidOperationException when parentId is null and the schema
-            // version is 13 or above.
+            // A null parentId returns the top-level groups, those with no parent.
             result = GetDbConnection().Query<long>(@"SELECT gp.Id FROM Groups gp 
-                                                        WHERE gp.ParentId = @ParentId", new { ParentId = parentId.Value });
+                                                        WHERE gp.ParentId = @ParentId OR (@ParentId IS NULL AND gp.ParentId IS NULL)", new { ParentId = parentId });
 
             return result;
         }
