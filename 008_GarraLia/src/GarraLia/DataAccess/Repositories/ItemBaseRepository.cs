@@ -339,7 +339,7 @@ namespace GarraLia.DataAccess.Repositories
                         // partition. If any of those files is not restorable, the whole partition
                         // is marked Missed.
                         gptVolumeEsp.Files = GetDbConnection().Query<long>(
-                                $"SELECT Id FROM Files WHERE Id NOT IN (SELECT FileId FROM Volumes)").ToList();
+                                $"SELECT Id FROM Files WHERE Id NOT IN (SELECT FileId FROM Volumes WHERE FileId IS NOT NULL)").ToList();
                         if (gptVolumeEsp.Files.Any(o => GetRestorableFileById(o) == null))
                             gptVolumeEsp.State = RemotingSharedLib.Business.SaveSetContent.FileState.Missed;
                     }
