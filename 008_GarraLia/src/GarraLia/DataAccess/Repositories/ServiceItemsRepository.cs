@@ -322,8 +322,8 @@ FROM Volumes; ",
             {
                 if (!volume.Processed)
                 {
-                    // Unlike groups, a volume whose processed files show neither error nor warning
-                    // still ends as not seen or not found, not as included.
+                    // A volume whose processed files show neither error nor warning ends as
+                    // included or restored; one with no processed files as not seen or not found.
                     if (volume.FileCount > 0)
                     {
                         if (volume.ErrorState != FileState.Normal)
@@ -336,7 +336,7 @@ FROM Volumes; ",
                         }
                         else
                         {
-                            volume.State = isBackup ? FileState.NotSeen : FileState.NotFound;
+                            volume.State = isBackup ? FileState.Included : FileState.Restored;
                         }
                     }
                     else
@@ -763,9 +763,9 @@ VALUES(null,@ParentId,@FullName,@State); SELECT last_insert_rowid();", child, tr
 
         public void SaveBackupInfos(IEnumerable<VssBackupMetadata> backupData, System.Data.IDbTransaction transaction = null)
         {
-            // The delete runs outside the given transaction and before the inserts, so old rows
-            // are lost even if the inserts then fail.
-            GetDbConnection().ExecuteScalar("DELETE FROM BackupInfos");
+            // The delete runs inside the given transaction and before the inserts, so old rows
+            // are kept if that transaction rolls back.
+            GetDbConnection().ExecuteScalar("DELETE FROM BackupInfos", transaction: transaction);
             foreach (var data in backupData)
             {
                 GetDbConnection()
