@@ -133,7 +133,15 @@ namespace GarraLia.DataAccess.Repositories
         {
             if (_transactionEvent.WaitOne(60000))
             {
-                return new RepositoryTransaction(GetDbConnection().BeginTransaction(), _transactionEvent);
+                try
+                {
+                    return new RepositoryTransaction(GetDbConnection().BeginTransaction(), _transactionEvent);
+                }
+                catch
+                {
+                    _transactionEvent.Set();
+                    throw;
+                }
             }
             _logger.Error("{0} Timed out could not get Transaction...............",Thread.CurrentThread.Name);
             throw new Exception($"{Thread.CurrentThread.Name} : Could not get database transaction");
