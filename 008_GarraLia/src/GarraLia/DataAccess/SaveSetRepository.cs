@@ -402,6 +402,17 @@ namespace GarraLia.DataAccess {
             catch (Exception e)
             {
                 _logger.Error(e, "Can't extract Snapshot file : " + snapshotZipFile);
+                try
+                {
+                    if (_filesystem.File.Exists(false, snapshotFile))
+                    {
+                        _filesystem.File.Delete(snapshotFile);
+                    }
+                }
+                catch (Exception deleteException)
+                {
+                    _logger.Error(deleteException, "Can't delete partial Snapshot file : " + snapshotFile);
+                }
             }
         }
         #endregion
