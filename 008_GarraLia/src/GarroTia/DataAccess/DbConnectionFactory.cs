@@ -30,7 +30,7 @@ namespace GarroTia.DataAccess
         {
             // The first call on a thread opens the connection; later calls on that thread reuse
             // it.
-            if (!_threadConnection.IsValueCreated)
+            if (!_threadConnection.IsValueCreated || _threadConnection.Value == null)
             {
                 // BusyTimeout makes a locked database wait up to 60 seconds before a command
                 // fails, since other threads hold their own connections.
@@ -51,15 +51,15 @@ namespace GarroTia.DataAccess
 
         public void CloseConnection()
         {
-            if (_threadConnection.IsValueCreated)
+            if (_threadConnection.IsValueCreated && _threadConnection.Value != null)
             {
                 IDbConnection dummy = null;
                 // Removed from the tracked set before closing so CloseAllConnections does not
                 // close it again.
                 _connectionList.TryRemove(_threadConnection.Value, out dummy);
                 _threadConnection.Value.Close();
-                // Disposing the ThreadLocal affects every thread, not only the caller's.
-                _threadConnection.Dispose();
+                // Clears only the calling thread's slot; its next GetConnection opens a new one.
+                _threadConnection.Value = null;
             }
 
         }
