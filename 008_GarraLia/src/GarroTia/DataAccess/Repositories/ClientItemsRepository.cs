@@ -170,7 +170,7 @@ namespace GarroTia.DataAccess.Repositories
                  // A folder in state 0 counts alongside restorable ones.
                  ids =
                     GetDbConnection()
-                        .Query<long>("SELECT Id from Folders fl " +
+                        .Query<long>("SELECT fl.Id from Folders fl " +
                                      " INNER JOIN FileStates fs ON fl.State=fs.Id " +
                                      " WHERE fl.ParentId=@ParentId AND " 
                                      + " (fs.Id = 0 OR fs.IsRestorable=1) "
@@ -181,7 +181,7 @@ namespace GarroTia.DataAccess.Repositories
             {
                  ids =
                     GetDbConnection()
-                        .Query<long>("SELECT Id from Folders fl " +
+                        .Query<long>("SELECT fl.Id from Folders fl " +
                                      " INNER JOIN FileStates fs ON fl.State=fs.Id " +
                                      " WHERE fl.ParentId is NULL AND " 
                                      + " (fs.Id = 0 OR fs.IsRestorable=1) "
@@ -202,7 +202,7 @@ namespace GarroTia.DataAccess.Repositories
             }
             
             groupIds = GetDbConnection()
-                        .Query<long>("SELECT Id FROM Groups WHERE ParentId = @ParentId", new { ParentId = parentId.Value});
+                        .Query<long>("SELECT Id FROM Groups WHERE ParentId IS @ParentId", new { ParentId = parentId});
             return groupIds;
         }
 
@@ -290,7 +290,7 @@ namespace GarroTia.DataAccess.Repositories
                 return null;
             }
 
-            string statement = "SELECT Id " +
+            string statement = "SELECT Groups.Id " +
                                " FROM Groups " +
                                "  INNER JOIN FileStates on FileStates.Id = Groups.State " +
                                " WHERE VirtualPath=@VirtualPath AND FileStates.IsRestorable=1 COLLATE NOCASE ";
@@ -299,7 +299,7 @@ namespace GarroTia.DataAccess.Repositories
                 // Before version 18 a group in state 57 is also accepted. COLLATE NOCASE binds to
                 // the last operand, so here it applies to the IsRestorable comparison and not to
                 // VirtualPath.
-                statement = "SELECT Id " +
+                statement = "SELECT Groups.Id " +
                             " FROM Groups " +
                             "  INNER JOIN FileStates on FileStates.Id = Groups.State " +
                             " WHERE VirtualPath=@VirtualPath AND (Groups.State = 57 OR FileStates.IsRestorable=1) COLLATE NOCASE ";
