@@ -58,13 +58,13 @@ namespace GarroTia.DataAccess
             {
                 connection.Open();
                 // INTEGRITY_CHECK returns one row, "ok", for a sound database; otherwise it
-                // returns one row per problem, and Single then throws instead of returning false.
-                res = connection.Query<string>("PRAGMA INTEGRITY_CHECK").Single();
+                // returns one row per problem, so only the first row is compared.
+                res = connection.Query<string>("PRAGMA INTEGRITY_CHECK").FirstOrDefault();
                 connection.Close();
             }
             else
             {
-                res = connection.Query<string>("PRAGMA INTEGRITY_CHECK").Single();
+                res = connection.Query<string>("PRAGMA INTEGRITY_CHECK").FirstOrDefault();
             }
 
             return string.Compare(res, "ok", true) == 0;
