@@ -285,21 +285,24 @@ namespace GarraLia.IOSystem.GroupSystem.CustomApplications
         /// </summary>
         private void CreateDump(RemoteSqlServerItem remoteSqlServerItem, string dumpFile)
         {
-            Server server = CreateConnection(remoteSqlServerItem);
-            var backup = new Backup
+            using (remoteSqlServerItem.WindowsAuthentication ? Impersonation.CreateWindowsImpersonationContext(remoteSqlServerItem.ImpersonationCredentialId) : null)
             {
-                Action = BackupActionType.Database,
-                BackupSetDescription = "Full backup of " + remoteSqlServerItem.DatabaseName,
-                BackupSetName = remoteSqlServerItem.DatabaseName + " Backup",
-                Database = remoteSqlServerItem.DatabaseName,
-                Incremental = false,
-                LogTruncation = BackupTruncateLogType.TruncateOnly
-            };
+                Server server = CreateConnection(remoteSqlServerItem);
+                var backup = new Backup
+                {
+                    Action = BackupActionType.Database,
+                    BackupSetDescription = "Full backup of " + remoteSqlServerItem.DatabaseName,
+                    BackupSetName = remoteSqlServerItem.DatabaseName + " Backup",
+                    Database = remoteSqlServerItem.DatabaseName,
+                    Incremental = false,
+                    LogTruncation = BackupTruncateLogType.TruncateOnly
+                };
 
-            var device = new BackupDeviceItem(Path.Combine(remoteSqlServerItem.LocalDumpPath, dumpFile), DeviceType.File);
-            backup.Devices.Add(device);
-            backup.SqlBackup(server);
-            backup.Devices.Remove(device);
+                var device = new BackupDeviceItem(Path.Combine(remoteSqlServerItem.LocalDumpPath, dumpFile), DeviceType.File);
+                backup.Devices.Add(device);
+                backup.SqlBackup(server);
+                backup.Devices.Remove(device);
+            }
         }
 
         private Server CreateConnection(RemoteSqlServerItem remoteSqlServerItem)
@@ -312,12 +315,9 @@ namespace GarraLia.IOSystem.GroupSystem.CustomApplications
             }
             else
             {
-                // The impersonation context covers only creating the connection under the stored
-                // credential.
-                using (Impersonation.CreateWindowsImpersonationContext(remoteSqlServerItem.ImpersonationCredentialId))
-                {
-                    return CreateServerConnection(connectionString);
-                }
+                // The caller holds the impersonation context under the stored credential for the
+                // whole use of the connection.
+                return CreateServerConnection(connectionString);
             }
         }
 
@@ -379,13 +379,16 @@ namespace GarraLia.IOSystem.GroupSystem.CustomApplications
             {
                 case GroupApplicationType.RemoteSqlServer:
                     var remoteSqlServer = customApplication.GetParameters<RemoteSqlServerItem>();
-                    Server server = CreateConnection(remoteSqlServer);
-                    // Database names are matched with PathEquals rather than plain string
-                    // equality.
-                    bool dataBaseExists = server.Databases.Cast<object>().Select(database => database as Database).Any(db => db.Name.PathEquals(remoteSqlServer.DatabaseName));
-                    if (!dataBaseExists)
+                    using (remoteSqlServer.WindowsAuthentication ? Impersonation.CreateWindowsImpersonationContext(remoteSqlServer.ImpersonationCredentialId) : null)
                     {
-                        throw new ConnectionFailureException("The database " + remoteSqlServer.DatabaseName + " does not exist or is invalid");
+                        Server server = CreateConnection(remoteSqlServer);
+                        // Database names are matched with PathEquals rather than plain string
+                        // equality.
+                        bool dataBaseExists = server.Databases.Cast<object>().Select(database => database as Database).Any(db => db.Name.PathEquals(remoteSqlServer.DatabaseName));
+                        if (!dataBaseExists)
+                        {
+                            throw new ConnectionFailureException("The database " + remoteSqlServer.DatabaseName + " does not exist or is invalid");
+                        }
                     }
                     break;
                 case GroupApplicationType.VMwareHypervisor:
