@@ -192,7 +192,7 @@ namespace GarraLia.IOSystem.GroupSystem.Sage
                     var appTitle = app.Element("SPPGApplicationTitle")?.Value;
                     var fullPath = app.Element("FullPath")?.Value;
                     // Entries whose folder holds none of the known executables are skipped.
-                    var appName = FindApplication(fullPath, fileSystem);
+                    var appName = !string.IsNullOrEmpty(fullPath) && fileSystem.Directory.Exists(false, fullPath) ? FindApplication(fullPath, fileSystem) : null;
                     if (!string.IsNullOrEmpty(appTitle) && !string.IsNullOrEmpty(fullPath) && !string.IsNullOrEmpty(appName))
                     {
                         var application = new SageApplication()
