@@ -13,6 +13,7 @@ namespace GarraLia.IOSystem.Impersonation
         private const uint TokenAdjustPrivileges = 32;
         private const uint TokenQuery = 8;
         private const uint SePrivilegeEnabled = 2;
+        private const int ErrorNotAllAssigned = 1300;
 
         [StructLayout(LayoutKind.Sequential)]
         private struct LUID
@@ -48,7 +49,7 @@ namespace GarraLia.IOSystem.Impersonation
         [DllImport("advapi32.dll", EntryPoint = "LookupPrivilegeValue", CharSet = CharSet.Ansi)]
         static extern int LookupPrivilegeValue(string lpsystemname, string lpname, [MarshalAs(UnmanagedType.Struct)] ref LUID lpLuid);
 
-        [DllImport("advapi32.dll", EntryPoint = "AdjustTokenPrivileges", CharSet = CharSet.Ansi)]
+        [DllImport("advapi32.dll", EntryPoint = "AdjustTokenPrivileges", CharSet = CharSet.Ansi, SetLastError = true)]
         static extern int AdjustTokenPrivileges(
             IntPtr tokenhandle,
             int disableprivs,
@@ -96,9 +97,10 @@ namespace GarraLia.IOSystem.Impersonation
                 // previousState receives the privilege's prior setting so the revert can put it
                 // back exactly, leaving it disabled if it was disabled.
                 lastError = AdjustTokenPrivileges(hprocesstoken, 0, ref tp, tp.Size(), ref previousState, ref returnLength);
-                if (lastError == 0)
+                int adjustError = Marshal.GetLastWin32Error();
+                if (lastError == 0 || adjustError == ErrorNotAllAssigned)
                 {
-                    throw new System.ComponentModel.Win32Exception(Marshal.GetLastWin32Error());
+                    throw new System.ComponentModel.Win32Exception(adjustError);
                 }
             }
             catch
