@@ -35,14 +35,14 @@ namespace GarraLia.IOSystem.NtfsChangeJournal {
 				// is read only if that fails.
 				if (result == UsnJournalReturnCode.USN_JOURNAL_SUCCESS && 
 					ReadDiskUsn(snapshotDevice, usnBefore, out vssUsn, out journalId) == UsnJournalReturnCode.USN_JOURNAL_SUCCESS) {
-					nextUsn.NextUsn = GetLastUsn(diskUsn, vssUsn);
+					nextUsn.NextUsn = GetLastUsn(diskUsn, vssUsn, usnBefore);
 					_logger.Info(string.Format("USN after VSS for {0} is {1} (query journal mode)", driveLetter, nextUsn.NextUsn));
 				} else {
 					// If the drive query failed, diskUsn holds whatever ReadDiskUsn set, which may
 					// be an empty list.
 					result = ReadVssUsn(snapshotDevice + UsnJrnlJ, usnBefore, out vssUsn);
 					if (result == UsnJournalReturnCode.USN_JOURNAL_SUCCESS) {
-						nextUsn.NextUsn = GetLastUsn(diskUsn, vssUsn);
+						nextUsn.NextUsn = GetLastUsn(diskUsn, vssUsn, usnBefore);
 						_logger.Info(string.Format("USN after VSS for {0} is {1} (read from $J stream). Dump last events in {2} :", driveLetter, nextUsn.NextUsn, UsnJrnlJ));
 						DumpLastEvents(vssUsn, 10);
 					}
@@ -60,7 +60,7 @@ namespace GarraLia.IOSystem.NtfsChangeJournal {
 		/// <summary>
 		/// Search identical entry in usn journals and return a usn that can be used after a VSS
 		/// </summary>
-		private static long GetLastUsn(List<UsnEntry> diskUsn, List<UsnEntry> vssUsn) {
+		private static long GetLastUsn(List<UsnEntry> diskUsn, List<UsnEntry> vssUsn, long usnBefore) {
 			int i = 0;
 			// Walks both lists from usnBefore while the records match; the last match is the final
 			// record present in the snapshot.
@@ -68,8 +68,10 @@ namespace GarraLia.IOSystem.NtfsChangeJournal {
 					diskUsn[i].FileReferenceNumber == vssUsn[i].FileReferenceNumber)
 				i++;
 			// The next USN is the record's offset plus its length. For example, USN 4096 with
-			// RecordLength 96 gives 4192. If no record matches, i is 0 and the index is out of
-			// range.
+			// RecordLength 96 gives 4192. If no record matches, the last record of the snapshot
+			// list is used instead, or usnBefore when that list is empty.
+			if (i == 0)
+				return vssUsn.Count > 0 ? vssUsn[vssUsn.Count - 1].USN + vssUsn[vssUsn.Count - 1].RecordLength : usnBefore;
 			return diskUsn[i - 1].USN + diskUsn[i - 1].RecordLength;
 		}
 
