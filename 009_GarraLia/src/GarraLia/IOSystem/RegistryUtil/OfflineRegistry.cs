@@ -44,7 +44,7 @@ namespace GarraLia.IOSystem.RegistryUtil
             // by its file name instead of being loaded again.
             if (_filename.StartsWith(Environment.GetFolderPath(Environment.SpecialFolder.System), StringComparison.OrdinalIgnoreCase))
             {
-                return Registry.LocalMachine.OpenSubKey(Path.GetFileName(_filename));
+                return Registry.LocalMachine.OpenSubKey(Path.GetFileName(_filename), writable);
             }
                 
             using (AdjustPrivilege.Enable(PrivilegeType.SeRestorePrivilege))
