@@ -80,9 +80,9 @@ namespace GarraLia.IOSystem.Services
         {
             using (RegistryKey rk = this.GetProfileKey())
             {
-                // Unlike the other readers this does not check for a null key, and the cast
+                // A missing key reads as unset, and the cast
                 // expects a DWORD value.
-                return ((int)(rk.GetValue("BMRRestoreFlag", 0))) != 0;
+                return rk != null && ((int)(rk.GetValue("BMRRestoreFlag", 0))) != 0;
             }
         }
 
@@ -131,10 +131,10 @@ namespace GarraLia.IOSystem.Services
                 // ToArray is taken before the writer is disposed; BSON writes the whole document
                 // during Serialize.
                 var bytes = ms.ToArray();
-                using (RegistryKey rk = GetProfileKey(true, false))
+                using (RegistryKey rk = GetProfileKey(true, true))
                 {
-                    // Opens without create, so this expects the key to exist already.
-                    rk.SetValue(keyName, bytes);
+                    // Opens with create, so a first save on a fresh machine still lands.
+                    rk?.SetValue(keyName, bytes);
                 }
             }
         }
@@ -143,7 +143,7 @@ namespace GarraLia.IOSystem.Services
         {
             using (RegistryKey rk = GetProfileKey(true, false))
             {
-                rk.DeleteValue("ConfigurationCache");
+                rk?.DeleteValue("ConfigurationCache", false);
             }
         }
         
