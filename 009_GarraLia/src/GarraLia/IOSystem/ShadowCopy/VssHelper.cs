@@ -296,7 +296,11 @@ namespace GarraLia.IOSystem.ShadowCopy
             {
                 //compute path for first layer
                 //add components from first layer
-                var set = components.Select(p => p.LogicalPath.Split(Path.DirectorySeparatorChar.ToCharArray(), StringSplitOptions.RemoveEmptyEntries).LastOrDefault())
+                var set = components.Select(p =>
+                    {
+                        var level = p.LogicalPath.Split(Path.DirectorySeparatorChar.ToCharArray(), StringSplitOptions.RemoveEmptyEntries).LastOrDefault();
+                        return string.IsNullOrWhiteSpace(level) ? p.ComponentName : level;
+                    })
                     .ToHashSet();
                 foreach (var item in set)
                 {
