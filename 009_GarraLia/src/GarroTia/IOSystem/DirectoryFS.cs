@@ -53,8 +53,8 @@ namespace GarroTia.IOSystem
                 ImpersonationProxy.EnsureDriveMapped(_path);
 				try
 				{
-                    // Returns ticks of the last access time, not the last write time.
-                    return SystemIOHelper.GetLastAccessTimeUtc(_path).Ticks;
+                    // Returns ticks of the last write time.
+                    return Directory.GetLastWriteTimeUtc(_path).Ticks;
 				}
 				catch (Exception ex)
 				{
@@ -62,7 +62,7 @@ namespace GarroTia.IOSystem
 					{
 						throw;
 					}
-                    return SystemIOHelper.GetLastAccessTimeUtc(_path).Ticks;
+                    return Directory.GetLastWriteTimeUtc(_path).Ticks;
 				}
 			}
             set
