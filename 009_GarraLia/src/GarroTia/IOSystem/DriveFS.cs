@@ -26,8 +26,15 @@ namespace GarroTia.IOSystem
             // under the current identity.
             using (SuppressImpersonationForNetworkDrive())
             {
-                RootDirectory = DirectoryFS.forDirectory.toBeOpenedAt(name, this);
-                IsOnline = RootDirectory.Exists();
+                try
+                {
+                    RootDirectory = DirectoryFS.forDirectory.toBeOpenedAt(name, this);
+                    IsOnline = RootDirectory.Exists();
+                }
+                catch (UnauthorizedAccessException)
+                {
+                    IsOnline = false;
+                }
             }
         }
 
@@ -89,25 +96,28 @@ namespace GarroTia.IOSystem
 
         public void RefreshOnlineStatus()
         {
-            try
+            using (SuppressImpersonationForNetworkDrive())
             {
-                // One retry is attempted first. If the root is still denied after it, the drive is
-                // reported offline without calling Exists.
-                if (RootDirectory.IsAccessDenied)
-                    RootDirectory.RetryAccess();
+                try
+                {
+                    // One retry is attempted first. If the root is still denied after it, the drive is
+                    // reported offline without calling Exists.
+                    if (RootDirectory.IsAccessDenied)
+                        RootDirectory.RetryAccess();
 
-                if (RootDirectory.IsAccessDenied)
+                    if (RootDirectory.IsAccessDenied)
+                    {
+                        IsOnline = false;
+                        return;
+                    }
+
+                    RootDirectory.SetRootDrive(this);
+                    IsOnline = RootDirectory.Exists();
+                }
+                catch (UnauthorizedAccessException)
                 {
                     IsOnline = false;
-                    return;
                 }
-
-                RootDirectory.SetRootDrive(this);
-                IsOnline = RootDirectory.Exists();
-            }
-            catch (UnauthorizedAccessException)
-            {
-                IsOnline = false;
             }
         }
 
