@@ -597,6 +597,12 @@ namespace GarroTia.IOSystem
 
         public virtual long Write(Stream dataStream, string path)
         {
+            // At most two attempts; a retry is only possible when the stream can be rewound.
+            bool firstTryFailed = false;
+            bool canRetry = dataStream.CanSeek;
+            long startPosition = canRetry ? dataStream.Position : 0;
+            while (true)
+            {
             ImpersonationProxy.EnsureDriveMapped(path);
             try
             {
@@ -606,13 +612,17 @@ namespace GarroTia.IOSystem
 
                 try
                 {
-                    // The using statement disposes the caller's stream as well, on both success
-                    // and failure.
-                    using (Stream source = dataStream)
+                    if (firstTryFailed)
                     {
-                        // OpenOrCreate does not truncate, so when the new data is shorter than the
-                        // existing file the old tail bytes remain after it.
-                        using (Stream target = SystemIOHelper.OpenFile(path, Alphaleonis.Win32.Filesystem.FileMode.OpenOrCreate, FileAccess.Write, FileShare.None))
+                        dataStream.Position = startPosition;
+                    }
+                    // The caller's stream is disposed on success and on final failure; a
+                    // seekable stream stays open after a first failure so it can be retried.
+                    using (Stream source = canRetry && !firstTryFailed ? null : dataStream)
+                    {
+                        // Create truncates an existing file, so no old tail bytes remain after
+                        // shorter new data.
+                        using (Stream target = SystemIOHelper.OpenFile(path, Alphaleonis.Win32.Filesystem.FileMode.Create, FileAccess.Write, FileShare.None))
                         {
                             int read;
                             do
@@ -647,20 +657,23 @@ namespace GarroTia.IOSystem
                     throw new IOFileSystemException(writeEx);
                 }
 
+                dataStream.Dispose();
                 return length;
             }
             catch (Exception ex)
             {
-                if (!ImpersonationProxy.ForPath(path, ex))
+                if (firstTryFailed || !ImpersonationProxy.ForPath(path, ex) || !canRetry)
                 {
+                   dataStream.Dispose();
                    throw;
                 }
                 else
                 {
-                    // The retry calls Write recursively with the same stream, which the first
-                    // attempt has already disposed; there is no count limiting the retries.
-                    return Write(dataStream, path);
+                    // The retry rewinds the same stream, which is kept open after the first
+                    // failure; a second failure is not retried.
+                    firstTryFailed = true;
                 }
+            }
             }
         }
         #endregion
