@@ -232,8 +232,8 @@ namespace GarroTia.IOSystem.FileSystem
 
             invalidHashRepository.AddRange(values[true].Select(p => p.Key));
             validHashRepository.AddRange(values[false].Select(p => p.Key));
-            // Max throws if no record is valid, for example when the header is empty.
-            var longest = values[false].Max(p => (long)(p.Value.Position + p.Value.Size));
+            // When no record is valid, for example when the header is empty, the longest end is 0.
+            var longest = values[false].Select(p => (long)(p.Value.Position + p.Value.Size)).DefaultIfEmpty(0L).Max();
 
             return values[true].Any() || longest < maxlen;
         }
