@@ -217,6 +217,7 @@ namespace GarroTia.IOSystem.GroupSystem
             _path = path;
             _paths = _path.Split(new[] {Path.DirectorySeparatorChar}, StringSplitOptions.RemoveEmptyEntries);
             _groupIterEnumerator = null;
+            _initialised = true;
 
             if (_paths.Any())
             {
