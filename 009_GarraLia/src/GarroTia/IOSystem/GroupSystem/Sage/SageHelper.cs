@@ -297,6 +297,8 @@ namespace GarroTia.IOSystem.GroupSystem.Sage
         private static string FindApplication(string appPath)
         {
             var fs = ServiceLocator.Current.GetInstance<IFileSystem>();
+            if (string.IsNullOrEmpty(appPath) || !fs.Directory.Exists(false, appPath))
+                return string.Empty;
             var files = fs.Directory.GetFiles(appPath).Select(f => fs.Path.GetFileName(f).ToLower()).ToList();
 
             if (files != null)
