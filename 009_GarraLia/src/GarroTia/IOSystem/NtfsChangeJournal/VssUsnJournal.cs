@@ -30,17 +30,19 @@ namespace GarroTia.IOSystem.NtfsChangeJournal
                 nextUsn.UsnJournalId = journalId;
                 if (retval == NtfsUsnJournal.UsnJournalReturnCode.USN_JOURNAL_SUCCESS && ReadDiskUsn(snapshotDevice, usnBefore, out var vssUsn, out journalId) == NtfsUsnJournal.UsnJournalReturnCode.USN_JOURNAL_SUCCESS)
                 {
-                    nextUsn.NextUsn = GetLastUsn(diskUsn, vssUsn);
+                    var lastUsn = GetLastUsn(diskUsn, vssUsn);
+                    nextUsn.NextUsn = lastUsn < 0 ? usnBefore : lastUsn;
                     Logger.Info($"USN after VSS for {driveLetter} is {nextUsn.NextUsn} (query journal mode)");
                 }
                 else
                 {
                     // The fallback runs even if the disk read failed. In that case diskUsn is
-                    // empty, GetLastUsn throws, and the outer catch returns USN_JOURNAL_INVALID.
+                    // empty and the start USN is used as the resume point.
                     retval = ReadVssUsn(snapshotDevice + UsnJrnlJ, usnBefore, out vssUsn);
                     if (retval == NtfsUsnJournal.UsnJournalReturnCode.USN_JOURNAL_SUCCESS)
                     {
-                        nextUsn.NextUsn = GetLastUsn(diskUsn, vssUsn);
+                        var lastUsn = GetLastUsn(diskUsn, vssUsn);
+                        nextUsn.NextUsn = lastUsn < 0 ? usnBefore : lastUsn;
                         Logger.Info($"USN after VSS for {driveLetter} is {nextUsn.NextUsn} (read from $J stream). Dump last events in {UsnJrnlJ} :");
                         DumpLastEvents(vssUsn, 10);
                     }
@@ -60,8 +62,8 @@ namespace GarroTia.IOSystem.NtfsChangeJournal
         /// <summary>
         /// Walks both lists in step while USN, reason and file reference all match. The result is
         /// the USN just past the last shared record. Example: a match at USN 4096 with length 96
-        /// gives 4192. If the first entries differ or either list is empty, lastIndex-1 is -1 and
-        /// indexing throws.
+        /// gives 4192. If the first entries differ or either list is empty, -1 is returned so the
+        /// caller resumes from the start USN.
         /// </summary>
         private static long GetLastUsn(List<Win32Api.UsnEntry> diskUsn, List<Win32Api.UsnEntry> vssUsn)
         {
@@ -71,6 +73,10 @@ namespace GarroTia.IOSystem.NtfsChangeJournal
                    diskUsn[lastIndex].Reason == vssUsn[lastIndex].Reason &&
                    diskUsn[lastIndex].FileReferenceNumber == vssUsn[lastIndex].FileReferenceNumber; lastIndex++)
             { }
+            if (lastIndex == 0)
+            {
+                return -1;
+            }
             return diskUsn[lastIndex - 1].USN + diskUsn[lastIndex - 1].RecordLength;
         }
 
