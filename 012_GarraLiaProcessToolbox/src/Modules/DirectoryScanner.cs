@@ -1330,12 +1330,13 @@ namespace GarraLia.ProcessToolbox.Modules
 
         /// <summary>
         /// Records a scan error on a file or folder and returns its definition; the caller rethrows
-        /// only when it is fatal. Pending items are saved first so the entry's parent is in the
-        /// catalog.
+        /// only when it is fatal. Unless a group or volume is still pending, pending items are
+        /// saved first so the entry's parent is in the catalog.
         /// </summary>
         private ExceptionDefinition FileSystemException(IFileSystemInfo fileSystemInfo, Exception ex)
         {
-            SavePendingItems();
+            if (!_pendingGroups.Any() && !_pendingVolumes.Any())
+                SavePendingItems();
 
             var exceptionEntry = ExceptionDefinition.Create(ex, true);
 
