@@ -560,6 +560,7 @@ namespace GarraLia.ProcessToolbox.Modules
                             // passed so that the whole disk is read.
                             var lastChangeId = fileWorkItem.FileInfo.Hash != null ? lastChanges?.FirstOrDefault(change => change.DiskId == vmDisk.DiskId)?.ChangeId : null;
                             var diskAreas = VMwareHost.QueryChangedDiskAreas(vmMachine, vmSnapshot, vmDisk.Key, vmDisk.CapacityInBytes, lastChangeId);
+                            var lastHashSequence = fileWorkItem.FileInfo.Hash;
                             ProcessVirtualDiskItem(fileWorkItem, vmDisk, diskAreas);
                             var nextChange = nextChanges.FirstOrDefault(dsk => dsk.DiskId == vmDisk.DiskId);
                             // The snapshot gave no change id for this disk, so the previous id is
@@ -573,6 +574,13 @@ namespace GarraLia.ProcessToolbox.Modules
                             // The saved hash sequence becomes the next run's starting point for
                             // this disk, paired with its change id.
                             nextChange.HashSequence = fileWorkItem.FileInfo.Hash;
+                            // A disk that was not fully processed keeps its previous change id
+                            // and hash sequence, so the next run reads its changes again.
+                            if (fileWorkItem.State != FileState.Undefined)
+                            {
+                                nextChange.ChangeId = lastChangeId;
+                                nextChange.HashSequence = lastHashSequence;
+                            }
                         }
                         else
                         {
