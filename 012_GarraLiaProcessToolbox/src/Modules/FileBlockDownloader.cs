@@ -615,6 +615,7 @@ namespace GarraLia.ProcessToolbox.Modules
             {
                 var vmParameters = JsonConvert.DeserializeObject<VirtualMachineConfiguration>(groupItem.GroupItem.ComponentFullPath);
                 var restoreParameters = Parameters.Options.GetCustomParameters<VmWareOptions>();
+                SetDestinationHost(vmParameters, restoreParameters);
                 Log.Info("Started Restoring VM " + vmParameters.MachineName);
                 IVmMachine machine = cluster.GetVmMachine(vmParameters.MachineUuid);
                 if (machine != null) 
