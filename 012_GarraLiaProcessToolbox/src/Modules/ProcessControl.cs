@@ -99,7 +99,11 @@ namespace GarraLia.ProcessToolbox.Modules
         public void WaitForResume()
         {
             for (int i = 0; i < ProgressCounter; i++) {
-                if (_pauseEventHandle.WaitOne(_progressTimeout)) {
+                int signalled = WaitHandle.WaitAny(new WaitHandle[] { _isCancelled, _pauseEventHandle }, _progressTimeout);
+                if (signalled == 0) {
+                    throw new OperationCanceledException();
+                }
+                if (signalled == 1) {
                     return;
                 }
             }
