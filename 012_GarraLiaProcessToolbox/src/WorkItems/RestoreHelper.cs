@@ -77,14 +77,14 @@ namespace GarraLia.ProcessToolbox.WorkItems
             {
                 case OperatingSystem.Windows:
                 case OperatingSystem.WindowsServer:
-                    // On Windows the source path is prefixed with an underscore, e.g. "C:\Data"
-                    // becomes "_C:\Data".
-                    containingDirectory = "_" + restorePath;
+                    // On Windows the source path is prefixed with an underscore and the drive
+                    // colon is dropped, e.g. "C:\Data" becomes "_C\Data".
+                    containingDirectory = "_" + (restorePath?.Replace(":", "") ?? "");
                     break;
                 default:
                     // Elsewhere colons become underscores so the source path can sit inside the
                     // destination.
-                    containingDirectory = restorePath?.Replace(':', '_') ?? "";
+                    containingDirectory = restorePath?.Replace(':', '_').TrimStart('/', '\\') ?? "";
                     break;
             }
 
