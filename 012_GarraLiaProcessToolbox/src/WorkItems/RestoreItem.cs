@@ -165,7 +165,7 @@ namespace GarraLia.ProcessToolbox.WorkItems
             var buffer = new byte[BackupConfig.BlockLength];
             if (!FileSystem.Directory.Exists(false, RestorePath)) FileSystem.Directory.CreateDirectory(RestorePath);
             int read;
-            FileMode mode = resume ? FileMode.Append : FileMode.Create;
+            FileMode mode = resume ? FileMode.Open : FileMode.Create;
             var options = RestoreHelper.RestoreParameters.Options;
             // Plain file access unless permissions were saved; group members always use plain
             // access.
