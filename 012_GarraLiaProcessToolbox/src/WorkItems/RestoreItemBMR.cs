@@ -26,7 +26,7 @@ namespace GarraLia.ProcessToolbox.WorkItems
                 return FileSystem.Volume.Open(TargetFilename, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite, useBackup: true);
             }
             FileSystem.Directory.CreateDirectory(FileSystem.Path.GetDirectoryName(TargetFilename));
-            return FileSystem.File.Open(TargetFilename, FileMode.OpenOrCreate, FileAccess.ReadWrite);
+            return FileSystem.File.Open(TargetFilename, resume ? FileMode.OpenOrCreate : FileMode.Create, FileAccess.ReadWrite);
         }
 
         public override void Initialise(FileWorkItem item)
