@@ -905,7 +905,7 @@ namespace GarraLia.RemotingClient
                 param["portName"] = Guid.NewGuid().ToString();
                 var utilisateurs = sdf.Translate(typeof(NTAccount)) as NTAccount;
                 param["authorizedGroup"] = utilisateurs.Value;
-                var serverProvider = new BinaryServerFormatterSinkProvider { TypeFilterLevel = TypeFilterLevel.Full };
+                var serverProvider = new BinaryServerFormatterSinkProvider { TypeFilterLevel = TypeFilterLevel.Low };
                 var clientProvider = new BinaryClientFormatterSinkProvider();
                 ChannelServices.RegisterChannel(new IpcChannel(param, clientProvider, serverProvider), false);
                 _chanReg = true;
