@@ -177,6 +177,11 @@ namespace GarroTia.RemotingServer.Events
                     Trace.WriteLine("Raise" + ex.Message);
                     Trace.WriteLine("Raise" + ex.StackTrace);
                 }
+                catch (Exception ex)
+                {
+                    Trace.WriteLine("Raise" + ex.Message);
+                    Trace.WriteLine("Raise" + ex.StackTrace);
+                }
             }
         }
 
@@ -251,6 +256,7 @@ namespace GarroTia.RemotingServer.Events
                 {
                     //Remove connexion from Local EventHandlerList
                     UnRegister(eventName, o);
+                    UnRegisterListener(eventName, del);
 
                 }
                 catch (TargetInvocationException ex)
