@@ -79,9 +79,13 @@ namespace GarroTia.RemotingServer
 
         private void FileWatcherChanged(object sender, FileSystemEventArgs e)
         {
-            // The list is read here without the lock that the exit thread holds, on the
+            // The list is read here under the same lock that the exit thread holds, on the
             // FileSystemWatcher's thread.
-            var fileArgs = _watchedList.FirstOrDefault(f => string.Compare(f.FullPath, e.FullPath, StringComparison.OrdinalIgnoreCase) == 0);
+            FileEventArgs fileArgs;
+            lock (_watchedList)
+            {
+                fileArgs = _watchedList.FirstOrDefault(f => string.Compare(f.FullPath, e.FullPath, StringComparison.OrdinalIgnoreCase) == 0);
+            }
             if (fileArgs != null && FileChanged != null)
             {
                 FileChanged(this, fileArgs);
@@ -144,7 +148,23 @@ namespace GarroTia.RemotingServer
                             {
                                 // Follow the hand-off: the entry now waits on the new process, and
                                 // the file is kept.
-                                watchedWindow.ProcessId = redirection.Value;
+                                try
+                                {
+                                    watchedWindow.ProcessId = redirection.Value;
+                                }
+                                catch (Exception ex)
+                                {
+                                    _logger.Error(string.Format("Cannot follow redirected process #{0}", redirection.Value), ex);
+                                    _watchedList.Remove(watchedWindow);
+                                    try
+                                    {
+                                        File.Delete(watchedWindow.FullPath);
+                                    }
+                                    catch (Exception deleteEx)
+                                    {
+                                        _logger.Error(string.Format("Cannot delete temp file {0}", watchedWindow.FullPath), deleteEx);
+                                    }
+                                }
                             }
                         }
                     }
