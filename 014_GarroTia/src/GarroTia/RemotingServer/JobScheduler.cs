@@ -63,9 +63,13 @@ namespace GarroTia.RemotingServer
         {
             RemotingServer.EventBroker.Raise("onRestoreEnded", sender, e);
         }
+        [field: NonSerialized]
         public event MessageEventHandler onMessageEvent;
+        [field: NonSerialized]
         public event ProgressHandler onBackupProgressEvent;
+        [field: NonSerialized]
         public event ProgressHandler onRestoreProgressEvent;
+        [field: NonSerialized]
         public event ProgressHandler onSyncProgressEvent;
 
         public void SendBackupProgress(object sender, ProgressEventArgs e)
@@ -110,6 +114,10 @@ namespace GarroTia.RemotingServer
         {
             // A scheduler that is already running is left untouched; a standby one gets all its
             // jobs rebuilt before it starts again.
+            if (_scheduler == null)
+            {
+                CreateScheduler();
+            }
             if (_scheduler.IsStarted && !_scheduler.InStandbyMode)
             {
                 return;
@@ -152,11 +160,10 @@ namespace GarroTia.RemotingServer
         }
         public void RemoveSaveSetJobs(string groupName)
         {
-            // GroupContains matches any group whose name contains the text, so the "Sync_" group
-            // of the same save set is also matched, as is any group whose id merely contains this
-            // one.
-            GroupMatcher<JobKey> matcher = GroupMatcher<JobKey>.GroupContains(groupName);
-            foreach (JobKey jobkey in _scheduler.GetJobKeys(matcher))
+            // The save set's own group and its "Sync_" group are both matched by exact name.
+            GroupMatcher<JobKey> matcher = GroupMatcher<JobKey>.GroupEquals(groupName);
+            GroupMatcher<JobKey> syncMatcher = GroupMatcher<JobKey>.GroupEquals("Sync_" + groupName);
+            foreach (JobKey jobkey in _scheduler.GetJobKeys(matcher).Concat(_scheduler.GetJobKeys(syncMatcher)).ToList())
             {
                 // Work already handed to the sequential processor is cancelled before the job is
                 // deleted, otherwise it would still run after the save set's jobs are gone.
