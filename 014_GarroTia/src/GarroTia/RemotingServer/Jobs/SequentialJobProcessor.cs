@@ -135,10 +135,13 @@ namespace GarroTia.RemotingServer.Jobs
                 if (job.Kind == JobKind.Shutdown)
                 {
                     // put 'shutdown job' in last position of the queue (after all other jobs)
-                    if (_jobs.Any(j => j.Kind != JobKind.Shutdown))
+                    lock (_jobs)
                     {
-                        _jobs.Enqueue(job);
-                        return;
+                        if (_jobs.Any(j => j.Kind != JobKind.Shutdown))
+                        {
+                            _jobs.Enqueue(job);
+                            return;
+                        }
                     }
                     job.Execute();
                     return;
