@@ -156,6 +156,7 @@ namespace GarroTia.RemotingServer
                 _saveSet.onSyncProgress += onSyncProgress;
                 onBackupStop += RemotingSaveSet_onBackupStop;
                 onSyncStop += RemotingSaveSet_onSyncStop;
+                onRestoreStop += RemotingSaveSet_onRestoreStop;
 
                 _selectionCounter = new SelectionCounter(_saveSet.UnityContainer, _saveSetRepository, _saveSet.SaveSetElement);
             }
@@ -212,6 +213,7 @@ namespace GarroTia.RemotingServer
                 _saveSet.onSyncProgress += onSyncProgress;
                 onBackupStop += RemotingSaveSet_onBackupStop;
                 onSyncStop += RemotingSaveSet_onSyncStop;
+                onRestoreStop += RemotingSaveSet_onRestoreStop;
 
                 _selectionCounter = new SelectionCounter(_saveSet.UnityContainer, _saveSetRepository, element);
             }
