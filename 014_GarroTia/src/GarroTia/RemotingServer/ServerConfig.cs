@@ -292,8 +292,8 @@ namespace GarroTia.RemotingServer
         {
             // Starts from the cached entries so their per-task state is kept and only the server's
             // save set definitions are merged in. Called without a cache, as from RefreshSaveSets,
-            // it starts from an empty list.
-            LocalSaveSetInfos = cachedConfig?.LocalSaveSetInfos;
+            // it starts from the entries already held.
+            LocalSaveSetInfos = cachedConfig?.LocalSaveSetInfos ?? LocalSaveSetInfos;
             if (httpProtocolProvider != null)
             {
                 try
@@ -448,7 +448,8 @@ namespace GarroTia.RemotingServer
             // Hashes are lowercased so callers can compare them without regard to case.
             return LocalSaveSetInfos
                 .Where(saveSetInfo => saveSetInfo.SaveSetElement.Id == saveSetId)
-                .SelectMany(saveSet => saveSet.ScheduleTasksInfos, (saveSet, scheduleTasksInfos) => scheduleTasksInfos.LastSnapshotHash.ToLower())
+                .SelectMany(saveSet => saveSet.ScheduleTasksInfos, (saveSet, scheduleTasksInfos) => scheduleTasksInfos.LastSnapshotHash?.ToLower())
+                .Where(hash => hash != null)
                 .ToList();
         }
 
