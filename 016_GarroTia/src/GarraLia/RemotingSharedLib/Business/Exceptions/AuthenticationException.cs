@@ -14,7 +14,7 @@ namespace GarraLia.RemotingSharedLib.Business.Exceptions
         {
         }
 
-        public AuthenticationException(SerializationInfo info, StreamingContext context)
+        public AuthenticationException(SerializationInfo info, StreamingContext context) : base(info, context)
         {
         }
     }
@@ -30,6 +30,11 @@ namespace GarraLia.RemotingSharedLib.Business.Exceptions
             : base(message, inner)
         {
         }
+
+        protected InvalidCredentialsException(SerializationInfo info, StreamingContext context)
+            : base(info, context)
+        {
+        }
     }
 
     [Serializable]
@@ -41,6 +46,11 @@ namespace GarraLia.RemotingSharedLib.Business.Exceptions
         /// </summary>
         public InvalidProxyCredentialsException(string message = "Proxy: invalid username or password", Exception inner = null)
             : base(message, inner)
+        {
+        }
+
+        protected InvalidProxyCredentialsException(SerializationInfo info, StreamingContext context)
+            : base(info, context)
         {
         }
     }
