@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.Serialization;
 
 namespace GarraLia.RemotingSharedLib.Business.Exceptions
 {
@@ -15,6 +16,11 @@ namespace GarraLia.RemotingSharedLib.Business.Exceptions
         public ConfigurationException(string message)
             : base(message)
         { 
+        }
+
+        protected ConfigurationException(SerializationInfo info, StreamingContext context)
+            : base(info, context)
+        {
         }
     }
 }
