@@ -3,6 +3,7 @@ using System.Runtime.Serialization;
 
 namespace GarraLia.RemotingSharedLib.Business.Exceptions
 {
+    [Serializable]
     public class DisconnectedSyncException : Exception
     {
         public DisconnectedSyncException(string message) : base(message)
@@ -21,7 +22,7 @@ namespace GarraLia.RemotingSharedLib.Business.Exceptions
         {
         }
 
-        public DisconnectedSyncException(SerializationInfo info, StreamingContext context)
+        public DisconnectedSyncException(SerializationInfo info, StreamingContext context) : base(info, context)
         {
         }
     }
