@@ -158,7 +158,7 @@ namespace GarraLia.RemotingSharedLib.Business.SaveSetContent
                 case TaskFrequency.Weekly:
                     // Day 7 maps to index 0 because AbbreviatedDayNames starts at Sunday; trailing
                     // dots of some cultures are trimmed.
-                    scheduleSummary = ScheduleSpan.Split(new[] { "," }, StringSplitOptions.RemoveEmptyEntries).Aggregate(scheduleSummary, (current, item) => current + CultureInfo.CurrentCulture.DateTimeFormat.AbbreviatedDayNames[int.Parse(item) % 7].TrimEnd('.') + ", ");
+                    scheduleSummary = ScheduleSpan.Split(new[] { ",", " " }, StringSplitOptions.RemoveEmptyEntries).Aggregate(scheduleSummary, (current, item) => current + CultureInfo.CurrentCulture.DateTimeFormat.AbbreviatedDayNames[int.Parse(item) % 7].TrimEnd('.') + ", ");
                     if (scheduleSummary.Length > 1)
                     {
                         // Drops only the trailing space, so the text still ends with a comma.
