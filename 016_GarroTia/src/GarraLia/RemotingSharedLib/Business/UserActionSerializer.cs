@@ -63,6 +63,7 @@ namespace GarraLia.RemotingSharedLib.Business
 			// Arrays become list elements, complex types become child elements, and simple values
 			// become attributes. Null simple values and empty arrays are left out.
 			IEnumerable<XObject> properties = (from prop in input.GetType().GetProperties()
+				where prop.GetIndexParameters().Length == 0
 				let propName = XmlConvert.EncodeName(prop.Name)
 				select new
 					   {
@@ -114,8 +115,8 @@ namespace GarraLia.RemotingSharedLib.Business
 				return null;
 			}
 
-			// For a property "Tags" this gives <TagsList> holding <TagsChild> items. A null array
-			// item throws on GetType.
+			// For a property "Tags" this gives <TagsList> holding <TagsChild> items. Null array
+			// items are left out.
 			string childName = XmlConvert.EncodeName(info.Name);
 			var output = new XElement(childName + "List");
 
@@ -123,6 +124,10 @@ namespace GarraLia.RemotingSharedLib.Business
 			for (int i = 0; i < length; i++)
 			{
 				object record = input.GetValue(i);
+				if (record == null)
+				{
+					continue;
+				}
 				XElement item = IsSimpleType(record.GetType()) ? new XElement(childName + "Child", record) : ToXml(record, childName);
 				output.Add(item);
 			}
@@ -133,6 +138,7 @@ namespace GarraLia.RemotingSharedLib.Business
 		private static bool IsSimpleType(Type type)
 		{
 			// Decimal, Guid and String are not primitives, so they are listed separately.
+			type = Nullable.GetUnderlyingType(type) ?? type;
 			return type.IsPrimitive || WriteTypes.Contains(type) || type.IsEnum;
 		}
 
