@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.Serialization;
 
 namespace GarraLia.RemotingSharedLib.Exceptions
 {
@@ -14,6 +15,11 @@ namespace GarraLia.RemotingSharedLib.Exceptions
         }
 
         public FileInUseException(string message) : base(message)
+        {
+        }
+
+        protected FileInUseException(SerializationInfo info, StreamingContext context)
+            : base(info, context)
         {
         }
     }
