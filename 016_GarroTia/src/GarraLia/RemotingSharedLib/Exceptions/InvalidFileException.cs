@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.Serialization;
 
 namespace GarraLia.RemotingSharedLib.Exceptions
 {
@@ -14,5 +15,10 @@ namespace GarraLia.RemotingSharedLib.Exceptions
         }
 
         public InvalidFileException(string message) : base(message){}
+
+        protected InvalidFileException(SerializationInfo info, StreamingContext context)
+            : base(info, context)
+        {
+        }
     }
 }
