@@ -27,9 +27,15 @@ namespace GarraLia.RemotingSharedLib.Unity
                     {
                         _innerCall = true;
 
-                        var broker = GetBroker(context);
-
-                        _innerCall = false;
+                        EventBroker broker;
+                        try
+                        {
+                            broker = GetBroker(context);
+                        }
+                        finally
+                        {
+                            _innerCall = false;
+                        }
 
                         foreach (var publication in info.Publications)
                         {
