@@ -16,9 +16,9 @@ namespace GarroTia.RemotingSharedLib.Business.Exceptions
         }
 
         /// <summary>
-        /// Serialized state is not restored into the base exception.
+        /// Serialized state is restored into the base exception.
         /// </summary>
-        public UnKnownFilterTypeException(SerializationInfo info, StreamingContext context)
+        public UnKnownFilterTypeException(SerializationInfo info, StreamingContext context) : base(info, context)
         {
         }
     }
