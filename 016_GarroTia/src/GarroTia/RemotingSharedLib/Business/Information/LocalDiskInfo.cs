@@ -82,7 +82,7 @@ namespace GarroTia.RemotingSharedLib.Business.Information
                     AvailableSize = driveInfo.AvailableFreeSpace,
                     TotalSize = driveInfo.TotalSize,
                     VolumeLabel = driveInfo.VolumeLabel,                    
-                    VolumeName = GetVolumeName(driveInfo.Name)
+                    VolumeName = driveInfo.DriveType == DriveType.Network ? null : GetVolumeName(driveInfo.Name)
                 }));
             }
             catch (Exception)
