@@ -111,10 +111,10 @@ namespace GarroTia.RemotingSharedLib.Business.SaveSetContent
             get
             {
                 // This is the sum of the error counters over every FileState value. BackupFailed
-                // and RestoreFailed both read FilesUnknowError, so if both count as errors that
-                // counter is added twice.
+                // and RestoreFailed both read FilesUnknowError, so that counter is added only once.
                 return Enum.GetValues(typeof (FileState)).Cast<FileState>().Where(
-                    (FileState s) => FileStateHelper.IsError(s)).Sum(
+                    (FileState s) => FileStateHelper.IsError(s)
+                        && !(s == FileState.RestoreFailed && FileStateHelper.IsError(FileState.BackupFailed))).Sum(
                         s => GetCounter(s));
             }
         }
