@@ -15,10 +15,9 @@ namespace GarroTia.RemotingSharedLib.Business
     {       
         public static void AddUserAction(this IRemotingConfig remotingConfig, UserActionType actionType, object input)
         {
-            // The date uses the "u" format, which writes local time with a trailing Z, because
-            // DateTime.Now is not converted to UTC first.
+            // The date uses the "u" format, which writes UTC time with a trailing Z.
             XElement element = new XElement("Action", new XAttribute("Type", actionType.ToString()),
-                                                      new XAttribute("Date", DateTime.Now.ToString("u")));
+                                                      new XAttribute("Date", DateTime.UtcNow.ToString("u")));
             SerializeProperties(input, element);
 
             remotingConfig.AddUserAction(element.SafeToString());
@@ -51,6 +50,7 @@ namespace GarroTia.RemotingSharedLib.Business
                 // become attributes, and anything else recurses through ToXml. Null values and
                 // empty arrays are dropped.
                 var childs = from prop in input.GetType().GetProperties()
+                             where prop.GetIndexParameters().Length == 0
                              select new { prop, name = XmlConvert.EncodeName(prop.Name) } into c
                              select new { bd = c, val = c.prop.GetValue(input, null) } into c
                              select new
