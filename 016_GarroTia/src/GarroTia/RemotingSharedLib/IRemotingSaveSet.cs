@@ -197,7 +197,6 @@ namespace GarroTia.RemotingSharedLib
         bool IsLocalDriveConnected(string localStoragePath);
         void RenameSaveSet(string newName);
 
-        [OneWay]
         void Search(string searchText, IRemotingClient client, out bool cancelled);
 
         void CancelSearch();
