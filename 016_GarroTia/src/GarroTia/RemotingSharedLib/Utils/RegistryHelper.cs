@@ -72,9 +72,8 @@ namespace GarroTia.RemotingSharedLib.Utils
         {
             using (var key = GetProfileKey())
             {
-                // Throws when the profile key is missing, and also when the stored value is not a
-                // DWORD.
-                return ((int) key.GetValue(BMRRestoreFlag, 0)) != 0;
+                // Throws when the stored value is not a DWORD.
+                return key != null && ((int) key.GetValue(BMRRestoreFlag, 0)) != 0;
             }
         }
 
