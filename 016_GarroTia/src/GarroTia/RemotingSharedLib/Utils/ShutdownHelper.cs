@@ -25,13 +25,17 @@ namespace GarroTia.RemotingSharedLib.Utils
         }
 
         /// <summary>
-        /// A second call replaces _timer without disposing the earlier timer, which stays
-        /// scheduled.
+        /// A second call disposes the earlier timer and replaces _timer with a new one.
         /// </summary>
         public static void DoDelayedShutdown(TimeSpan delai)
         {
             lock (thislock)
             {
+                if (_timer != null)
+                {
+                    _timer.Dispose();
+                    _timer = null;
+                }
                 ShutdownInProgress = true;
                 // The delay is cast to int milliseconds, and a period of -1 makes the timer fire
                 // once.
