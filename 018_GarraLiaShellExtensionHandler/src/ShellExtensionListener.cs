@@ -139,7 +139,7 @@ namespace GarraLia.ShellExtensionHandler
                     sb.Append(Encoding.Unicode.GetString(buffer, 0, count).TrimEnd('\0'));
                 }
             }
-            while (Marshal.GetLastWin32Error() == ErrorMoreData && count > 0);
+            while (count > 0 && !pipeServer.IsMessageComplete);
             return sb.ToString();
         }
 
