@@ -48,7 +48,10 @@ namespace ElreLin.ViewModel.Models.AccountModel
                 e.Cancel = true;                
                 // Clears the selection after a failed access, so the user has to pick again before
                 // retrying.
-                SelectedItem.IsSelected = false;                
+                if (SelectedItem != null)
+                {
+                    SelectedItem.IsSelected = false;
+                }
             }
         }
 
