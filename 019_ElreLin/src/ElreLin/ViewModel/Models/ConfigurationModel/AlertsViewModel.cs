@@ -245,9 +245,9 @@ namespace ElreLin.ViewModel.Models.ConfigurationModel
 				CancelChanges();
 				return;
 			}
-			// The email address is checked even when SendReport is off, so an address that is not
-			// valid blocks every save.
-			if (! _emailAddress.IsValidEmailAdress())
+			// The email address is checked only when SendReport is on, since it is not used
+			// otherwise.
+			if (SendReport && ! _emailAddress.IsValidEmailAdress())
 			{
 				GetService<IDialogService>().ShowMessage(base.Strings.email_format_error, base.Strings.EmailFormatErrorTitle, MessageBoxButton.OK, MessageType.Error);
 				return;
