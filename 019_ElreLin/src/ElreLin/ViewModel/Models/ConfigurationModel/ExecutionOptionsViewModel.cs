@@ -327,10 +327,19 @@ namespace ElreLin.ViewModel.Models.ConfigurationModel
 					break;
 				}
 
-				DriveInfo drive = new DriveInfo(newTempPath);
+				string rootPath;
+				try
+				{
+					DriveInfo drive = new DriveInfo(newTempPath);
+					rootPath = drive.RootDirectory.FullName;
+				}
+				catch (ArgumentException)
+				{
+					rootPath = Path.GetPathRoot(newTempPath);
+				}
 				// For example, choosing C:\ matches its own root, so it is rejected and the user
 				// is asked again. C:\Temp does not match and is accepted.
-				tryAgain = !drive.RootDirectory.FullName.PathEquals(newTempPath);
+				tryAgain = !rootPath.PathEquals(newTempPath);
 				if (!tryAgain)
 				{
 					base.GetService<IDialogService>().ShowMessage(base.Strings.invalid_folder_location, base.Strings.invalid_folder_location_title, System.Windows.MessageBoxButton.OK, MessageType.Error);
