@@ -45,8 +45,9 @@ namespace ElreLin.ViewModel.Models.ConfigurationModel
 
         protected override void SetOriginalValues()
         {
-            // The password is never reloaded here, so after a cancel it keeps any value typed in
-            // an earlier dialog.
+            // The password is not read from the profile; it is cleared so a cancel drops any value
+            // typed in an earlier dialog.
+            _administratorPassword = null;
             SetProperty(ref _isRestrictedAccess, _modelSelector.RemotingClientInstance.UserInfo.UserProfile.IsRestrictedAccess, "IsRestrictedAccess");
             SetProperty(ref _isBackupEnabled, _modelSelector.RemotingClientInstance.UserInfo.UserProfile.AuthorizeBackup, "IsBackupEnabled");
             SetProperty(ref _isRestoreEnabled, _modelSelector.RemotingClientInstance.UserInfo.UserProfile.AuthorizeRestore, "IsRestoreEnabled");
