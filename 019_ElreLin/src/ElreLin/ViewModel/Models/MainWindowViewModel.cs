@@ -952,17 +952,26 @@ namespace ElreLin.ViewModel.Models
                     ShowSaveSetWizard();
                 else
                     GotoDashboard();
-
-                // The timer and restricted access start only after the first view is shown. The
-                // catch below swallows every failure, so an exception in any step skips the steps
-                // after it.
+            }
+            catch (Exception ex)
+            {
+                RemotingClient.Log(ex.Message);
+                RemotingClient.Log(ex.StackTrace);
+            }
+            try
+            {
+                // The timer and restricted access start after the first view is handled, even when
+                // showing it failed. The catch below logs every failure, so an exception in any
+                // step skips the steps after it.
                 InitBackupStatusTimer();
                 ActivateRestrictedAccess();
                 PromptRestrictedAccess();
             }
-            catch
+            catch (Exception ex)
             {
                 //exceptions may not be handled here
+                RemotingClient.Log(ex.Message);
+                RemotingClient.Log(ex.StackTrace);
             }
         }
 
