@@ -25,10 +25,10 @@ namespace ElreLin.ViewModel.Models
             _okButton = new DialogButton { DialogResult = true, IsDefault = true, Text = Strings.messageBox_ok };
             _cancelButton = new DialogButton { DialogResult = false, IsCancel = true, Text = Strings.messageBox_cancel };
             Buttons = new[] { _okButton, _cancelButton };
-            // Selects the first set of any type, so the starting choice may be missing from the
-            // filtered list below.
+            // Selects the first file backup set, so the starting choice is one the filtered list
+            // below offers.
             if (_modeleSelector.SaveSetList != null)
-                CurrentSaveSet = _modeleSelector.SaveSetList.FirstOrDefault();
+                CurrentSaveSet = _modeleSelector.SaveSetList.FirstOrDefault(s => s.SaveSetType == GarraLia.RemotingSharedLib.Business.SaveSetType.DEFAULT);
         }
 
 
