@@ -146,6 +146,7 @@ namespace ElreLin.ViewModel.Models
 			set
 			{
 				_useExistingCredentials = value;
+				ValidateInput();
 				OnPropertyChanged("UseExistingCredentials");
 				OnPropertyChanged("UseNewCredentials");
 			}
@@ -172,6 +173,7 @@ namespace ElreLin.ViewModel.Models
 			set
 			{
 				_selectedCredentials = value;
+				ValidateInput();
 				OnPropertyChanged("SelectedCredentials");
 			}
 		}
