@@ -279,10 +279,10 @@ namespace ElreLin.ViewModel.Models
                     if (!CheckUserProfilePassword(OldPassword))
                         e.Cancel = true;
 
-                    // Runs after the old-password check and overwrites e.Cancel, so a wrong old
-                    // password with a valid new pair still closes.
+                    // Runs after the old-password check and keeps its result, so a wrong old
+                    // password still keeps the dialog open.
                     if (RestrictedAccessToActivate)
-                        e.Cancel = !IsValidPassword || !IsValidConfirmationPassword;
+                        e.Cancel = e.Cancel || !IsValidPassword || !IsValidConfirmationPassword;
                 }
             }
         }
