@@ -167,10 +167,11 @@ namespace ElreLin.ViewModel.Models
 
 		private void ShowSaveSetBrowser(ReportInfoData report)
 		{
-			// Assumes the report's set is still in the list; if it was removed, FirstOrDefault
-			// returns null.
+			// If the report's set was removed from the list, FirstOrDefault returns null and
+			// no browser is shown.
 			SaveSetViewModel s = (SaveSetViewModel)SaveSets.FirstOrDefault(saveSet => saveSet.SaveSetId == report.ReportInfo.SaveSetId);
-			s.ShowSaveSetBrowser();
+			if (s != null)
+				s.ShowSaveSetBrowser();
 		}
 
 		GarroTiaCommandDelegate _showbackupCommand;
