@@ -77,9 +77,9 @@ namespace ElreLin.ViewModel.Models
             }
 
             _remotingClient = GetService<IRemotingClient>();
-            // This uses the current item of the offline view. It throws when no offline save set
-            // matches, because CurrentItem is then null.
-            CurrentSaveSet = (SaveSetViewModel)savesets.FirstOrDefault(saveSet => (_saveSetsView.View.CurrentItem as SaveSetViewModel).SaveSetId == saveSet.SaveSetId);
+            // This uses the current item of the offline view. When no offline save set matches,
+            // CurrentItem is null and no save set becomes current.
+            CurrentSaveSet = (SaveSetViewModel)savesets.FirstOrDefault(saveSet => (_saveSetsView.View.CurrentItem as SaveSetViewModel)?.SaveSetId == saveSet.SaveSetId);
             Init();
         }
 
@@ -554,6 +554,8 @@ namespace ElreLin.ViewModel.Models
                     // VmwareEsx save sets go straight to granular selection, since
                     // IsSelectionEnabled disables the other kinds.
                     IsGranularSelection = (CurrentSaveSet.SaveSetType == SaveSetType.VmwareEsx);
+                    if (IsGranularSelection)
+                        _explorerViewModel.SetGranularMode(_currentVirtualMachine?.Id);
                     return true;
                 }
             }
