@@ -21,12 +21,12 @@ namespace ElreLin.ViewModel.Models
         public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
         {
             // While a binding source is unresolved, the target keeps its current value.
-            if (values.Length != 2 || values[0] == DependencyProperty.UnsetValue)
+            if (values.Length != 2 || values[0] == DependencyProperty.UnsetValue || !(values[1] is Guid))
             {
                 return Binding.DoNothing;
             }
             var saveSet = values[0] as SaveSetViewModel;
-            // Unboxes without a check, so a second value that is not a Guid throws.
+            // The second value is known to be a Guid here.
             var taskId = (Guid)values[1];
             if (saveSet == null) return null;
             // Tasks without a schedule are matched by the manual-task id, so manual runs also get
