@@ -86,9 +86,8 @@ namespace RalneFen.ViewModel.Models
                         do
                         {
                             var showNext = service.Show(vm);
-                            // This throws if the dialog returns null, since .Value is read without
-                            // a check.
-                            exit = showNext.Value;
+                            // A null result from the dialog is treated the same as a cancel.
+                            exit = showNext == true;
                             if (exit)
                             {
                                 if (client.CheckPassPhraseSignature(vm.PassPhrase))
