@@ -422,6 +422,8 @@ namespace RalneFen.ViewModel.Models
                             }
                             finally
                             {
+                                try
+                                {
                                 // Runs whether the deletion succeeded or failed. If the service no
                                 // longer lists a set of this name, apart from one whose status is
                                 // Deleting, any view model still carrying the name is dropped so
@@ -436,6 +438,11 @@ namespace RalneFen.ViewModel.Models
                                     {
                                         _modelSelector.SaveSetList.Remove(saveSetVM);
                                     }
+                                }
+                                }
+                                catch (Exception)
+                                {
+                                    // The list is left as it is if the service cannot be reached.
                                 }
                             }
                         }
