@@ -35,8 +35,8 @@ namespace GarraLia.ViewModel.Common.ConfigurationModel
         #region Properties
 
         /// <summary>
-        /// SetOriginalValues replaces this instance without raising a change notification, so
-        /// bindings keep the old collection after a cancel.
+        /// SetOriginalValues reloads this instance in place, so bindings keep seeing the same
+        /// collection after a cancel.
         /// </summary>
         public ObservableCollection<CustomApplication> CustomApplicationsList { get; set; }
 
@@ -73,7 +73,10 @@ namespace GarraLia.ViewModel.Common.ConfigurationModel
         #endregion overrides
         protected sealed override void SetOriginalValues()
         {
-            CustomApplicationsList = new ObservableCollection<CustomApplication>();
+            if (CustomApplicationsList == null)
+                CustomApplicationsList = new ObservableCollection<CustomApplication>();
+            else
+                CustomApplicationsList.Clear();
             CustomApplicationsList.AddRange(_modelSelector.RemotingClientInstance.GetCustomApplications());
         }
 
