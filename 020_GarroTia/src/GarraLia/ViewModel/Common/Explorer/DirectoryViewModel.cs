@@ -423,7 +423,7 @@ namespace GarraLia.ViewModel.Common.Explorer
                             alldirectories.AddRange(Directories.Union(newDirectories).OrderBy(d => d.Name));
                             var allchilds = new RangeObservableCollection<FileSystemViewModel>(Childs);
                             allchilds.AddRange(newDirectories);
-                            allchilds.AddRange(chunk.Where(i => !i.IsDirectory).Select(i => FileViewModel.Create(Container, this, i as FileItem)));
+                            allchilds.AddRange(chunk.Where(i => !i.IsDirectory && !PartiallyLoaded.Any(p => !(p is DirectoryViewModel) && p.Item.FileName.PathEquals(i.FileName))).Select(i => FileViewModel.Create(Container, this, i as FileItem)));
                             Directories = alldirectories;
                             Childs = allchilds;
                         }
