@@ -115,6 +115,7 @@ namespace GarraLia.ViewModel.Common.Explorer
             {
                icon.StreamSource = new MemoryStream();
                image.Save( icon.StreamSource, ImageFormat.Png );
+               icon.StreamSource.Position = 0;
             }
             else
             {
