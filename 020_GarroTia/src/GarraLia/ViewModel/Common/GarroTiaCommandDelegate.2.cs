@@ -42,6 +42,8 @@ namespace GarraLia.ViewModel.Common
 
         private static T Convert(object parameter)
         {
+            if (parameter == null)
+                return default(T);
             // IConvertible types go through ChangeType so a string parameter such as "5" becomes
             // an int 5; other types need an exact cast or it throws.
             if (typeof(IConvertible).IsAssignableFrom(typeof(T)))
