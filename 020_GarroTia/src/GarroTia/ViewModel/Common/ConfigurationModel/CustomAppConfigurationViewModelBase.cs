@@ -30,7 +30,13 @@ namespace GarroTia.ViewModel.Common.ConfigurationModel
 			Dirty = false;
 		}
 
-		public ObservableCollection<CustomApplication> CustomApplicationsList { get; set; }
+		private ObservableCollection<CustomApplication> _customApplicationsList;
+
+		public ObservableCollection<CustomApplication> CustomApplicationsList
+		{
+			get { return _customApplicationsList; }
+			set { SetProperty(ref _customApplicationsList, value, () => CustomApplicationsList); }
+		}
 
 		#region Props
 
@@ -70,8 +76,8 @@ namespace GarroTia.ViewModel.Common.ConfigurationModel
 
 		protected sealed override void SetOriginalValues()
 		{
-			// A new collection is built rather than cleared, so views bound to the old instance
-			// keep the old items until CustomApplicationsList is re-read.
+			// A new collection is built rather than cleared; the setter notifies bound views so
+			// they re-read CustomApplicationsList.
 			CustomApplicationsList = new ObservableCollection<CustomApplication>();
 			CustomApplicationsList.AddRange(_modelSelector.RemotingClientInstance.GetCustomApplications());
 		}
