@@ -177,7 +177,7 @@ namespace GarroTia.ViewModel.Common.Data.DiskView
         {
             var item = (ItemBase)obj;
 
-            if (item.IsFilterExcluded)
+            if (item.IsFilterExcluded && item.Parent != null && item.Parent.IsFilterExcluded)
             {
                 return true;
             }
@@ -388,6 +388,11 @@ namespace GarroTia.ViewModel.Common.Data.DiskView
             Application.Current.Dispatcher.BeginInvoke(() =>
                                                          {
                                                              // 1. add proper (uniqueId) folder name
+                                                             if (_children == null)
+                                                             {
+                                                                 LoadChildren();
+                                                                 RefreshFilter();
+                                                             }
                                                              var defaultFolderName = Strings.default_new_folder_name;
                                                              var folderSuffix = 1;
                                                              var folderCaption = defaultFolderName;
@@ -628,7 +633,7 @@ namespace GarroTia.ViewModel.Common.Data.DiskView
                 if (!isDifferent &&
                     IsSelected)
                 {
-                    IsChecked = (IsChecked == null) ? (bool?)null : !(bool)IsChecked;
+                    IsChecked = IsChecked;
                 }
 
                 // remove all deleted
