@@ -482,7 +482,7 @@ namespace GarroTia.ViewModel.Common.Explorer
 
                                     RangeObservableCollection<FileSystemViewModel> _childs = new RangeObservableCollection<FileSystemViewModel>(Childs);
                                     _childs.AddRange(newDirectories);
-                                    _childs.AddRange(chunk.Where(i => !i.IsDirectory).Select(i => FileViewModel.Create(Container, this, i as FileItem)));
+                                    _childs.AddRange(chunk.Where(i => !i.IsDirectory && !PartiallyLoaded.Any(p => !(p is DirectoryViewModel) && string.Compare(i.FileName, p.Name, StringComparison.InvariantCultureIgnoreCase) == 0)).Select(i => FileViewModel.Create(Container, this, i as FileItem)));
 
                                     // New collections are assigned instead of being changed in
                                     // place. Each chunk then raises a single change for
