@@ -124,8 +124,7 @@ namespace GarroTia.ViewModel.Common.Explorer
             };
 
             _selectionBrowser = container.Resolve<ISelectionBrowser>();
-            // The model selector is optional and may be null. AddFileFilter checks for null, but
-            // AddFilter and CreateFilters do not.
+            // The model selector is optional and may be null. Every use of it checks for null.
             _modelSelector = container.IsRegistered<IViewModelSelector>() ? container.Resolve<IViewModelSelector>() : null;
 
             IsBackupMode = container.Resolve<bool>("ExplorerIsBackupMode");
@@ -167,7 +166,7 @@ namespace GarroTia.ViewModel.Common.Explorer
         /// </summary>
         public void AddFilter(FileFilter filter)
         {
-            var vm = new FilterViewModel(filter, _modelSelector.RemotingClientInstance, Filters, FileFilterValidated);
+            var vm = new FilterViewModel(filter, _modelSelector == null ? null : _modelSelector.RemotingClientInstance, Filters, FileFilterValidated);
             Filters.Add(vm);
             OnPropertyChanged("EditedFilter");
         }
@@ -182,7 +181,7 @@ namespace GarroTia.ViewModel.Common.Explorer
                 var selectionFilters = _selectionBrowser.GetFileFiltersForSelection();
                 foreach (var filter in selectionFilters)
                 {
-                    var vm = new FilterViewModel(filter, _modelSelector.RemotingClientInstance, filters, FileFilterValidated);
+                    var vm = new FilterViewModel(filter, _modelSelector == null ? null : _modelSelector.RemotingClientInstance, filters, FileFilterValidated);
                     filters.Add(vm);
                 }
             }
@@ -226,6 +225,7 @@ namespace GarroTia.ViewModel.Common.Explorer
                 {
                     return;
                 }
+                RaiseFilterChangedEvent();
             }
             // Removing a filter always changes the result, so the event is raised even when the
             // removed filter was invalid.
