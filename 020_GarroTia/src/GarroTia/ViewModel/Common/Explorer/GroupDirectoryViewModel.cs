@@ -125,6 +125,7 @@ namespace GarroTia.ViewModel.Common.Explorer
                 {
                     img.StreamSource = new MemoryStream();
                     bitmap.Save(img.StreamSource, ImageFormat.Png);
+                    img.StreamSource.Position = 0;
                 }
                 else
                 {
