@@ -68,7 +68,7 @@ namespace GarroTia.ViewModel.Common.Explorer
                 // Descends through the first child whose name prefixes the path,
                 // case-insensitively. It returns null when the chain breaks before an identical
                 // path is found.
-                root = root.Directories.FirstOrDefault(d => itemPath.StartsWith(d.FullName, StringComparison.OrdinalIgnoreCase));
+                root = root.Directories.FirstOrDefault(d => IsPathPrefix(itemPath, d.FullName));
                 if (root != null && root.FullName.IsIdenticalPath(itemPath))
                 {
                     return root;
@@ -100,7 +100,7 @@ namespace GarroTia.ViewModel.Common.Explorer
 
             if (quickAccessViewModel?.Directories != null)
             {
-                root = quickAccessViewModel.Directories.OrderBy(d => d.FullName.Length).FirstOrDefault(d => itemPath.StartsWith(d.FullName, StringComparison.OrdinalIgnoreCase));
+                root = quickAccessViewModel.Directories.OrderBy(d => d.FullName.Length).FirstOrDefault(d => IsPathPrefix(itemPath, d.FullName));
                 if (root != null)
                 {
                     quickAccessViewModel.IsExpanded = true;
@@ -108,6 +108,23 @@ namespace GarroTia.ViewModel.Common.Explorer
             }
 
             return root ?? computerViewModel;
+        }
+
+        private static bool IsPathPrefix(string path, string prefix)
+        {
+            if (!path.StartsWith(prefix, StringComparison.OrdinalIgnoreCase))
+            {
+                return false;
+            }
+
+            if (path.Length == prefix.Length || prefix.Length == 0)
+            {
+                return true;
+            }
+
+            var last = prefix[prefix.Length - 1];
+            var next = path[prefix.Length];
+            return last == '\\' || last == '/' || next == '\\' || next == '/';
         }
     }
 }
