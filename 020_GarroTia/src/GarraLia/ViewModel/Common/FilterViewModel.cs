@@ -228,7 +228,8 @@ namespace GarraLia.ViewModel.Common
                 OnPropertyChanged("Criteria");
 
                 // A new criterion brings its own set of operators. The current Operator value is
-                // not cleared here.
+                // cleared first, which also rebuilds the operand list.
+                Operator = null;
                 OperatorSource = GetOperatorSource();
                 RefreshFieldVisibility();
                 IsInEditMode = true;
