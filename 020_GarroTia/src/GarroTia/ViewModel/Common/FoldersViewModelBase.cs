@@ -292,6 +292,7 @@ namespace GarroTia.ViewModel.Common
                 bool? dialogResult = GetService<IDialogService>().Show(_selectionAnlyserViewModel);
                 if (!(dialogResult ?? false))
                 {
+                    _selectionAnlyserViewModel = null;
                     return;
                 }
 
@@ -529,7 +530,10 @@ namespace GarroTia.ViewModel.Common
             foreach (var selection in selections)
             {
                 var item = _itemBaseFactory.GetItemFromCache(selection.ItemPath);
-                item.IsChecked = !item.IsChecked;
+                if (item != null)
+                {
+                    item.IsChecked = !item.IsChecked;
+                }
             }
         }
 
