@@ -45,7 +45,7 @@ namespace GarroTia.ViewModel.Common
 
             // The parameter is converted once and shared by all predicates.
             var targets = canExecuteTargets.GetInvocationList();
-            var convertedParameter = Convert(parameter);
+            var convertedParameter = parameter == null ? default(T) : Convert(parameter);
             return targets.Cast<Func<T, bool>>().All(target => target(convertedParameter));
         }
 
