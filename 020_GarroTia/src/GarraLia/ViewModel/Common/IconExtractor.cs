@@ -11,6 +11,9 @@ namespace GarraLia.ViewModel.Common
         private static extern int ExtractIconEx(
         string sFile, int iIndex, out IntPtr piLargeVersion, out IntPtr piSmallVersion, int amountIcons);
 
+        [DllImport("User32.dll", SetLastError = true)]
+        private static extern bool DestroyIcon(IntPtr hIcon);
+
 
         public static Image Extract(int number, bool largeIcon)
         {
@@ -29,11 +32,20 @@ namespace GarraLia.ViewModel.Common
             try
             {
                 // Any failure while converting the handle also gives null, never an exception.
-                return extracted == 0 ? null : Icon.FromHandle(largeIcon ? large : small).ToBitmap();
+                if (extracted == 0) return null;
+                using (Icon icon = Icon.FromHandle(largeIcon ? large : small))
+                {
+                    return icon.ToBitmap();
+                }
             }
             catch
             {
                 return null;
+            }
+            finally
+            {
+                if (large != IntPtr.Zero) DestroyIcon(large);
+                if (small != IntPtr.Zero) DestroyIcon(small);
             }
         }
         
