@@ -96,14 +96,15 @@ namespace GarraLia.ViewModel.Common.PlanningModel
             {
                 // Hour spans have the form "H,n"; n is read from the second field after the comma.
                 var parameters = this._scheduleSpan.Split(',');
-                // When nothing matches the selection becomes null, and reading ScheduleSpan
-                // afterwards would then throw; a missing or non-numeric second field throws while
-                // parsing.
-                PlanificationFrequency = this.PlanificationFrequencys.FirstOrDefault(planif => (planif.Frequency == int.Parse(parameters[1])));
+                // When nothing matches, an entry for the stored value is used; a missing or
+                // non-numeric second field throws while parsing.
+                PlanificationFrequency = this.PlanificationFrequencys.FirstOrDefault(planif => (planif.Frequency == int.Parse(parameters[1])))
+                                         ?? new PlanificationFrequency(int.Parse(parameters[1]), FrequencyMode.Hour);
             }
             else
             {
-                this.PlanificationFrequency = this.PlanificationFrequencys.FirstOrDefault(planif => (planif.Frequency == int.Parse(scheduleSpan)));
+                this.PlanificationFrequency = this.PlanificationFrequencys.FirstOrDefault(planif => (planif.Frequency == int.Parse(scheduleSpan)))
+                                              ?? new PlanificationFrequency(int.Parse(scheduleSpan), FrequencyMode.Minute);
             }
         }
 
@@ -111,9 +112,8 @@ namespace GarraLia.ViewModel.Common.PlanningModel
         public PlanificationFrequency PlanificationFrequency
         {
             get { return _planificationFrequency; }
-            // The change notice is raised under the name "FrequencyGap", not the property's own
-            // name.
-            set { SetProperty( ref _planificationFrequency, value , "FrequencyGap"); }
+            // The change notice is raised under the property's own name.
+            set { SetProperty( ref _planificationFrequency, value , "PlanificationFrequency"); }
         }
 
         public List<PlanificationFrequency> PlanificationFrequencys { get; }
