@@ -122,7 +122,7 @@ namespace GarroTia.ViewModel.Common.PlanningModel
         private void DeleteTask()
         {
             ScheduleTaskViewModel currentSubTask = CollectionViewSource.GetDefaultView(TasksList).CurrentItem as ScheduleTaskViewModel;
-            if (currentSubTask == null)
+            if (currentSubTask == null || !currentSubTask.IsCustomTask)
             {
                 return;
             }
