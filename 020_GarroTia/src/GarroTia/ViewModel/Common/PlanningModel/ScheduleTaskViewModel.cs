@@ -26,6 +26,8 @@ namespace GarroTia.ViewModel.Common.PlanningModel
             // OldMaxSnapshot keeps the loaded value so a lowered limit can be detected before
             // saving.
             OldMaxSnapshot = maxSnapshots;
+            if (!IsCustomTask)
+                _maxSnapshot = maxSnapshots;
         }
 
         public string ScheduleTypeDescription
