@@ -188,6 +188,8 @@ namespace GarraLia.ViewModel.Common.SaveSetOptionsModel
                 var message = $"{Strings.error_cant_start_process}\n{e.Message}";
                 dialogService.ShowError(e, message, Strings.error_running_script);
                 Success = false;
+                _process?.Dispose();
+                _process = null;
             }
         }
 
@@ -230,6 +232,7 @@ namespace GarraLia.ViewModel.Common.SaveSetOptionsModel
         {
             if (_dispatcher.CheckAccess())
             {
+                if (_process == null) return;
                 _stopwatch.Stop();
                 // ExitCode is valid here because Exited fires only after the process has ended.
                 StatusText = String.Format(Strings.script_completed_format, _process.ExitCode, _stopwatch.Elapsed);
