@@ -525,8 +525,8 @@ namespace GarroTia.ViewModel.Common
             }
             catch (Exception)
             {
-                // Any exception while evaluating makes the action allowed rather than blocked.
-                return true;
+                // Any exception while evaluating makes the action blocked rather than allowed.
+                return false;
             }
         }
 
