@@ -109,7 +109,7 @@ namespace ShowConfig.JsonEditor
                 {
                     case "VALUES":
                         props = from p in ja.OfType<JValue>()
-                                orderby p.Value
+                                orderby p.Type, p.Value
                                 select p;
                         break;
 
