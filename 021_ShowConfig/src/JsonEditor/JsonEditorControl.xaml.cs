@@ -234,7 +234,7 @@ namespace ShowConfig.JsonEditor
                 parent = jtoken.Parent;
                 jtoken.Remove();
 
-                if (parent != null && parent is JArray)
+                if (parent != null && parent is JArray && parent.Parent != null)
                 {
                     // Only array parents are rebuilt after a removal.
                     RefreshTreeViewItem(parent);
@@ -389,7 +389,7 @@ namespace ShowConfig.JsonEditor
                     jContainer.Add(jTokenClipBoard);
                 }
 
-                if (jContainer is JArray)
+                if (jContainer is JArray && jtoken.Parent != null)
                 {
                     // The target is rebuilt after pasting into an array; jtoken is either the
                     // property or the array itself, whichever was the parameter.
