@@ -147,8 +147,9 @@ namespace ShowConfig
 
         private void DoCopyToClipboard(object sender, RoutedEventArgs e)
         {
-            // This copies the decrypted file on disk, not the editor's current text, and needs no
+            // This copies the decrypted file on disk, not the editor's current text, and needs the
             // password.
+            if (!CheckLogin()) return;
             System.Windows.Clipboard.SetText(ReadConfigFile());
         }
 
