@@ -270,6 +270,10 @@ namespace GarraLia.ServiceCommon.Business.Preferences
         /// </summary>
         public IEnumerable<ISelectionItem> GetBackupSelectionItems(IPreferencesManager applicationPreferences, bool expand = true)
         {
+            if (SelectionItems == null)
+            {
+                SelectionItems = new List<SelectionItemConfiguration>();
+            }
             SelectionItems.RemoveAll(p => p.LegacySelectionMode == 1);
             // The projection is lazy; placeholder expansion runs again on each enumeration, using
             // the preferences as they are at that moment.
