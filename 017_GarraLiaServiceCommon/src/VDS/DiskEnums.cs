@@ -66,8 +66,6 @@ namespace GarraLia.ServiceCommon.VDS
 		CDFS = 5,
 		UDF = 6,
 		ExFAT = 7,
-		// The spelling RestorationProcessBMR uses for Raw.
-		RAW = Raw,
 		NONE = 8
 	}
 
