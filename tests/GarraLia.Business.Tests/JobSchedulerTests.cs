@@ -122,5 +122,38 @@ namespace GarraLia.Business.Tests
                 scheduler.Stop();
             }
         }
+
+        /// <summary>Removing the jobs of save set 1 leaves those of save set 10 scheduled.</summary>
+        [Fact]
+        public void Removing_a_save_set_s_jobs_keeps_the_jobs_of_other_save_sets()
+        {
+            var scheduler = CreateScheduler();
+            try
+            {
+                var task = new ScheduleTask { Frequency = TaskFrequency.Daily, ScheduleSpan = "1 2 3 4 5 6 7", ScheduleTime = new TimeSpan(2, 30, 0) };
+                IServiceSaveSet WithId(long id)
+                {
+                    var members = new Dictionary<string, Func<object[], object>>
+                    {
+                        ["get_SaveSetID"] = a => id,
+                        ["get_SaveSetName"] = a => "Set" + id,
+                        ["GetScheduleTasks"] = a => new List<IScheduleTask> { task }
+                    };
+                    scheduler.RescheduleTask(Fake.Of<ISaveSet>(members), task);
+                    return Fake.Of<IServiceSaveSet>(members);
+                }
+                var first = WithId(1);
+                var tenth = WithId(10);
+
+                scheduler.RemoveSaveSetJobs("1");
+
+                Assert.Null(scheduler.GetNextBackupFireUTCTime(first));
+                Assert.NotNull(scheduler.GetNextBackupFireUTCTime(tenth));
+            }
+            finally
+            {
+                scheduler.Stop();
+            }
+        }
     }
 }
