@@ -189,12 +189,12 @@ namespace GarraLia.DataAccess.Repositories
 
             var sql = @"SELECT gp.Id FROM Groups gp 
                         INNER JOIN FileStates fs on fs.Id = gp.State 
-                        WHERE VirtualPath=@VirtualPath AND fs.IsRestorable=1 COLLATE NOCASE ";
+                        WHERE VirtualPath=@VirtualPath COLLATE NOCASE AND fs.IsRestorable=1 ";
             if (userVersion < 18)
             {
                 sql = @"SELECT gp.Id FROM Groups gp 
   INNER JOIN FileStates fs on fs.Id = gp.State 
-  WHERE VirtualPath=@VirtualPath AND (gp.State = 57 OR fs.IsRestorable=1) COLLATE NOCASE ";
+  WHERE VirtualPath=@VirtualPath COLLATE NOCASE AND (gp.State = 57 OR fs.IsRestorable=1) ";
             }
             // A missing group gives null through FirstOrDefault on long?.
             return GetDbConnection().Query<long?>(sql,
