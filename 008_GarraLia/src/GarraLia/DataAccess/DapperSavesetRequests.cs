@@ -633,14 +633,10 @@ namespace GarraLia.DataAccess
             @" LIMIT 1) as WarningState " +
             @" FROM Groups gp; ";
 
-        /// <summary>
-        /// COLLATE NOCASE attaches to the literal 1 at the end of the condition, not to the
-        /// VirtualPath comparison.
-        /// </summary>
         public const string GetRestorableGroupIdByPath_U17 =
             @"SELECT gp.Id FROM Groups gp " +
             @" INNER JOIN FileStates fs on fs.Id = gp.State " +
-            @" WHERE VirtualPath=@VirtualPath AND (gp.State = 57 OR fs.IsRestorable=1) COLLATE NOCASE ";
+            @" WHERE VirtualPath=@VirtualPath COLLATE NOCASE AND (gp.State = 57 OR fs.IsRestorable=1) ";
 
         public const string GetRestorableGroupIdByPath =
             @"SELECT gp.Id FROM Groups gp" +
