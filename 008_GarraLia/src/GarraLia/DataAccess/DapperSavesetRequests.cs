@@ -468,7 +468,7 @@ namespace GarraLia.DataAccess
             @"SELECT Count(*) FROM Volumes WHERE GptType != @GptType";
 
         public const string GetEspVolumeFiles_U18 =
-            @"SELECT Id FROM Files WHERE Id NOT IN (SELECT FileId FROM Volumes)";
+            @"SELECT Id FROM Files WHERE Id NOT IN (SELECT FileId FROM Volumes WHERE FileId IS NOT NULL)";
 
         public const string GetRestorableVolumeFiles =
             @"SELECT FileId FROM VolumeFiles " +
