@@ -65,12 +65,12 @@ namespace GarraLia.DataAccess {
             if (connection.State != ConnectionState.Open)
             {
                 connection.Open();
-                s = connection.Query<string>("PRAGMA INTEGRITY_CHECK").Single();
+                s = connection.Query<string>("PRAGMA INTEGRITY_CHECK").FirstOrDefault();
                 connection.Close();
             }
             else
             {
-                s = connection.Query<string>("PRAGMA INTEGRITY_CHECK").Single();
+                s = connection.Query<string>("PRAGMA INTEGRITY_CHECK").FirstOrDefault();
             }
 
             // The comparison ignores case.
