@@ -68,12 +68,12 @@ namespace GarroTia.DataAccess
 
 		public const string UpdateFolderState = "UPDATE Folders SET State=@State WHERE Id=@Id";
 
-		public const string GetRestorableFolderIdsByParentId = "SELECT Id from Folders fl " +
+		public const string GetRestorableFolderIdsByParentId = "SELECT fl.Id from Folders fl " +
 			" INNER JOIN FileStates fs ON fl.State=fs.Id " +
 			" WHERE fl.ParentId=@ParentId AND " +
 			" (fs.Id = 0 OR fs.IsRestorable=1) ";
 
-		public const string GetRestorableFolderIdsByRoot = "SELECT Id from Folders fl " +
+		public const string GetRestorableFolderIdsByRoot = "SELECT fl.Id from Folders fl " +
 			" INNER JOIN FileStates fs ON fl.State=fs.Id " +
 			" WHERE fl.ParentId is NULL AND " +
 			" (fs.Id = 0 OR fs.IsRestorable=1) ";
@@ -340,7 +340,7 @@ namespace GarroTia.DataAccess
 		public const string GetDisk = "SELECT * FROM Disks WHERE PhysicalName=@PhysicalName COLLATE NOCASE";
 		public const string CountSpecialGptVolume = "SELECT Count(*) FROM Volumes WHERE GptType != @GptType";
 
-		public const string GetEspVolumeFiles_U18 = "SELECT Id FROM Files WHERE Id NOT IN (SELECT FileId FROM Volumes)";
+		public const string GetEspVolumeFiles_U18 = "SELECT Id FROM Files WHERE Id NOT IN (SELECT FileId FROM Volumes WHERE FileId IS NOT NULL)";
 
 		public const string GetRestorableVolumeFiles = "SELECT FileId FROM VolumeFiles" +
 			" INNER JOIN Files on Files.Id = FileId" +
@@ -421,21 +421,13 @@ namespace GarroTia.DataAccess
 				"as FileCount, (SELECT Files.State FROM GroupFiles inner JOIN Files on Files.Id = GroupFiles.FileId WHERE IsErrorState(Files.State) AND Groups.Id = GroupFiles.GroupId AND Files.Processed = 1 LIMIT 1) as ErrorState, " +
 				"(SELECT Files.State FROM GroupFiles inner JOIN Files on Files.Id = GroupFiles.FileId WHERE IsWarningState(Files.State) AND Groups.Id = GroupFiles.GroupId AND Files.Processed = 1 LIMIT 1) as WarningState FROM Groups; ";
 
-		/// <summary>
-		/// COLLATE NOCASE applies to the expression it follows, not to the VirtualPath comparison,
-		/// so the path match is case-sensitive.
-		/// </summary>
-		public const string GetRestorableGroupIdByPath_U17 = "SELECT Id FROM Groups " +
+		public const string GetRestorableGroupIdByPath_U17 = "SELECT Groups.Id FROM Groups " +
 				" INNER JOIN FileStates on FileStates.Id = Groups.State " +
-				" WHERE VirtualPath=@VirtualPath AND (Groups.State = 57 OR FileStates.IsRestorable=1) COLLATE NOCASE ";
+				" WHERE VirtualPath=@VirtualPath COLLATE NOCASE AND (Groups.State = 57 OR FileStates.IsRestorable=1) ";
 
-		/// <summary>
-		/// As in the query above, COLLATE NOCASE does not make the VirtualPath comparison
-		/// case-insensitive.
-		/// </summary>
-		public const string GetRestorableGroupIdByPath = "SELECT Id FROM Groups " +
+		public const string GetRestorableGroupIdByPath = "SELECT Groups.Id FROM Groups " +
 				" INNER JOIN FileStates on FileStates.Id = Groups.State " +
-				" WHERE VirtualPath=@VirtualPath AND FileStates.IsRestorable=1 COLLATE NOCASE ";
+				" WHERE VirtualPath=@VirtualPath COLLATE NOCASE AND FileStates.IsRestorable=1 ";
 
 		/// <summary>
 		/// ifnull makes Size 0 rather than NULL when the group has no restorable files.
