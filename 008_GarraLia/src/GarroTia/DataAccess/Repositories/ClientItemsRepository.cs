@@ -293,16 +293,14 @@ namespace GarroTia.DataAccess.Repositories
             string statement = "SELECT Groups.Id " +
                                " FROM Groups " +
                                "  INNER JOIN FileStates on FileStates.Id = Groups.State " +
-                               " WHERE VirtualPath=@VirtualPath AND FileStates.IsRestorable=1 COLLATE NOCASE ";
+                               " WHERE VirtualPath=@VirtualPath COLLATE NOCASE AND FileStates.IsRestorable=1 ";
             if (userVersion < SchemaVersion.VERSION18)
             {
-                // Before version 18 a group in state 57 is also accepted. COLLATE NOCASE binds to
-                // the last operand, so here it applies to the IsRestorable comparison and not to
-                // VirtualPath.
+                // Before version 18 a group in state 57 is also accepted.
                 statement = "SELECT Groups.Id " +
                             " FROM Groups " +
                             "  INNER JOIN FileStates on FileStates.Id = Groups.State " +
-                            " WHERE VirtualPath=@VirtualPath AND (Groups.State = 57 OR FileStates.IsRestorable=1) COLLATE NOCASE ";
+                            " WHERE VirtualPath=@VirtualPath COLLATE NOCASE AND (Groups.State = 57 OR FileStates.IsRestorable=1) ";
             }
             
             long? id = GetDbConnection()
