@@ -513,7 +513,7 @@ namespace GarroTia.DataAccess.Repositories
                     // set in one pack it is handled again in every later pack.
                     if (gptVolumeEsp != null)
                     {
-                        gptVolumeEsp.Files = GetDbConnection().Query<long>(@"SELECT Id FROM Files WHERE Id NOT IN (SELECT FileId FROM Volumes)").ToList();
+                        gptVolumeEsp.Files = GetDbConnection().Query<long>(@"SELECT Id FROM Files WHERE Id NOT IN (SELECT FileId FROM Volumes WHERE FileId IS NOT NULL)").ToList();
                         if (gptVolumeEsp.Files.Any(o => GetRestorableFileById(o) == null))
                             gptVolumeEsp.State = FileState.RestorableMissing;
                     }
