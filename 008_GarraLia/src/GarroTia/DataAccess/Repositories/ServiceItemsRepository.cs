@@ -295,8 +295,8 @@ namespace GarroTia.DataAccess.Repositories
                 // namely at least one file in the volume was not found or corrupted
                 if (!volumeInfos.Processed)
                 {
-                    // Unlike groups, an unprocessed volume with processed files but no error or
-                    // warning becomes NotFound or NotRestored, not success.
+                    // As for groups, an unprocessed volume with processed files but no error or
+                    // warning becomes BackedUp or Restored.
                     if (volumeInfos.FileCount > 0)
                     {
                         if (volumeInfos.ErrorState != FileState.Unspecified)
@@ -309,7 +309,7 @@ namespace GarroTia.DataAccess.Repositories
                         }
                         else
                         {
-                            volumeInfos.State = isBackup ? FileState.NotFound : FileState.NotRestored;
+                            volumeInfos.State = isBackup ? FileState.BackedUp : FileState.Restored;
                         }
                     }
                     else
@@ -703,7 +703,7 @@ namespace GarroTia.DataAccess.Repositories
         public void SaveBackupInfos(IEnumerable<VssBackupMetadata> backupData, IDbTransaction transaction = null)
         {
             // delete previous on on new backup infos
-            GetDbConnection().ExecuteScalar("DELETE FROM BackupInfos");
+            GetDbConnection().ExecuteScalar("DELETE FROM BackupInfos", transaction: transaction);
 
             // add backupdata
             foreach (var xElement in backupData)
