@@ -444,6 +444,17 @@ namespace GarroTia.DataAccess
             catch (Exception e)
             {
                 _logger.ErrorFormat(String.Format("Can't extract Snapshot file : {0}", snapshotZipFile), e);
+                try
+                {
+                    if (_filesystem.File.Exists(false, snapshotFile))
+                    {
+                        _filesystem.File.Delete(snapshotFile);
+                    }
+                }
+                catch (Exception deleteException)
+                {
+                    _logger.ErrorFormat(String.Format("Can't delete partial Snapshot file : {0}", snapshotFile), deleteException);
+                }
             }
         }
     }
