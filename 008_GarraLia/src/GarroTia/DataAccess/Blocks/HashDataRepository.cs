@@ -23,14 +23,11 @@ namespace GarroTia.DataAccess.Blocks
     public HashDataRepository(string path, ICryptoService cryptoService) : base (path, cryptoService)
     {}
 
-    /// <summary>
-    /// No CheckIsOpen here, so this fails if the store was closed and not yet reopened by another
-    /// call.
-    /// </summary>
     public IHeaderIndexData GetDataValue(byte[] hash)
     {
       lock (Locker)
       {
+        CheckIsOpen();
         return HeaderIndexData.FromArray(_blockDb.Get(hash));
       }
     }
