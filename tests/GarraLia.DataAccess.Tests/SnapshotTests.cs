@@ -3,9 +3,12 @@ using System.IO;
 using System.Linq;
 using Dapper;
 using GarraLia.DataAccess.FileSystem;
+using GarraLia.RemotingSharedLib.Business.Communication;
 using GarraLia.RemotingSharedLib.Business.SaveSetContent;
 using GarraLia.ServiceCommon.Protocols.Data;
 using GarraLia.ServiceCommon.Repositories;
+using GarraLia.ServiceCommon.Services;
+using GarraLia.ServiceCommon.VDS;
 using Xunit;
 
 namespace GarraLia.DataAccess.Tests
@@ -86,6 +89,24 @@ namespace GarraLia.DataAccess.Tests
             Assert.NotNull(_items.GetFileById(keptId));
             Assert.Null(_items.GetFileById(removedId));
             Assert.Null(_items.GetFileById(excludedId));
+        }
+
+        [Fact]
+        public void VolumeWhoseProcessedFilesAreCleanEndsIncluded()
+        {
+            using (var transaction = _items.CreateDbTransaction())
+            {
+                var fileId = AddFile(AddFolder(transaction), "boot.ini", FileState.BackupOk, transaction);
+                var packId = _items.AddDiskPack(new DiskPackInfo { Name = "pack" }, transaction.Transaction);
+                var volumeId = _items.AddVolume(new VolumeInfo { VolumeName = "C:", DriveLetter = "C" }, packId, transaction.Transaction);
+                _items.AddVolumeFile(volumeId, fileId, transaction.Transaction);
+                _items.InitializeProcessingState(transaction.Transaction);
+                _items.UpdateFileState(fileId, FileState.BackupOk, true, transaction.Transaction);
+                Assert.Equal(ReportResult.Backup, _items.SetBackupResultForVolumes(true, Fake<ICountingService>(), transaction.Transaction));
+                transaction.Commit();
+            }
+
+            Assert.Equal(FileState.Included, _items.GetDbConnection().Query<FileState>("SELECT State FROM Volumes").Single());
         }
 
         [Theory]
