@@ -4,6 +4,7 @@ using System.Linq;
 using Dapper;
 using GarraLia.DataAccess.FileSystem;
 using GarraLia.RemotingSharedLib.Business.Communication;
+using GarraLia.RemotingSharedLib.Business.Filesystem;
 using GarraLia.RemotingSharedLib.Business.SaveSetContent;
 using GarraLia.ServiceCommon.Protocols.Data;
 using GarraLia.ServiceCommon.Repositories;
@@ -89,6 +90,24 @@ namespace GarraLia.DataAccess.Tests
             Assert.NotNull(_items.GetFileById(keptId));
             Assert.Null(_items.GetFileById(removedId));
             Assert.Null(_items.GetFileById(excludedId));
+        }
+
+        [Fact]
+        public void RestorableGroupIsFoundByItsPathInAnotherLetterCase()
+        {
+            long groupId;
+            using (var transaction = _items.CreateDbTransaction())
+            {
+                groupId = _items.AddGroup(null, new GroupItem("SQL Server", @"\Applications\SQL Server") { State = FileState.BackupOk }, transaction.Transaction);
+                transaction.Commit();
+            }
+
+            _repository.CommitWorkingSnapshot(_items, BlockData.HashToString(SnapshotHash));
+
+            using (var snapshot = _repository.OpenSnapshot(SnapshotHash, 0, false))
+            {
+                Assert.Equal(groupId, snapshot.GetRestorableGroupIdByPath(@"\applications\sql server"));
+            }
         }
 
         [Fact]
