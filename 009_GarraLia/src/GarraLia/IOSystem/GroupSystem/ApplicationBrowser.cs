@@ -220,6 +220,7 @@ namespace GarraLia.IOSystem.GroupSystem
             _path = path;
             _paths = _path.Split(new char[] { Path.DirectorySeparatorChar }, StringSplitOptions.RemoveEmptyEntries);
             _groupIterEnumerator = null;
+            _initialised = true;
 
             if (_paths.Any())
             {
