@@ -7,6 +7,7 @@ using GarraLia.IOSystem.FileSystem;
 using GarraLia.IOSystem.Impersonation;
 using GarraLia.IOSystem.ShadowCopy;
 using GarraLia.RemotingSharedLib;
+using GarraLia.RemotingSharedLib.Business;
 using GarraLia.ServiceCommon.Exceptions;
 using GarraLia.ServiceCommon.Services;
 using GarraLia.ServiceCommon.SystemIO;
@@ -118,6 +119,14 @@ namespace GarraLia.IOSystem.Tests
             Assert.True(usage.TotalSize > 0);
             Assert.InRange(usage.AvailableFreeSpace, 0, usage.TotalSize);
             Assert.Equal(Path.GetPathRoot(_root), drive.Name);
+        }
+
+        [Fact]
+        public void TheStateOfAnApplicationFolderIsAnswered()
+        {
+            // The save set asks a new browser, not initialised, for a folder's state.
+            var browser = new GarraLia.IOSystem.GroupSystem.ApplicationBrowser { FileSystem = _fileSystem };
+            Assert.Equal(FileSystemState.Undefined, browser.GetState(Path.Combine("SageSpain", "none"), FileAttributeType.Folder));
         }
 
         [Fact]
