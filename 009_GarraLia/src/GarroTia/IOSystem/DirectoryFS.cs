@@ -70,9 +70,8 @@ namespace GarroTia.IOSystem
                 ImpersonationProxy.EnsureDriveMapped(_path);
                 try
                 {
-                    // The value is treated as UTC ticks and converted to local time before it is
-                    // passed to the setter.
-                    SystemIOHelper.SetLastAccessTimeUtc(_path, new DateTime(value).ToLocalTime());
+                    // The value is treated as UTC ticks of the last write time.
+                    Directory.SetLastWriteTimeUtc(_path, new DateTime(value, DateTimeKind.Utc));
                 }
                 catch (Exception ex)
                 {
@@ -80,7 +79,7 @@ namespace GarroTia.IOSystem
                     {
                         throw;
                     }
-                    SystemIOHelper.SetLastAccessTimeUtc(_path, new DateTime(value).ToLocalTime());
+                    Directory.SetLastWriteTimeUtc(_path, new DateTime(value, DateTimeKind.Utc));
                 }
             }
 		}
