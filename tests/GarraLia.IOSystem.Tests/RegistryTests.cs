@@ -48,6 +48,17 @@ namespace GarraLia.IOSystem.Tests
         }
 
         [Fact]
+        public void SigningOutTwiceResetsTheCacheWithoutError()
+        {
+            var registry = new RegistryHelper();
+            registry.SaveToCache("ConfigurationCache", new Dictionary<string, string> { { "edition", "pro" } });
+            registry.ResetCache();
+            registry.ResetCache();
+
+            Assert.ThrowsAny<System.Exception>(() => registry.GetSavedCache<Dictionary<string, string>>("ConfigurationCache"));
+        }
+
+        [Fact]
         public void SerialOverrideWinsOverTheStoredSerial()
         {
             var container = new UnityContainer();
