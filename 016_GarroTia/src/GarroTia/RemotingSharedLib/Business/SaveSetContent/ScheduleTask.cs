@@ -158,9 +158,9 @@ namespace GarroTia.RemotingSharedLib.Business.SaveSetContent
                 case TaskFrequency.Daily:
                 case TaskFrequency.Weekly:
                     // Days are joined with ", " and the trailing separator is trimmed. Taking the
-                    // number modulo 7 maps 7 to Sunday, index 0. Tokens are split on commas,
-                    // whereas the cron path splits on spaces.
-                    summmary = ScheduleSpan.Split(new[] {","}, StringSplitOptions.RemoveEmptyEntries).Aggregate(summmary,
+                    // number modulo 7 maps 7 to Sunday, index 0. Tokens are split on commas and
+                    // spaces, as the cron path accepts both.
+                    summmary = ScheduleSpan.Split(new[] {",", " "}, StringSplitOptions.RemoveEmptyEntries).Aggregate(summmary,
                            (current, item) => current + (CultureInfo.CurrentCulture.DateTimeFormat.AbbreviatedDayNames[int.Parse(item) % 7].TrimEnd(new[] { '.' }) + ", "));
 
                     if (summmary.Length > 2)
