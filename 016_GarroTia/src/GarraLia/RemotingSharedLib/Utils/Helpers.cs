@@ -605,6 +605,12 @@ namespace GarraLia.RemotingSharedLib.Utils
         {
             lock (Thislock)
             {
+                if (_timer != null)
+                {
+                    _timer.Dispose();
+                    _timer = null;
+                }
+
                 // The flag is set before the timer exists, so AbortShutdown can cancel the delayed
                 // shutdown as soon as this method returns.
                 ShutdownInProgress = true;
