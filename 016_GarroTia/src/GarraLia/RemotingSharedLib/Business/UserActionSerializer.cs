@@ -35,10 +35,9 @@ namespace GarraLia.RemotingSharedLib.Business
 
 		public static void AddUserAction(this IRemotingClient remotingClient, UserActionType actionType, object input)
 		{
-			// The date uses local time in the "u" format, which appends Z even though the value is
-			// not converted to UTC.
+			// The date uses UTC time in the "u" format, which appends Z.
 			var rootNode = new XElement("Action", new XAttribute("Type", actionType.ToString()),
-				new XAttribute("Date", DateTime.Now.ToString("u")));
+				new XAttribute("Date", DateTime.UtcNow.ToString("u")));
 
 			SerializeProperties(input, rootNode);
 
