@@ -98,7 +98,9 @@ namespace GarroTia.RemotingSharedLib.Business
             {
                 object value = input.GetValue(i);
                 
-                // value.GetType() throws if the array holds a null item.
+                // A null item is left out.
+                if (value == null)
+                    continue;
                 XElement child = IsSimpleType(value.GetType()) ?
                                     new XElement(childName + "Child", value) : 
                                     ToXml(value, childName);
@@ -110,6 +112,7 @@ namespace GarroTia.RemotingSharedLib.Business
 
         private static bool IsSimpleType(Type type)
         {
+            type = Nullable.GetUnderlyingType(type) ?? type;
             return type.IsPrimitive || WriteTypes.Contains(type) || type.IsEnum;
         }
     }
