@@ -10,10 +10,7 @@ namespace GarroTia.RemotingSharedLib.Business.Exceptions
         {
         }
 
-        /// <summary>
-        /// Serialization data is ignored, so message and stack trace are not carried across.
-        /// </summary>
-        public AuthenticationException(SerializationInfo info, StreamingContext context)
+        public AuthenticationException(SerializationInfo info, StreamingContext context) : base(info, context)
         {
         }
     }
