@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.Serialization;
 
 namespace GarroTia.RemotingSharedLib.Business.Exceptions
 {
@@ -12,5 +13,7 @@ namespace GarroTia.RemotingSharedLib.Business.Exceptions
         public ConfigurationException() { }
         public ConfigurationException(String message)
             : base(message) { }
+        protected ConfigurationException(SerializationInfo info, StreamingContext context)
+            : base(info, context) { }
     }
 }
