@@ -8,6 +8,7 @@ using System.Runtime.Serialization.Formatters.Binary;
 using GarraLia.RemotingSharedLib.Business;
 using GarraLia.RemotingSharedLib.Business.Communication;
 using GarraLia.RemotingSharedLib.Business.CustomApplications;
+using GarraLia.RemotingSharedLib.Business.Exceptions;
 using GarraLia.RemotingSharedLib.Business.SaveSetContent;
 using GarraLia.RemotingSharedLib.Business.UserContent;
 using GarraLia.RemotingSharedLib.Utils;
@@ -108,6 +109,16 @@ namespace GarraLia.RemotingSharedLib.Tests
             Assert.Null(received.Client);
             Assert.Equal(new object[] { @"C:\Data", "screen-1", 541, 2048L, false },
                 new object[] { received.Name, received.SourceID, received.FilesCount, received.FilesSize, received.ContinueRunning });
+        }
+
+        [Fact]
+        public void ServiceFailuresReachTheClientAsThemselves()
+        {
+            var proxy = ThroughRemoting(new InvalidProxyCredentialsException());
+            var config = ThroughRemoting(new ConfigurationException("No save set configuration"));
+
+            Assert.Equal("Proxy: invalid username or password", proxy.Message);
+            Assert.Equal("No save set configuration", config.Message);
         }
 
         [Fact]
