@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
@@ -57,6 +58,24 @@ namespace GarraLia.RemotingSharedLib.Tests
             Assert.Null(action.Element("EmptyList"));
             Assert.Equal(new[] { "a", "b" }, action.Element("TagsList").Elements("TagsChild").Select(e => e.Value));
             Assert.Equal("2020-01-02 03:04:05Z", (string)action.Element("Inner").Attribute("When"));
+        }
+
+        [Fact]
+        public void AddUserActionRecordsObjectsWithListsAndNullableValues()
+        {
+            var recorder = new RecordingClient();
+            var client = (IRemotingClient)recorder.GetTransparentProxy();
+
+            client.AddUserAction(UserActionType.RemoveSaveSet, new
+            {
+                Name = "Docs",
+                Retention = (int?)7,
+                Paths = new List<string> { @"C:\Data" }
+            });
+
+            var action = XElement.Parse(recorder.Xml);
+            Assert.Equal("Docs", (string)action.Attribute("Name"));
+            Assert.Equal("7", (string)action.Attribute("Retention"));
         }
     }
 }
