@@ -286,7 +286,8 @@ namespace ElreLin.ViewModel.Models.ConfigurationModel
 				return;
 			}
 			// The argument order must match the remoting method's parameters. The two bool inverts
-			// here mirror the ones in SetOriginalValues.
+			// here mirror the ones in SetOriginalValues. The report flags belong to the alerts screen
+			// and are sent back unchanged.
 			_modelSelector.RemotingClientInstance.SetPreferencesExecutionOptions
 				(IsStandByTime,
 				StandByStartTime,
@@ -298,8 +299,8 @@ namespace ElreLin.ViewModel.Models.ConfigurationModel
 				!ShowOnLaunch,
 				ExecuteBackupInForeground,
 				TempPath,
-				false,
-				false);
+				_modelSelector.RemotingClientInstance.ServerApplicationPref.SendReportAfterEachBackup,
+				_modelSelector.RemotingClientInstance.ServerApplicationPref.SendReportOnlyWhenErrorOnBackup);
 
 			UserActionSerializer.AddUserAction(_modelSelector.RemotingClientInstance, UserActionType.LaunchOptions, GetActionContext());
 
