@@ -377,16 +377,23 @@ namespace ElreLin.ViewModel.Models
                     }
                     finally
                     {
-                        // The finally block runs after both success and failure: if the server no
-                        // longer lists the set, or lists it only as Deleting, it is dropped from
-                        // the local list as well.
-                        if (_modelSelector.RemotingClientInstance.SaveSetServerManager.GetSaveSetList().FirstOrDefault(r => r.SaveSetName == saveSetName && r.Status != SaveSetStatus.Deleting) == null)
+                        try
                         {
-                            var saveSetViewModel = _modelSelector.SaveSetList.FirstOrDefault(s => (s.SaveSetName == saveSetName));
-                            if (saveSetViewModel != null)
+                            // The finally block runs after both success and failure: if the server no
+                            // longer lists the set, or lists it only as Deleting, it is dropped from
+                            // the local list as well.
+                            if (_modelSelector.RemotingClientInstance.SaveSetServerManager.GetSaveSetList().FirstOrDefault(r => r.SaveSetName == saveSetName && r.Status != SaveSetStatus.Deleting) == null)
                             {
-                                _modelSelector.SaveSetList.Remove(saveSetViewModel);
+                                var saveSetViewModel = _modelSelector.SaveSetList.FirstOrDefault(s => (s.SaveSetName == saveSetName));
+                                if (saveSetViewModel != null)
+                                {
+                                    _modelSelector.SaveSetList.Remove(saveSetViewModel);
+                                }
                             }
+                        }
+                        catch (Exception)
+                        {
+                            // The list is left as it is if the service cannot be reached.
                         }
                     }
                 }
