@@ -244,8 +244,8 @@ namespace ElreLin.ViewModel.Models
                     var promptEncryptionPassPhraseViewModel = new PromptEncryptionPassPhraseViewModel(EncryptionMode.Passphrase);
                     var dialogService = GetService<IDialogService>();
                     var res = dialogService.Show(promptEncryptionPassPhraseViewModel);
-                    // res.Value throws if the dialog returns null rather than true or false.
-                    if (res.Value)
+                    // A null result from the dialog is treated the same as a cancel.
+                    if (res == true)
                     {
                         // A wrong passphrase only shows an alert and returns false, so the login
                         // is treated as failed.
