@@ -368,10 +368,9 @@ namespace RalneFen.ViewModel.Models.ConfigurationModel
                 // unchanged.
                 if (string.IsNullOrEmpty(folder))
                     break;
-                var info = new System.IO.DriveInfo(folder);
-                // A drive root such as a bare drive letter is rejected as a temporary location;
-                // any subfolder is accepted.
-                isValid = !info.RootDirectory.FullName.IsIdenticalPath(folder);
+                // A drive root such as a bare drive letter, or a share root, is rejected as a
+                // temporary location; any subfolder is accepted.
+                isValid = !System.IO.Path.GetPathRoot(folder).IsIdenticalPath(folder);
                 if (!isValid)
                 {
                     GetService<IDialogService>().ShowMessage(Strings.invalid_folder_location, Strings.invalid_folder_location_title, MessageBoxButton.OK, MessageType.Error);
