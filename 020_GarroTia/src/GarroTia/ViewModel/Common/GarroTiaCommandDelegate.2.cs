@@ -52,7 +52,7 @@ namespace GarroTia.ViewModel.Common
         protected override void OnExecute(object parameter)
         {
             Action<T> executeTargets = this.ExecuteTargets;
-            executeTargets?.Invoke(Convert(parameter));
+            executeTargets?.Invoke(parameter == null ? default(T) : Convert(parameter));
         }
 
         #endregion
