@@ -220,8 +220,8 @@ namespace GarraLia.ViewModel.Common.Explorer
       }
 
       /// <summary>
-      /// An addition only ever looks at the first new item. A removal raises a change at once. An
-      /// added filter that is already valid raises nothing here.
+      /// An addition only ever looks at the first new item. A removal raises a change at once, and so
+      /// does an added filter that is already valid.
       /// </summary>
       private void OnFiltersCollectionChanged( object sender, NotifyCollectionChangedEventArgs e )
       {
@@ -233,6 +233,8 @@ namespace GarraLia.ViewModel.Common.Explorer
             {
                return;
             }
+
+            RaiseFilterChangedEvent();
          }
 
          if( e.OldItems != null )
