@@ -21,6 +21,10 @@ namespace GarraLia.ViewModel.Common.PlanningModel
       _task = task;
       IsCustomTask = _task != null;
       OldMaxSnapshot = maxSnapshots;
+      if (!IsCustomTask)
+      {
+        _maxSnapshot = maxSnapshots;
+      }
     }
 
     public string ScheduleTypeDescription
