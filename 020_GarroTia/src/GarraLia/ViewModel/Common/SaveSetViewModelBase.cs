@@ -584,8 +584,8 @@ namespace GarraLia.ViewModel.Common
         {
             try
             {
-                // Without a selector, and on any exception below, the answer falls back to true,
-                // so the command stays enabled rather than greyed out.
+                // Without a selector the answer is true, so the command stays enabled; any
+                // exception below blocks the action instead.
                 if (_modelSelector == null)
                 {
                     return true;
@@ -625,7 +625,7 @@ namespace GarraLia.ViewModel.Common
             }
             catch (Exception)
             {
-                return true;
+                return false;
             }
         }
 
