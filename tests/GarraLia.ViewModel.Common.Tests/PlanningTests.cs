@@ -15,6 +15,7 @@ namespace GarraLia.ViewModel.Common.Tests
         [InlineData(TaskFrequency.Monthly, "D,1,15,32")]
         [InlineData(TaskFrequency.Monthly, "N,5,7")]
         [InlineData(TaskFrequency.Continued, "H,6")]
+        [InlineData(TaskFrequency.Continued, "15")]
         public void EditingATask_LoadsItsScheduleIntoTheOptionsAndWritesTheSameScheduleBack(TaskFrequency frequency, string span)
         {
             var task = new ScheduleTask { Frequency = frequency, ScheduleSpan = span, ScheduleTime = new TimeSpan(22, 15, 0) };
