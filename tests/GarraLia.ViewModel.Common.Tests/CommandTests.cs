@@ -16,5 +16,14 @@ namespace GarraLia.ViewModel.Common.Tests
 
             Assert.Equal(expected, command.CanExecute(null));
         }
+
+        [Fact]
+        public void TypedCommand_WithNoParameterYet_GetsTheDefaultValue()
+        {
+            var command = new GarroTiaCommandDelegate<int>("Test");
+            command.CanExecuteTargets += value => value == 0;
+
+            Assert.True(command.CanExecute(null));
+        }
     }
 }
