@@ -65,6 +65,20 @@ namespace GarraLia.Communication.Tests
         }
 
         [Fact]
+        public void Unauthorized_AfterEachRefresh_GivesUpAtTheRetryLimit()
+        {
+            var pref = new LocalApplicationPref { AccessToken = "token-1", RefreshToken = "refresh-1", MaxConnectionRetry = 3 };
+            using (var server = new LocalServer(r =>
+                r.Path == "/auth/oauth/token" ? (200, "{\"access_token\":\"token-2\",\"refresh_token\":\"refresh-2\",\"expires_in\":60}") : (401, "")))
+            {
+                var call = System.Threading.Tasks.Task.Run(() => RetryProxy(server, pref).GetSaveSetConfig(42));
+
+                Assert.True(((System.IAsyncResult)call).AsyncWaitHandle.WaitOne(30000), "the call never gave up");
+                Assert.IsType<AuthenticationException>(call.Exception.InnerException);
+            }
+        }
+
+        [Fact]
         public void ConnectionLost_FirstRetryIsImmediate()
         {
             var calls = 0;
