@@ -103,7 +103,7 @@ namespace GarraLia.ProcessToolbox.WorkItems
 
                     // Example: root "C:\Users\Bob", source folder "C:\Users\Bob\Docs" gives
                     // "Bob\Docs" under the destination.
-                    containingDirectory = FileSystem.Path.Combine(rootName, restorePath?.Remove(0, root.ItemPath.Length));
+                    containingDirectory = FileSystem.Path.Combine(rootName, restorePath?.Remove(0, root.ItemPath.Length).TrimStart('/', '\\'));
                 }
                 else if (root.Type == FileAttributeType.Volume)
                 {
