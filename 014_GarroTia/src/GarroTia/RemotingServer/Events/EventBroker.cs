@@ -265,6 +265,11 @@ namespace GarroTia.RemotingServer.Events
                     Trace.WriteLine("Raise" + ex.Message);
                     Trace.WriteLine("Raise" + ex.StackTrace);
                 }
+                catch (Exception ex)
+                {
+                    Trace.WriteLine("Raise" + ex.Message);
+                    Trace.WriteLine("Raise" + ex.StackTrace);
+                }
             }
         }
         /// <summary>
