@@ -47,9 +47,8 @@ namespace GarroTia.RemotingSharedLib.Utils
             if (_filename.StartsWith(Environment.GetFolderPath(Environment.SpecialFolder.System), 
                 StringComparison.OrdinalIgnoreCase))
             {
-                // Hives in the system folder are opened read-only from the live HKLM under the
-                // file name, and writable is ignored.
-                return Registry.LocalMachine.OpenSubKey(Path.GetFileName(_filename), false);
+                // Hives in the system folder are opened from the live HKLM under the file name.
+                return Registry.LocalMachine.OpenSubKey(Path.GetFileName(_filename), writable);
             }
             // Loading a hive needs both the restore and the backup privilege. Both are reverted
             // when the using blocks end.
