@@ -175,9 +175,9 @@ namespace GarroTia.RemotingSharedLib.Utils
                 serializer.Serialize(cacheWriter, value);
                 var serializedCache = cacheMs.ToArray();
 
-                using (var profile = GetProfileKey(true, false))
+                using (var profile = GetProfileKey(true, true))
                 {
-                    profile.SetValue(keyName, serializedCache);
+                    profile?.SetValue(keyName, serializedCache);
                 }
             }
         }
