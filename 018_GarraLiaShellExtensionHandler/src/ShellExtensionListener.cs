@@ -3,7 +3,6 @@ namespace GarraLia.ShellExtensionHandler
     using System;
     using System.IO.Pipes;
     using System.Linq;
-    using System.Runtime.InteropServices;
     using System.Security.AccessControl;
     using System.Security.Principal;
     using System.Text;
@@ -308,9 +307,5 @@ namespace GarraLia.ShellExtensionHandler
                 this.ShellCommand(this, new ShellEventArg(commandType, parameters));
             }
         }
-
-        /// <summary>The error more data.</summary>
-        /// <remarks>Used for reading the rest of the data in messages where MESSAGE_MODE is turned on and the message is larger than the specified buffer size.</remarks>
-        private const int ErrorMoreData = 234;
     }
 }
