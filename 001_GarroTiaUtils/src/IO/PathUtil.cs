@@ -8,10 +8,10 @@ namespace GarraLia.Utils.IO
     /// The parameter is used as the extension; the empty file created by the system is renamed to
     /// it.
     /// </summary>
-    public static string GetTempFileName(string prefix)
+    public static string GetTempFileName(string extension)
     {
       var tempFilePath = Path.GetTempFileName();
-      var tempFilePathWithNeededExtension = Path.ChangeExtension(tempFilePath, prefix);
+      var tempFilePathWithNeededExtension = Path.ChangeExtension(tempFilePath, extension);
       // Throws if a file with the new name already exists.
       File.Move(tempFilePath, tempFilePathWithNeededExtension);
       return tempFilePathWithNeededExtension;
