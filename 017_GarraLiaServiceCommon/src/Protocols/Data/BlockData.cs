@@ -7,17 +7,17 @@ namespace GarraLia.ServiceCommon.Protocols.Data
     /// </summary>
     public class BlockData
     {
-        private string _hash = "";
-        private byte[] _hashb;
+        private string _hashHex = "";
+        private byte[] _hashBytes;
 
         public byte[] Hash
         {
-            get => _hashb;
+            get => _hashBytes;
             // Clears the cached hex so ToString computes it again from the new bytes.
             set
             {
-                _hashb = value;
-                _hash = "";
+                _hashBytes = value;
+                _hashHex = "";
             }
         }
 
@@ -27,9 +27,9 @@ namespace GarraLia.ServiceCommon.Protocols.Data
         public override string ToString()
         {
             // Returns an empty string while Hash is null.
-            if (string.IsNullOrEmpty(_hash) && Hash != null)
-                _hash = Hash.ToHex();
-            return _hash;
+            if (string.IsNullOrEmpty(_hashHex) && Hash != null)
+                _hashHex = Hash.ToHex();
+            return _hashHex;
         }
         public static string HashToString(byte[] hash)
         {
