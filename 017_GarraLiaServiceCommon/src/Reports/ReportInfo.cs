@@ -301,11 +301,11 @@ namespace GarraLia.ServiceCommon.Reports
                 case FileState.Unchanged: return 16;
                 case FileState.Modified: return 13;
                 case FileState.MoveDetected: return 14;
-                case FileState.Removed: return 9;
+                case FileState.Removed: return (int)ReportActionMode.RemoveOk;
                 case FileState.MovedAndModified: return 17;
                 case FileState.Renamed: return 18;
                 case FileState.RenamedAndModified: return 20;
-                case FileState.FileNotFoundOnDestination: return 15;
+                case FileState.FileNotFoundOnDestination: return (int)ReportActionMode.FileNotFound;
                 case FileState.ProcessedUnchanged: return 22;
                 case FileState.ProcessedModified: return 24;
                 case FileState.IdenticalOnDestination: return 29;
