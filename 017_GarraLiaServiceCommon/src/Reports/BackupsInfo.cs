@@ -91,7 +91,7 @@ namespace GarraLia.ServiceCommon.Reports
                                            new ReportActionType()
                                                {
                                                    Number = FilesFailed,
-                                                   Mode = 8,
+                                                   Mode = (int)ReportActionMode.FilesFailed,
                                                },
                                            GetReportAction(FileState.RemoveOk, FilesRemoved, 0, TotalBytesRemoved),
                                            new ReportActionType()
