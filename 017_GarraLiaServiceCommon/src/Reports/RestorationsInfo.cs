@@ -25,7 +25,7 @@ namespace GarraLia.ServiceCommon.Reports
                     Number = FilesScanned,
                     SizeCompressed = BytesCompressed,
                     SizeUncompressed = BytesToTransfer,
-                    Mode = 1 // report_action.
+                    Mode = (int)ReportActionMode.FilesScanned // report_action.
                 },
                 GetReportAction(FileState.Modified, FilesToTransfer, BytesCompressed, BytesToTransfer)
             };
@@ -49,7 +49,7 @@ namespace GarraLia.ServiceCommon.Reports
             yield return new ReportActionType
             {
                 Number = FilesFailed,
-                Mode = 8 // report_end, error
+                Mode = (int)ReportActionMode.FilesFailed // report_end, error
             };
             // Mode 14 carries the files actually transferred; SetReportAction reads it back into
             // FilesTransferred and BytesTransferred.
@@ -58,57 +58,57 @@ namespace GarraLia.ServiceCommon.Reports
             yield return new ReportActionType
             {
                 Number = FilesProcessedCount,
-                Mode = 57 // report_end, files processed count
+                Mode = (int)ReportActionMode.FilesProcessedCount // report_end, files processed count
             };
             yield return new ReportActionType
             {
                 Number = FilesWarningCount,
-                Mode = 58 // report_end, files warning
+                Mode = (int)ReportActionMode.FilesWarningCount // report_end, files warning
             };
             yield return new ReportActionType
             {
                 Number = FilesErrorCount,
-                Mode = 59 // report_end, files error
+                Mode = (int)ReportActionMode.FilesErrorCount // report_end, files error
             };
             yield return new ReportActionType
             {
                 Number = GroupsProcessedCount,
-                Mode = 61    // report_end, groups processed count
+                Mode = (int)ReportActionMode.GroupsProcessedCount    // report_end, groups processed count
             };
             yield return new ReportActionType
             {
                 Number = GroupsWarningCount,
-                Mode = 62 // report_end, groups warning
+                Mode = (int)ReportActionMode.GroupsWarningCount // report_end, groups warning
             };
             yield return new ReportActionType
             {
                 Number = GroupsErrorCount,
-                Mode = 63 // report_end, groups error
+                Mode = (int)ReportActionMode.GroupsErrorCount // report_end, groups error
             };
             yield return new ReportActionType
             {
                 Number = VolumesProcessedCount,
-                Mode = 65 // report_end, volumes processed count
+                Mode = (int)ReportActionMode.VolumesProcessedCount // report_end, volumes processed count
             };
             yield return new ReportActionType
             {
                 Number = VolumesWarningCount,
-                Mode = 66 // report_end, volumes warning
+                Mode = (int)ReportActionMode.VolumesWarningCount // report_end, volumes warning
             };
             yield return new ReportActionType
             {
                 Number = VolumesErrorCount,
-                Mode = 67 // report_end, volumes error
+                Mode = (int)ReportActionMode.VolumesErrorCount // report_end, volumes error
             };
             yield return new ReportActionType
             {
                 Number = FoldersWarningCount,
-                Mode = 69 // report_end, folders warning
+                Mode = (int)ReportActionMode.FolderWarningCount // report_end, folders warning
             };
             yield return new ReportActionType
             {
                 Number = FoldersErrorCount,
-                Mode = 70 // report_end, folders error
+                Mode = (int)ReportActionMode.ForlderErrorCount // report_end, folders error
             };
 
             yield return new ReportActionType // report_end, source files, total
@@ -116,7 +116,7 @@ namespace GarraLia.ServiceCommon.Reports
                 Number = FilesScanned,
                 SizeCompressed = BytesCompressed,
                 SizeUncompressed = BytesToTransfer,
-                Mode = 1  // report_action
+                Mode = (int)ReportActionMode.FilesScanned  // report_action
             };
             yield return GetReportAction(FileState.Modified, FilesToTransfer, BytesCompressed, BytesToTransfer);
 
@@ -137,12 +137,12 @@ namespace GarraLia.ServiceCommon.Reports
         {
             switch (action.Mode)
             {
-                case 1:
+                case (int)ReportActionMode.FilesScanned:
                     FilesScanned = action.Number;
                     BytesToTransfer = action.SizeUncompressed;
                     BytesCompressed = action.SizeCompressed;
                     break;
-                case 11:
+                case (int)ReportActionMode.AllFileOk:
                     SnapshotFilesCount = action.Number;
                     SnapshotFilesSize = action.SizeUncompressed;
                     break;
@@ -153,14 +153,14 @@ namespace GarraLia.ServiceCommon.Reports
                     BytesCompressed = action.SizeCompressed;
                     BytesToTransfer = action.SizeUncompressed;
                     break;
-                case 14:
+                case (int)ReportActionMode.RestoreOk:
                     FilesTransferred = action.Number;
                     BytesCompressed = action.SizeCompressed;
                     BytesTransferred = action.SizeUncompressed;
                     break;
                 // The error total is computed from the counters again, so the sent value is not
                 // stored.
-                case 8: // report_end, error
+                case (int)ReportActionMode.FilesFailed: // report_end, error
                     break;
                 default:
                     base.SetReportAction(action);
