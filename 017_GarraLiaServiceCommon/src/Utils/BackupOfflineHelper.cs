@@ -128,10 +128,9 @@ namespace GarraLia.ServiceCommon.Utils
         /// </summary>
         public long GetRestoreDemandId(string driveLetter)
         {
-            const string file = RestoreInfoFilename;
             using (
                 var streamReader =
-                    new StreamReader(Path.Combine(GetRestoreOfflineDirectory(driveLetter), file)))
+                    new StreamReader(Path.Combine(GetRestoreOfflineDirectory(driveLetter), RestoreInfoFilename)))
             {
                 return long.Parse(streamReader.ReadLine());
             }
@@ -145,8 +144,7 @@ namespace GarraLia.ServiceCommon.Utils
         /// </summary>
         public long GetBackupDemandId()
         {
-            const string file = BackupInfoFilename;
-            using (var streamReader = new StreamReader(Path.Combine(GetOfflinePath(), BackupOfflineDirectory, file)))
+            using (var streamReader = new StreamReader(Path.Combine(GetOfflinePath(), BackupOfflineDirectory, BackupInfoFilename)))
             {
                 return long.Parse(streamReader.ReadLine());
             }
@@ -158,12 +156,11 @@ namespace GarraLia.ServiceCommon.Utils
         /// </summary>
         public void SetBackupDemandId(long demandId)
         {
-            const string file = BackupInfoFilename;
             string dir = Path.Combine(GetOfflinePath(), BackupOfflineDirectory);
 
             if (!Directory.Exists(dir)) Directory.CreateDirectory(dir);
 
-            using (var streamWriter = new StreamWriter(Path.Combine(dir, file), false))
+            using (var streamWriter = new StreamWriter(Path.Combine(dir, BackupInfoFilename), false))
             {
                 streamWriter.WriteLine(demandId);
             }
