@@ -697,7 +697,7 @@ namespace GarraLia.Business
                 {SelectionAnalysisCounterType.FoldersAccessDenied,      _diskAnalyzer.GetFoldersAnalysisCount(analysisFilters.Where(f => f.Criteria == "IsAccessDenied").ToArray())},
                 {SelectionAnalysisCounterType.FilesAccessDenied,        _diskAnalyzer.GetFilesAnalysisCount(analysisFilters.Where(f => f.Criteria == "IsAccessDenied").ToArray())},
                 {SelectionAnalysisCounterType.FilesSystem,              _diskAnalyzer.GetFilesAnalysisCount(analysisFilters.Where(f => f.Criteria == "IsSystem").ToArray())},
-                {SelectionAnalysisCounterType.FilesTotalCount,          (long) _diskAnalyzer.GetFoldersFilesCount()}
+                {SelectionAnalysisCounterType.FilesTotalCount,          _diskAnalyzer.GetFoldersFilesCount()}
             };
             return results;
         }
