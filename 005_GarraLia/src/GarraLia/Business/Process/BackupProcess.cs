@@ -214,7 +214,7 @@ namespace GarraLia.Business.Process
 							
 							_backupsInfo.BackupMethod = _backupParameters.IsScheduled ? BackupMethod.Scheduled : BackupMethod.Manual;
 							_backupsInfo.Type = _saveset.IsBackupOffline ? ReportType.BackupOffline : ReportType.Backup;
-							_backupParameters.StorageOverflow = (short)0; //no storage limitation
+							_backupParameters.StorageOverflow = 0; //no storage limitation
 
 							bool trySendSnapshot = false;
 
