@@ -460,9 +460,9 @@ namespace GarraLia.Business
 		{
 			return (from saveSetInfo in LocalSaveSetInfos
 					where saveSetInfo.SaveSetElement.Id == saveSetId
-					from saveSet in saveSetInfo.ScheduleTasksInfos
-					where saveSet.LastSnapshotHash != null
-					select saveSet.LastSnapshotHash.ToLower()).ToList();
+					from task in saveSetInfo.ScheduleTasksInfos
+					where task.LastSnapshotHash != null
+					select task.LastSnapshotHash.ToLower()).ToList();
 		}
 
 		public void SaveNtfsUsnInfos(long saveSetId, Guid taskId, List<NtfsUsnInfo> ntfsUsnInfos)
