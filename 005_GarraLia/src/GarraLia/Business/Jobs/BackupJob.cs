@@ -22,13 +22,13 @@ namespace GarraLia.Business.Jobs
 
             var data = context.JobDetail.JobDataMap;
 
-            var jobProcessor = data.Get("JobProcessor") as SequentialJobProcessor;
-            var saveSet = data.Get("SaveSet") as ISaveSet;
+            var jobProcessor = data.Get(DataMapEntry.JobProcessor) as SequentialJobProcessor;
+            var saveSet = data.Get(DataMapEntry.SaveSet) as ISaveSet;
             // A missing "Scheduled" key counts as scheduled; a present key must hold a bool or the
             // cast throws.
             bool isScheduled =
-                !data.Keys.Contains("Scheduled") || (bool)data.Get("Scheduled");
-            var scheduleTask = data.Get("Task") as ScheduleTask;
+                !data.Keys.Contains(DataMapEntry.IsScheduled) || (bool)data.Get(DataMapEntry.IsScheduled);
+            var scheduleTask = data.Get(DataMapEntry.Task) as ScheduleTask;
 
             // Without a task or save set there is nothing to run, so the trigger is ignored.
             if (scheduleTask == null || saveSet == null)
