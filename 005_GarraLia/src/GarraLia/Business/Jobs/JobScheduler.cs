@@ -230,11 +230,11 @@ namespace GarraLia.Business.Jobs
         private void RescheduleTask(IScheduleTask task, ISaveSet saveSet, ITrigger trigger, bool isScheduled = true)
         {
             JobDataMap jobData = new JobDataMap();
-            jobData.Put("JobProcessor", _jobProcessor);
-            jobData.Put("Unity", Container);
-            jobData.Put("SaveSet", saveSet);
-            jobData.Put("Task", task);
-            jobData.Put("Scheduled", isScheduled);
+            jobData.Put(DataMapEntry.JobProcessor, _jobProcessor);
+            jobData.Put(DataMapEntry.Unity, Container);
+            jobData.Put(DataMapEntry.SaveSet, saveSet);
+            jobData.Put(DataMapEntry.Task, task);
+            jobData.Put(DataMapEntry.IsScheduled, isScheduled);
 
             // Get a Job and add to scheduler 
             IJobDetail jobDetail = JobBuilder.Create()
@@ -278,8 +278,8 @@ namespace GarraLia.Business.Jobs
                 .Build();
 
                 JobDataMap jobData = new JobDataMap();
-                jobData.Put("JobProcessor", _jobProcessor);
-                jobData.Put("Unity", Container);
+                jobData.Put(DataMapEntry.JobProcessor, _jobProcessor);
+                jobData.Put(DataMapEntry.Unity, Container);
 
                 // Get a Job and add to scheduler 
                 IJobDetail jobDetail = JobBuilder.Create()
@@ -328,8 +328,8 @@ namespace GarraLia.Business.Jobs
                 .Build();
 
                 JobDataMap jobData = new JobDataMap();
-                jobData.Put("JobProcessor", _jobProcessor);
-                jobData.Put("Unity", Container);
+                jobData.Put(DataMapEntry.JobProcessor, _jobProcessor);
+                jobData.Put(DataMapEntry.Unity, Container);
 
                 // Get a Job and add to scheduler 
                 IJobDetail jobDetail = JobBuilder.Create()
@@ -376,8 +376,8 @@ namespace GarraLia.Business.Jobs
                 .Build();
 
             JobDataMap jobData = new JobDataMap();
-            jobData.Put("JobProcessor", _jobProcessor);
-            jobData.Put("Unity", Container);
+            jobData.Put(DataMapEntry.JobProcessor, _jobProcessor);
+            jobData.Put(DataMapEntry.Unity, Container);
 
             // Get a Job and add to scheduler 
             IJobDetail jobDetail = JobBuilder.Create()
@@ -418,10 +418,10 @@ namespace GarraLia.Business.Jobs
                 .Build();
 
                 JobDataMap jobData = new JobDataMap();
-                jobData.Put("JobProcessor", _jobProcessor);
-                jobData.Put("Unity", Container);
-                jobData.Put("SaveSet", saveSet);
-                jobData.Put("Scheduled", isScheduled);
+                jobData.Put(DataMapEntry.JobProcessor, _jobProcessor);
+                jobData.Put(DataMapEntry.Unity, Container);
+                jobData.Put(DataMapEntry.SaveSet, saveSet);
+                jobData.Put(DataMapEntry.IsScheduled, isScheduled);
 
                 // Get a Job and add to scheduler 
                 IJobDetail jobDetail = JobBuilder.Create()
