@@ -486,8 +486,6 @@ namespace GarraLia.Business.Jobs
                 .WithPriority(int.MaxValue - iPriority)
                 .Build();
 
-            string[] tostr = trigger.ToEnumDescription().Split('\n');
-
             return trigger;
         }
 
@@ -498,9 +496,7 @@ namespace GarraLia.Business.Jobs
             if (task.Suspended || (task.ScheduleTime == null && task.Frequency != TaskFrequency.AfterEveryBackup))
                 return null;
 
-            int id1 = saveSet.BackupOrder;
-            int id2 = task.Order;
-            int iPriority = 100 * id1 + id2;
+            int iPriority = 100 * saveSet.BackupOrder + task.Order;
             CronScheduleBuilder cronBuilder = CronScheduleBuilder.CronSchedule(task.CronSchedule).InTimeZone(TimeZoneInfo.Local).WithMisfireHandlingInstructionIgnoreMisfires();
 
             string group = saveSet.SaveSetID.ToString();
@@ -513,7 +509,6 @@ namespace GarraLia.Business.Jobs
                 .WithPriority(int.MaxValue - iPriority)
                 .Build();
 
-            string[] tostr = trigger.ToEnumDescription().Split('\n');
             return trigger;
         }
 
