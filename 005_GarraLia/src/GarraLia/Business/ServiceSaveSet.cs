@@ -708,7 +708,6 @@ namespace GarraLia.Business
                     {
                         try
                         {
-                            const int batchSize = SearchBatchSize;
                             List<SearchResultItem> searchItems = new List<SearchResultItem>();
                             foreach (var result in snapshot.GetAllSavedItemsByName(searchText))
                             {
@@ -722,7 +721,7 @@ namespace GarraLia.Business
                                 SearchResultItem item = new SearchResultItem(result.FullName, result.Size, result.ModificationDate, result.Id);
                                 searchItems.Add(item);
 
-                                if (searchItems.Count >= batchSize)
+                                if (searchItems.Count >= SearchBatchSize)
                                 {
                                     SearchResultEventArgs searchResult = new SearchResultEventArgs(SaveSetName, searchItems);
                                     client.RaiseSearchResult(searchResult);
