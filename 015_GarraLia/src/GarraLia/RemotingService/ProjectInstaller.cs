@@ -109,12 +109,11 @@ namespace GarraLia.RemotingService
 
                 string oldLocation = ass.Location;
                 string newLocation = string.Format("{0}{1}\\{2}", targetDir, targetClientFolder, name.Name + ".dll");
-                string pathToAssembly = oldLocation;
-                if (File.Exists(pathToAssembly) && pathToAssembly != null)
+                if (File.Exists(oldLocation) && oldLocation != null)
                 {
                     try
                     {
-                        File.Copy(pathToAssembly, newLocation, true);
+                        File.Copy(oldLocation, newLocation, true);
                         Log(string.Format("Assembly {0} was copied to client app directory ", oldLocation));
                     }
                     catch (Exception e)
