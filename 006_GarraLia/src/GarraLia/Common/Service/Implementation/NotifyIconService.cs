@@ -167,12 +167,12 @@ namespace GarraLia.Common.Service.Implementation
         /// </summary>
         int count;
 
-        public void TrayIconAnimate(OperationType operationTypep)
+        public void TrayIconAnimate(OperationType operationType)
         {
             StopAnimation();
             stopAnimation = false;
             animationThread = ThreadHelper.CreateThread(new ParameterizedThreadStart(Animation));
-            animationThread.Start(operationTypep);
+            animationThread.Start(operationType);
         }
 
         private void Animation(object data)
