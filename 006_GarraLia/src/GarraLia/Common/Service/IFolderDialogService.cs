@@ -8,10 +8,10 @@ namespace GarraLia.Common.Service
     {
         /// <summary>
         /// path is passed by ref so it carries the start folder in and the chosen folder out.
-        /// ownerHendel is optional, and null means the picker gets no owner window.
+        /// owner is optional, and null means the picker gets no owner window.
         /// </summary>
         bool? Show( ref string path, string title, string caption, Environment.SpecialFolder rootFolder, bool showNewFolderButton, bool showEditBox,
-            Window ownerHendel=null);
+            Window owner=null);
     }
     
 }
