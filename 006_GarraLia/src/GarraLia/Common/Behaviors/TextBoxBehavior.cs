@@ -990,7 +990,7 @@ namespace GarraLia.Common.Behaviors {
 		}
 
 		private static Popup GetCapsLockPopup(UIElement element, bool create) {
-			Popup popup = GetCapsLockPopup((DependencyObject)element);
+			Popup popup = GetCapsLockPopup(element);
 			// Created once per element and reused afterwards. The container style is read only
 			// here, so a later change of CapsLockPopupContainerStyle does not reach an existing
 			// popup.
