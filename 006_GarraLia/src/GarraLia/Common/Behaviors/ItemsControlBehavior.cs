@@ -118,9 +118,9 @@ namespace GarraLia.Common.Behaviors
 
         public static readonly DependencyProperty SelectionChangedCommandProperty =
             DependencyProperty.RegisterAttached("SelectionChangedCommand", typeof(System.Windows.Input.ICommand),
-                typeof(ItemsControlBehavior), new PropertyMetadata(null, OnSynchronizedSelectedItemsChanged));
+                typeof(ItemsControlBehavior), new PropertyMetadata(null, OnSelectionChangedCommandChanged));
 
-        private static void OnSynchronizedSelectedItemsChanged(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs e)
+        private static void OnSelectionChangedCommandChanged(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs e)
         {
             if (dependencyObject is Selector selector)
             {
