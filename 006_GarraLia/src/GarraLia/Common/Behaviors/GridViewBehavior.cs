@@ -313,7 +313,7 @@ namespace GarraLia.Common.Behaviors
                     var gridView = (GridView)_listView.View;
                     var starWidth = (GridLength)values[0];
                     var listViewWidth = (double)values[1];
-                    var scollMarginWidth = (double)values[2];
+                    var scrollMarginWidth = (double)values[2];
 
                     // Handle Auto - fill as needed.
                     if (starWidth.IsAuto)
@@ -346,7 +346,7 @@ namespace GarraLia.Common.Behaviors
                     // instead of a negative value or a division by zero.
                     if (remainWidth >= 0 && totalStarPortion != 0)
                     {
-                        return (remainWidth * (starWidth.Value / totalStarPortion)) - scollMarginWidth;
+                        return (remainWidth * (starWidth.Value / totalStarPortion)) - scrollMarginWidth;
                     }
                 }
 
@@ -380,7 +380,7 @@ namespace GarraLia.Common.Behaviors
                 Path = new PropertyPath(ListView.ActualWidthProperty)
             };
 
-            var scollMarginWidthPropertyBinding = new Binding
+            var scrollMarginWidthPropertyBinding = new Binding
             {
                 Source = listView,
                 Path = new PropertyPath(ScrollMarginWidthProperty)
@@ -391,7 +391,7 @@ namespace GarraLia.Common.Behaviors
             // ScrollMarginWidth.
             multiBinding.Bindings.Add(widthPropertyBinding);
             multiBinding.Bindings.Add(actualWidthPropertyBinding);
-            multiBinding.Bindings.Add(scollMarginWidthPropertyBinding);
+            multiBinding.Bindings.Add(scrollMarginWidthPropertyBinding);
 
             // The converter keeps the ListView so it reads the current column list on each call.
             multiBinding.Converter = new ColumnStarSizeConverter(listView);
