@@ -241,10 +241,8 @@ namespace GarraLia.Common.Service.Implementation
             Window window = CreateDialogWindow();
             Window owner = GetTopWindowCore();
             PushWindow(window);
-            var wndSetup = new DialogWindowManager(window, Action);
+            var wndSetup = new DialogWindowManager(window, PopWindow);
             return wndSetup.Show(viewModel, owner);
-
-            void Action(Window w) => PopWindow(w);
         }
 
         #endregion
