@@ -131,20 +131,15 @@ namespace ElreLin
             Container.RegisterInstance<IRemotingClient>("real", rc);
             Container.RegisterInstance<IRemotingClient>(proxiedClient);
 
-            DialogService aService = new DialogService();
-            Container.RegisterInstance<IDialogService>(aService);
+            Container.RegisterInstance<IDialogService>(new DialogService());
 
-            FileDialogService aService2 = new FileDialogService();
-            Container.RegisterInstance<IFileDialogService>(aService2);
+            Container.RegisterInstance<IFileDialogService>(new FileDialogService());
 
-            FolderDialogService service3 = new FolderDialogService();
-            Container.RegisterInstance<IFolderDialogService>(service3);
+            Container.RegisterInstance<IFolderDialogService>(new FolderDialogService());
 
-            CursorService service4 = new CursorService("waitCursor");
-            Container.RegisterInstance<ICursorService>(service4);
+            Container.RegisterInstance<ICursorService>(new CursorService("waitCursor"));
 
-            FileIconService service5 = new FileIconService();
-            Container.RegisterInstance<IFileIconService>(service5);
+            Container.RegisterInstance<IFileIconService>(new FileIconService());
 
             // The tray icon service is made and registered by MainWindowViewModelBase.Init.
         }
