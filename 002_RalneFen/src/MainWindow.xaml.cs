@@ -60,7 +60,7 @@ namespace ElreLin
 
             InitializeComponent();
 
-            Loaded += Window1_Loaded;
+            Loaded += MainWindow_Loaded;
 
             Title = App.ProductName;
             // The view model must be declared as the DataContext in the XAML; the cast throws if
@@ -149,7 +149,7 @@ namespace ElreLin
 
         #region Event
 
-        private void Window1_Loaded(object sender, RoutedEventArgs e)
+        private void MainWindow_Loaded(object sender, RoutedEventArgs e)
         {
             // Register this instance as the main application instance, so when another instance is started the window can be brought
             // back from the system tray 
