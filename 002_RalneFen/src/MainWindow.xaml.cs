@@ -260,8 +260,7 @@ namespace ElreLin
                 case GarraLia.RemotingSharedLib.WindowCloseAction.Close:
                 // Any unknown close action is treated as a full close and shutdown.
                 default:
-                    var closePhase = new Action(ClosePhase);
-                    Dispatcher.Invoke(closePhase);
+                    Dispatcher.Invoke(new Action(ClosePhase));
                     break;
             }
 
