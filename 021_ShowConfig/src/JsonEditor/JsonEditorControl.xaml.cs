@@ -962,11 +962,11 @@ namespace ShowConfig.JsonEditor
                         // and each later one among the previous item's generated containers. The
                         // ancestor sequence must therefore run from the top of the tree down to
                         // the item. The Cast requires every top-level item to be a TreeViewItem.
-                        treeViewItem = container.Items.Cast<TreeViewItem>().FirstOrDefault(i => i.DataContext == (ancestor as object));
+                        treeViewItem = container.Items.Cast<TreeViewItem>().FirstOrDefault(i => i.DataContext == ancestor);
                     }
                     else
                     {
-                        treeViewItem = treeViewItem.ItemContainerGenerator.ContainerFromItem(ancestor as object) as TreeViewItem;
+                        treeViewItem = treeViewItem.ItemContainerGenerator.ContainerFromItem(ancestor) as TreeViewItem;
                     }
 
                     if (treeViewItem == null)
