@@ -652,7 +652,7 @@ namespace RalteZo.Backup.API
 
             try
             {
-                var p = ((ISelectionBrowser)saveSet).SaveSetPreferences;
+                var p = saveSet.SaveSetPreferences;
                 p.SnapshotDeletionDelay = options.Retention;
                 p.SaveHiddenFiles = options.SaveHiddenFiles;
                 p.SaveOpenFiles = options.SaveOpenFiles;
@@ -662,7 +662,7 @@ namespace RalteZo.Backup.API
                 p.RunScriptAfter = !String.IsNullOrEmpty(options.ScriptAfter);
                 p.ScriptAfter = options.ScriptAfter;
 
-                ((ISelectionBrowser)saveSet).SavePreferences();
+                saveSet.SavePreferences();
                 ServiceConfig.SaveConfiguration();
             }
             catch (Exception e)
@@ -683,7 +683,7 @@ namespace RalteZo.Backup.API
 
             try
             {
-                var p = ((ISelectionBrowser)saveSet).SaveSetPreferences;
+                var p = saveSet.SaveSetPreferences;
 
                 return new BackupOptions
                        {
@@ -952,8 +952,8 @@ namespace RalteZo.Backup.API
             {
                 if (taskId == SharedConstants.ManualTaskId || taskId == Guid.Empty)
                 {
-                    ((ISelectionBrowser)saveSet).SaveSetPreferences.SnapshotDeletionDelay = retention;
-                    ((ISelectionBrowser)saveSet).SavePreferences();
+                    saveSet.SaveSetPreferences.SnapshotDeletionDelay = retention;
+                    saveSet.SavePreferences();
                     ServiceConfig.SaveConfiguration();
                 }
                 else
@@ -990,7 +990,7 @@ namespace RalteZo.Backup.API
             {
                 if (taskId == SharedConstants.ManualTaskId || taskId == Guid.Empty)
                 {
-                    return ((ISelectionBrowser)saveSet).SaveSetPreferences.SnapshotDeletionDelay;
+                    return saveSet.SaveSetPreferences.SnapshotDeletionDelay;
                 }
 
                 var tasks = saveSet.GetScheduleTasks().ToList();
