@@ -47,7 +47,7 @@ namespace GarraLia.Communication.Interceptors
         /// </summary>
         internal void RewindStreams(IInvocation invocation)
         {
-            foreach (var arg in (object[])invocation.Arguments)
+            foreach (var arg in invocation.Arguments)
             {
                 if (arg is Stream s)
                 {
