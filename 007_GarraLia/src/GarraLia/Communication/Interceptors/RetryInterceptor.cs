@@ -105,7 +105,7 @@ namespace GarraLia.Communication.Interceptors
         {
             // Together these give a wait of 2^(retryCount-1) * backOff, truncated to whole
             // seconds. With backOff 10 that is 10, 20 and 40 s for retries 1, 2 and 3.
-            var coef = retryCount > 1 ? (int)(Math.Pow(2, (double)retryCount - 1) - 1) * _backOff : 0;
+            var coef = retryCount > 1 ? (int)(Math.Pow(2, retryCount - 1) - 1) * _backOff : 0;
             var nextRetrySec = (int)((Math.Pow(2, retryCount) - 1) * _backOff - coef);
 
             Logger.Warn($"Method: {input.Method.Name} - Retry #{retryCount} after {nextRetrySec}s for a total of {totalSeconds}s");
