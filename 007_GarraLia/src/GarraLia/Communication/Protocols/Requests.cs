@@ -21,7 +21,7 @@ namespace GarraLia.Communication.Protocols
         /// The value is in milliseconds; 300000 is 5 minutes. Null leaves the HttpWebRequest
         /// default.
         /// </summary>
-        private int? _timeout = 300000;
+        private int? _timeout = Timeouts.Short;
         private int? _readWriteTimeout = null;
         private IDictionary<string, string> _headers;
         private IDictionary<string, string> _extraParameters;
@@ -213,7 +213,7 @@ namespace GarraLia.Communication.Protocols
         public static readonly RequestDefinition Tracking = new RequestDefinition(WsBackupBaseUrl + "/computers/{0}/tracking", "PUT")
         {
             ContentType = "application/octet-stream",
-            Timeout = 1200000 // 20 minutes, because the tracking can be very large
+            Timeout = Timeouts.Long // 20 minutes, because the tracking can be very large
         };
 
         public static readonly RequestDefinition AlertSaveset = new RequestDefinition(WsBackupBaseUrl + "/savesets/{0}/report/{1}/alert/sendmail", "POST")
@@ -240,11 +240,11 @@ namespace GarraLia.Communication.Protocols
         public static readonly RequestDefinition SnapshotsList = new RequestDefinition(WsBackupBaseUrl + "/saveset/{0}/snapshot/list", "GET") // saveSet number
         {
             Accept = "application/json",
-            Timeout = 1200000 // 20 minutes, because the server side can be very slow
+            Timeout = Timeouts.Long // 20 minutes, because the server side can be very slow
         };
         public static readonly RequestDefinition GetSnapshot = new RequestDefinition(WsBackupBaseUrl + "/saveset/{0}/snapshot/{1}", "GET") // saveSet number // snapshot UID
         {
-            Timeout = 1200000 // 20 minutes, because there could be 100MB of data
+            Timeout = Timeouts.Long // 20 minutes, because there could be 100MB of data
         };
         public static readonly RequestDefinition DeleteScheduleTask = new RequestDefinition(
             // path parameters: saveset uid, task uids
@@ -262,7 +262,7 @@ namespace GarraLia.Communication.Protocols
         /// </summary>
         public static readonly RequestDefinition GetLastScheduleSnapshot = new RequestDefinition(WsBackupBaseUrl + "/saveset/{0}/schedule/{1}/snapshot/last", "GET") // saveSet number // schedule uid
         {
-            Timeout = 1200000 // 20 minutes, because there could be 100MB of data
+            Timeout = Timeouts.Long // 20 minutes, because there could be 100MB of data
         };
         
         public static readonly RequestDefinition DeleteSnapshot = new RequestDefinition(WsBackupBaseUrl + "/saveset/{0}/schedule/{1}/snapshot/{2}", "DELETE") // saveSet number // schedule uid // snapshot uid
@@ -278,7 +278,7 @@ namespace GarraLia.Communication.Protocols
         public static readonly RequestDefinition GetReports = new RequestDefinition(WsBackupBaseUrl + "/saveset/{0}/report", "GET")
         {
             Accept = "application/json",
-            Timeout = 1200000 // 20 minutes, because the server side can be very slow
+            Timeout = Timeouts.Long // 20 minutes, because the server side can be very slow
         };
 
         public static readonly RequestDefinition SoftwareConfig = new RequestDefinition(
@@ -304,7 +304,7 @@ namespace GarraLia.Communication.Protocols
             "POST") // software uid
         {
             ContentType = "application/json",
-            Timeout = 1200000, // 20min, because it's a download of 16MB
+            Timeout = Timeouts.Long, // 20min, because it's a download of 16MB
             Accept = "application/jumbo-software",
         };
 
@@ -352,7 +352,7 @@ namespace GarraLia.Communication.Protocols
             // path parameters: computer uid, config version
             WsBackupBaseUrl + "/computer/{0}/config/version{1}", "POST")
         {
-            Timeout = 1200000, // 20 minutes, because the computer config file can be very large
+            Timeout = Timeouts.Long, // 20 minutes, because the computer config file can be very large
             ContentType = "application/json",
         };
 
@@ -360,7 +360,7 @@ namespace GarraLia.Communication.Protocols
             // path parameters: computer uid
             WsBackupBaseUrl + "/computer/{0}/config", "GET")
         {
-            Timeout = 1200000, // 20 minutes, because the computer config file can be very large
+            Timeout = Timeouts.Long, // 20 minutes, because the computer config file can be very large
             Accept = "application/json",
         };
 
@@ -375,7 +375,7 @@ namespace GarraLia.Communication.Protocols
             // path parameters: computer uid
             WsBackupBaseUrl + "/computerinfo/{0}", "POST")
         {
-            Timeout = 1200000, // 20 minutes, because the info can be very large (~50MB)
+            Timeout = Timeouts.Long, // 20 minutes, because the info can be very large (~50MB)
             ContentType = "application/json",
         };
 
@@ -427,7 +427,7 @@ namespace GarraLia.Communication.Protocols
         public static readonly RequestDefinition SendMigrationLog = new RequestDefinition(WsBackupBaseUrl + "/valnevio/submitLogMigration?filename={0}", "POST") // file name, no spaces, with extensions
         {
             ContentType = "text/saveset-client-log"
-            , Timeout = 1200000 // 20 minutes, because the log can be very large
+            , Timeout = Timeouts.Long // 20 minutes, because the log can be very large
         };
 
         public static readonly RequestDefinition CheckComputerSerial = new RequestDefinition(WsBackupBaseUrl + "/account/checkcomputer/{0}", "GET")
@@ -492,7 +492,7 @@ namespace GarraLia.Communication.Protocols
         public static readonly RequestDefinition SendLog = new RequestDefinition(BackupBaseUrl + "/saveset/{0}/log?fileName={1}", "POST") // saveSet number // the ? in the url won't break the compatibility with current REST
         {
             ContentType = "text/saveset-client-log",
-            Timeout = 1200000 // 20 minutes, because the log can be very large
+            Timeout = Timeouts.Long // 20 minutes, because the log can be very large
         };
 
         /// <summary>
@@ -522,7 +522,7 @@ namespace GarraLia.Communication.Protocols
         /// </summary>
         public static readonly RequestDefinition BackupBlocks = new RequestDefinition(BackupBaseUrl + "/saveset/{0}/block", "POST") // saveSet number
         {
-            Timeout = 72000000 // 20 hours, because there could be 1GB of blocks
+            Timeout = Timeouts.Transfert // 20 hours, because there could be 1GB of blocks
         };
 
         /// <summary>
@@ -530,8 +530,8 @@ namespace GarraLia.Communication.Protocols
         /// </summary>
         public static readonly RequestDefinition GetBlockReferential = new RequestDefinition(BackupBaseUrl + "/saveset/{0}/block", "GET") // saveSet number
         {
-            Timeout = 72000000, // 20 hours, because this block list can be very large
-            ReadWriteTimeout = 72000000 // 20 hours, because this block list can be very large
+            Timeout = Timeouts.Transfert, // 20 hours, because this block list can be very large
+            ReadWriteTimeout = Timeouts.Transfert // 20 hours, because this block list can be very large
         };
 
         /// <summary>
@@ -539,7 +539,7 @@ namespace GarraLia.Communication.Protocols
         /// </summary>
         public static readonly RequestDefinition BackupSequence = new RequestDefinition(BackupBaseUrl + "/saveset/{0}/sequence", "POST") // saveSet number
         {
-            Timeout = 72000000 // 20 hours, because there could be 1GB of blocks
+            Timeout = Timeouts.Transfert // 20 hours, because there could be 1GB of blocks
         };
 
         /// <summary>
@@ -547,8 +547,8 @@ namespace GarraLia.Communication.Protocols
         /// </summary>
         public static readonly RequestDefinition GetSequenceReferential = new RequestDefinition(BackupBaseUrl + "/saveset/{0}/sequence", "GET") // saveSet number
         {
-            Timeout = 72000000, // 20 hours, because this sequence list can be very large
-            ReadWriteTimeout = 72000000 // 20 hours, because this sequence list can be very large
+            Timeout = Timeouts.Transfert, // 20 hours, because this sequence list can be very large
+            ReadWriteTimeout = Timeouts.Transfert // 20 hours, because this sequence list can be very large
         };
 
         /// <summary>
@@ -565,7 +565,7 @@ namespace GarraLia.Communication.Protocols
         public static readonly RequestDefinition UpdateSnapshot = new RequestDefinition(BackupBaseUrl + "/saveset/{0}/snapshot/{1}", "POST") // saveSet number // snapshot uid
         {
             ContentType = "multipart/form-data;boundary=",
-            Timeout = 72000000 // 20 hours, because there could be 1GB of data
+            Timeout = Timeouts.Transfert // 20 hours, because there could be 1GB of data
         };
 
         /// <summary>
@@ -582,7 +582,7 @@ namespace GarraLia.Communication.Protocols
         public static readonly RequestDefinition BackupScheduleEnd = new RequestDefinition(BackupBaseUrl + "/saveset/{0}/schedule/{1}/end/{2}", "POST")
         {
             ContentType = "multipart/form-data;boundary=",
-            Timeout = 72000000 // 20 hours, because there could be 1GB of data
+            Timeout = Timeouts.Transfert // 20 hours, because there could be 1GB of data
         };
 
         /// <summary>
@@ -607,7 +607,7 @@ namespace GarraLia.Communication.Protocols
         public static readonly RequestDefinition ScheduleSyncSnapshot = new RequestDefinition(BackupBaseUrl + "/saveset/{0}/sync/{1}/schedule/{2}", "POST")
         {
             ContentType = "multipart/form-data;boundary=",
-            Timeout = 72000000, // 20 hours, because there could be 1GB of data
+            Timeout = Timeouts.Transfert, // 20 hours, because there could be 1GB of data
         };
 
         /// <summary>
@@ -624,7 +624,7 @@ namespace GarraLia.Communication.Protocols
         public static readonly RequestDefinition SyncBegin = new RequestDefinition(BackupBaseUrl + "/saveset/{0}/sync/{1}/begin", "PUT")
         {
             ContentType = "application/json",
-            Timeout = 1200000, // 20 minutes, because the "findDifferences" method is very long on a big computer and the big scripts
+            Timeout = Timeouts.Long, // 20 minutes, because the "findDifferences" method is very long on a big computer and the big scripts
         };
 
         /// <summary>
@@ -633,7 +633,7 @@ namespace GarraLia.Communication.Protocols
         public static readonly RequestDefinition SyncEnd = new RequestDefinition(BackupBaseUrl + "/saveset/{0}/sync/{1}/end", "PUT")
         {
             ContentType = "application/json",
-            Timeout = 1200000, // 20 minutes, because the "findDifferences" method is very long on a big computer and the big scripts
+            Timeout = Timeouts.Long, // 20 minutes, because the "findDifferences" method is very long on a big computer and the big scripts
         };
 
         /// <summary>
@@ -641,7 +641,7 @@ namespace GarraLia.Communication.Protocols
         /// </summary>
         public static readonly RequestDefinition SyncBackupBlocks = new RequestDefinition(BackupBaseUrl + "/saveset/{0}/sync/{1}/block", "POST") // saveSet number
         {
-            Timeout = 72000000 // 20 hours, because there could be 1GB of blocks
+            Timeout = Timeouts.Transfert // 20 hours, because there could be 1GB of blocks
         };
 
         /// <summary>
@@ -649,7 +649,7 @@ namespace GarraLia.Communication.Protocols
         /// </summary>
         public static readonly RequestDefinition SyncBackupSequence = new RequestDefinition(BackupBaseUrl + "/saveset/{0}/sync/{1}/sequence", "POST") // saveSet number
         {
-            Timeout = 72000000 // 20 hours, because there could be 1GB of blocks
+            Timeout = Timeouts.Transfert // 20 hours, because there could be 1GB of blocks
         };
 
         /// <summary>
@@ -658,13 +658,13 @@ namespace GarraLia.Communication.Protocols
         public static readonly RequestDefinition SyncRestorationReport = new RequestDefinition(RestoreBaseUrl + "/saveset/{0}/sync/{1}/report/endreport", "POST")
         {
             ContentType = "multipart/form-data;boundary=",
-            Timeout = 72000000 // 20 hours, because there could be 1GB of restored text
+            Timeout = Timeouts.Transfert // 20 hours, because there could be 1GB of restored text
         };
 
         public static readonly RequestDefinition SyncLog = new RequestDefinition(BackupBaseUrl + "/saveset/{0}/sync/{1}/log?fileName={2}", "POST") // saveSet number // sync uid // the ? in the url won't break the compatibility with current REST
         {
             ContentType = "text/saveset-client-log",
-            Timeout = 1200000 // 20 minutes, because the log can be very large
+            Timeout = Timeouts.Long // 20 minutes, because the log can be very large
         };
 
         #endregion
@@ -680,17 +680,17 @@ namespace GarraLia.Communication.Protocols
         /// </summary>
         public static readonly RequestDefinition RestoreContentHash = new RequestDefinition(RestoreBaseUrl + "/saveset/{0}/async/block", "POST") // saveSet number
         {
-            Timeout = 1200000 // 20 minutes, because this block list can be very large
+            Timeout = Timeouts.Long // 20 minutes, because this block list can be very large
         };
         public static readonly RequestDefinition RestoreSequenceHash = new RequestDefinition(RestoreBaseUrl + "/saveset/{0}/async/sequence", "POST") // saveSet number
         {
-            Timeout = 1200000 // 20 minutes, because this block list can be very large
+            Timeout = Timeouts.Long // 20 minutes, because this block list can be very large
         };
 
         public static readonly RequestDefinition RestoreReportPartBegin = new RequestDefinition(RestoreBaseUrl + "/saveset/{0}/report", "PUT") // saveSet number
         {
             ContentType = "application/json",
-            Timeout = 1200000 // 20 minutes, because this report can be very large
+            Timeout = Timeouts.Long // 20 minutes, because this report can be very large
         };
 
         /// <summary>
@@ -699,7 +699,7 @@ namespace GarraLia.Communication.Protocols
         public static readonly RequestDefinition SendRestorationReport = new RequestDefinition(RestoreBaseUrl + "/saveset/{0}/report/endreport", "POST") // saveSet number
         {
             ContentType = "multipart/form-data;boundary=",
-            Timeout = 72000000 // 20 hours, because the restored text is large
+            Timeout = Timeouts.Transfert // 20 hours, because the restored text is large
         };
 
         /// <summary>
@@ -734,7 +734,7 @@ namespace GarraLia.Communication.Protocols
         {
             ContentType = "application/json",
             Accept = "application/json",
-            Timeout = 300000
+            Timeout = Timeouts.Short
         };
 
         public static readonly RequestDefinition UpdateControlStationAction = new RequestDefinition(
@@ -744,7 +744,7 @@ namespace GarraLia.Communication.Protocols
         {
             ContentType = "application/json",
             Accept = "application/json",
-            Timeout = 300000
+            Timeout = Timeouts.Short
         };
 
         /// <summary>
