@@ -10,7 +10,7 @@ namespace RalteZo.Backup.API
     /// Clients bind to this namespace, so changing it breaks every existing proxy even if no
     /// operation changes.
     /// </summary>
-    [ServiceContract(Namespace="http://raltezo.com/backup/api")]
+    [ServiceContract(Namespace = Namespaces.DataContract)]
     public interface IBackupService
     {
         /// <summary>
@@ -334,7 +334,7 @@ namespace RalteZo.Backup.API
     /// <summary>
     /// Type of a selection item i.e. a directory or a file.
     /// </summary>
-    [DataContract(Namespace = "http://raltezo.com/backup/api")]
+    [DataContract(Namespace = Namespaces.DataContract)]
     public enum ItemType
     {
         ///<summary>
@@ -356,7 +356,7 @@ namespace RalteZo.Backup.API
     /// <summary>
     /// The result of an operation lauched by the API.
     /// </summary>
-    [DataContract(Namespace = "http://raltezo.com/backup/api")]
+    [DataContract(Namespace = Namespaces.DataContract)]
     public enum OperationResult
     {
         ///<summary>
@@ -380,7 +380,7 @@ namespace RalteZo.Backup.API
     /// <summary>
     /// Specify whether an operation is a backup or a restore operaion.
     /// </summary>
-    [DataContract(Namespace = "http://raltezo.com/backup/api")]
+    [DataContract(Namespace = Namespaces.DataContract)]
     public enum OperationType
     {
         /// <summary>
@@ -397,7 +397,7 @@ namespace RalteZo.Backup.API
     /// <summary>
     /// State of an item selection in the specified save set.
     /// </summary>
-    [DataContract(Namespace = "http://raltezo.com/backup/api")]
+    [DataContract(Namespace = Namespaces.DataContract)]
     public enum SelectionState
     {
         ///<summary>
@@ -413,7 +413,7 @@ namespace RalteZo.Backup.API
     /// <summary>
     /// The type of planned task.
     /// </summary>
-    [DataContract(Namespace = "http://raltezo.com/backup/api")]
+    [DataContract(Namespace = Namespaces.DataContract)]
     public enum TaskType
     {
         ///<summary>
