@@ -80,12 +80,12 @@ namespace GarraLia.DataAccess.DiskAnalyzer
 
             // The database file is recreated by CreateDatabase on construction and deleted here on
             // dispose, so the analysis data lasts only for this instance's lifetime.
-            var oboDb = _databaseName + ".db";
+            var databaseFile = _databaseName + ".db";
             try
             {
-                if (_filesystem.File.Exists(false, oboDb))
+                if (_filesystem.File.Exists(false, databaseFile))
                 {
-                    _filesystem.File.Delete(oboDb);
+                    _filesystem.File.Delete(databaseFile);
                 }
             }
             catch (Exception ex)
@@ -233,14 +233,14 @@ namespace GarraLia.DataAccess.DiskAnalyzer
 
         void CreateDatabase()
         {
-            var oboDb = _databaseName + ".db";
+            var databaseFile = _databaseName + ".db";
             // Any stale database left from an earlier run is removed before the schema is created.
-            if (_filesystem.File.Exists(false, oboDb))
+            if (_filesystem.File.Exists(false, databaseFile))
             {
-                _filesystem.File.Delete(oboDb);
+                _filesystem.File.Delete(databaseFile);
             }
 
-            _dbConnectionFactory = new DbConnectionFactory(oboDb);
+            _dbConnectionFactory = new DbConnectionFactory(databaseFile);
             _dbConnectionFactory.CreateDatabase("SchemaDiskAnalyser.sql");
         }
 
