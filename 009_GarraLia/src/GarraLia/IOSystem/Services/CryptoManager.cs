@@ -5,7 +5,7 @@ using GarraLia.ServiceCommon.Services;
 
 namespace GarraLia.IOSystem.Services {
     public class CryptoManager : ICryptoManager {
-        private readonly byte[] Ub = {
+        private readonly byte[] Entropy = {
             0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00,
             0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00
         };
@@ -18,11 +18,11 @@ namespace GarraLia.IOSystem.Services {
             }
 
             var plainBuffer = Encoding.Unicode.GetBytes(plainText);
-            return Convert.ToBase64String(ProtectedData.Protect(plainBuffer, Ub, DpScope));
+            return Convert.ToBase64String(ProtectedData.Protect(plainBuffer, Entropy, DpScope));
         }
 
         public byte[] LocalEncrypt(byte[] plainBuffer) {
-            return ProtectedData.Protect(plainBuffer, Ub, DpScope);
+            return ProtectedData.Protect(plainBuffer, Entropy, DpScope);
         }
 
         public string LocalDecrypt(string cipherText) {
@@ -32,7 +32,7 @@ namespace GarraLia.IOSystem.Services {
                 }
 
                 var bytes = Convert.FromBase64String(cipherText);
-                var plainBuffer = ProtectedData.Unprotect(bytes, Ub, DpScope);
+                var plainBuffer = ProtectedData.Unprotect(bytes, Entropy, DpScope);
                 return Encoding.Unicode.GetString(plainBuffer);
             } catch (CryptographicException) {
                 return ServerDecrypt(cipherText);
@@ -40,7 +40,7 @@ namespace GarraLia.IOSystem.Services {
         }
 
         public byte[] LocalDecrypt(byte[] plainBuffer) {
-            return ProtectedData.Unprotect(plainBuffer, Ub, DpScope);
+            return ProtectedData.Unprotect(plainBuffer, Entropy, DpScope);
         }
 
         public string ServerEncrypt(string txt) {
