@@ -93,8 +93,7 @@ VolumesErrorCount=@VolumesErrorCount, VolumesRemovedCount=@VolumesRemovedCount, 
             // If several rows share the UUID, only the first is returned; if none match, the
             // result is null. Unlike the list methods, SaveSetId and ScheduleTime are not filled
             // in here.
-            var reportItem = GetDbConnection().Query<ReportItem>(commandText, new { uuid }).FirstOrDefault();
-            return reportItem;
+            return GetDbConnection().Query<ReportItem>(commandText, new { uuid }).FirstOrDefault();
         }
 
         public void DeleteAllReports(IDbTransaction transaction)
