@@ -82,7 +82,7 @@ namespace GarraLia.RemotingServer
 
         public void AddEvent(ApplicationEvent appEvent)
         {
-            ((IApplicationEventLogger)Service)?.AddEvent(appEvent, true);
+            Service?.AddEvent(appEvent, true);
         }
 
         public void AddOrUpdateFileGroup(RemotingSharedLib.Business.Preferences.FileGroup group)
@@ -266,7 +266,7 @@ namespace GarraLia.RemotingServer
 
         public IList<ApplicationEvent> GetEvents(DateTime fromDate)
         {
-            return ((IApplicationEventLogger)Service).GetEvents(fromDate, null);
+            return Service.GetEvents(fromDate, null);
         }
 
         public IEnumerable<RemotingSharedLib.Business.Preferences.FileGroup> GetFileGroups()
