@@ -36,6 +36,7 @@ using GarraLia.ServiceCommon.Business.Preferences;
 using GarraLia.ServiceCommon.ControlStation;
 using GarraLia.ServiceCommon.Environment;
 using GarraLia.ServiceCommon.SystemIO;
+using GarraLia.ServiceCommon.Utils;
 using GarraLia.ServiceCommon.VDS;
 using GarraLia.Utils;
 using GarraLia.Utils.Extensions.Core;
@@ -327,7 +328,7 @@ namespace GarraLia.RemotingServer
         public void Search(string searchText, int savesetId, IRemotingClient client)
         {
             var target =
-                SaveSetManager.GetSaveSetList().FirstOrDefault(s => ((ISelectionBrowser)s).SaveSetID == savesetId);
+                SaveSetManager.GetSaveSetList().FirstOrDefault(s => s.SaveSetID == savesetId);
 
 
             bool interrupted = false;
@@ -387,7 +388,7 @@ namespace GarraLia.RemotingServer
                 {
                     try
                     {
-                        if (drive.IsReady && drive.VolumeLabel == "6036A6EF-B49B-403c-8124-D8FC070E")
+                        if (drive.IsReady && drive.VolumeLabel == BackupOfflineHelper.BackupOfflineDriveLabel)
                         {
                             DevicesWatcher.AddDeviceWatcher(drive.Name, drive.VolumeLabel);
                         }
@@ -408,7 +409,7 @@ namespace GarraLia.RemotingServer
 
             if (!string.IsNullOrEmpty(roDirectoryUri))
             {
-                DevicesWatcher.AddDeviceWatcher(roDirectoryUri, "6036A6EF-B49B-403c-8124-D8FC070E");
+                DevicesWatcher.AddDeviceWatcher(roDirectoryUri, BackupOfflineHelper.BackupOfflineDriveLabel);
             }
         }
 
