@@ -17,8 +17,7 @@ namespace GarraLia.RemotingServer
 {
 	/// <summary>
 	/// Remoting facade over one IServiceSaveSet, handed to clients by reference so each call runs
-	/// in the service process. Members that belong to ISelectionBrowser go through an explicit
-	/// cast, since IServiceSaveSet alone does not expose them.
+	/// in the service process.
 	/// </summary>
 	public class RemotingSaveSet : MarshalByRefObject, IRemotingSaveSet, ISelectionBrowser, IDisposable
 	{
@@ -143,20 +142,18 @@ namespace GarraLia.RemotingServer
 
         public long SaveSetID
 		{
-			// The explicit cast is needed because SaveSetID is reached through ISelectionBrowser,
-			// not IServiceSaveSet; the same holds for every cast below.
-			get { return ((ISelectionBrowser)_saveSet).SaveSetID; }
+			get { return _saveSet.SaveSetID; }
 		}
 
 		public ISaveSetPreferences SaveSetPreferences
 		{
-			get { return ((ISelectionBrowser)_saveSet).SaveSetPreferences; }
-			set { ((ISelectionBrowser)_saveSet).SaveSetPreferences = value; }
+			get { return _saveSet.SaveSetPreferences; }
+			set { _saveSet.SaveSetPreferences = value; }
 		}
 
 		public void AnalyzeSelection(IList<ISelectionItem> selections, IRemotingClient client, IList<FileFilter> fileFilters)
 		{
-			((ISelectionBrowser)_saveSet).AnalyzeSelection(selections, client, fileFilters);
+			_saveSet.AnalyzeSelection(selections, client, fileFilters);
 		}
 
 		public void Backup(Guid taskGuid)
@@ -181,17 +178,17 @@ namespace GarraLia.RemotingServer
 
 		public void CancelSelectionAnalysis()
 		{
-			((ISelectionBrowser)_saveSet).CancelSelectionAnalysis();
+			_saveSet.CancelSelectionAnalysis();
 		}
 
 		public void CancelSelectionCounter(string path)
 		{
-			((ISelectionBrowser)_saveSet).CancelSelectionCounter(path);
+			_saveSet.CancelSelectionCounter(path);
 		}
 
 		public void CancelSelectionCounters()
 		{
-			((ISelectionBrowser)_saveSet).CancelSelectionCounters();
+			_saveSet.CancelSelectionCounters();
 		}
 
 		public void CancelSynchronisation()
@@ -222,10 +219,10 @@ namespace GarraLia.RemotingServer
             {
                 // Both services are resolved on each call rather than held in fields, so whatever
                 // the container holds at that moment is used.
-                string hash = Container.Resolve<IHttpProtocolProvider>().GetLastTaskSnapshotHash(((ISelectionBrowser)_saveSet).SaveSetID, snapshot.TaskId);
+                string hash = Container.Resolve<IHttpProtocolProvider>().GetLastTaskSnapshotHash(_saveSet.SaveSetID, snapshot.TaskId);
                 // Stored per save set and task, so other tasks in the same set keep their own
                 // hashes.
-                Container.Resolve<IServiceConfig>().SaveLastSnapshotHash(((ISelectionBrowser)_saveSet).SaveSetID, snapshot.TaskId, hash);
+                Container.Resolve<IServiceConfig>().SaveLastSnapshotHash(_saveSet.SaveSetID, snapshot.TaskId, hash);
             }
 		}
 
@@ -240,12 +237,12 @@ namespace GarraLia.RemotingServer
 
 		public void DisposeDiskAnalyzer()
 		{
-			((ISelectionBrowser)_saveSet).DisposeDiskAnalyzer();
+			_saveSet.DisposeDiskAnalyzer();
 		}
 
 		public void EndApplicationsBrowsing()
 		{
-			((ISelectionBrowser)_saveSet).EndApplicationsBrowsing();
+			_saveSet.EndApplicationsBrowsing();
 		}
 
 		public IList<ISelectionItem> GetBackupSelections()
@@ -275,22 +272,22 @@ namespace GarraLia.RemotingServer
 
 		public IEnumerable<FileFilter> GetFileFiltersForSelection()
 		{
-			return ((ISelectionBrowser)_saveSet).GetFileFiltersForSelection();
+			return _saveSet.GetFileFiltersForSelection();
 		}
 
 		public IList<AnalysisResultFileItem> GetFilesAnalysisResult(FileFilter[] filters, string sortProperty, ListSortDirection sortDirection)
 		{
-			return ((ISelectionBrowser)_saveSet).GetFilesAnalysisResult(filters, sortProperty, sortDirection);
+			return _saveSet.GetFilesAnalysisResult(filters, sortProperty, sortDirection);
 		}
 
 		public FileSystemState GetFileSystemState(string path, FileAttributeType type, IList<FileFilter> fileFilters)
 		{
-			return ((ISelectionBrowser)_saveSet).GetFileSystemState(path, type, fileFilters);
+			return _saveSet.GetFileSystemState(path, type, fileFilters);
 		}
 
 		public IList<AnalysisResultFolderItem> GetFoldersAnalysisResult(FileFilter[] filters, string sortProperty, ListSortDirection sortDirection)
 		{
-			return ((ISelectionBrowser)_saveSet).GetFoldersAnalysisResult(filters, sortProperty, sortDirection);
+			return _saveSet.GetFoldersAnalysisResult(filters, sortProperty, sortDirection);
 		}
 
 		/// <summary>
@@ -299,7 +296,7 @@ namespace GarraLia.RemotingServer
 		/// </summary>
 		public List<FileItem> GetGroupFileItems(long branchToken, int timeout)
 		{
-			return ((ISelectionBrowser)_saveSet).GetGroupFileItems(branchToken, timeout);
+			return _saveSet.GetGroupFileItems(branchToken, timeout);
 		}
 
 		public SnapshotElement GetLastSnapshot()
@@ -314,12 +311,12 @@ namespace GarraLia.RemotingServer
 
 		public List<FileSystemItem> GetNextBranchItems(long branchToken, int timeout)
 		{
-			return ((ISelectionBrowser)_saveSet).GetNextBranchItems(branchToken, timeout);
+			return _saveSet.GetNextBranchItems(branchToken, timeout);
 		}
 
 		public List<GroupItem> GetNextGroupItems(long branchToken, int timeout)
 		{
-			return ((ISelectionBrowser)_saveSet).GetNextGroupItems(branchToken, timeout);
+			return _saveSet.GetNextGroupItems(branchToken, timeout);
 		}
 
 		public IList<GroupItem> GetNotSavedGroups(SnapshotElement snapshot)
@@ -334,12 +331,12 @@ namespace GarraLia.RemotingServer
 
 		public Dictionary<QuickAccessFolders, string> GetQuickAccessFolders()
 		{
-			return ((ISelectionBrowser)_saveSet).GetQuickAccessFolders();
+			return _saveSet.GetQuickAccessFolders();
 		}
 
 		public List<VirtualMachineInfo> GetRestorableVirtualMachine(SnapshotElement snapshot, string letterDrive)
 		{
-			return ((ISelectionBrowser)_saveSet).GetRestorableVirtualMachine(snapshot, letterDrive);
+			return _saveSet.GetRestorableVirtualMachine(snapshot, letterDrive);
 		}
 
 		public IList<IReportInfo> GetRestorationsInfos()
@@ -359,12 +356,12 @@ namespace GarraLia.RemotingServer
 
 		public IList<ISelectionItem> GetSelectionItems()
 		{
-			return ((ISelectionBrowser)_saveSet).GetSelectionItems();
+			return _saveSet.GetSelectionItems();
 		}
 
 		public SelectionItemState GetSelectionState(string selectionPath, FileAttributeType type)
 		{
-			return ((ISelectionBrowser)_saveSet).GetSelectionState(selectionPath, type);
+			return _saveSet.GetSelectionState(selectionPath, type);
 		}
 
 		public IList<ISelectionItem> GetSelectionsWithFilters()
@@ -379,7 +376,7 @@ namespace GarraLia.RemotingServer
 
 		public IList<AnalysisResultVirtualMachineItem> GetVirtualMachinesAnalysisResult(FileFilter filter)
 		{
-			return ((ISelectionBrowser)_saveSet).GetVirtualMachinesAnalysisResult(filter);
+			return _saveSet.GetVirtualMachinesAnalysisResult(filter);
 		}
 
 		/// <summary>
@@ -388,7 +385,7 @@ namespace GarraLia.RemotingServer
 		/// </summary>
 		public Dictionary<QuickAccessFolders, bool> GetVisibleRoots(ref bool[] visibleRoots, long? granularGroupId, Dictionary<QuickAccessFolders, string> quickAccessFolders, SnapshotElement snapshot, string letterDrive = null)
 		{
-			return ((ISelectionBrowser)_saveSet).GetVisibleRoots(ref visibleRoots, granularGroupId, quickAccessFolders, snapshot, letterDrive);
+			return _saveSet.GetVisibleRoots(ref visibleRoots, granularGroupId, quickAccessFolders, snapshot, letterDrive);
 		}
 
 		public bool IsLocalDriveConnected(string localStoragePath)
@@ -413,7 +410,7 @@ namespace GarraLia.RemotingServer
 
 		public void ResetSelectionManager(bool isBackupMode)
 		{
-			((ISelectionBrowser)_saveSet).ResetSelectionManager(isBackupMode);
+			_saveSet.ResetSelectionManager(isBackupMode);
 		}
 
 		public void Restore(string restorePath, RestoreOptions restoreOptions)
@@ -423,17 +420,17 @@ namespace GarraLia.RemotingServer
 
 		public void SavePreferences()
 		{
-			((ISelectionBrowser)_saveSet).SavePreferences();
+			_saveSet.SavePreferences();
 		}
 
 		public void SaveSelectionManager()
 		{
-			((ISelectionBrowser)_saveSet).SaveSelectionManager();
+			_saveSet.SaveSelectionManager();
 		}
 
 		public void SetBackupFileFilters(IEnumerable<FileFilter> fileFilters)
 		{
-			((ISelectionBrowser)_saveSet).SetBackupFileFilters(fileFilters);
+			_saveSet.SetBackupFileFilters(fileFilters);
 		}
 
 		public void SetBackupSelection(IList<ISelectionItem> selectionItems)
@@ -463,17 +460,17 @@ namespace GarraLia.RemotingServer
 
 		public void SetSelectionItems(bool isBackupMode, IList<ISelectionItem> selections)
 		{
-			((ISelectionBrowser)_saveSet).SetSelectionItems(isBackupMode, selections);
+			_saveSet.SetSelectionItems(isBackupMode, selections);
 		}
 
 		public void StartCountBackupSelectionFiles(IMessage client, ISelectionItem selectionItem, string id, IEnumerable<FileFilter> fileFilters, ScanOptions scanOptions, SnapshotElement snapshot = null, string letterDrive = null)
 		{
-			((ISelectionBrowser)_saveSet).StartCountBackupSelectionFiles(client, selectionItem, id, fileFilters, scanOptions, snapshot, letterDrive);
+			_saveSet.StartCountBackupSelectionFiles(client, selectionItem, id, fileFilters, scanOptions, snapshot, letterDrive);
 		}
 
 		public void StartCountBackupSelectionFilesForGroup(IMessage client, ISelectionItem selectionItem, string id, SnapshotElement snapshot = null, string letterDrive = null)
 		{
-			((ISelectionBrowser)_saveSet).StartCountBackupSelectionFilesForGroup(client, selectionItem, id, snapshot, letterDrive);
+			_saveSet.StartCountBackupSelectionFilesForGroup(client, selectionItem, id, snapshot, letterDrive);
 		}
 
 		/// <summary>
@@ -482,27 +479,27 @@ namespace GarraLia.RemotingServer
 		/// </summary>
 		public long StartLoadingBranch(string path, ScanOptions scanOptions, IEnumerable<FileFilter> fileFilters = null, SnapshotElement snapshot = null, string letterDrive = null)
 		{
-			return ((ISelectionBrowser)_saveSet).StartLoadingBranch(path, scanOptions, fileFilters, snapshot, letterDrive);
+			return _saveSet.StartLoadingBranch(path, scanOptions, fileFilters, snapshot, letterDrive);
 		}
 
 		public long StartLoadingGroup(string path, SnapshotElement snapshot = null, string letterDrive = null)
 		{
-			return ((ISelectionBrowser)_saveSet).StartLoadingGroup(path, snapshot, letterDrive);
+			return _saveSet.StartLoadingGroup(path, snapshot, letterDrive);
 		}
 
 		public void StopLoadingBranch(long branchToken)
 		{
-			((ISelectionBrowser)_saveSet).StopLoadingBranch(branchToken);
+			_saveSet.StopLoadingBranch(branchToken);
 		}
 
 		public void StopLoadingGroup(long groupToken)
 		{
-			((ISelectionBrowser)_saveSet).StopLoadingGroup(groupToken);
+			_saveSet.StopLoadingGroup(groupToken);
 		}
 
 		public SelectionItemState ToggleSelectionState(string selectionPath, FileAttributeType type)
 		{
-			return ((ISelectionBrowser)_saveSet).ToggleSelectionState(selectionPath, type);
+			return _saveSet.ToggleSelectionState(selectionPath, type);
 		}
 
 		#endregion
