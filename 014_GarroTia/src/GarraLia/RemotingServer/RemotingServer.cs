@@ -219,8 +219,6 @@ namespace GarraLia.RemotingServer
 
         public IEnumerable<VolumeInformations> GetDisksAndVolumes()
         {
-            var fileSystem = Container.Resolve<IFileSystem>();
-
             var list = new List<VolumeInformations>();
 
             var vssRestorableSystemState = GetVssComponents(new List<Guid> { VssWriters.AutomatedSystemRecovery }).ToList();
