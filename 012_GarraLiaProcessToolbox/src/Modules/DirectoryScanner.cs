@@ -400,8 +400,8 @@ namespace GarraLia.ProcessToolbox.Modules
                     foreach (var name in names)
                     {
                         var groupItem2 = new GroupItem(name, FileSystem.Path.Combine(virtualPath, name), SelectionItemState.Partial);
-                        parentId = ItemsRepository.GetGroupIdByPath(((GroupSystemItem)groupItem2).VirtualPath) ?? ItemsRepository.AddGroup(parentId, groupItem2);
-                        virtualPath = ((GroupSystemItem)groupItem2).VirtualPath;
+                        parentId = ItemsRepository.GetGroupIdByPath(groupItem2.VirtualPath) ?? ItemsRepository.AddGroup(parentId, groupItem2);
+                        virtualPath = groupItem2.VirtualPath;
                     }
                 }
             }
