@@ -27,7 +27,7 @@ namespace GarraLia.RemotingSharedLib.Utils
 
             // The "2G" operand is free text (FreeTextOperand), not a plain number like the other
             // operands.
-            FileFilter leftoverTrash1 = new FileFilter
+            FileFilter largeFileFilter = new FileFilter
             {
                 Exclude = false,
                 Target = FilterTargetType.File,
@@ -38,9 +38,9 @@ namespace GarraLia.RemotingSharedLib.Utils
                 FilterRule = true
             };
 
-            fileFilters.Add(leftoverTrash1);
+            fileFilters.Add(largeFileFilter);
 
-            FileFilter leftoverTrash8 = new FileFilter
+            FileFilter pathTooLongFilter = new FileFilter
             {
                 Exclude = false,
                 Target = FilterTargetType.File,
@@ -50,9 +50,9 @@ namespace GarraLia.RemotingSharedLib.Utils
                 FilterRule = true
             };
 
-            fileFilters.Add(leftoverTrash8);
+            fileFilters.Add(pathTooLongFilter);
 
-            FileFilter leftoverTrash9 = new FileFilter
+            FileFilter musicFilter = new FileFilter
             {
                 Exclude = false,
                 Target = FilterTargetType.File,
@@ -62,9 +62,9 @@ namespace GarraLia.RemotingSharedLib.Utils
                 FilterRule = false
             };
 
-            fileFilters.Add(leftoverTrash9);
+            fileFilters.Add(musicFilter);
 
-            FileFilter leftoverTrash10 = new FileFilter
+            FileFilter imageFilter = new FileFilter
             {
                 Exclude = false,
                 Target = FilterTargetType.File,
@@ -74,9 +74,9 @@ namespace GarraLia.RemotingSharedLib.Utils
                 FilterRule = false
             };
 
-            fileFilters.Add(leftoverTrash10);
+            fileFilters.Add(imageFilter);
 
-            FileFilter leftoverTrash11 = new FileFilter
+            FileFilter videoFilter = new FileFilter
             {
                 Exclude = false,
                 Target = FilterTargetType.File,
@@ -86,9 +86,9 @@ namespace GarraLia.RemotingSharedLib.Utils
                 FilterRule = false
             };
 
-            fileFilters.Add(leftoverTrash11);
+            fileFilters.Add(videoFilter);
 
-            FileFilter leftoverTrash12 = new FileFilter
+            FileFilter accessDeniedFolderFilter = new FileFilter
             {
                 Exclude = false,
                 Target = FilterTargetType.Directory,
@@ -98,9 +98,9 @@ namespace GarraLia.RemotingSharedLib.Utils
                 FilterRule = true
             };
 
-            fileFilters.Add(leftoverTrash12);
+            fileFilters.Add(accessDeniedFolderFilter);
 
-            FileFilter leftoverTrash13 = new FileFilter
+            FileFilter accessDeniedFileFilter = new FileFilter
             {
                 Exclude = false,
                 Target = FilterTargetType.File,
@@ -110,9 +110,9 @@ namespace GarraLia.RemotingSharedLib.Utils
                 FilterRule = true
             };
 
-            fileFilters.Add(leftoverTrash13);
+            fileFilters.Add(accessDeniedFileFilter);
 
-            FileFilter leftoverTrash14 = new FileFilter
+            FileFilter systemFileFilter = new FileFilter
             {
                 Exclude = false,
                 Target = FilterTargetType.File,
@@ -122,9 +122,9 @@ namespace GarraLia.RemotingSharedLib.Utils
                 FilterRule = true
             };
 
-            fileFilters.Add(leftoverTrash14);
+            fileFilters.Add(systemFileFilter);
 
-            FileFilter leftoverTrash15 = new FileFilter
+            FileFilter manyFilesFolderFilter = new FileFilter
             {
                 Exclude = false,
                 Target = FilterTargetType.Directory,
@@ -134,7 +134,7 @@ namespace GarraLia.RemotingSharedLib.Utils
                 FilterRule = true
             };
 
-            fileFilters.Add(leftoverTrash15);
+            fileFilters.Add(manyFilesFolderFilter);
 
             return fileFilters;
         }
@@ -752,7 +752,7 @@ namespace GarraLia.RemotingSharedLib.Utils
 
                     if (progressHandler != null)
                     {
-                        int progressPercent = (int)((double)saved / (double)length * 100);
+                        int progressPercent = (int)((double)saved / length * 100);
                         // Raised only when the whole percent goes up, or at the end. With a length
                         // of 10000 and 4096-byte buffers it is raised at 40, 81 and 100.
                         if (progressPercent > progress || saved >= length)
