@@ -22,8 +22,8 @@ namespace GarraLia.RemotingSharedLib.Business
 		private static readonly Type[] WriteTypes =
 			{
 				typeof (String),
-				typeof (DateTime), typeof (DateTime?),
-				typeof (TimeSpan), typeof (TimeSpan?),
+				typeof (DateTime),
+				typeof (TimeSpan),
 				typeof (Enum),
 				typeof (Decimal),
 				typeof (Guid)
@@ -70,22 +70,22 @@ namespace GarraLia.RemotingSharedLib.Business
 						   propName,
 						   value = prop.GetValue(input, null)
 					   }
-				into temp
-				let actualX = temp.value != null && temp.value.GetType().IsArray
-					? GetArrayElement(temp.prop, (Array)temp.prop.GetValue(input, null))
-					: !IsSimpleType(temp.prop.PropertyType)
-					? ToXml(temp.value, temp.propName)
-					: temp.value == null
+				into entry
+				let node = entry.value != null && entry.value.GetType().IsArray
+					? GetArrayElement(entry.prop, (Array)entry.prop.GetValue(input, null))
+					: !IsSimpleType(entry.prop.PropertyType)
+					? ToXml(entry.value, entry.propName)
+					: entry.value == null
 					? null
-					: (XObject)new XAttribute(temp.propName, FormatValue(temp.value))
+					: (XObject)new XAttribute(entry.propName, FormatValue(entry.value))
 				select new
 					   {
-						   temp,
-						   value = actualX
+						   entry,
+						   value = node
 					   }
-				into doOutput
-				where doOutput.value != null
-				select doOutput.value);
+				into result
+				where result.value != null
+				select result.value);
 
 			root.Add(properties);
 		}
