@@ -303,12 +303,12 @@ namespace GarraLia.RemotingSharedLib.Business.SaveSetContent
                         break;
                 }
 
-                var filters = Expression.MakeBinary(op, property, operand);
-                var elze = Expression.Constant(!filter.Exclude);
+                var comparison = Expression.MakeBinary(op, property, operand);
+                var otherTypeResult = Expression.Constant(!filter.Exclude);
                 // The comparison runs only when the item is of the type that declares the
                 // property, since reading it needs the Convert below; other items get !Exclude, so
                 // they pass both as include and as exclude.
-                filterExp = Expression.Condition(Expression.TypeIs(param, criteria.DeclaringType), filters, elze);
+                filterExp = Expression.Condition(Expression.TypeIs(param, criteria.DeclaringType), comparison, otherTypeResult);
             }
             else
             {
