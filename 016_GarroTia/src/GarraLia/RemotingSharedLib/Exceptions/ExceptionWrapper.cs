@@ -11,14 +11,14 @@ namespace GarraLia.RemotingSharedLib.Exceptions
     [Serializable]
     public class ExceptionWrapper : Exception
     {
-        private readonly string _stackStrace;
+        private readonly string _stackTrace;
         private readonly IDictionary _data;
         private readonly string _originalExceptionTypeName;
 
         public ExceptionWrapper(Exception originalException, Exception inner)
             : base(originalException.Message, inner)
         {
-            _stackStrace = originalException.StackTrace;
+            _stackTrace = originalException.StackTrace;
             // This is the original's Data instance, not a copy. Its values must be serializable
             // for the wrapper to serialize.
             _data = originalException.Data;
@@ -28,8 +28,8 @@ namespace GarraLia.RemotingSharedLib.Exceptions
         public ExceptionWrapper(SerializationInfo info, StreamingContext context)
             : base(info, context)
         {
-            // Key names must match GetObjectData; "_stackTrace" differs from the field name.
-            _stackStrace = info.GetString("_stackTrace");
+            // Key names must match GetObjectData.
+            _stackTrace = info.GetString("_stackTrace");
             _data = (IDictionary)info.GetValue("_data", typeof(IDictionary));
             _originalExceptionTypeName = info.GetString("_originalExceptionTypeName");
         }
@@ -37,7 +37,7 @@ namespace GarraLia.RemotingSharedLib.Exceptions
         public override void GetObjectData(SerializationInfo info, StreamingContext context)
         {
             base.GetObjectData(info, context);
-            info.AddValue("_stackTrace", _stackStrace);
+            info.AddValue("_stackTrace", _stackTrace);
             info.AddValue("_data", _data);
             info.AddValue("_originalExceptionTypeName", _originalExceptionTypeName);
         }
@@ -47,7 +47,7 @@ namespace GarraLia.RemotingSharedLib.Exceptions
         /// </summary>
         public override string StackTrace
         {
-            get { return _stackStrace; }
+            get { return _stackTrace; }
         }
 
         public override IDictionary Data
