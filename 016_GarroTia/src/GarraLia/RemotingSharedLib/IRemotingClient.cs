@@ -257,7 +257,7 @@ namespace GarraLia.RemotingSharedLib
         void SetPreferencesDontDisplayRestoreMessage(bool dontDisplayRestoreMessage);
         void SetPreferencesDontDisplayBackupMessage(bool dontDisplayBackupMessage);
         void SetPreferencesLastUpdateDate(long lastUpdateDate);
-        void SetPreferencesDontDisplayNetworkConnectedMessage(bool bontDisplayNetworkConnectedMessage);
+        void SetPreferencesDontDisplayNetworkConnectedMessage(bool dontDisplayNetworkConnectedMessage);
         /// <summary>
         /// defaultValue is returned when the key cannot be supplied, and T must match how the value
         /// was stored.

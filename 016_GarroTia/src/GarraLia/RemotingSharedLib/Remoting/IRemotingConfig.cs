@@ -225,7 +225,7 @@ namespace GarraLia.RemotingSharedLib.Remoting
 
         void SetPreferencesLastUpdateDate(long lastUpdateDate);
 
-        void SetPreferencesDontDisplayNetworkConnectedMessage(bool bontDisplayNetworkConnectedMessage);
+        void SetPreferencesDontDisplayNetworkConnectedMessage(bool dontDisplayNetworkConnectedMessage);
 
         /// <summary>
         /// Returns defaultValue when keyName is absent.
