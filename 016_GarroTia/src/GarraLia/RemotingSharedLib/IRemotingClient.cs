@@ -278,6 +278,6 @@ namespace GarraLia.RemotingSharedLib
         /// </summary>
         void GetOAuthLoginUrl(out Uri startUri, out string state);
         RemotingSharedLib.OAuth.OAuthTokenCredentials GetOAuthTokenFromRedirect(Uri redirectUri, string state);
-        void SetPreferencesOAuthToken(OAuth.OAuthTokenCredentials cedentials);
+        void SetPreferencesOAuthToken(OAuth.OAuthTokenCredentials credentials);
     }
 }
