@@ -339,10 +339,6 @@ namespace RalneFen.ViewModel.Models.ConfigurationModel
             preferences.Server.MinimizeOnLaunch = StartMinimized;
             preferences.Server.ExecuteBackupInForeground = ExecuteBackupInForeground;
             preferences.Server.TempFolder = TempPath;
-            // Both report flags keep their earlier values when these options are saved, since this
-            // screen does not manage them.
-            preferences.Server.SendReportAfterEachBackup = preferences.Server.SendReportAfterEachBackup;
-            preferences.Server.SendReportOnlyWhenErrorOnBackup = preferences.Server.SendReportOnlyWhenErrorOnBackup;
             // Preferences are saved first, then the user action is recorded, then the
             // configuration is saved, and only after that is the model marked clean.
             _modelSelector.RemotingClientInstance.SavePreferences();
