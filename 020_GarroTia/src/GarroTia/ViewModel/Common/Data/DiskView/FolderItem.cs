@@ -624,17 +624,9 @@ namespace GarroTia.ViewModel.Common.Data.DiskView
                     }
                 }
 
-                // Here isDifferent means some fetched children survived the reload. When that is
-                // not so and this item is selected, IsChecked is reassigned, which pushes the
-                // state down to the children again.
+                // Here isDifferent means some fetched children survived the reload.
                 bool isDifferent = toRemove.Count != children.Count &&
                                    children.Count > 0;
-
-                if (!isDifferent &&
-                    IsSelected)
-                {
-                    IsChecked = IsChecked;
-                }
 
                 // remove all deleted
                 foreach (var remItem in toRemove)
