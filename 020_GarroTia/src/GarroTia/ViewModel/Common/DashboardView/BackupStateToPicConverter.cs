@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Data;
+using GarraLia.RemotingSharedLib.Business.Communication;
 using GarraLia.ViewModel.Common.DashboardView;
 
 namespace GarroTia.ViewModel.Common.DashboardView {
@@ -23,9 +24,9 @@ namespace GarroTia.ViewModel.Common.DashboardView {
             var reportInfoData = value as ReportInfoData;
             try
             {
-                // A missing value and the result code 605 both give the exclamation icon; the
+                // A missing value and the result NoFilesScanned both give the exclamation icon; the
                 // remaining checks run in order, so Succeeded takes priority over Error.
-                if (reportInfoData == null || (reportInfoData.ReportInfo != null && (int)reportInfoData.ReportInfo.Result == 605))
+                if (reportInfoData == null || (reportInfoData.ReportInfo != null && reportInfoData.ReportInfo.Result == ReportResult.NoFilesScanned))
                 {
                     if (string.IsNullOrEmpty(resizeMode))
                     {
