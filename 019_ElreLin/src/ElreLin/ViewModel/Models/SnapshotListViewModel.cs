@@ -180,7 +180,7 @@ namespace ElreLin.ViewModel.Models
         public long BrowseColumnWidth
         {
             // Hides the browse column by giving it zero width instead of removing it.
-            get { return ShowBrowserButton ? (long) 28 : 0; }
+            get { return ShowBrowserButton ? 28 : 0; }
         }
 
         #region IDialogViewModel Implementation
