@@ -61,7 +61,7 @@ namespace GarraLia.ViewModel.Common.ConfigurationModel.CustomApplications
 		{
 			CustomApplicationName = customApplication.Name;
 			// Missing parameters give an empty item, so the fields start null.
-			_vMwareHypervisorItem = (VMwareHypervisorItem)customApplication.GetParameters<VMwareHypervisorItem>() ?? new VMwareHypervisorItem();
+			_vMwareHypervisorItem = customApplication.GetParameters<VMwareHypervisorItem>() ?? new VMwareHypervisorItem();
 			_szCustomAppId = customApplication.Id;
 			ServerName = _vMwareHypervisorItem.Server;
 			ServerPort = _vMwareHypervisorItem.Port;
