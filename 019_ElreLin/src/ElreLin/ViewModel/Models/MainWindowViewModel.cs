@@ -787,7 +787,7 @@ namespace ElreLin.ViewModel.Models
         private void ShowAddToSelectionDialog(IList<ISelectionItem> selection)
         {
             PromptAddToSelection promptAddToSelectionViewModel = new PromptAddToSelection(this);
-            bool? result = GetService<IDialogService>().Show((IDialogViewModel)promptAddToSelectionViewModel);
+            bool? result = GetService<IDialogService>().Show(promptAddToSelectionViewModel);
             // Nothing is added when the dialog is cancelled, no save set was chosen, or the save
             // set has a pending transfer.
             if (result == true && promptAddToSelectionViewModel.CurrentSaveSet != null && !promptAddToSelectionViewModel.CurrentSaveSet.CheckPendingTransfer())
