@@ -641,7 +641,7 @@ namespace GarraLia.ViewModel.Common
             {
                 return;
             }
-            ((ISelectionBrowser)_remotingSaveSet).CancelSelectionCounters();
+            _remotingSaveSet.CancelSelectionCounters();
             _remotingSaveSet.Backup(taskGuid);
         }
 
@@ -657,7 +657,7 @@ namespace GarraLia.ViewModel.Common
             {
                 return;
             }
-            ((ISelectionBrowser)_remotingSaveSet).CancelSelectionCounters();
+            _remotingSaveSet.CancelSelectionCounters();
             action();
         }
 
