@@ -127,7 +127,7 @@ namespace ElreLin.ViewModel.Models
         {
             if (_checkingAll) return;
             var groupView =
-                ((ICollectionView)CollectionViewSource.GetDefaultView(SearchResults)).Groups.Cast<CollectionViewGroup>().
+                CollectionViewSource.GetDefaultView(SearchResults).Groups.Cast<CollectionViewGroup>().
                     FirstOrDefault(g => g.Name.Equals(result.SaveSetName));
             if (groupView == null) return;
             var groupName = groupView.Name as CheckableGroupName;
