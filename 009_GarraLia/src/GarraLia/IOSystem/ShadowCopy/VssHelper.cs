@@ -19,7 +19,7 @@ namespace GarraLia.IOSystem.ShadowCopy
 {
     public class VssHelper : RemotingSharedLib.IVssHelper
     {
-        private static readonly IUIHost Host = new Log4NetHost();
+        private static readonly IUIHost Host = new NLogHost();
 
         private const int ErrorSharingViolation = unchecked((int)0x80070020);
 

@@ -8,7 +8,7 @@ namespace GarraLia.IOSystem.ShadowCopy
     /// Implements IUIHost by sending every message to NLog. Indentation, command execution and
     /// confirmation prompts do nothing here.
     /// </summary>
-    internal class Log4NetHost : IUIHost
+    internal class NLogHost : IUIHost
     {
         /// <summary>
         ///     logger
