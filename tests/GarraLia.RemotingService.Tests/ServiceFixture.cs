@@ -47,7 +47,7 @@ namespace GarraLia.RemotingService.Tests
         {
             Directory.CreateDirectory(Path.GetDirectoryName(AccountFile));
             File.WriteAllText(AccountFile, "{\"password\":\"" + Password + "\",\"storageMax\":5000000000}");
-            var serviceBin = Path.Combine(Repo, "015_GarraLia", "bin", Path.GetFileName(Bin));
+            var serviceBin = Path.Combine(Repo, "GarraLia.RemotingService", "bin", Path.GetFileName(Bin));
             var start = Exec("bash", $".ci/start-service \"{Run}\"", new Dictionary<string, string>
             {
                 ["STORAGE_PORT"] = FreePort().ToString(),
