@@ -34,7 +34,7 @@ namespace GarroTia.ViewModel.Common
             // logged XML.
             var rootElement = new XElement("Action",
                                            new XAttribute("Type", actionType.ToString()),
-                                           new XAttribute("Date", DateTime.Now.ToString("u"))
+                                           new XAttribute("Date", DateTime.UtcNow.ToString("u"))
                 );
             SerializeProperties(input, rootElement);
 
@@ -57,7 +57,7 @@ namespace GarroTia.ViewModel.Common
             if (input != null)
             {
                 var type = input.GetType();
-                var properties = type.GetProperties();
+                var properties = type.GetProperties().Where(p => p.GetIndexParameters().Length == 0);
 
                 var query1 = from prop in properties
                              select new {prop, name = XmlConvert.EncodeName(prop.Name)};
@@ -119,6 +119,10 @@ namespace GarroTia.ViewModel.Common
             for (var i = 0; i < length; i++)
             {
                 var value = input.GetValue(i);
+                if (value == null)
+                {
+                    continue;
+                }
                 // Simple items are written as <NameChild>value</NameChild>. Other items are
                 // written as nested <Name> elements holding their own properties.
                 root.Add(IsSimpleType(value.GetType()) ? new XElement(name + "Child", value) : ToXml(value, name));
@@ -131,6 +135,7 @@ namespace GarroTia.ViewModel.Common
         {
             // IsPrimitive covers int, bool, double and similar types. decimal is not primitive,
             // which is why it appears in WriteTypes.
+            type = Nullable.GetUnderlyingType(type) ?? type;
             return type.IsPrimitive || WriteTypes.Contains(type) || type.IsEnum;
         }
     }
