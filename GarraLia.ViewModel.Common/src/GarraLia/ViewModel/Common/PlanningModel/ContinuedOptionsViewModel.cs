@@ -98,13 +98,15 @@ namespace GarraLia.ViewModel.Common.PlanningModel
                 var parameters = this._scheduleSpan.Split(',');
                 // When nothing matches, an entry for the stored value is used; a missing or
                 // non-numeric second field throws while parsing.
-                PlanificationFrequency = this.PlanificationFrequencys.FirstOrDefault(planif => (planif.Frequency == int.Parse(parameters[1])))
-                                         ?? new PlanificationFrequency(int.Parse(parameters[1]), FrequencyMode.Hour);
+                int hours = int.Parse(parameters[1]);
+                PlanificationFrequency = this.PlanificationFrequencys.FirstOrDefault(planif => (planif.Frequency == hours))
+                                         ?? new PlanificationFrequency(hours, FrequencyMode.Hour);
             }
             else
             {
-                this.PlanificationFrequency = this.PlanificationFrequencys.FirstOrDefault(planif => (planif.Frequency == int.Parse(scheduleSpan)))
-                                              ?? new PlanificationFrequency(int.Parse(scheduleSpan), FrequencyMode.Minute);
+                int minutes = int.Parse(scheduleSpan);
+                this.PlanificationFrequency = this.PlanificationFrequencys.FirstOrDefault(planif => (planif.Frequency == minutes))
+                                              ?? new PlanificationFrequency(minutes, FrequencyMode.Minute);
             }
         }
 
