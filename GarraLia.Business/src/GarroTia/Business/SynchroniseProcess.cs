@@ -315,7 +315,7 @@ namespace GarroTia.Business
                 {
                     ReportId = _backupsInfo.UUID.ToString(CultureInfo.InvariantCulture),
                     SaveSetId = _saveset.SaveSetID,
-                    EventType = ApplicationEventType.RestoreComplete,
+                    EventType = ApplicationEventType.Synchro,
                     Timestamp = TimeService.Now,
                     SaveSetName = _saveset.SaveSetName,
                     Severity = GetSeverity(),
