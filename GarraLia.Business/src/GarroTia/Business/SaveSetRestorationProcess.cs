@@ -251,7 +251,7 @@ namespace GarroTia.Business
 
                                         _restorationsInfo.Result = _restoreParameters.HasPathTooLong
                                                                        ? ReportResult.NoFilesFoundInRestoration
-                                                                       : ReportResult.EmptyRestoreSelection;
+                                                                       : ReportResult.Ok;
                                     }
 
                                     if (!_restoreParameters.IsDiagnostics)
