@@ -238,20 +238,20 @@ namespace GarroTia.Business
                                     if (_restorationsInfo.Result == ReportResult.Ok)
                                     {
                                         // A run that ends Ok but scanned no files is reported as
-                                        // NoFilesFoundInRestoration and returns early. The
-                                        // application event below is then skipped, while the
-                                        // finally still runs.
+                                        // NoFilesFoundInRestoration. Its event and report follow
+                                        // as for any other result.
                                         if (_restorationsInfo.FilesScanned == 0)
                                         {
                                             _restorationsInfo.Result =
                                                 ReportResult.NoFilesFoundInRestoration;
                                             _progressHelper.RaiseTransferEnded();
-                                            return;
                                         }
-
-                                        _restorationsInfo.Result = _restoreParameters.HasPathTooLong
-                                                                       ? ReportResult.NoFilesFoundInRestoration
-                                                                       : ReportResult.Ok;
+                                        else
+                                        {
+                                            _restorationsInfo.Result = _restoreParameters.HasPathTooLong
+                                                                           ? ReportResult.NoFilesFoundInRestoration
+                                                                           : ReportResult.Ok;
+                                        }
                                     }
 
                                     if (!_restoreParameters.IsDiagnostics)
