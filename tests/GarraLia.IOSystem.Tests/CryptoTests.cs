@@ -41,6 +41,19 @@ namespace GarraLia.IOSystem.Tests
         }
 
         [Fact]
+        public void SameStringEncryptsToDifferentTextsThatReadBack()
+        {
+            var service = new CryptoService("account key", ServerConfig());
+
+            var first = service.Encrypt("secret");
+            var second = service.Encrypt("secret");
+
+            Assert.NotEqual(first, second);
+            Assert.Equal("secret", service.Decrypt(first));
+            Assert.Equal("secret", service.Decrypt(second));
+        }
+
+        [Fact]
         public void BlockOfAnotherKeyIsRefused()
         {
             var block = Encoding.UTF8.GetBytes("block data");

@@ -47,8 +47,13 @@ namespace GarraLia.IOSystem.Services
         {
             var bytes = Encoding.UTF8.GetBytes(input);
             var salt = new byte[16];
+            using (var rng = RandomNumberGenerator.Create())
+            {
+                rng.GetBytes(salt);
+            }
             using (var ms = new MemoryStream())
             {
+                ms.Write(salt, 0, salt.Length);
                 using (var cryptoTransform = CreateCryptoTransform(salt, true, _cypherKey, _config.CipherKeySize))
                 using (var cs = new CryptoStream(ms, cryptoTransform, CryptoStreamMode.Write))
                 {
@@ -63,7 +68,8 @@ namespace GarraLia.IOSystem.Services
         {
             var bytes = Convert.FromBase64String(input);
             var salt = new byte[16];
-            using (var msInput = new MemoryStream(bytes))
+            Array.Copy(bytes, salt, salt.Length);
+            using (var msInput = new MemoryStream(bytes, salt.Length, bytes.Length - salt.Length))
             using (var msOutput = new MemoryStream())
             {
                 using (var cryptoTransform = CreateCryptoTransform(salt, false, _cypherKey, _config.CipherKeySize))
