@@ -53,10 +53,15 @@ namespace GarroTia.IOSystem
         {
             byte[] inputBytes = Encoding.UTF8.GetBytes(input);
 
-            // Initialization vector here is zero-filled (fixed)
+            // Initialization vector here is random, and written ahead of the cipher text
             var initializationVector = new byte[16];
+            using (var rng = RandomNumberGenerator.Create())
+            {
+                rng.GetBytes(initializationVector);
+            }
             using (var msEncrypt = new MemoryStream())
             {
+                msEncrypt.Write(initializationVector, 0, initializationVector.Length);
                 using (var encryptor = CreateCryptoTransform(initializationVector, true))
                 using (var csEncrypt = new CryptoStream(msEncrypt, encryptor, CryptoStreamMode.Write))
                 {
@@ -68,10 +73,12 @@ namespace GarroTia.IOSystem
 
         public string Decrypt(string input)
         {
-            // Initialization vector here is zero-filled (fixed)
+            // Initialization vector here is read from ahead of the cipher text
+            var inputBytes = Convert.FromBase64String(input);
             var initializationVector = new byte[16];
+            Array.Copy(inputBytes, initializationVector, initializationVector.Length);
 
-            using (var msDecrypt = new MemoryStream(Convert.FromBase64String(input)))
+            using (var msDecrypt = new MemoryStream(inputBytes, initializationVector.Length, inputBytes.Length - initializationVector.Length))
             using (var msOutput = new MemoryStream())
             {
                 using (var decryptor = CreateCryptoTransform(initializationVector, false))
