@@ -818,9 +818,9 @@ namespace GarraLia.ViewModel.Common
                     return;
                 }
             }
-            // The confirmation appears only for a newly created set that also asks for it. The
-            // parameterless LaunchBackup passes isNewSaveSet false, so it never shows this prompt.
-            if (isNewSaveSet && showConfirmation && !ConfirmBackup())
+            // The confirmation appears for an existing set when the caller asks for it, as the
+            // launch command does; the backup location change passes false, since the user has just answered.
+            if (!isNewSaveSet && showConfirmation && !ConfirmBackup())
             {
                 return;
             }
