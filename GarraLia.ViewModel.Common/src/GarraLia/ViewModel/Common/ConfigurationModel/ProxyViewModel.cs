@@ -93,7 +93,7 @@ namespace GarraLia.ViewModel.Common.ConfigurationModel
 			}
 		}
 
-		protected bool DontUseProxy
+		public bool DontUseProxy
 		{
 			get { return _dontUseProxy; }
 			set

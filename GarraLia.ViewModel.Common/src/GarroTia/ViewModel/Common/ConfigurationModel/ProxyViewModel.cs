@@ -128,7 +128,7 @@ namespace GarroTia.ViewModel.Common.ConfigurationModel
         /// <summary>
         /// the radio button for not using Proxy is not saved inside the ini save the opposite state of UseProxy
         /// </summary>
-        protected bool DontUseProxy
+        public bool DontUseProxy
         {
             get
             {
