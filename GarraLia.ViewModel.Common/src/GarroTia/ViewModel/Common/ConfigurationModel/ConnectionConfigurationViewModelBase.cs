@@ -103,10 +103,10 @@ namespace GarroTia.ViewModel.Common.ConfigurationModel
                     return;
                 }
                 Proxy.Save();
-                UserActionSerializer.AddUserAction(_modelSelector.RemotingClientInstance, UserActionType.ProxyModified, GetActionContext());
+                UserActionSerializer.AddUserAction(_modelSelector.RemotingClientInstance, UserActionType.ConfigConnection, GetActionContext());
 	            _modelSelector.RemotingClientInstance.AddUserCommand(new UserCommand
 	            {
-		            CommandName = HistoryCommand.ModificationProxy.ToString(),
+		            CommandName = HistoryCommand.SetProxy.ToString(),
 		            ScreenName = GetType().Name
 	            });
             }
@@ -127,7 +127,7 @@ namespace GarroTia.ViewModel.Common.ConfigurationModel
                 appPref.Local.UserPassword = CryptoManager.LocalEncrypt(_userPassword);
 	            _modelSelector.RemotingClientInstance.AddUserCommand(new UserCommand
 	            {
-		            CommandName = HistoryCommand.ModificationPassword.ToString(),
+		            CommandName = HistoryCommand.ChangePassword.ToString(),
 		            ScreenName = GetType().Name
 	            });
             }
@@ -228,7 +228,7 @@ namespace GarroTia.ViewModel.Common.ConfigurationModel
 			{
 				if (_changePassword == null)
 				{
-					_changePassword = new GarroTiaCommandDelegate(HistoryCommand.ModificationPassword.ToString());
+					_changePassword = new GarroTiaCommandDelegate(HistoryCommand.ChangePassword.ToString());
 					_changePassword.ExecuteTargets += ChangePassword;
 				}
 				return _changePassword;
