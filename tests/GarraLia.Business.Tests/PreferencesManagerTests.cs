@@ -1,9 +1,14 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using GarraLia.Business.Preferences;
+using GarraLia.IOSystem.Services;
 using GarraLia.RemotingSharedLib;
 using GarraLia.RemotingSharedLib.Business;
+using GarraLia.ServiceCommon.Business;
 using GarraLia.ServiceCommon.Business.Preferences;
+using GarraLia.ServiceCommon.Services;
 using Unity;
 using Xunit;
 
@@ -57,6 +62,47 @@ namespace GarraLia.Business.Tests
 
             Assert.True(preferences.LocalPref.IsConfigured);
             Assert.Null(preferences.GetSaveSetInfo(12));
+        }
+
+        /// <summary>
+        /// A save whose encryption fails reports false and leaves the configuration saved before
+        /// it in place, so the next start still finds the save set.
+        /// </summary>
+        [Fact]
+        public void A_failed_save_keeps_the_configuration_saved_before()
+        {
+            var localConfig = new MemoryLocalConfig();
+            var container = Wiring.Container(localConfig);
+            container.RegisterInstance(new SoftwareConfig());
+            var folder = Wiring.NewFolder();
+
+            var preferences = new PreferencesManager(container, folder);
+            container.RegisterInstance<IPreferencesManager>(preferences);
+            preferences.SetSaveSetInfo(12, "Documents", "3", "5.0.0.0", false, 1, SaveSetStorageType.Online, "", SaveSetType.FileLevel);
+            preferences.SetLocalPrefIsConfigured(true);
+            preferences.SaveLocalApplicationPreferences();
+            Assert.True(preferences.SaveConfiguration(false));
+
+            container.RegisterInstance<ICryptoManager>(new FailingLocalEncryption());
+            preferences.SetSaveSetInfo(13, "Pictures", "3", "5.0.0.0", false, 1, SaveSetStorageType.Online, "", SaveSetType.FileLevel);
+            Assert.False(preferences.SaveConfiguration(false));
+
+            container.RegisterInstance<ICryptoManager>(new CryptoManager());
+            var reloaded = new PreferencesManager(container, folder);
+            Assert.Equal("Documents", reloaded.GetSaveSetInfo(12)?.SaveSetName);
+        }
+
+        /// <summary>The machine's local encryption of whole buffers fails; the rest works.</summary>
+        private class FailingLocalEncryption : ICryptoManager
+        {
+            private readonly CryptoManager _crypto = new CryptoManager();
+            public string LocalEncrypt(string plainText) => _crypto.LocalEncrypt(plainText);
+            public byte[] LocalEncrypt(byte[] plainBuffer) => throw new IOException("encryption failed");
+            public string LocalDecrypt(string cipherText) => _crypto.LocalDecrypt(cipherText);
+            public byte[] LocalDecrypt(byte[] plainBuffer) => _crypto.LocalDecrypt(plainBuffer);
+            public string ServerEncrypt(string txt) => _crypto.ServerEncrypt(txt);
+            public string ServerDecrypt(string encrypted) => _crypto.ServerDecrypt(encrypted);
+            public ICryptoService CreateCryptoService(string cypherKey, BackupConfig config) => _crypto.CreateCryptoService(cypherKey, config);
         }
     }
 }

@@ -197,12 +197,13 @@ namespace GarroTia.Business
                     // carries the new version.
                     LocalVersion = $"C{Configuration.VersionNumber + 1}";
                 }
-                // FileMode.Create truncates an existing file, so a failure during encryption or
-                // writing can leave the stored configuration empty or partial.
+                // The configuration is serialized and encrypted before FileMode.Create truncates
+                // the existing file, so a failure there leaves the file saved before intact; a
+                // failure while writing can still leave it empty or partial.
+                var json = JsonConvert.SerializeObject(Configuration);
+                var byteArray = CryptoManager.LocalEncrypt(Encoding.UTF8.GetBytes(json));
                 using (Stream file = File.Open(_configPath, FileMode.Create))
                 {
-                    var json = JsonConvert.SerializeObject(Configuration);
-                    var byteArray = CryptoManager.LocalEncrypt(Encoding.UTF8.GetBytes(json));
                     file.Write(byteArray, 0, byteArray.Length);
                 }
 

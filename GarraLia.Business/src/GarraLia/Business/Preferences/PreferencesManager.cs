@@ -310,17 +310,14 @@ namespace GarraLia.Business.Preferences
                     Configuration.Version = string.Format("C{0}", Configuration.VersionNumber + 1);
                 }
 
-                // FileMode.Create truncates the existing file first, so a failure while
-                // serializing or encrypting below leaves an empty or partial file.
-                // LoadConfiguration then fails to decrypt it and falls back to a fresh
-                // configuration.
+                // Passwords go through ConfigPasswordConverter before the whole JSON is
+                // encrypted with the local machine key. LoadConfiguration must use the same
+                // converter and key to read it back. Both run before FileMode.Create truncates
+                // the existing file, so a failure there leaves the file saved before intact.
+                var json = JsonConvert.SerializeObject(Configuration, new ConfigPasswordConverter(PlateformFactory));
+                var encrypted = PlateformFactory.Crypto.LocalEncrypt(Encoding.UTF8.GetBytes(json));
                 using (var fileStream = FileSystem.File.Open(_configPath, FileMode.Create, FileAccess.Write))
                 {
-                    // Passwords go through ConfigPasswordConverter before the whole JSON is
-                    // encrypted with the local machine key. LoadConfiguration must use the same
-                    // converter and key to read it back.
-                    var json = JsonConvert.SerializeObject(Configuration, new ConfigPasswordConverter(PlateformFactory));
-                    var encrypted = PlateformFactory.Crypto.LocalEncrypt(Encoding.UTF8.GetBytes(json));
                     fileStream.Write(encrypted, 0, encrypted.Length);
                 }
 
