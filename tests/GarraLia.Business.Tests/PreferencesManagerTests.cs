@@ -6,9 +6,12 @@ using GarraLia.Business.Preferences;
 using GarraLia.IOSystem.Services;
 using GarraLia.RemotingSharedLib;
 using GarraLia.RemotingSharedLib.Business;
+using GarraLia.RemotingSharedLib.Impersonation;
 using GarraLia.ServiceCommon.Business;
 using GarraLia.ServiceCommon.Business.Preferences;
+using GarraLia.ServiceCommon.Protocols;
 using GarraLia.ServiceCommon.Services;
+using GarraLia.ServiceCommon.SystemIO;
 using Unity;
 using Xunit;
 
@@ -90,6 +93,32 @@ namespace GarraLia.Business.Tests
             container.RegisterInstance<ICryptoManager>(new CryptoManager());
             var reloaded = new PreferencesManager(container, folder);
             Assert.Equal("Documents", reloaded.GetSaveSetInfo(12)?.SaveSetName);
+        }
+
+        /// <summary>
+        /// A credential changed since the last local save is sent to the server with its
+        /// password, and the configuration downloaded back gives that password.
+        /// </summary>
+        [Fact]
+        public void A_credential_sent_to_the_server_comes_back_with_its_password()
+        {
+            var container = Wiring.Container();
+            container.RegisterInstance(new SoftwareConfig());
+            container.RegisterInstance(Fake.Of<IGroupBrowserManager>());
+            string sent = null;
+            container.RegisterInstance(Fake.Of<IHttpProtocolProvider>(new Dictionary<string, Func<object[], object>>
+            {
+                ["SendAccountConfiguration"] = a => sent = ((StreamReader)a[0]).ReadToEnd(),
+                ["GetAccountConfiguration"] = a => new MemoryStream(Encoding.UTF8.GetBytes(sent))
+            }));
+            var preferences = new PreferencesManager(container, Wiring.NewFolder());
+            container.RegisterInstance<IPreferencesManager>(preferences);
+
+            preferences.ImpersonationConfig.SetCredentials(new ImpersonationCredentials { Domain = "OFFICE", UserName = "bob", Password = "first" });
+            preferences.SendConfigurationToServer();
+            preferences.GetConfigurationFromServer();
+
+            Assert.Equal("first", preferences.ImpersonationConfig.Credentials[0].Password);
         }
 
         /// <summary>The machine's local encryption of whole buffers fails; the rest works.</summary>

@@ -376,8 +376,9 @@ namespace GarraLia.Business.Preferences
 
             try
             {
-                // This copy is serialized without ConfigPasswordConverter, unlike the local file.
-                var xml = JsonConvert.SerializeObject(Configuration);
+                // This copy goes through ConfigPasswordConverter, like the local file, since
+                // GetConfigurationFromServer reads it back with that converter.
+                var xml = JsonConvert.SerializeObject(Configuration, new ConfigPasswordConverter(PlateformFactory));
                 using (var textReader = new StreamReader(new MemoryStream(Encoding.UTF8.GetBytes(xml))))
                 {
                     HttpProtocolProvider.SendAccountConfiguration(textReader, CurrentConfigVersion);
