@@ -163,8 +163,6 @@ namespace GarraLia.Business
 			_args.FilesSent = 0;
 			_args.Finished = false;
 			_args.IsCanceled = true;
-			// Cancel updates always report the operation as Backup from here on.
-			_args.Operation = OperationType.Backup;
 
 			RaiseEvent(_args);
 		}
