@@ -5,7 +5,7 @@ namespace RalteZo.Backup.API
     /// <summary>
     /// The long base is needed because LastDay is 2^31, one past int.MaxValue.
     /// </summary>
-    [DataContract(Namespace = "http://vendor.example/backup/api")]
+    [DataContract(Namespace = Namespaces.DataContract)]
     public enum NamedDayFlags : long
     {
         /// <summary>

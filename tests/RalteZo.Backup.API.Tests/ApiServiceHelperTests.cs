@@ -1,5 +1,8 @@
 using System;
+using System.IO;
+using System.Runtime.Serialization;
 using System.ServiceModel;
+using System.Xml;
 using GarraLia.RemotingSharedLib.Business;
 using GarraLia.RemotingSharedLib.Business.Exceptions;
 using GarraLia.RemotingSharedLib.Exceptions;
@@ -89,6 +92,22 @@ namespace RalteZo.Backup.API.Tests
             Assert.Equal("D,1,15", back.ScheduleSpan);
             Assert.Equal(12, back.MaxSnapshot);
             Assert.NotEqual(Guid.Empty, Convert(new ScheduleTask { Task = TaskType.Daily, ScheduleSpan = "1" }).Id);
+        }
+
+        /// <summary>
+        /// Day flags sent by a peer in the API's namespace, the one every other contract of the
+        /// service uses, are read back.
+        /// </summary>
+        [Fact]
+        public void Day_flags_are_read_in_the_api_contract_namespace()
+        {
+            var serializer = new DataContractSerializer(typeof(NamedDayFlags));
+            var xml = "<NamedDayFlags xmlns=\"http://raltezo.com/backup/api\">Day01_Monday</NamedDayFlags>";
+
+            using (var reader = XmlReader.Create(new StringReader(xml)))
+            {
+                Assert.Equal(NamedDayFlags.Day01_Monday, serializer.ReadObject(reader));
+            }
         }
     }
 }
