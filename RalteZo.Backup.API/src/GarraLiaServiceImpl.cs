@@ -1116,7 +1116,10 @@ namespace RalteZo.Backup.API
 
         private void WaitOperationStarted(IServiceSaveSet serviceSaveSet, OperationType type)
         {
-            while (true)
+            // The wait ends as well once no transfer is queued or running: a backup or restore
+            // that ended before it was looked at, or was cancelled before it ran, is never seen
+            // running.
+            while (ServiceSaveSetManager.TransferInProgress)
             {
                 if ((type == OperationType.Backup && serviceSaveSet.CheckForBackup()) ||
                     (type == OperationType.Restore && serviceSaveSet.CheckForRestore()))

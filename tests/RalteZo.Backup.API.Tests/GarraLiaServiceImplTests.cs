@@ -4,6 +4,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.ServiceModel;
+using System.Threading.Tasks;
 using GarraLia.Business;
 using GarraLia.Business.Logs;
 using GarraLia.Communication.OAuth;
@@ -17,11 +18,13 @@ using GarraLia.RemotingSharedLib;
 using GarraLia.RemotingSharedLib.OAuth;
 using GarraLia.ServiceCommon;
 using GarraLia.ServiceCommon.Business;
+using GarraLia.ServiceCommon.Business.Preferences;
 using GarraLia.ServiceCommon.ControlStation;
 using GarraLia.ServiceCommon.Environment;
 using GarraLia.ServiceCommon.Information;
 using GarraLia.ServiceCommon.Services;
 using GarraLia.ServiceCommon.SystemIO;
+using Moq;
 using RalteZo.Backup.API.Fault;
 using Unity;
 using Unity.Lifetime;
@@ -101,6 +104,30 @@ namespace RalteZo.Backup.API.Tests
                 host.Abort();
                 container.Resolve<IJobScheduler>().Stop();
             }
+        }
+
+        /// <summary>
+        /// A backup asked for through the API that has already ended when the API looks (nothing
+        /// queued or running, the save set not backing up): the call returns instead of waiting
+        /// for a backup that is never seen running.
+        /// </summary>
+        [Fact]
+        public void Backup_returns_when_the_backup_ended_before_it_was_seen_running()
+        {
+            var saveSet = new Mock<IServiceSaveSet>();
+            var manager = new Mock<IServiceSaveSetManager>();
+            manager.Setup(m => m.GetSaveSet(1)).Returns(saveSet.Object);
+            var api = new GarraLiaServiceImpl
+            {
+                ServiceConfig = new Mock<IServiceConfig>().Object,
+                AppPreferences = new Mock<IPreferencesManager> { DefaultValue = DefaultValue.Mock }.Object,
+                OAuthProvider = new Mock<IOAuthProvider>().Object,
+                ServiceSaveSetManager = manager.Object
+            };
+            api.Authenticate("workspace", "login", "password");
+
+            Assert.True(Task.Run(() => api.Backup(1)).Wait(TimeSpan.FromSeconds(30)));
+            saveSet.Verify(s => s.Backup(It.IsAny<Guid>()));
         }
     }
 }
