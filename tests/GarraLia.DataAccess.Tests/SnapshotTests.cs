@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using Dapper;
 using GarraLia.DataAccess.FileSystem;
+using GarraLia.DataAccess.Migrations;
 using GarraLia.RemotingSharedLib.Business.Communication;
 using GarraLia.RemotingSharedLib.Business.Filesystem;
 using GarraLia.RemotingSharedLib.Business.SaveSetContent;
@@ -10,6 +11,7 @@ using GarraLia.ServiceCommon.Protocols.Data;
 using GarraLia.ServiceCommon.Repositories;
 using GarraLia.ServiceCommon.Services;
 using GarraLia.ServiceCommon.VDS;
+using Mono.Data.Sqlite;
 using Xunit;
 
 namespace GarraLia.DataAccess.Tests
@@ -136,6 +138,33 @@ namespace GarraLia.DataAccess.Tests
         public void FileExtensionFunctionAnswersInQueries(string path, string extension)
         {
             Assert.Equal(extension, _items.GetDbConnection().Query<string>("SELECT GetFileExtension(@path)", new { path }).Single());
+        }
+
+        /// <summary>
+        /// A snapshot database of an older version that already holds a Groups table, with none
+        /// of the migrations recorded: once migrated it still has a Groups table, and a group is
+        /// stored in it.
+        /// </summary>
+        [Fact]
+        public void OlderSnapshotWithAGroupsTableStillHasOneOnceMigrated()
+        {
+            var path = Path.Combine(Dir, "older.db");
+            using (var connection = new SqliteConnection($"Data Source={path}"))
+            {
+                connection.Open();
+                connection.Execute("CREATE TABLE Groups (Id INTEGER PRIMARY KEY, Name TEXT)");
+            }
+
+            Assert.True(new Migrator(path, "GarraLia.DataAccess.Migrations.SaveSets").Migrate());
+
+            using (var items = _repository.GetServiceItemsRepository(path))
+            using (var transaction = items.CreateDbTransaction())
+            {
+                var groupId = items.AddGroup(null, new GroupItem("SQL Server", @"\Applications\SQL Server") { State = FileState.BackupOk }, transaction.Transaction);
+                transaction.Commit();
+                Assert.Equal("SQL Server", items.GetDbConnection().Query<string>("SELECT Name FROM Groups WHERE Id=@groupId", new { groupId }).Single());
+                items.ClosePendingSessions();
+            }
         }
     }
 }

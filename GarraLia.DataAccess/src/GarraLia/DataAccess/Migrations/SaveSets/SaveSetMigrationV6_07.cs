@@ -7,8 +7,8 @@ namespace GarraLia.DataAccess.Migrations.SaveSets
     {
         public override void Up()
         {            
-            // Drops run first so the create steps below, guarded by Exists, always build fresh
-            // Groups and GroupFiles tables.
+            // Drops run first so the create steps below always build a fresh Groups table;
+            // GroupFiles is created only when missing.
             DropTables();
             CreateGroups();
             CreateGroupFiles();            
@@ -36,15 +36,14 @@ namespace GarraLia.DataAccess.Migrations.SaveSets
 
         private void CreateGroups()
         {
-            if (!Schema.Table("Groups").Exists())
-            {
-                Create.Table("Groups")
-                        .WithColumn("Id").AsInt64().PrimaryKey().Identity()
-                        .WithColumn("ParentId").AsInt64().Nullable()
-                        .WithColumn("VirtualPath").AsString()
-                        .WithColumn("Name").AsString()
-                        .WithColumn("State").AsInt32();
-            }
+            // Not guarded by Exists: that check runs now, before the queued drop above, and would
+            // skip the create for a Groups table the drop then removes.
+            Create.Table("Groups")
+                    .WithColumn("Id").AsInt64().PrimaryKey().Identity()
+                    .WithColumn("ParentId").AsInt64().Nullable()
+                    .WithColumn("VirtualPath").AsString()
+                    .WithColumn("Name").AsString()
+                    .WithColumn("State").AsInt32();
         }
         public override void Down()
         {
