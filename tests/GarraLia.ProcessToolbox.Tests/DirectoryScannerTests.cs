@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Linq;
 using GarraLia.ProcessToolbox.Connectors;
 using GarraLia.ProcessToolbox.Modules;
@@ -76,6 +77,43 @@ namespace GarraLia.ProcessToolbox.Tests
             Assert.Empty((modified ? databaseQueue : backupQueue).Items);
             Assert.Equal(7, sent.ItemId);
             Assert.Equal(modified ? FileState.ToBackup : FileState.BackupValidated, sent.State);
+        }
+
+        /// <summary>
+        /// After the scan, files of the catalog that it did not see: one gone from the included
+        /// folder is marked deleted, one under an excluded subfolder is marked excluded.
+        /// </summary>
+        [Fact]
+        public void FileNotSeenInAnIncludedFolderIsMarkedDeletedAndInAnExcludedOneExcluded()
+        {
+            var container = Pipeline.Container(out _);
+            container.RegisterInstance(new ScanParametersBackup
+            {
+                Selection = new List<ISelectionItem>
+                {
+                    new SelectionItem(Folder, FileAttributeType.Folder) { State = SelectionItemState.Included },
+                    new SelectionItem(Folder + @"\tmp", FileAttributeType.Folder) { State = SelectionItemState.Excluded }
+                },
+                Filters = new List<ISelectionFilter>()
+            });
+            container.RegisterInstance<IEnumerable<FileGroup>>(new List<FileGroup>());
+            var gone = new Mock<IFileInfo>();
+            gone.Setup(f => f.Id).Returns(7);
+            gone.Setup(f => f.FullName).Returns(Path);
+            var excluded = new Mock<IFileInfo>();
+            excluded.Setup(f => f.Id).Returns(8);
+            excluded.Setup(f => f.FullName).Returns(Folder + @"\tmp\b.txt");
+            var repository = container.Fake<IServiceItemsRepository>();
+            repository.Setup(r => r.GetNotProcessedItems()).Returns(new[]
+            {
+                Tuple.Create((long?)null, (long?)null, gone.Object),
+                Tuple.Create((long?)null, (long?)null, excluded.Object)
+            });
+
+            container.Resolve<FileDeletion>().Start();
+
+            repository.Verify(r => r.UpdateFileState(7, FileState.DeletedFile, true, It.IsAny<IDbTransaction>()));
+            repository.Verify(r => r.UpdateFileState(8, FileState.Excluded, true, It.IsAny<IDbTransaction>()));
         }
     }
 }

@@ -42,13 +42,13 @@ namespace GarraLia.ProcessToolbox.Modules {
         }
 
         private bool IsExcluded(IFileSystemInfo fsi) {
-            // Despite its name, this returns true for paths under an Include selection as well as
-            // for system, hidden or access-denied files whose option is off.
-            var includeSelection = ScanParametersBackup.Selection.Where(s => s.State == SelectionItemState.Include);
+            // True for paths under an Exclude selection, and for system, hidden or access-denied
+            // files whose option is off.
+            var excludeSelection = ScanParametersBackup.Selection.Where(s => s.State == SelectionItemState.Exclude);
             // The match is a plain case-sensitive prefix, so a selection path also matches sibling
             // names that begin with it.
-            if (includeSelection.Any(e => fsi.FullName.StartsWith(e.ItemPath)))
-                return true; // Include selection always match
+            if (excludeSelection.Any(e => fsi.FullName.StartsWith(e.ItemPath)))
+                return true; // Exclude selection always match
             if ((fsi.IsSystem && !ScanParametersBackup.IncludeSystemFiles) || (fsi.IsHidden && !ScanParametersBackup.IncludeHiddenFiles) || (fsi.IsAccessDenied && !ScanParametersBackup.IncludeAccessDeniedFiles)) return true;
             return false;
         }
@@ -91,7 +91,7 @@ namespace GarraLia.ProcessToolbox.Modules {
         }
 
         private void GetFileDeletionState(IFileInfo fileInfo, FilterMatcher filterMatcher, out FileState state) {
-            // A file that is neither excluded, filtered out, nor under an Exclude selection keeps
+            // A file that is neither excluded, filtered out, nor under an Include selection keeps
             // NoChange.
             state = FileState.NoChange;
             if (IsExcluded(fileInfo)) {
@@ -103,7 +103,7 @@ namespace GarraLia.ProcessToolbox.Modules {
                 state = FileState.Excluded;
                 return;
             }
-            if (ScanParametersBackup.Selection.Where(s => s.State == SelectionItemState.Exclude).Any(e => fileInfo.FullName.StartsWith(e.ItemPath))) {
+            if (ScanParametersBackup.Selection.Where(s => s.State == SelectionItemState.Include).Any(e => fileInfo.FullName.StartsWith(e.ItemPath))) {
                 state = FileState.DeletedFile;
                 return;
             }
