@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using GarraLia.RemotingSharedLib.Business.Communication;
+using GarraLia.RemotingSharedLib.Business.Preferences;
 using GarraLia.RemotingSharedLib.Business.SaveSetContent;
 using Xunit;
 
@@ -60,6 +61,20 @@ namespace GarraLia.RemotingSharedLib.Tests
             Assert.Contains(FileState.FileCorrupted, states);
             Assert.DoesNotContain(FileState.BackupFailed, states);
             Assert.True(FileState.Excluded.IsRemoved());
+        }
+
+        /// <summary>
+        /// A folder rule on the file state (the filter page offers State for folders): no backup
+        /// filter can be built from it, so the validation refuses its criteria.
+        /// </summary>
+        [Fact]
+        public void FilterValidationRefusesAStateRuleNoFilterIsBuiltFrom()
+        {
+            var rule = new FileFilter { Target = FilterTargetType.Directory, Criteria = "State", Operator = "Equal", Operand = ((int)FileState.BackupOk).ToString() };
+            var groups = new FileGroup[0];
+
+            Assert.Throws<ArgumentException>(() => FileFilterHelper.MakePredicate(new[] { rule }, groups));
+            Assert.Contains("Criteria", FileFilterHelper.GetFilterErrors(rule, groups));
         }
     }
 }

@@ -398,10 +398,10 @@ namespace GarraLia.RemotingSharedLib.Business.SaveSetContent
         {
             var result = new List<string>();
             PropertyInfo property;
-            // "State" is accepted here although MakeFilterExpression rejects it as a criteria.
+            // The criteria names MakeFilterExpression accepts: "State" is not one of them, as an
+            // item on disk has no state.
             if (!_knownProperties.TryGetValue(filter.Criteria, out property) &&
-                !filter.Criteria.Equals("Type", StringComparison.OrdinalIgnoreCase) &&
-                !filter.Criteria.Equals("State",StringComparison.InvariantCultureIgnoreCase))
+                !filter.Criteria.Equals("Type", StringComparison.OrdinalIgnoreCase))
                 result.Add("Criteria");
             if (filter.Operator == null)
             {
