@@ -31,12 +31,8 @@ namespace GarraLia.Business.Tests
             container.RegisterInstance(new SoftwareConfig());
             var folder = Wiring.NewFolder();
 
-            var preferences = new PreferencesManager(container, folder);
-            container.RegisterInstance<IPreferencesManager>(preferences);
+            var preferences = ConfiguredWithDocuments(container, folder);
             preferences.SetConfPrefEmail("owner@example.org");
-            preferences.SetSaveSetInfo(12, "Documents", "3", "5.0.0.0", false, 1, SaveSetStorageType.Online, "", SaveSetType.FileLevel);
-            preferences.SetLocalPrefIsConfigured(true);
-            preferences.SaveLocalApplicationPreferences();
             Assert.True(preferences.SaveConfiguration(false));
 
             var file = Path.Combine(folder, "Configuration.bin");
@@ -79,11 +75,7 @@ namespace GarraLia.Business.Tests
             container.RegisterInstance(new SoftwareConfig());
             var folder = Wiring.NewFolder();
 
-            var preferences = new PreferencesManager(container, folder);
-            container.RegisterInstance<IPreferencesManager>(preferences);
-            preferences.SetSaveSetInfo(12, "Documents", "3", "5.0.0.0", false, 1, SaveSetStorageType.Online, "", SaveSetType.FileLevel);
-            preferences.SetLocalPrefIsConfigured(true);
-            preferences.SaveLocalApplicationPreferences();
+            var preferences = ConfiguredWithDocuments(container, folder);
             Assert.True(preferences.SaveConfiguration(false));
 
             container.RegisterInstance<ICryptoManager>(new FailingLocalEncryption());
@@ -119,6 +111,17 @@ namespace GarraLia.Business.Tests
             preferences.GetConfigurationFromServer();
 
             Assert.Equal("first", preferences.ImpersonationConfig.Credentials[0].Password);
+        }
+
+        /// <summary>A configured client whose configuration holds the save set 12 "Documents".</summary>
+        private static PreferencesManager ConfiguredWithDocuments(IUnityContainer container, string folder)
+        {
+            var preferences = new PreferencesManager(container, folder);
+            container.RegisterInstance<IPreferencesManager>(preferences);
+            preferences.SetSaveSetInfo(12, "Documents", "3", "5.0.0.0", false, 1, SaveSetStorageType.Online, "", SaveSetType.FileLevel);
+            preferences.SetLocalPrefIsConfigured(true);
+            preferences.SaveLocalApplicationPreferences();
+            return preferences;
         }
 
         /// <summary>The machine's local encryption of whole buffers fails; the rest works.</summary>
